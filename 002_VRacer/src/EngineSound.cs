@@ -1,0 +1,10 @@
+using FMODUnity;
+using UnityEngine;
+
+/// <summary>
+/// Empty component; it holds no state or behaviour.
+/// </summary>
+public class EngineSound : MonoBehaviour
+{
+
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// It has no members of its own; everything comes from JMonoBehaviour.
+/// </summary>
+public class FullMesh : JMonoBehaviour
+{
+}

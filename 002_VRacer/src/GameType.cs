@@ -1,0 +1,11 @@
+/// <summary>
+/// UITimeSpentOnContext shows its label only for QuickRace.
+/// </summary>
+public enum GameType
+{
+    QuickRace,
+    Career,
+    MultiPlayer,
+    WeeklyChallenge,
+    Training,
+}

@@ -1,0 +1,9 @@
+using System;
+
+/// <summary>
+/// Adds no behaviour; every virtual member does nothing.
+/// </summary>
+[Serializable]
+public class GeometrySnapMoveGizmo : BaseGizmo
+{
+}

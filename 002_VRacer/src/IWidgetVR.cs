@@ -1,0 +1,12 @@
+using System;
+using UnityEngine;
+
+/// <summary>
+/// A VR list widget bound to data of type T, set up with its index.
+/// </summary>
+public interface IWidgetVR<T> : IWidgetVR {
+	event Action<T> onSelected;
+	void SetUp (T data, int index);
+	void OnSelectionChanged (T selection);
+	void Dispose ();
+}

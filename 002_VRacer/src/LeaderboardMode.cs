@@ -1,0 +1,8 @@
+/// <summary>
+/// Whether a leaderboard ranks by time or by score.
+/// </summary>
+public enum LeaderboardMode
+{
+    Time,
+    Score
+}

@@ -1,0 +1,36 @@
+using UnityEngine;
+
+namespace Livery
+{
+    public class DecalReceiver : MonoBehaviour
+    {
+        public MeshFilter meshFilter;
+        public MeshRenderer meshRenderer;
+
+        public bool filteredOut;
+        public int meshIndex = 0;
+
+
+        [Header("For suits, specify which mesh use the mask instead of the standard rendering")]
+        public bool useColorMask = false;
+        public int mirroredIndex = -1;
+
+        public int MirroredIndex
+        {
+            get
+            {
+                // A negative mirroredIndex means the mesh mirrors itself.
+                return mirroredIndex < 0 ? meshIndex : mirroredIndex;
+            }
+        }
+
+        void OnValidate()
+        {
+            // Colliders stay off in the editor. DecalModelRoot turns them on only once editing
+            // starts.
+            if (!Application.isPlaying)
+                if(TryGetComponent<Collider>(out var c))
+                    c.enabled = false;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using Meltetor;
+
+namespace Meltetor
+{
+    public class CubemapDiscard : JMonoBehaviour
+    {
+        public PerformanceManager.PerformanceLevel excludeAt;
+
+    }
+}

@@ -1,0 +1,10 @@
+using Meltetor.UI.Interface;
+using Meltetor;
+using UnityEngine;
+
+namespace Meltetor
+{
+    public class UI_IAPOptions : JMonoBehaviour
+    {
+    }
+}

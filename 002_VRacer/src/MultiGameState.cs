@@ -1,0 +1,11 @@
+/// <summary>
+/// Phases of a multiplayer match.
+/// </summary>
+public enum MultiGameState {
+	Disconnected,
+	Lobby,
+	Loading,
+	StartLine,
+	Race,
+	Finished
+}

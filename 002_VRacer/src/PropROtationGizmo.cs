@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class PropROtationGizmo : MonoBehaviour
+{
+    void Start()
+    {
+    }
+
+    void Update()
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using VRacer.DataModel;
+using System;
+
+/// <summary>
+/// Standing results after a race.
+/// </summary>
+[Serializable]
+public class RaceHistory 
+{
+
+}

@@ -1,0 +1,113 @@
+using System.Collections.Generic;
+using Cinemachine;
+using UnityEngine;
+
+/// <summary>
+/// Picks the trackside camera whose segment range contains the bike's nearest segment.
+/// </summary>
+public class TrackDirectorView : IDirectorView
+{
+    private List<CineMachineSceneView> _raceTrackViews;
+    private Transform _previousTarget;
+    private VCamPostFx _vcamPost;
+    private CineMachineSceneView _currentTrackView;
+    private bool _enablePostFx;
+
+    public TrackDirectorView(List<CineMachineSceneView> list, Transform bikeRootRig)
+    {
+        _raceTrackViews = list;
+        foreach (var sceneView in _raceTrackViews)
+        {
+            // Each trackside camera's own targets are hidden and swapped for the bike root rig.
+            if (sceneView.VirtualCamera.Follow != null && sceneView.VirtualCamera.Follow != bikeRootRig)
+            {
+                // Only the last replaced target is remembered, and Dispose gives it back to every
+                // camera.
+                _previousTarget = sceneView.VirtualCamera.Follow;
+                _previousTarget.gameObject.SetActive(false);
+                sceneView.VirtualCamera.Follow = bikeRootRig;
+            }
+
+            if (sceneView.VirtualCamera.LookAt != null && sceneView.VirtualCamera.LookAt != bikeRootRig)
+            {
+                _previousTarget = sceneView.VirtualCamera.LookAt;
+                _previousTarget.gameObject.SetActive(false);
+                sceneView.VirtualCamera.LookAt = bikeRootRig;
+            }
+        }
+    }
+
+    public CinemachineVirtualCamera Refresh(int nearest)
+    {
+        // Keeps the present camera while its range still applies, even if an earlier camera in the
+        // list also covers the segment.
+        if (_currentTrackView != null && _currentTrackView.IsInRange(nearest))
+            return _currentTrackView.VirtualCamera;
+
+        _currentTrackView = FindTrackView(nearest);
+        _vcamPost = _currentTrackView != null ? _currentTrackView.GetComponent<VCamPostFx>() : null;
+        return _currentTrackView != null ? _currentTrackView.VirtualCamera : null;
+    }
+
+    public CinemachineVirtualCamera Current
+    {
+        get { return _currentTrackView != null ? _currentTrackView.VirtualCamera : null; }
+    }
+
+    public bool IsValid(int nearest)
+    {
+        return _currentTrackView != null && _currentTrackView.IsInRange(nearest);
+    }
+
+    public bool TrackViewsExist
+    {
+        get { return _raceTrackViews != null && _raceTrackViews.Count > 0; }
+    }
+
+    public string Name { get; set; }
+
+    public bool inRace => true;
+
+    private CineMachineSceneView FindTrackView(int nearest)
+    {
+        // When ranges overlap, the first matching camera in list order wins.
+        for (int i = 0; i < _raceTrackViews.Count; ++i)
+        {
+            if (_raceTrackViews[i].IsInRange(nearest))
+            {
+                // Returns null when no trackside camera covers the segment, which callers read as
+                // a cue for a follow view.
+                return _raceTrackViews[i];
+            }
+        }
+
+        return null;
+    }
+
+    public void Dispose()
+    {
+        foreach (var sceneView in _raceTrackViews)
+        {
+            if (sceneView.VirtualCamera.Follow != null)
+            {
+                sceneView.VirtualCamera.Follow = _previousTarget;
+            }
+
+            if (sceneView.VirtualCamera.LookAt != null)
+            {
+                sceneView.VirtualCamera.LookAt = _previousTarget;
+            }
+        }
+    }
+
+    public bool EnablePostFx
+    {
+        get { return _enablePostFx; }
+        set { _enablePostFx = value; }
+    }
+
+    public VCamPostFx PostInfo
+    {
+        get { return null; }
+    }
+}

@@ -1,0 +1,28 @@
+using System;
+using UnityEngine;
+using DG.Tweening;
+using Meltetor.UI;
+using Meltetor.UI.Interface;
+using Meltetor.StateMachines;
+using Meltetor.Storage;
+using Meltetor.VR;
+using Prefabs;
+using VRacer.DataModel;
+using VRacer.UI.View;
+using Random = UnityEngine.Random;
+
+/// <summary>
+/// Placeholder state with no behaviour.
+/// </summary>
+public class TrackEditorLoadingState : MonoBehaviour
+{
+	void Start()
+	{
+	
+	}
+	
+	void Update()
+	{
+	
+	}
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// Matches the worldUp and absoluteHeight flags on ITrackSequence.
+/// </summary>
+public enum TrackHeightMode {
+	FollowTrack,
+	WorldUp,
+	AbsoluteHeight
+}

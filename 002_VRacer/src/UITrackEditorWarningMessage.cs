@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class UITrackEditorWarningMessage : MonoBehaviour
+{
+    void Start()
+    {
+        
+    }
+
+    void Update()
+    {
+        
+    }
+}

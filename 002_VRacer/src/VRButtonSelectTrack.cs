@@ -1,0 +1,6 @@
+/// <summary>
+/// Subclass of VRFillButton with nothing added.
+/// </summary>
+public class VRButtonSelectTrack : VRFillButton
+{
+}

@@ -1,0 +1,12 @@
+public static class XRPluginManagementSettings
+{
+	/// <summary>
+	/// XR plugin choices.
+	/// </summary>
+	public enum Plugin
+	{
+		OpenXR,
+		Oculus,
+		OpenVR
+	}
+}
