@@ -29,7 +29,7 @@ public class PropertyController
     public event Action<object> OnValueWillChange;
     public event Action<object> OnValueChanged;
 
-    public PropertyController(object o)
+    public PropertyController(object o = null)
     {
         _value = o;
     }

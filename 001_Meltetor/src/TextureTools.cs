@@ -109,7 +109,7 @@ public class TextureTools {
 
         if (fillAlpha) {
 
-            Meltetor.Logging.JLogBase.LogError("warning, blit may not work", typeof(RenderTexture));
+            JLogBase.LogError("warning, blit may not work", typeof(RenderTexture));
 
 
             if (_fillAlpha == null) {

@@ -64,6 +64,8 @@ namespace Meltetor.VR
             Down = 1 << 29,
             Left = 1 << 30,
             Right = 1 << 31,
+            LeftTrigger = PrimaryIndexTrigger,
+            RightTrigger = SecondaryIndexTrigger,
             Any = ~0
         }
 

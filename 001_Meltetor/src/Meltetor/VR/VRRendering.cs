@@ -7,7 +7,7 @@ using UnityEngine.XR;
 
 namespace Meltetor.VR
 {
-    public class VRRendering : JMonoBehaviour, IVRRendering
+    public class VRRendering : JMonoBehaviour, IVRRendering, IService
     {
         /// Event triggered when a change if the presence is detected
         public event Action<bool> OnPresenceChanged;

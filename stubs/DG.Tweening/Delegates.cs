@@ -1,0 +1,14 @@
+// Stand-in for the delegates of DOTween (DG.Tweening, by Demigiant), written for this project.
+namespace DG.Tweening
+{
+    public delegate void TweenCallback();
+
+    public delegate void TweenCallback<in T>(T value);
+
+    namespace Core
+    {
+        public delegate T DOGetter<out T>();
+
+        public delegate void DOSetter<in T>(T pNewValue);
+    }
+}

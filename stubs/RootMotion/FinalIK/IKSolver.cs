@@ -1,0 +1,39 @@
+// Stand-in for RootMotion.FinalIK.IKSolver (Final IK by RootMotion), written for this project: plain.
+using System;
+using UnityEngine;
+
+namespace RootMotion.FinalIK
+{
+    [Serializable]
+    public abstract class IKSolver
+    {
+        [Serializable]
+        public class Point
+        {
+            public Transform transform;
+            public float weight = 1f;
+        }
+
+        [Serializable]
+        public class Bone : Point
+        {
+            public Bone()
+            {
+            }
+
+            public Bone(Transform transform)
+            {
+                this.transform = transform;
+            }
+        }
+
+        public Vector3 IKPosition;
+        public float IKPositionWeight = 1f;
+
+        /// <summary>The points (bones) of the solver.</summary>
+        public virtual Point[] GetPoints()
+        {
+            return new Point[0];
+        }
+    }
+}

@@ -1,0 +1,34 @@
+// Stand-in for UnityEngine.AsyncOperation (Unity engine), written for this project: finished by
+// the frame loop; a coroutine that yields it resumes once it is done.
+using System;
+
+namespace UnityEngine
+{
+    public class AsyncOperation : YieldInstruction
+    {
+        private Action<AsyncOperation> m_Completed;
+
+        public bool isDone { get; private set; }
+        public float progress { get; internal set; }
+        public int priority { get; set; }
+        public bool allowSceneActivation { get; set; } = true;
+
+        public event Action<AsyncOperation> completed
+        {
+            add
+            {
+                if (isDone) value(this);
+                else m_Completed += value;
+            }
+            remove { m_Completed -= value; }
+        }
+
+        internal void Finish()
+        {
+            if (isDone) return;
+            progress = 1f;
+            isDone = true;
+            if (m_Completed != null) m_Completed(this);
+        }
+    }
+}

@@ -1,0 +1,124 @@
+// Stand-in for UnityEngine.LayerMask (Unity engine), written for this project.
+using System;
+using Newtonsoft.Json;
+
+namespace UnityEngine
+{
+    /// <summary>
+    /// Bit mask of the 32 layers, convertible to and from int. The layer names come from a static
+    /// table holding Unity's built-in names (Default, TransparentFX, Ignore Raycast, Water, UI at
+    /// 0, 1, 2, 4, 5); the others start empty and are set with SetLayerName, which stands in for
+    /// the project's tag and layer settings. JSON holds the mask as value.
+    /// </summary>
+    [Serializable]
+    [JsonObject(MemberSerialization.OptIn)]
+    public struct LayerMask
+    {
+        private static readonly string[] LayerNames = CreateDefaultNames();
+
+        [SerializeField]
+        [JsonProperty("value")]
+        private int m_Mask;
+
+        public int value
+        {
+            get { return m_Mask; }
+            set { m_Mask = value; }
+        }
+
+        public static implicit operator int(LayerMask mask)
+        {
+            return mask.m_Mask;
+        }
+
+        public static implicit operator LayerMask(int intVal)
+        {
+            LayerMask mask;
+            mask.m_Mask = intVal;
+            return mask;
+        }
+
+        /// <summary>Index of the named layer, or -1 when no layer has that name.</summary>
+        public static int NameToLayer(string layerName)
+        {
+            if (string.IsNullOrEmpty(layerName))
+            {
+                return -1;
+            }
+            lock (LayerNames)
+            {
+                for (int i = 0; i < LayerNames.Length; i++)
+                {
+                    if (LayerNames[i] == layerName)
+                    {
+                        return i;
+                    }
+                }
+            }
+            return -1;
+        }
+
+        /// <summary>Name of the layer, or "" for an unnamed layer or an index outside 0..31.</summary>
+        public static string LayerToName(int layer)
+        {
+            if (layer < 0 || layer >= LayerNames.Length)
+            {
+                return "";
+            }
+            lock (LayerNames)
+            {
+                return LayerNames[layer] ?? "";
+            }
+        }
+
+        /// <summary>Mask with the bits of the named layers set; unknown names are skipped.</summary>
+        public static int GetMask(params string[] layerNames)
+        {
+            if (layerNames == null)
+            {
+                throw new ArgumentNullException(nameof(layerNames));
+            }
+            int mask = 0;
+            foreach (string name in layerNames)
+            {
+                int layer = NameToLayer(name);
+                if (layer != -1)
+                {
+                    mask |= 1 << layer;
+                }
+            }
+            return mask;
+        }
+
+        /// <summary>
+        /// Stand-in only (not Unity API): names a layer, as the project's layer settings do in Unity.
+        /// An empty or null name clears it.
+        /// </summary>
+        public static void SetLayerName(int layer, string layerName)
+        {
+            if (layer < 0 || layer >= LayerNames.Length)
+            {
+                throw new ArgumentOutOfRangeException(nameof(layer), "Layer must be in 0..31.");
+            }
+            lock (LayerNames)
+            {
+                LayerNames[layer] = layerName ?? "";
+            }
+        }
+
+        private static string[] CreateDefaultNames()
+        {
+            var names = new string[32];
+            for (int i = 0; i < names.Length; i++)
+            {
+                names[i] = "";
+            }
+            names[0] = "Default";
+            names[1] = "TransparentFX";
+            names[2] = "Ignore Raycast";
+            names[4] = "Water";
+            names[5] = "UI";
+            return names;
+        }
+    }
+}

@@ -1,0 +1,13 @@
+// Stand-in for UnityEngine.CombineInstance (Unity engine), written for this project: one mesh
+// part (a submesh and its matrix) for Mesh.CombineMeshes.
+namespace UnityEngine
+{
+    public struct CombineInstance
+    {
+        public Mesh mesh { get; set; }
+
+        public int subMeshIndex { get; set; }
+
+        public Matrix4x4 transform { get; set; }
+    }
+}

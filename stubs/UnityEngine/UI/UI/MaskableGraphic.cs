@@ -1,0 +1,15 @@
+// Stand-in for UnityEngine.UI.MaskableGraphic (Unity UI package), written for this project: plain,
+// a Graphic that masks may clip.
+namespace UnityEngine.UI
+{
+    public abstract class MaskableGraphic : Graphic
+    {
+        [SerializeField] private bool m_Maskable = true;
+
+        public bool maskable
+        {
+            get { return m_Maskable; }
+            set { m_Maskable = value; }
+        }
+    }
+}

@@ -1,0 +1,29 @@
+// Stand-in for UnityEngine.UI.RawImage (Unity UI package), written for this project: plain, holds
+// the texture and the uv rectangle shown; nothing is drawn.
+namespace UnityEngine.UI
+{
+    public class RawImage : MaskableGraphic
+    {
+        [SerializeField] private Texture m_Texture;
+        [SerializeField] private Rect m_UVRect = new Rect(0f, 0f, 1f, 1f);
+
+        public Texture texture
+        {
+            get { return m_Texture; }
+            set
+            {
+                if (m_Texture == value) return;
+                m_Texture = value;
+                SetMaterialDirty();
+            }
+        }
+
+        public Rect uvRect
+        {
+            get { return m_UVRect; }
+            set { m_UVRect = value; }
+        }
+
+        public override Texture mainTexture { get { return m_Texture; } }
+    }
+}

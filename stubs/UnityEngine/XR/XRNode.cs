@@ -1,0 +1,16 @@
+// Stand-in for UnityEngine.XR.XRNode (Unity engine), written for this project.
+namespace UnityEngine.XR
+{
+    public enum XRNode
+    {
+        LeftEye,
+        RightEye,
+        CenterEye,
+        Head,
+        LeftHand,
+        RightHand,
+        GameController,
+        TrackingReference,
+        HardwareTracker
+    }
+}
