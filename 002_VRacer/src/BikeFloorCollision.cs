@@ -1,5 +1,4 @@
 using Meltetor.VR;
-using Telefrag.Misc;
 using UnityEngine;
 
 /// <summary>

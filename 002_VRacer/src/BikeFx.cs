@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using FMODUnity;
-using Meltetor.MapBrain;
-using Meltetor.Shader;
 using Meltetor.StateMachines;
 using Meltetor.VR;
 using UnityEngine;

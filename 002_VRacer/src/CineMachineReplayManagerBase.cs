@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Cinemachine;
-using DogAssets;
 using Meltetor;
 using Meltetor.UI;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.XR;
 using Meltetor.VR;
-using VRacer.DevInput;
 
 /// <summary>
 /// Use with 'DeviceManager' to encapsulate data from a device. It's not enforced, but mock device classes exist

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using JMultiplayer;
 using Meltetor;
 using Photon.Pun;
 using Photon.Realtime;

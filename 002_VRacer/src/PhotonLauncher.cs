@@ -12,9 +12,6 @@ using Unity.Services.Authentication;
 using UnityEngine;
 using UnityEngine.Events;
 using VRacer;
-using WeArt;
-using WeArt.Core;
-using WeArt.Interaction.Controller;
 
 public class PhotonLauncher : Photon.Pun.MonoBehaviourPunCallbacks, IPhotonVRacerInterface
 {
@@ -93,7 +90,7 @@ public class PhotonLauncher : Photon.Pun.MonoBehaviourPunCallbacks, IPhotonVRace
         
     private void Awake()
     {
-        Meltetor.JMonoSingleton<ServerManager>.Instance.OnProfileLoaded += (profile) => {
+        JMonoSingleton<ServerManager>.Instance.OnProfileLoaded += (profile) => {
             PhotonNetwork.LocalPlayer.NickName = Globals.Profile.name;
             PhotonNetwork.NickName = profile.name;
         };
@@ -159,14 +156,14 @@ public class PhotonLauncher : Photon.Pun.MonoBehaviourPunCallbacks, IPhotonVRace
 
     void LogFeedback(string message)
     {
-        Meltetor.JLogBase.Log(message, typeof(PhotonLauncher));
+        JLogBase.Log(message, typeof(PhotonLauncher));
 
     }
 
     void SetState(string state)
     {
-        if (Meltetor.JMonoSingleton<StateManager>.Exists) {
-            Meltetor.JMonoSingleton<StateManager>.Instance.GetStateMachine("photon").PushState(state);
+        if (JMonoSingleton<StateManager>.Exists) {
+            JMonoSingleton<StateManager>.Instance.GetStateMachine("photon").PushState(state);
         }
     }
 
@@ -188,7 +185,7 @@ public class PhotonLauncher : Photon.Pun.MonoBehaviourPunCallbacks, IPhotonVRace
         // "-1" means this player has no lobby position yet. In the room, the master client assigns
         // one.
         SetCustomMeProp(PROP_POSITION_IN_LOBBY, "-1");
-        Meltetor.JMonoSingleton<MultiPlayerStateController>.Instance.hasJoined = false;
+        JMonoSingleton<MultiPlayerStateController>.Instance.hasJoined = false;
         if (_joinProcess != null) {
             StopCoroutine(_joinProcess);
             _joinProcess = null;
@@ -225,14 +222,14 @@ public class PhotonLauncher : Photon.Pun.MonoBehaviourPunCallbacks, IPhotonVRace
         Globals.photon.SpectacteWhileWaiting = false;
 
         if (Globals.GameType == GameType.MultiPlayer)
-            Meltetor.JMonoSingleton<OpponentManager>.Instance.ClearRaceOpponents(true);
+            JMonoSingleton<OpponentManager>.Instance.ClearRaceOpponents(true);
         
         // The master client scores the room, takes lobby position 0 and marks itself joined at
         // once. Other clients wait for the master to grant them a join in JoinProcess.
         if (PhotonNetwork.IsMasterClient) {
-            Meltetor.JMonoSingleton<MultiGameStateController>.Instance.InitScore();
-            Meltetor.JMonoSingleton<MultiPlayerStateController>.Instance.AssignLobbyPosition(PhotonNetwork.LocalPlayer.ActorNumber, 0);
-            Meltetor.JMonoSingleton<MultiPlayerStateController>.Instance.hasJoined = true;
+            JMonoSingleton<MultiGameStateController>.Instance.InitScore();
+            JMonoSingleton<MultiPlayerStateController>.Instance.AssignLobbyPosition(PhotonNetwork.LocalPlayer.ActorNumber, 0);
+            JMonoSingleton<MultiPlayerStateController>.Instance.hasJoined = true;
         }
         else {
             _joinProcess = StartCoroutine(JoinProcess());
@@ -251,20 +248,20 @@ public class PhotonLauncher : Photon.Pun.MonoBehaviourPunCallbacks, IPhotonVRace
     {
         // The game state has to exist before Refresh can read it. The extra frame gives it one
         // update before it is used.
-        while (!Meltetor.JMonoSingleton<MultiGameStateController>.Instance.GameStateExists)
+        while (!JMonoSingleton<MultiGameStateController>.Instance.GameStateExists)
             yield return new WaitForEndOfFrame();
 
         yield return new WaitForEndOfFrame();
 
-        Meltetor.JMonoSingleton<MultiGameStateController>.Instance.Refresh();
+        JMonoSingleton<MultiGameStateController>.Instance.Refresh();
 
         // A non-master client waits here while the game is still in Lobby and it has not been
         // granted a join. The loop ends when the master grants the join or when the game leaves
         // Lobby, which means a race started without this client.
-        while (Meltetor.JMonoSingleton<MultiGameStateController>.Instance.GameState == MultiGameState.Lobby && !Meltetor.JMonoSingleton<MultiPlayerStateController>.Instance.hasJoined)
+        while (JMonoSingleton<MultiGameStateController>.Instance.GameState == MultiGameState.Lobby && !JMonoSingleton<MultiPlayerStateController>.Instance.hasJoined)
             yield return new WaitForEndOfFrame();
 
-        if (!Meltetor.JMonoSingleton<MultiPlayerStateController>.Instance.hasJoined) {
+        if (!JMonoSingleton<MultiPlayerStateController>.Instance.hasJoined) {
 
             JMonoSingleton<LobbyManager>.Instance.SendMessageToSelf(JMonoSingleton<LocalizationManager>.Instance.Get(
                 "multiplayer.raceInProgressNotification"), false);
@@ -273,16 +270,16 @@ public class PhotonLauncher : Photon.Pun.MonoBehaviourPunCallbacks, IPhotonVRace
 
             // The check is made again after the 3 second notice, because the grant can still
             // arrive during that wait. Only a client that is still not joined goes on to spectate.
-            if (!Meltetor.JMonoSingleton<MultiPlayerStateController>.Instance.hasJoined) {
-                Meltetor.JMonoSingleton<MultiGameStateController>.Instance.Refresh();
+            if (!JMonoSingleton<MultiPlayerStateController>.Instance.hasJoined) {
+                JMonoSingleton<MultiGameStateController>.Instance.Refresh();
                 yield return new WaitForEndOfFrame();
                 yield return new WaitForEndOfFrame();
 
-                LogFeedback("Switching to spectator mode, track= " + Meltetor.JMonoSingleton<MultiGameStateController>.Instance.GameContextProp);
+                LogFeedback("Switching to spectator mode, track= " + JMonoSingleton<MultiGameStateController>.Instance.GameContextProp);
                 Globals.photon.SpectacteWhileWaiting = true;
                 JMonoSingleton<MultiPlayerStateController>.Instance.PlayerState = MultiPlayerState.LoadingAndSpectating;
 
-                var gameState = Meltetor.JMonoSingleton<StateManager>.Instance.GetStateMachine("game");
+                var gameState = JMonoSingleton<StateManager>.Instance.GetStateMachine("game");
 
                 gameState.PushState("loading");
 
@@ -295,16 +292,16 @@ public class PhotonLauncher : Photon.Pun.MonoBehaviourPunCallbacks, IPhotonVRace
                 yield return new WaitForSeconds(1f);
                 Debug.Log("watching replay");
 
-                while (!Meltetor.JMonoSingleton<MultiPlayerStateController>.Instance.hasJoined)
+                while (!JMonoSingleton<MultiPlayerStateController>.Instance.hasJoined)
                     yield return new WaitForEndOfFrame();
 
                 Debug.Log("leaving replay");
 
                 Globals.photon.SpectacteWhileWaiting = false;
-                Debug.Log($"ui={Meltetor.JMonoSingleton<StateManager>.Instance.GetStateMachine("ui").CurrentStateId}, game={gameState.CurrentStateId}");
+                Debug.Log($"ui={JMonoSingleton<StateManager>.Instance.GetStateMachine("ui").CurrentStateId}, game={gameState.CurrentStateId}");
                 yield return new WaitForEndOfFrame();
 
-                Meltetor.JMonoSingleton<StateManager>.Instance.GetStateMachine("ui").PushState("join");
+                JMonoSingleton<StateManager>.Instance.GetStateMachine("ui").PushState("join");
             }
         }
     }
@@ -339,9 +336,9 @@ public class PhotonLauncher : Photon.Pun.MonoBehaviourPunCallbacks, IPhotonVRace
         RefreshViews();
 
         if (PhotonNetwork.IsMasterClient) {
-            Meltetor.JMonoSingleton<MultiPlayerStateController>.Instance.AssignPlayerPositionInLobby(newPlayer);
-            if (Meltetor.JMonoSingleton<MultiGameStateController>.Instance.GameState == MultiGameState.Lobby) {
-                Meltetor.JMonoSingleton<MultiGameStateController>.Instance.TriggerGrantJoin();
+            JMonoSingleton<MultiPlayerStateController>.Instance.AssignPlayerPositionInLobby(newPlayer);
+            if (JMonoSingleton<MultiGameStateController>.Instance.GameState == MultiGameState.Lobby) {
+                JMonoSingleton<MultiGameStateController>.Instance.TriggerGrantJoin();
             }
         }
 

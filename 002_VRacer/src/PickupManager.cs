@@ -12,7 +12,7 @@ using Photon.Realtime;
 using DG.Tweening.Core;
 using VRacer;
 using Random = UnityEngine.Random;
-using Timer = VRacer.DataModel.Timer;
+using Timer = global::Timer;
 
 public class PickupManager : JMonoSingleton<PickupManager>
 {

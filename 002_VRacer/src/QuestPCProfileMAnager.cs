@@ -6,7 +6,7 @@ using VRacer.DataModel.Json;
 using Newtonsoft.Json;
 using System.IO;
 using Screen = UnityEngine.Device.Screen;
-using Meltetor.SecondScreenOverlay;
+using static Meltetor.SecondScreenOverlay;
 
 /// <summary>
 /// PC profile for Oculus headsets: the name may come from a capture config, and sign-in is

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using DG.DemiLib;
 using FMODUnity;
-using JBooth.MicroVerse.Weather;
 using UnityEngine;
 
 /// <summary>

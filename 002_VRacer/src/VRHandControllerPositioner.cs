@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.IO;
 using Meltetor;
-using Meltetor.HandCalibrator;
+using static Meltetor.HandCalibrator;
 using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.XR;

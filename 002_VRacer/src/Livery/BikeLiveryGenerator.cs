@@ -71,7 +71,7 @@ namespace Livery
             return result;
         }
 
-        private RenderTexture Generate(VRacer.DataModel.DecalComposition cmp, out Texture2D normal, bool delayed = false)
+        private RenderTexture Generate(Livery.DecalComposition cmp, out Texture2D normal, bool delayed = false)
         {
             normal = null;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using DG.Tweening;
 using Meltetor.StateMachines;
-using Meltetor.Tools;
 using Meltetor.VR;
 using UnityEngine;
 using UnityEngine.Rendering;

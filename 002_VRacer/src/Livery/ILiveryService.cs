@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using VRacer.DataModel;
 using UnityEngine.UI;
-using VRacer.Vehicle;
 using VRacer.Server;
 using static Livery.DecalComposition;
 

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using DecalModels;
+using static Livery.DecalModels;
 using UnityEngine;
 
 namespace Livery

@@ -1,5 +1,4 @@
 using DG.Tweening;
-using Meltetor.Localization;
 using Meltetor.UI;
 using System;
 using UnityEngine;

@@ -8,24 +8,6 @@ using VRacer.DataModel;
 
 namespace Meltetor
 {
-    public interface IRaceReplayManager
-    {
-        bool IsReplay { get; }
-        float Time { get; set; }
-        float Length { get; }
-        float ReplayStartTime { get; }
-
-        void SetAspect(int index);
-        event Action<float> OnRatioChanged;
-        event Action OnRangeChanged;
-
-        float Speed { get; set; }
-        float SpeedModifier { get; set; }
-        void SaveReplay(Action<bool> callback = null);
-        void LoadReplay(string path);
-        void UnloadReplay();
-    }
-
     public class RaceReplayManager : JMonoBehaviour, IService, IRaceReplayManager
     {
         public Vector2 ReplayRange 

@@ -16,6 +16,9 @@ namespace Meltetor.VR
         /// <summary>
         /// Both hands.
         /// </summary>
-        both = 2
+        both = 2,
+        RIGHT = right,
+        LEFT = left,
+        Left = left
     }
 }

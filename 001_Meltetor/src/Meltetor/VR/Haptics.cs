@@ -14,7 +14,8 @@ namespace Meltetor.VR
         public enum Type
         {
             Oculus,
-            Generic
+            Generic,
+            LeftAndRight
         }
 
         public enum HapticsSupport
@@ -66,7 +67,38 @@ namespace Meltetor.VR
             finish_racing_rank1,
             gacha_win,
             finish_race,
-            game_start
+            game_start,
+            AirCtrlLDown,
+            BikeHitShoulder,
+            BikeImpulseBackwards,
+            BikeImpulseForward,
+            BikeLeaningLeft,
+            BikeLeaningRight,
+            BikeMineExplosion,
+            BikeMissileExplosion,
+            BikeShieldMine,
+            BikeShieldMissileEMP,
+            Collision,
+            EngineRumbleSoft,
+            Fall,
+            GameEvent_Explode,
+            HoverL,
+            HoverR,
+            MineReleased,
+            MissileLaunched,
+            PickupCollected,
+            RacePodium,
+            RaceWin,
+            ShieldActivated,
+            TouchL,
+            TouchR,
+            UI_Accept,
+            UI_LetsGo,
+            VR_impactBikeToBike,
+            VR_impactHard,
+            VR_impactMedium,
+            Win,
+            WindSound
         }
 
         public Type type = Type.Generic;

@@ -20,6 +20,11 @@ namespace Meltetor.VR
         /// <summary>
         /// PostProcessing stack v2 support.
         /// </summary>
-        PostProcess
+        PostProcess,
+        OFF,
+        Ultra_Performance,
+        Standard,
+        High,
+        ACES
     };
 }

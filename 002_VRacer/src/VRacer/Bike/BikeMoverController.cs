@@ -2,9 +2,6 @@ using System;
 using UnityEngine;
 using UnityEngine.Events;
 using Meltetor;
-using Meltetor.FX;
-using Meltetor.Tools;
-using Meltetor.Audio;
 using Meltetor.VR;
 
 namespace VRacer.Bike

@@ -1,5 +1,4 @@
 using System;
-using VRacerLib;
 using UnityEngine;
 
 namespace VRacer.Bike

@@ -1,6 +1,5 @@
 using System;
 using Meltetor;
-using Meltetor.Tools;
 using UnityEngine;
 
 namespace VRacer.Bike

@@ -1,9 +1,6 @@
 using System;
 using Newtonsoft.Json;
-using VRacer.Net.COS.Back;
-using VRacer.Net.DataModel;
 using Livery;
-using VRacer.Net.Common;
 
 namespace VRacer.DataModel
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using VRacer.CE.LowMemory;
 using VRacer.UI.View;
 
 namespace VRacer.DataModel

@@ -1,7 +1,6 @@
 using System;
 using Newtonsoft.Json;
 using UnityEngine;
-using VRacer.Audio;
 
 namespace VRacer.DataModel
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using DG.Tweening;
 using FMODUnity;
 using UnityEngine;
-using VRacer.CE.LowMemory;
 using VRacer.UI.View;
 
 using Random = UnityEngine.Random;

@@ -1,5 +1,4 @@
 using System;
-using VRacer.Logic;
 
 namespace VRacer.DataModel
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using VRacer.CE.LowMemory;
 
 namespace VRacer.DataModel
 {

@@ -5,7 +5,6 @@ using System.IO;
 using Meltetor;
 using Newtonsoft.Json;
 using UnityEngine;
-using VRacer.Logic;
 using DG.Tweening;
 using Unity.Services.CloudSave;
 using Unity.Services.CloudSave.Models;

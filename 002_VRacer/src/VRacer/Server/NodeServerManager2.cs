@@ -6,7 +6,6 @@ using Newtonsoft.Json;
 using Unity.Services.CloudCode;
 using UnityEngine;
 using VRacer.DataModel;
-using VRacer.GameMode;
 using VRacer.Leaderboard;
 using VRacer.TrackEditor;
 using Object = System.Object;

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using System.Linq;
 using Meltetor.VR;
-using Jibe.VRacer.UpdateMenu;
-using JSimple;
 using Object = UnityEngine.Object;
 
 namespace VRacer.TrackEditor

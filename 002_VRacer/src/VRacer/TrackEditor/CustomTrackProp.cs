@@ -3,7 +3,6 @@ using Newtonsoft.Json;
 using UnityEngine;
 using System.Collections.Generic;
 using Meltetor.VR;
-using VRacer.TrackLoad;
 
 namespace VRacer.TrackEditor
 {

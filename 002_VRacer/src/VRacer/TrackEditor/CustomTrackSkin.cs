@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using TrackEditorProfile;
+using static TrackEditorProfile;
 
 namespace VRacer.TrackEditor
 {

@@ -1,4 +1,3 @@
-using Meltetor.MP;
 using System;
 using System.Collections;
 using System.Collections.Generic;

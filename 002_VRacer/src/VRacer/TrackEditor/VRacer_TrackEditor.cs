@@ -1,11 +1,6 @@
 using DG.Tweening;
 using FMODUnity;
-using FMODUnityResonance;
-using Meltetor.NetworkUtils;
-using Meltetor.Pool;
-using Meltetor.Save;
 using Meltetor.StateMachines;
-using Meltetor.Tools.Extensions;
 using Meltetor.UI.Interface;
 using Photon.Pun;
 using System;
@@ -15,17 +10,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using VRacer;
-using VRacer.Challenge;
-using VRacer.ClickSaver;
-using VRacer.Editor;
-using VRacer.Gameplay;
-using VRacer.Gameplay.Commands;
-using VRacer.Gameplay.Commands.Inputs;
-using VRacer.Gameplay.Commands.Pickups;
-using VRacer.Gameplay.Commands.Ships;
-using VRacer.Gameplay.Commands.Tricks;
-using VRacer.Gameplay.Effects;
-using VRacer.Netcode;
 using VRacer.TrackEditor;
 using VRacer.TrackEditor.Furniture;
 
@@ -475,7 +459,7 @@ namespace VRacer.TrackEditor
 
 		public ComboSliderController furnitureDisplay;
 
-		public Meltetor.UI.TabController tabController;
+		public Livery.TabController tabController;
 
 		public UITrackEditorPickupPanelController pickupPanel;
 

@@ -1,6 +1,5 @@
 using DG.Tweening;
 using Meltetor;
-using Meltetor.Extentions;
 using Meltetor.StateMachines;
 using Meltetor.UI;
 using Meltetor.VR;

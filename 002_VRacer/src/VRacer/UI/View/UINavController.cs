@@ -1,9 +1,7 @@
 using System.Collections.Generic;
-using Meltetor.UI.View.Components;
 using UnityEngine;
 using UnityEngine.Events;
 using VRacer.DataModel;
-using VRacer.Net.HTTPHandler;
 
 namespace VRacer.UI.View
 {

@@ -1,6 +1,6 @@
 using Meltetor.UI;
 using Meltetor.UI.Interface;
-using Meltetor.UITooltips;
+using static Meltetor.UITooltips;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

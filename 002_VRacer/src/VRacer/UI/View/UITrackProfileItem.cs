@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using VRacer.TrackEditor.CustomTrackSkin;
+using static VRacer.TrackEditor.CustomTrackSkin;
 
 namespace VRacer.UI.View
 {

@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using VRacer.TrackEditor;
-using VRacer.TrackEditor.CustomTrackSkin;
+using static VRacer.TrackEditor.CustomTrackSkin;
 
 namespace VRacer.UI.View
 {
