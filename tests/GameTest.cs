@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -33,5 +34,16 @@ public abstract class GameTest : IDisposable
             if (setup != null) setup(c);
             return c;
         });
+    }
+
+    /// <summary>Runs frames until done, giving work on other threads a moment between frames; false after maxFrames.</summary>
+    protected static bool RunUntil(Func<bool> done, int maxFrames = 500)
+    {
+        for (int i = 0; i < maxFrames && !done(); i++)
+        {
+            Thread.Sleep(2);
+            EngineHost.Frame();
+        }
+        return done();
     }
 }

@@ -11,4 +11,6 @@ public enum AnnounceEvent
     Shield, Turbo, Mine, Missile, HomingMissile, HomingMissileEngaged, HomingMissileEngaging, None, KillerDrone,
     EMP, EnergyLow, EnergyCritical, Laser, Gate, Wall, EndOfNeonRunner, EndOfSurvivor,
     NewRank, NewAchievement, GoldMedal, SilverMedal, BronzeMedal,
+    EndOfEliminator, EndOfEliminatorLose,
+    Medal_Gold = GoldMedal, Medal_Silver = SilverMedal, Medal_Bronze = BronzeMedal,
 }

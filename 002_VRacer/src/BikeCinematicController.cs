@@ -35,7 +35,7 @@ public class BikeCinematicController : MonoBehaviour
     [Range(-1, 1)] public float bank, wheeling, headDirection;
     [Range(0, 1)] public float offset;
     public float meterOffset = 0;
-    public Pickup weaponForTest = null;
+    public Pickup weaponForTest = Pickup.None;
 
     protected void Start()
     {

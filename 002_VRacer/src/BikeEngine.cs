@@ -13,7 +13,8 @@ public class BikeEngine : JMonoBehaviour
         Player,
         Replay,
         AI,
-        Multi
+        Multi,
+        Dark
     }
 
     public enum State

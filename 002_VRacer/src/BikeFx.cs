@@ -166,7 +166,7 @@ public class BikeFx : JMonoBehaviour
     /// </summary>
     public void TriggerFx(Pickup type)
     {
-        if (GetComponent<BikeEngine>().currentType == BikeType.Dark)
+        if (GetComponent<BikeEngine>().currentType == BikeEngine.BikeType.Dark)
         {
             if( type == Pickup.Mine && mineFx!= null ) 
             {

@@ -33,7 +33,7 @@ public class BikeFxInGame : JMonoBehaviour, IStateListener
     {
         BikeEngine engine = GetComponentInParent<BikeEngine>();
         // Only the local bike follows game states to switch its racing-only visuals.
-        if(engine != null && engine.currentType == BikeEngine.BikeAiType.LocalBike)
+        if(engine != null && engine.currentType == BikeEngine.BikeType.Player)
             JMonoSingleton<StateManager>.Instance.GetStateMachine("game").AddListener(this);
 
         // A bike with an engine is in play, so the menu-only objects are turned off and the UI LOD

@@ -82,7 +82,7 @@ public class BikePickupController : JMonoBehaviour {
     private void Update() {
         // Input, refill and low-energy announcements apply only to a human rider while the race is
         // running and the game is not paused.
-        if (_bike && _bike.currentType == BikeEngine.BikeType.Human && Time.timeScale > 0f && _bike.CurrentMode == BikeEngine.SpeedMode.Running) {
+        if (_bike && _bike.currentType == BikeEngine.BikeType.Player && Time.timeScale > 0f && _bike.CurrentMode == SpeedMode.Running) {
             // Fire is throttled by reloadTime measured from the last shot, so holding the button
             // fires at most once per reloadTime seconds.
             if (InputProxy.Instance.PressFire != null && InputProxy.Instance.PressFire() && CurrentWeapon != Pickup.None && Time.time - _useWeaponTime > reloadTime) {
@@ -302,7 +302,7 @@ public class BikePickupController : JMonoBehaviour {
             } else {
                 explodeSequence.AppendCallback(() => ResetEnergy())
                     .AppendInterval(0.1f)
-                    .AppendCallback(() => _bike.CurrentMode = BikeEngine.SpeedMode.Running); 
+                    .AppendCallback(() => _bike.CurrentMode = SpeedMode.Running); 
 
             }
         }

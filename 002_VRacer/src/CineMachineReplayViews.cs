@@ -34,6 +34,7 @@ public class CineMachineReplayViews : MonoBehaviour
     public enum ViewType
     {
         TrackViews,
-        Overview
+        Overview,
+        RaceCam = TrackViews
     }
 }

@@ -31,6 +31,7 @@ public class CompositeRoot : MonoBehaviour
 	public static int trackBorderLayer = 19;
 
 	public static ITrackSequence trackSequence;
+	public enum Sides { Left, Center, Right }
 
 	[SerializeField] List<Transform> _startParts;
 	[SerializeField] List<Transform> _endParts;

@@ -525,7 +525,7 @@ public class CustomTrackManager : JMonoSingleton<CustomTrackManager>, ITrackSequ
         return _segments[_segments.Count - 1];
     }
 
-    public float LengthFromStart(CustomSegmentBase segment, float f)
+    public float LengthFromStart(CustomSegmentBase segment, float f = 0)
     {
         float length = 0;
         if(segment == null)

@@ -12,4 +12,8 @@ public enum GameMode
     Unused6,    
     MineAttack,
     Training,
+    Challenge,
+    TimeAttack,
+    SpeedCrusher,
+    Store,
 }

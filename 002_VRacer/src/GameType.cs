@@ -8,4 +8,5 @@ public enum GameType
     MultiPlayer,
     WeeklyChallenge,
     Training,
+    Quick = QuickRace,
 }

@@ -233,13 +233,13 @@ public class Globals : JMonoSingleton<Globals>
         }
     }
 
-    static ScoreCalculatorData _calculatorData;
-    public static ScoreCalculatorData CalculatorData {
+    static VRacer.DataModel.ScoreCalculatorData _calculatorData;
+    public static VRacer.DataModel.ScoreCalculatorData CalculatorData {
         get {
             if (_calculatorData == null) {
                 // Works on a copy of the score calculator asset, so runtime changes leave the
                 // original asset untouched.
-                _calculatorData = GameObject.Instantiate<ScoreCalculatorData>(Settings.scoreCalculator);
+                _calculatorData = GameObject.Instantiate<VRacer.DataModel.ScoreCalculatorData>(Settings.scoreCalculator);
             }
             return _calculatorData;
         }

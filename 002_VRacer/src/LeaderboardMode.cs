@@ -4,5 +4,6 @@
 public enum LeaderboardMode
 {
     Time,
-    Score
+    Score,
+    Speed
 }

@@ -195,7 +195,7 @@ public class MineAttackRaceState : JMonoSingleton<MineAttackRaceState>, IMineAtt
         MissileBase.onPlayerMissileHitMine += OnShotMine;
         PickupManager.Instance.OnCrossGate += OnHitGate;
         PickupManager.Instance.OnCrossWall += OnCrossWall;
-        PickupManager.Instance.CollectPickup(Globals.MainBike, Pickup.MachineGun);
+        PickupManager.Instance.CollectPickup(Globals.MainBike, Pickup.MachineGun, null);
 
         // Keeps the machine gun when ammo runs out, because ammo is refilled over time in
         // WeaponRefill.

@@ -1,4 +1,5 @@
 using ExitGames.Client.Photon;
+using Hashtable = ExitGames.Client.Photon.Hashtable;
 using Meltetor;
 using Meltetor.StateMachines;
 using Meltetor.UI;

@@ -12,7 +12,6 @@ using Photon.Realtime;
 using DG.Tweening.Core;
 using VRacer;
 using Random = UnityEngine.Random;
-using Timer = global::Timer;
 
 public class PickupManager : JMonoSingleton<PickupManager>
 {

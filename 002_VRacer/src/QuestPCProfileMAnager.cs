@@ -2,7 +2,6 @@ using System;
 using Unity.Services.Authentication;
 using Unity.Services.Core;
 using UnityEngine;
-using VRacer.DataModel.Json;
 using Newtonsoft.Json;
 using System.IO;
 using Screen = UnityEngine.Device.Screen;

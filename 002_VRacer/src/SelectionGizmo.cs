@@ -24,7 +24,7 @@ public class SelectionGizmo : BaseGizmo
         };
         OnEndDrag += (x) =>
         {
-            switch (SequenceEditor.Instance.GlobalMode)
+            switch ((SequenceEditor.Mode)SequenceEditor.Instance.GlobalMode)
             {
                 case SequenceEditor.Mode.Tracks:
                     SequenceEditor.Instance.SelectionIndex = _index;

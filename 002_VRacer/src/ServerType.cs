@@ -8,5 +8,7 @@ public enum ServerType {
 	ZMVR,
 	PSVR,
 	Quest,
-	QuestPC
+	QuestPC,
+	Poc,
+	ZENTEFEN
 }

@@ -182,7 +182,7 @@ public class TimeManager : JMonoSingleton<TimeManager>
     {
         if (Globals.IsTimeTrial)
         {
-            var leaderboardTrackId = Globals.GameMode == ChallengeMode.WeeklyChallenge
+            var leaderboardTrackId = Globals.GameType == GameType.WeeklyChallenge
                 ? JMonoSingleton<LeaderBoardService>.Instance.WeeklyChallengeLeaderBoardTrackId
                 : JMonoSingleton<LeaderBoardService>.Instance.LeaderBoardTrackId;
             CheckPointTimingsBestRace = Globals.Profile.LoadCheckPoints(leaderboardTrackId);

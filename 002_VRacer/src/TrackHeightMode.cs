@@ -4,5 +4,7 @@
 public enum TrackHeightMode {
 	FollowTrack,
 	WorldUp,
-	AbsoluteHeight
+	AbsoluteHeight,
+	WorldUpAxis = WorldUp,
+	RelativeSurface = FollowTrack
 }

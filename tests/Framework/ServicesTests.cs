@@ -28,4 +28,33 @@ public class ServicesTests : GameTest
         Assert.Null(JServices.Get<object>());
         Assert.Contains(EngineHost.Errors, e => e.Contains("must implement IService"));
     }
+
+    /// <summary>A scene service that registers only when the locator asks it to.</summary>
+    class Radio : MonoBehaviour, IService
+    {
+        public void RegisterService() { JServices.Register(this); }
+    }
+
+    class Clock : MonoBehaviour, IService
+    {
+        public void RegisterService() { JServices.Register(this); }
+    }
+
+    [Fact]
+    public void MissingServicesAreLookedUpOnDemandAndLoggedOnce()
+    {
+        Radio radio = Make<Radio>("radio");
+        Assert.Same(radio, JServices.Get<Radio>()); // the new locator scans the scene
+
+        Clock clock = Make<Clock>("clock");
+        Assert.Null(JServices.Get<Clock>());
+        Assert.Null(JServices.Get<Clock>());
+        Assert.Single(EngineHost.Errors, e => e.Contains("Missing service: " + typeof(Clock)));
+
+        JServices.Require<Clock>(radio);
+        Assert.Same(clock, JServices.Get<Clock>());
+
+        JServices.Require<IVRRendering>(radio);
+        Assert.Contains(EngineHost.Errors, e => e.Contains("requires a service that could not be found"));
+    }
 }

@@ -18,12 +18,15 @@ namespace Livery
         public enum DecalEditMode
         {
             Add,
-            Filter
+            Filter,
+            None = Add, FilteringUnits = Filter // names used by the settings panel's filter toggle
         }
 
         public DecalEditMode editMode = DecalEditMode.Add;
         
         public TabController mainTabs;
+        public static class MenusMode { public const int Library = 1; } // values of mode: the tabs of mainTabs
+        public static class DecalMode { public const int CLEANER = 5; }
         public PropertyController<int> mode = new PropertyController<int>(-1);
         public PropertyController<int> filterMode = new PropertyController<int>(-1);
 

@@ -42,6 +42,7 @@ namespace Livery
 
         public PropertyController<float> h = new PropertyController<float>(0.5f);
 
+        public static class ScaleMode { public const int NORMAL = 0, UN_LOCK = 1, ASPECT = 2; } // values of scaleMode
         public int scaleMode;
         bool _release;
         float _releasedScaleX = -1f;

@@ -361,7 +361,7 @@ namespace Livery
         /// visible, and with no hit every receiver is filtered out (filter 0). filterMode 0 passes
         /// show=false, so nothing is hidden whatever the filter.
         /// </summary>
-        public void PrepareDecalReceivers(int mode, int filterMode, DecalReceiver hitReceiver, bool editFilter)
+        public void PrepareDecalReceivers(int mode, int filterMode, DecalReceiver hitReceiver, bool editFilter = false)
         {
             if(this._receivers != null)
             {

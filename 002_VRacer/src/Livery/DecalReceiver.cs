@@ -24,6 +24,26 @@ namespace Livery
             }
         }
 
+        RenderTexture _livery;
+
+        /// <summary>
+        /// Renders the whole composition into a texture of this receiver's own and shows it on its
+        /// material; DecalModelRoot.ApplyCompositing does the same once for all its receivers.
+        /// </summary>
+        public void ApplyCompositing(DecalComposition cmp)
+        {
+            if (_livery == null)
+                _livery = JMonoSingleton<DecalRendering>.Instance.CreateRenderTexture();
+            JMonoSingleton<DecalRendering>.Instance.RenderLivery(cmp, _livery, false);
+            meshRenderer.material.SetTexture(BikeCustomizer.albedoProp, _livery);
+        }
+
+        void OnDestroy()
+        {
+            if (JMonoSingleton<DecalRendering>.Exists)
+                JMonoSingleton<DecalRendering>.Instance.ReleaseRenderTexture(_livery);
+        }
+
         void OnValidate()
         {
             // Colliders stay off in the editor. DecalModelRoot turns them on only once editing

@@ -14,5 +14,10 @@ namespace Meltetor {
 		Skins2,
 		Credits1,
 		Credits2,
+		Collectable_10,
+		Collectable_50,
+		Credits_1000,
+		Credits_10000,
+		NONE,
 	}
 }

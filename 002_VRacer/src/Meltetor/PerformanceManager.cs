@@ -179,5 +179,13 @@ namespace Meltetor
             Medium = 1,
             High = 2
         }
+
+        /// <summary>
+        /// Rendering profile names for the performance levels.
+        /// </summary>
+        public static class RenderingProfile
+        {
+            public const PerformanceLevel Low = PerformanceLevel.Low;
+        }
     }
 }

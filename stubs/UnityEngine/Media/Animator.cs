@@ -266,7 +266,7 @@ namespace UnityEngine
             Animator[] all;
             lock (s_All)
             {
-                s_All.RemoveAll(a => a.m_Destroyed);
+                s_All.RemoveAll(a => a.m_Destroyed || (a.m_GameObject != null && a.m_GameObject.m_Destroyed));
                 all = s_All.ToArray();
             }
             foreach (Animator a in all)
@@ -278,7 +278,7 @@ namespace UnityEngine
 
         internal static void ResetAll()
         {
-            lock (s_All) s_All.RemoveAll(a => a.m_Destroyed);
+            lock (s_All) s_All.RemoveAll(a => a.m_Destroyed || (a.m_GameObject != null && a.m_GameObject.m_Destroyed));
         }
     }
 }

@@ -241,7 +241,7 @@ namespace UnityEngine
             AudioSource[] all;
             lock (s_All)
             {
-                s_All.RemoveAll(s => s.m_Destroyed);
+                s_All.RemoveAll(s => s.m_Destroyed || (s.m_GameObject != null && s.m_GameObject.m_Destroyed));
                 all = s_All.ToArray();
             }
             foreach (AudioSource s in all) s.Advance(dt);
@@ -249,7 +249,7 @@ namespace UnityEngine
 
         internal static void ResetAll()
         {
-            lock (s_All) s_All.RemoveAll(s => s.m_Destroyed);
+            lock (s_All) s_All.RemoveAll(s => s.m_Destroyed || (s.m_GameObject != null && s.m_GameObject.m_Destroyed));
         }
     }
 }

@@ -189,7 +189,7 @@ namespace UnityEngine.Playables
             PlayableDirector[] all;
             lock (s_All)
             {
-                s_All.RemoveAll(d => d.m_Destroyed);
+                s_All.RemoveAll(d => d.m_Destroyed || (d.m_GameObject != null && d.m_GameObject.m_Destroyed));
                 all = s_All.ToArray();
             }
             foreach (PlayableDirector d in all)
@@ -207,7 +207,7 @@ namespace UnityEngine.Playables
 
         internal static void ResetAll()
         {
-            lock (s_All) s_All.RemoveAll(d => d.m_Destroyed);
+            lock (s_All) s_All.RemoveAll(d => d.m_Destroyed || (d.m_GameObject != null && d.m_GameObject.m_Destroyed));
         }
     }
 }

@@ -284,7 +284,7 @@ namespace UnityEngine.Video
             VideoPlayer[] all;
             lock (s_All)
             {
-                s_All.RemoveAll(v => v.m_Destroyed);
+                s_All.RemoveAll(v => v.m_Destroyed || (v.m_GameObject != null && v.m_GameObject.m_Destroyed));
                 all = s_All.ToArray();
             }
             foreach (VideoPlayer v in all)
@@ -302,7 +302,7 @@ namespace UnityEngine.Video
 
         internal static void ResetAll()
         {
-            lock (s_All) s_All.RemoveAll(v => v.m_Destroyed);
+            lock (s_All) s_All.RemoveAll(v => v.m_Destroyed || (v.m_GameObject != null && v.m_GameObject.m_Destroyed));
         }
     }
 }

@@ -93,7 +93,7 @@ namespace UnityEngine
             List<Camera> result = new List<Camera>();
             lock (s_All)
             {
-                s_All.RemoveAll(c => c.m_Destroyed);
+                s_All.RemoveAll(c => c.m_Destroyed || (c.m_GameObject != null && c.m_GameObject.m_Destroyed));
                 foreach (Camera c in s_All)
                 {
                     GameObject go = c.m_GameObject;
@@ -133,7 +133,7 @@ namespace UnityEngine
 
         internal static void ResetAll()
         {
-            lock (s_All) s_All.RemoveAll(c => c.m_Destroyed);
+            lock (s_All) s_All.RemoveAll(c => c.m_Destroyed || (c.m_GameObject != null && c.m_GameObject.m_Destroyed));
             current = null;
         }
 

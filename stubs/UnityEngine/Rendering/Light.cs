@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.Light (Unity engine), written for this project: plain, holds its values;
-// nothing is lit.
+// Stand-in for UnityEngine.Light and LightProbes (Unity engine), written for this project: plain,
+// they hold their values; nothing is lit.
 namespace UnityEngine
 {
     public enum LightType
@@ -66,5 +66,16 @@ namespace UnityEngine
         public LightmapBakeType lightmapBakeType { get { return m_LightmapBakeType; } set { m_LightmapBakeType = value; } }
         public float colorTemperature { get { return m_ColorTemperature; } set { m_ColorTemperature = value; } }
         public bool useColorTemperature { get { return m_UseColorTemperature; } set { m_UseColorTemperature = value; } }
+    }
+
+    public sealed class LightProbes : Object
+    {
+        private LightProbes() { }
+
+        public int count { get { return 0; } }
+
+        public static void Tetrahedralize() { }
+
+        public static void TetrahedralizeAsync() { }
     }
 }

@@ -147,7 +147,7 @@ namespace VRacer.DataModel
                 // in that state is added twice.
                 if (category == "COMING SOON")
                 {
-                    if (track.state == TrackState.ComingSoon)
+                    if (track.state == TrackDesc.State.ComingSoon)
                         tracks.Add(track);
                 }
             }

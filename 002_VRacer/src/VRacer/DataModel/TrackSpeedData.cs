@@ -19,7 +19,7 @@ namespace VRacer.DataModel
             // Editor action that puts the x offset of every AI node back to 0.5.
             foreach (var node in nodes)
             {
-                if (node.type == NodeType.AI)
+                if (node.type == SpeedNode.Type.AIPosition)
                     node.offset.x = 0.5f;
             }
         }

@@ -76,7 +76,7 @@ namespace VRacer.GameLogic
                     // Only non-human bikes lose physics, so AI bikes that are still moving can no
                     // longer push or trigger anything after the finish, while human bikes keep
                     // theirs.
-                    if (opponent.bike.currentType != BikeType.HUMAN)
+                    if (opponent.bike.currentType != BikeEngine.BikeType.Player)
                     {
                         Destroy(opponent.bike.GetComponent<Rigidbody>());
                         Destroy(opponent.bike.GetComponent<Collider>());
@@ -142,7 +142,7 @@ namespace VRacer.GameLogic
 
                 if(Globals.GameType == GameType.WeeklyChallenge)
                 {
-                    WeeklyChallengeIndex index = JMonoSingleton<WeeklyChallengeManager>.Instance.Challenge.Index;
+                    int index = JMonoSingleton<WeeklyChallengeManager>.Instance.Challenge.Index;
                     Globals.Profile.raceHistory.AddWeekly(index, Globals.GameContext.gearSettingsIndex);
                 }
 

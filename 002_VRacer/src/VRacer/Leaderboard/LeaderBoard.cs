@@ -148,7 +148,8 @@ namespace VRacer.Leaderboard
 		{
 			Time,
 			Score,
-			None
+			None,
+			Int = Score
 		}
 
 		protected int _uid;

@@ -260,7 +260,7 @@ namespace VRacer.Leaderboard
 				// Sample opponents start at the track's first challenge goal in milliseconds, each
 				// 1589 ms slower; a goal of 60000 gives 60.000, 61.589, 62.178 and so on.
 				int goal = Globals.TrackDescData.GetTrackById(Globals.GameContext.trackId)
-					.GetChallengeGoals()[0];
+					.GetChallengeGoals(true)[0];
 
 				// Needs at least six entries in opponentNames.
 				for (var i = 0; i < 6; i++)

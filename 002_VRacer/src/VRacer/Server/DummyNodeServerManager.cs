@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Livery;
-using VRacer.Service;
 using VRacer.Leaderboard;
 using VRacer.TrackEditor;
 using Unity.Services.CloudCode;

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using System.Linq;
 using Meltetor.VR;
+using CallaVia.TrackEditor;
 using Object = UnityEngine.Object;
 
 namespace VRacer.TrackEditor

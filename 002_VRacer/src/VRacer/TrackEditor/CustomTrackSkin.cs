@@ -9,7 +9,7 @@ namespace VRacer.TrackEditor
     {
         public int id;
         public string displayName;
-        public TrackEditorProfile.TrackEditorProfile profile;
+        public TrackEditorProfile profile;
         public List<GlobalRange> sideRangeLibrary = new List<GlobalRange>();
         public List<GlobalRange> centerRangeLibrary = new List<GlobalRange>();
         public GameObject startLine;

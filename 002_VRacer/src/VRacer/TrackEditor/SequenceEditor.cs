@@ -13,6 +13,7 @@ namespace VRacer.TrackEditor
         [SerializeField]
         private CustomTrackFormat _editedTrack;
 
+        public enum Mode { Tracks = 0, Furniture = 2 }
         int _globalMode = 0;
         int _layoutMode = 0;
 
@@ -843,7 +844,7 @@ namespace VRacer.TrackEditor
                 var endLength = _furniture[i].EndLengthOnTrack();
                 // Each run's selection gizmo sits at the middle of its track span. The end gizmo
                 // drags its end point, and the last run is flagged.
-                var gizmo = new SelectionGizmo(i, transform.InverseTransformPoint(JMonoSingleton<CustomTrackManager>.Instance.WorldPosition((endLength + previousSegment) / 2)), transform);
+                var gizmo = new SelectionGizmo(i, transform.InverseTransformPoint(JMonoSingleton<CustomTrackManager>.Instance.WorldPosition((endLength + previousSegment) / 2, Vector3.zero, 0.5f)), transform);
                 previousSegment = endLength;
                 JMonoSingleton<GizmoManager>.Instance.AddGizmo(gizmo, false);
                 var endGizmo = new FurnitureEndGizmo(_furniture[i], i, i == _furniture.Count - 1, transform);

@@ -459,7 +459,7 @@ namespace VRacer.TrackEditor
 
 		public ComboSliderController furnitureDisplay;
 
-		public Livery.TabController tabController;
+		public Meltetor.UI.TabController tabController;
 
 		public UITrackEditorPickupPanelController pickupPanel;
 
@@ -643,7 +643,7 @@ namespace VRacer.TrackEditor
 			if (JMonoSingleton<SequenceEditor>.Instance.TrackModified)
 			{
 				// Choosing OK saves and then exits, while declining exits without saving.
-				JMonoSingleton<LobbyManager>.Instance.DisplayPopup(new PopupContext("EXIT TRACK EDITOR", JMonoSingleton<Meltetor.UI.LocalizationManager>.Instance.PreventFurtherLocalization("messages.track editor save warning"), PopupContext.Mode.OkOrNot, closeButton: true, null, delegate
+				JMonoSingleton<LobbyManager>.Instance.DisplayPopup(new PopupContext("EXIT TRACK EDITOR", JMonoSingleton<Meltetor.UI.LocalizationManager>.Instance.PreventFurtherLocalization("messages.track editor save warning"), PopupContext.Mode.OkOrNot, isModal: true, null, delegate
 				{
 					editor.Save();
 					DoExit();
@@ -913,7 +913,7 @@ namespace VRacer.TrackEditor
 		{
 			if (_selectedPickup != null)
 			{
-				CustomSegmentBase[] segments = JMonoSingleton<SequenceEditor>.Instance.Segments;
+				List<CustomSegmentBase> segments = JMonoSingleton<SequenceEditor>.Instance.Segments;
 				foreach (CustomSegmentBase customSegmentBase in segments)
 				{
 					if (customSegmentBase.data.pickups != null && customSegmentBase.data.pickups.Contains(_selectedPickup))

@@ -18,7 +18,7 @@ namespace VRacer.UI.View {
         private void Start() {
             _myXP = Globals.Profile.raceHistory.xp;
             _controller = GetComponent<UISimpleLeaderboardController>();
-            _leaderBoardManager = JMonoSingleton<LeaderBoardService>.Instance.GetLeaderBoard(Control.GameMode.TimeTrial, GameType.QuickRace);
+            _leaderBoardManager = JMonoSingleton<LeaderBoardService>.Instance.GetLeaderBoard(GameMode.TimeTrial, GameType.QuickRace);
             _leaderBoardManager.onXPUpdated += Refresh;
             // The list is shown when onXPUpdated fires, not when this call returns.
             _leaderBoardManager.ReadXPLeaderboard(false, _controller.entryDisplayCount);

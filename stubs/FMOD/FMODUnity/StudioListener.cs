@@ -1,0 +1,14 @@
+// Stand-in for FMODUnity.StudioListener (FMOD for Unity), written for this project: plain, marks
+// where the sound is heard from.
+using UnityEngine;
+
+namespace FMODUnity
+{
+    [AddComponentMenu("FMOD Studio/FMOD Studio Listener")]
+    public class StudioListener : MonoBehaviour
+    {
+        public GameObject attenuationObject;
+
+        public int ListenerNumber { get; private set; }
+    }
+}

@@ -1,0 +1,34 @@
+// Part of the stand-in for the FMOD Studio API, written for this project: the kept state of the
+// buses and VCAs by path, cleared when the host resets the engine.
+using System;
+using System.Collections.Generic;
+
+namespace FMOD.Studio
+{
+    internal sealed class MixerStrip
+    {
+        private static readonly Dictionary<string, MixerStrip> s_Strips = new Dictionary<string, MixerStrip>(StringComparer.OrdinalIgnoreCase);
+
+        static MixerStrip()
+        {
+            UnityEngine.Engine.OnReset += () => s_Strips.Clear();
+        }
+
+        public string path;
+        public float volume = 1f;
+        public bool mute;
+        public bool paused;
+
+        internal static MixerStrip Get(string path)
+        {
+            MixerStrip strip;
+            if (!s_Strips.TryGetValue(path, out strip))
+            {
+                strip = new MixerStrip();
+                strip.path = path;
+                s_Strips[path] = strip;
+            }
+            return strip;
+        }
+    }
+}

@@ -1,0 +1,185 @@
+// Stand-in for Firesplash.UnityAssets.SocketIO.SocketIOInstance (Firesplash "SocketIO for Unity"),
+// written for this project. It does not speak socket.io: Connect opens a plain TCP connection to the
+// configured host and port in the background and, as nothing here answers the socket.io handshake
+// (nothing listens, or the handshake is not made), raises "connect_error" with the reason, as a
+// failed connection does. Handlers run on the main thread, from the communicator's Update. Emit
+// while not connected does nothing.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+
+namespace Firesplash.UnityAssets.SocketIO
+{
+    public delegate void SocketIOEvent(string data);
+
+    public enum SIOStatus
+    {
+        DISCONNECTED,
+        CONNECTED,
+        RECONNECTING,
+        ERROR
+    }
+
+    public class SocketIOInstance
+    {
+        private const int ConnectTimeoutMs = 5000;
+
+        private readonly Dictionary<string, List<SocketIOEvent>> m_Handlers = new Dictionary<string, List<SocketIOEvent>>();
+        private readonly ConcurrentQueue<Action> m_MainThreadQueue = new ConcurrentQueue<Action>();
+        private readonly SocketIOCommunicator m_Communicator;
+        private string m_TargetAddress;
+        private int m_Attempt;
+
+        /// <summary>An instance of the communicator, whose socketIOAddress Connect() reads.</summary>
+        internal SocketIOInstance(SocketIOCommunicator communicator)
+        {
+            m_Communicator = communicator;
+            m_TargetAddress = communicator.socketIOAddress;
+            Status = SIOStatus.DISCONNECTED;
+        }
+
+        public SIOStatus Status { get; private set; }
+
+        public string SocketID { get; private set; }
+
+        public bool IsConnected() { return Status == SIOStatus.CONNECTED; }
+
+        public void Connect()
+        {
+            Connect(m_Communicator != null ? m_Communicator.socketIOAddress : m_TargetAddress, m_Communicator != null && m_Communicator.autoReconnect);
+        }
+
+        public void Connect(string targetAddress, bool enableReconnect)
+        {
+            m_TargetAddress = targetAddress;
+            int attempt = ++m_Attempt;
+            string host;
+            int port;
+            bool secure = m_Communicator != null && m_Communicator.secureConnection;
+            if (!ParseAddress(targetAddress, secure, out host, out port))
+            {
+                Fail(attempt, "Invalid server address '" + targetAddress + "'");
+                return;
+            }
+            Task.Run(async () =>
+            {
+                string error;
+                try
+                {
+                    using (TcpClient client = new TcpClient())
+                    {
+                        Task connect = client.ConnectAsync(host, port);
+                        if (await Task.WhenAny(connect, Task.Delay(ConnectTimeoutMs)) != connect)
+                            error = "Connection timed out";
+                        else if (connect.IsFaulted)
+                            error = connect.Exception.GetBaseException().Message;
+                        else
+                            error = "websocket error: no socket.io handshake from " + host + ":" + port;
+                    }
+                }
+                catch (Exception e)
+                {
+                    error = e.Message;
+                }
+                Fail(attempt, error);
+            });
+        }
+
+        public void Close()
+        {
+            m_Attempt++;
+            bool wasConnected = Status == SIOStatus.CONNECTED;
+            Status = SIOStatus.DISCONNECTED;
+            SocketID = null;
+            if (wasConnected) Raise("disconnect", "io client disconnect");
+        }
+
+        public void Emit(string EventName) { Emit(EventName, null, false); }
+
+        public void Emit(string EventName, string Data) { Emit(EventName, Data, false); }
+
+        public void Emit(string EventName, string Data, bool DataIsPlainText)
+        {
+            if (!IsConnected()) return;
+        }
+
+        public void On(string EventName, SocketIOEvent Callback)
+        {
+            List<SocketIOEvent> list;
+            if (!m_Handlers.TryGetValue(EventName, out list)) m_Handlers[EventName] = list = new List<SocketIOEvent>();
+            list.Add(Callback);
+        }
+
+        public void Off(string EventName, SocketIOEvent Callback)
+        {
+            List<SocketIOEvent> list;
+            if (m_Handlers.TryGetValue(EventName, out list)) list.Remove(Callback);
+        }
+
+        public void Off(string EventName) { m_Handlers.Remove(EventName); }
+
+        /// <summary>Runs what the background connection queued; called from the communicator's Update.</summary>
+        internal void DispatchQueue()
+        {
+            Action action;
+            while (m_MainThreadQueue.TryDequeue(out action)) action();
+        }
+
+        private void Fail(int attempt, string error)
+        {
+            m_MainThreadQueue.Enqueue(() =>
+            {
+                if (attempt != m_Attempt) return;
+                Status = SIOStatus.ERROR;
+                Raise("connect_error", error);
+            });
+        }
+
+        private void Raise(string eventName, string data)
+        {
+            List<SocketIOEvent> list;
+            if (!m_Handlers.TryGetValue(eventName, out list)) return;
+            foreach (SocketIOEvent handler in list.ToArray())
+            {
+                try
+                {
+                    handler(data);
+                }
+                catch (Exception e)
+                {
+                    UnityEngine.Debug.LogException(e);
+                }
+            }
+        }
+
+        /// <summary>"host:port", "host", or a URL: the host and port to reach.</summary>
+        private static bool ParseAddress(string address, bool secure, out string host, out int port)
+        {
+            host = null;
+            port = secure ? 443 : 80;
+            if (string.IsNullOrWhiteSpace(address)) return false;
+            string a = address.Trim();
+            int scheme = a.IndexOf("://", StringComparison.Ordinal);
+            if (scheme >= 0)
+            {
+                string s = a.Substring(0, scheme).ToLowerInvariant();
+                if (s == "https" || s == "wss") port = 443;
+                a = a.Substring(scheme + 3);
+            }
+            int slash = a.IndexOf('/');
+            if (slash >= 0) a = a.Substring(0, slash);
+            int colon = a.LastIndexOf(':');
+            if (colon > 0)
+            {
+                int p;
+                if (!int.TryParse(a.Substring(colon + 1), out p) || p <= 0 || p > 65535) return false;
+                port = p;
+                a = a.Substring(0, colon);
+            }
+            host = a;
+            return host.Length > 0;
+        }
+    }
+}

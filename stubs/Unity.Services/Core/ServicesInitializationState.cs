@@ -1,0 +1,11 @@
+// Stand-in for Unity.Services.Core.ServicesInitializationState (Unity Gaming Services), written for
+// this project.
+namespace Unity.Services.Core
+{
+    public enum ServicesInitializationState
+    {
+        Uninitialized,
+        Initializing,
+        Initialized
+    }
+}

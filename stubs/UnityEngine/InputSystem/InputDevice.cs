@@ -1,0 +1,13 @@
+// Stand-in for UnityEngine.InputSystem.InputDevice (Input System package), written for this
+// project: plain, a device an action collection can be limited to; the stand-in's actions read the
+// engine's legacy input state whatever the devices.
+namespace UnityEngine.InputSystem
+{
+    public class InputDevice
+    {
+        public string name { get; set; }
+        public int deviceId { get; set; }
+
+        public override string ToString() { return name; }
+    }
+}
