@@ -1,4 +1,5 @@
 using System;
+using Meltetor;
 using Photon.Pun;
 using Photon.Realtime;
 using UnityEngine;
@@ -7,9 +8,10 @@ using VRacer.DataModel;
 /// <summary>
 /// A rider of the multiplayer room as this client sees it: a player (PhotonLauncher makes one per
 /// room player, with the actor number as playerId) or a bot (PickupManager makes them, with a view
-/// id as playerId). Its PhotonView observes it: the owner writes the state of the bike it rides,
-/// the others read it into state, which drives their copy of that bike. While it lives it is one
-/// of PhotonLauncher.VirtualPlayers. The rider's bike is the main bike for the local player; for a
+/// id as playerId). Its PhotonView observes it: the owner writes the state of the bike it rides
+/// (and the local player's head and hands, for the lobby avatars), the others read it into state,
+/// which drives their copy of that bike. While it lives it is one of
+/// PhotonLauncher.VirtualPlayers. The rider's bike is the main bike for the local player; for a
 /// remote player or a bot it is a race bike made once a race is loaded (AI for the bots this
 /// client owns, networked otherwise). In the room's lobby a bike model of its skin is shown under
 /// BikeForMenuHolder.
