@@ -36,10 +36,38 @@ public abstract class GameTest : IDisposable
         });
     }
 
-    /// <summary>Runs frames until done, giving work on other threads a moment between frames; false after maxFrames.</summary>
-    protected static bool RunUntil(Func<bool> done, int maxFrames = 500)
+    /// <summary>
+    /// The boot scene's Globals with its build settings; its cameras sit under an inactive object,
+    /// so their stackers (which need the VR rendering service) stay asleep.
+    /// </summary>
+    protected static Globals MakeGlobals(ServerType server, Action<BuildSettingsData> setup = null)
     {
-        for (int i = 0; i < maxFrames && !done(); i++)
+        BuildSettingsData settings = ScriptableObject.CreateInstance<BuildSettingsData>();
+        settings.target = new BuildTargetDefinition { type = server };
+        if (setup != null) setup(settings);
+        return Make<Globals>("globals", g =>
+        {
+            GameObject rig = new GameObject("cameras");
+            rig.SetActive(false);
+            g.gameCamera = StackedCamera("game", rig.transform);
+            g.uiCamera = StackedCamera("ui", rig.transform);
+            g.settings = settings;
+        });
+    }
+
+    static Camera StackedCamera(string name, Transform parent)
+    {
+        Camera camera = new GameObject(name).AddComponent<Camera>();
+        camera.transform.SetParent(parent);
+        camera.gameObject.AddComponent<Meltetor.CameraStacker>().uiCamera = camera;
+        return camera;
+    }
+
+    /// <summary>Runs frames until done, giving work on other threads a moment between frames; false after ten seconds.</summary>
+    protected static bool RunUntil(Func<bool> done)
+    {
+        DateTime end = DateTime.Now.AddSeconds(10);
+        while (!done() && DateTime.Now < end)
         {
             Thread.Sleep(2);
             EngineHost.Frame();

@@ -303,10 +303,9 @@ public class JobManager : JMonoSingleton<JobManager>
                     // Complete() runs later on the main thread in Update; only Run() runs on this
                     // worker.
                     lock (_finalize) { _finalize.Enqueue(workerJob); }
-
-                    workerJob = null;
                 }
                 catch (Exception err) { Debug.Log("JobManager Error " + err.Message + " stack=" + err.StackTrace); }
+                finally { workerJob = null; }
 
                 // Decremented even when Run throws; a failed job is logged and dropped without
                 // being finalized.

@@ -79,7 +79,7 @@ public class JobTests : GameTest
         Assert.Equal(new[] { "urgent", "high", "low", "later" }, order);
     }
 
-    [Fact(Skip = "JobManager fault: a job whose Run throws is run again and again (see the report)")]
+    [Fact]
     public void AJobWhoseRunThrowsIsDroppedWithoutCompleting()
     {
         MakeManager();

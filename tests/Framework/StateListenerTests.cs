@@ -100,7 +100,7 @@ public class StateListenerTests : GameTest
         Assert.False(Pattern("menu, lobby", StateSearchPattern.All).CheckStateExistence(_ui));
     }
 
-    [Fact(Skip = "ListeningToStates fault: the end of a full id matches only in the All mode (see the report)")]
+    [Fact]
     public void TheEndOfAFullIdNamesAStateInEveryMode()
     {
         StateMachineTests.Manager(_ui);

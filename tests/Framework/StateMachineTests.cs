@@ -14,7 +14,7 @@ public class StateMachineTests : GameTest
         public void OnEnterState(SingleState state) { seen.Add(state.FullId); }
     }
 
-    /// <summary>A state machine asset as the editor saves it.</summary>
+    /// <summary>A state machine asset as the editor saves it (the stand-in's CreateInstance leaves its list null).</summary>
     public static StateMachine Machine(string id, params string[] states)
     {
         StateMachine sm = ScriptableObject.CreateInstance<StateMachine>();

@@ -68,7 +68,7 @@ namespace Meltetor.StateMachines
 
         private static bool Is(SingleState state, string p)
         {
-            return state.Id == p || state.FullId == p;
+            return state.Id == p || state.FullId == p || state.FullId.EndsWith("." + p);
         }
 
         private bool Matches(SingleState state, string p)

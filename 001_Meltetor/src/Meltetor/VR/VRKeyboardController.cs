@@ -296,7 +296,7 @@ namespace Meltetor.VR
             instance.transform.localScale = Vector3.one;
 
             // Setting its text
-            instance.GetComponentInChildren<Text>().text = letter;
+            instance.GetComponentInChildren<Text>(true).text = letter;
 
             instance.onClick.AddListener(delegate ()
             {
