@@ -416,7 +416,13 @@ public class LocalSettings
         {
             return -1;
         }
-        List<CompressedLivery> list = JServices.Get<ILiveryService>().GetFilteredLiveries(type, variation, LiveryType.Store);
+        ILiveryService liveries = JServices.Get<ILiveryService>();
+        // The store lists come from the service's library, which it reads on first use.
+        if (liveries.Library == null)
+        {
+            return -1;
+        }
+        List<CompressedLivery> list = liveries.GetFilteredLiveries(type, variation, LiveryType.Store);
         if (list == null || list.Count == 0)
         {
             return -1;

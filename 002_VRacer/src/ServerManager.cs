@@ -99,6 +99,12 @@ public class ServerManager : JMonoSingleton<ServerManager>
         {
             Globals.Profile = profile;
             _profileLoaded = true;
+            if (profile.saveDate == 0)
+            {
+                // A new player's profile, never saved: it is stored at once, so the next session
+                // finds it.
+                profile.Save(true);
+            }
             ConnectNodeServer(profile);
             JLog("Profile loaded: " + profile.name + (NoInternet ? " (offline)" : ""));
             OnProfileLoaded?.Invoke(profile);

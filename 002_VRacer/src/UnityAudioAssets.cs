@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using System.Collections.Generic;
 using DG.Tweening.Core.Easing;
-using Meltetor.Core;
 
 [CreateAssetMenu(fileName = "UnityAudioAsset", menuName = "VRacer/Audio/UnityAudioAsset")]
 public class UnityAudioAssets : ScriptableObject

@@ -1,4 +1,3 @@
-using Meltetor.Core;
 using UnityEngine;
 
 /// <summary>

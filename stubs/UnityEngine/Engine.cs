@@ -42,7 +42,11 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            foreach (GameObject go in s_GameObjects.ToList()) go.m_Destroyed = true;
+            foreach (GameObject go in s_GameObjects.ToList())
+            {
+                go.m_Destroyed = true;
+                foreach (Component c in go.m_Components) c.m_Destroyed = true;
+            }
             foreach (MonoBehaviour b in s_Behaviours) b.m_Destroyed = true;
             foreach (ScriptableObject so in s_Scriptables) so.m_Destroyed = true;
             s_GameObjects.Clear();

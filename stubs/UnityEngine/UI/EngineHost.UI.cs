@@ -1,6 +1,6 @@
 // The host's part of the UI stand-in, written for this project and called only by start/ and the
-// tests: a pointer click on a UI object by its path, delivered as the event system delivers one,
-// and a text dump of the UI on screen.
+// tests: a pointer click on a UI object by its path (siblings of one name told apart by "#n"),
+// delivered as the event system delivers one, and a text dump of the UI on screen.
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
@@ -22,14 +22,22 @@ namespace UnityEngine
             s_HostPointerSystem = null;
         }
 
-        /// <summary>The names from the root to go, joined with '/'.</summary>
+        /// <summary>The names from the root to go, joined with '/'; where siblings share a name (as
+        /// the copies Instantiate makes do), each gets "#n" after it, n counting from 1 in sibling order.</summary>
         public static string PathOf(GameObject go)
         {
             if (go == null) return "";
             List<string> names = new List<string>();
-            for (Transform t = go.transform; t != null; t = t.parent) names.Add(t.name);
+            for (Transform t = go.transform; t != null; t = t.parent) names.Add(NameInParent(t));
             names.Reverse();
             return string.Join("/", names);
+        }
+
+        private static string NameInParent(Transform t)
+        {
+            if (t.parent == null) return t.name;
+            List<Transform> same = t.parent.m_Children.Where(c => c.name == t.name).ToList();
+            return same.Count < 2 ? t.name : t.name + "#" + (same.IndexOf(t) + 1);
         }
 
         /// <summary>The active object at that full path, or else the only one whose path ends with it.</summary>

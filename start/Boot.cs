@@ -1,0 +1,119 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using UnityEngine;
+
+namespace VRacerStart
+{
+    /// <summary>
+    /// Starts the game as the engine starts a build: an empty engine with its persistent data
+    /// folder, the network reported reachable (the stand-in services live on this machine), the
+    /// game's resources folder, the scenes registered, then the boot scene loaded. The start
+    /// program and the tests call the same Start.
+    /// </summary>
+    public static class Boot
+    {
+        /// <summary>
+        /// The folder of the game's main code and data (002_VRacer): found from the program's
+        /// folder or the current one up, else where the start was built from.
+        /// </summary>
+        public static string GameFolder
+        {
+            get
+            {
+                if (_gameFolder == null)
+                {
+                    _gameFolder = FindGameFolder(AppContext.BaseDirectory) ?? FindGameFolder(Directory.GetCurrentDirectory()) ?? BuiltGameFolder();
+                    if (_gameFolder == null)
+                    {
+                        throw new DirectoryNotFoundException("002_VRacer/Resources not found above " + AppContext.BaseDirectory);
+                    }
+                }
+                return _gameFolder;
+            }
+            set { _gameFolder = value; }
+        }
+
+        private static string _gameFolder;
+
+        /// <summary>Where Resources.Load reads from: 002_VRacer/Resources.</summary>
+        public static string ResourcesFolder
+        {
+            get { return Path.Combine(GameFolder, "Resources"); }
+        }
+
+        /// <summary>The default persistent data folder: ~/.vracer.</summary>
+        public static string DefaultDataPath
+        {
+            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".vracer"); }
+        }
+
+        /// <summary>
+        /// Resets the engine, registers the scenes and loads the boot scene (its objects get Awake
+        /// and OnEnable now, Start in the first frame).
+        /// </summary>
+        public static void Start(string persistentDataPath)
+        {
+            // the game keeps worker threads busy (JobManager); the player's thread pool has room
+            // for its tasks (web requests, file and service calls) besides them
+            ThreadPool.GetMinThreads(out int workers, out int io);
+            ThreadPool.SetMinThreads(Math.Max(workers, 32), Math.Max(io, 32));
+
+            EngineHost.Reset(Path.GetFullPath(persistentDataPath));
+            EngineHost.InternetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+            EngineHost.DataPath = GameFolder;
+            EngineHost.ResourceFolders.Clear();
+            EngineHost.ResourceFolders.Add(ResourcesFolder);
+            InstallGameData(Application.persistentDataPath);
+            Scenes.Register();
+            EngineHost.LoadScene(Scenes.BootScene);
+        }
+
+        /// <summary>
+        /// The game's data folder ($gamedata, under the persistent data) gets the shipped files it
+        /// lacks (Resources/gamedata: user.txt, the local player's name); files already there are
+        /// kept, so the player may edit them.
+        /// </summary>
+        private static void InstallGameData(string persistentDataPath)
+        {
+            string from = Path.Combine(ResourcesFolder, "gamedata");
+            string to = Path.Combine(persistentDataPath, "gamedata");
+            Directory.CreateDirectory(to);
+            foreach (string file in Directory.GetFiles(from))
+            {
+                string target = Path.Combine(to, Path.GetFileName(file));
+                if (!File.Exists(target))
+                {
+                    File.Copy(file, target);
+                }
+            }
+        }
+
+        /// <summary>The game's folder as the start was built from it (its assembly says where).</summary>
+        private static string BuiltGameFolder()
+        {
+            foreach (AssemblyMetadataAttribute a in typeof(Boot).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>())
+            {
+                if (a.Key == "GameFolder" && Directory.Exists(Path.Combine(a.Value, "Resources")))
+                {
+                    return Path.GetFullPath(a.Value);
+                }
+            }
+            return null;
+        }
+
+        private static string FindGameFolder(string from)
+        {
+            for (DirectoryInfo d = new DirectoryInfo(from); d != null; d = d.Parent)
+            {
+                string candidate = Path.Combine(d.FullName, "002_VRacer");
+                if (Directory.Exists(Path.Combine(candidate, "Resources")))
+                {
+                    return candidate;
+                }
+            }
+            return null;
+        }
+    }
+}

@@ -1,0 +1,183 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Threading;
+using Meltetor.StateMachines;
+using Meltetor.VR;
+using UnityEngine;
+
+namespace VRacerStart
+{
+    /// <summary>
+    /// The start: plays the engine's part. It boots the game (Boot.Start), then reads the player's
+    /// input from standard input, one event a line, and runs the frame loop as the events ask.
+    /// Debug.Log lines (state machine changes among them) go to standard output.
+    /// </summary>
+    public static class Program
+    {
+        private const string Usage =
+            "usage: dotnet run --project start [-- --data DIR]\n" +
+            "  --data DIR   the persistent data folder (default ~/.vracer)\n" +
+            "input, one event a line:\n" +
+            "  frames N     run N frames (1/60 s each)\n" +
+            "  seconds S    run S seconds of game time\n" +
+            "  key K        press and release the key K (a KeyCode name, e.g. Escape, A, Alpha1)\n" +
+            "  press B      press and release the VR button B (a VRInput.Button name, e.g. One, Start)\n" +
+            "  click PATH   click the active UI object at PATH (the full path, or its unique end)\n" +
+            "  screen       print what is on screen: the texts and controls of the active canvases\n" +
+            "  quit         quit (also at the end of input)";
+
+        public static int Main(string[] args)
+        {
+            string data = Boot.DefaultDataPath;
+            for (int i = 0; i < args.Length; i++)
+            {
+                if (args[i] == "--data" && i + 1 < args.Length)
+                {
+                    data = args[++i];
+                }
+                else if (args[i] == "--help" || args[i] == "-h")
+                {
+                    Console.WriteLine(Usage);
+                    return 0;
+                }
+                else
+                {
+                    Console.Error.WriteLine("unknown option: " + args[i]);
+                    Console.Error.WriteLine(Usage);
+                    return 2;
+                }
+            }
+
+            Console.WriteLine("Persistent data: " + Path.GetFullPath(data));
+            Boot.Start(data);
+
+            string line;
+            while ((line = Console.In.ReadLine()) != null && !EngineHost.QuitRequested)
+            {
+                line = line.Trim();
+                if (line.Length == 0 || line.StartsWith("#"))
+                {
+                    continue;
+                }
+                if (!Run(line))
+                {
+                    break;
+                }
+            }
+            EngineHost.Quit();
+            Console.WriteLine("Quit (" + EngineHost.Errors.Count + " errors logged)");
+            return 0;
+        }
+
+        /// <summary>Runs one input event; false on quit.</summary>
+        private static bool Run(string line)
+        {
+            int space = line.IndexOf(' ');
+            string command = space < 0 ? line : line.Substring(0, space);
+            string arg = space < 0 ? "" : line.Substring(space + 1).Trim();
+            Console.WriteLine("> " + line);
+            switch (command)
+            {
+                case "frames":
+                    {
+                        int n;
+                        if (!int.TryParse(arg, NumberStyles.Integer, CultureInfo.InvariantCulture, out n) || n < 0)
+                        {
+                            return Bad(line);
+                        }
+                        Frames(n);
+                        return true;
+                    }
+                case "seconds":
+                    {
+                        float s;
+                        if (!float.TryParse(arg, NumberStyles.Float, CultureInfo.InvariantCulture, out s) || s < 0)
+                        {
+                            return Bad(line);
+                        }
+                        Seconds(s);
+                        return true;
+                    }
+                case "key":
+                    {
+                        KeyCode key;
+                        if (!Enum.TryParse(arg, true, out key))
+                        {
+                            return Bad(line);
+                        }
+                        EngineHost.TapKey(key);
+                        Frames(2);
+                        return true;
+                    }
+                case "press":
+                    {
+                        VRInput.Button button;
+                        if (!Enum.TryParse(arg, true, out button))
+                        {
+                            return Bad(line);
+                        }
+                        Scenes.PressVRButton(button);
+                        Frames(2);
+                        return true;
+                    }
+                case "click":
+                    if (!EngineHost.Click(arg))
+                    {
+                        Console.WriteLine("nothing to click at " + arg);
+                    }
+                    Frames(1);
+                    return true;
+                case "screen":
+                    Console.Write(Screen());
+                    return true;
+                case "quit":
+                    return false;
+                default:
+                    return Bad(line);
+            }
+        }
+
+        /// <summary>The ui state, then what the active canvases show.</summary>
+        public static string Screen()
+        {
+            string state = StateManager.Exists ? StateManager.Instance.GetStateMachine("ui").CurrentStateFullId : "-";
+            return "--- screen (ui state " + state + ") ---\n" + EngineHost.Screen() + "---\n";
+        }
+
+        /// <summary>
+        /// Runs frames; a moment between them lets work on other threads (the game's job workers,
+        /// file and network tasks) go on as it would while the engine renders.
+        /// </summary>
+        private static void Frames(int count)
+        {
+            for (int i = 0; i < count && !EngineHost.QuitRequested; i++)
+            {
+                EngineHost.Frame();
+                Thread.Sleep(1);
+            }
+        }
+
+        /// <summary>
+        /// Runs frames until S seconds of game time have passed (at least one frame); while the
+        /// game's time is stopped (time scale 0), as many frames as S seconds would take.
+        /// </summary>
+        private static void Seconds(float seconds)
+        {
+            float end = Time.time + seconds;
+            int frames = Mathf.CeilToInt(seconds / EngineHost.FrameTime - 1e-3f);
+            int guard = 0;
+            do
+            {
+                Frames(1);
+            }
+            while (!EngineHost.QuitRequested && Time.time < end - 1e-4f && (Time.timeScale > 0f || ++guard < frames));
+        }
+
+        private static bool Bad(string line)
+        {
+            Console.WriteLine("not understood: " + line + "\n" + Usage);
+            return true;
+        }
+    }
+}

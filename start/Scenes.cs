@@ -1,0 +1,206 @@
+using System;
+using System.Collections.Generic;
+using Meltetor;
+using Meltetor.StateMachines;
+using Meltetor.UI;
+using Meltetor.VR;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+namespace VRacerStart
+{
+    /// <summary>
+    /// The scenes the engine would load, built by hand since no scene files exist: the boot scene
+    /// and the additive scenes SceneLoader asks for (MainBike, UI). Each holds only the objects and
+    /// serialized settings the game's code finds, requires or dereferences; settings are set by
+    /// their own field names, as the engine's serializer does. No art.
+    /// </summary>
+    public static partial class Scenes
+    {
+        public const string BootScene = "Boot";
+
+        public static void Register()
+        {
+            EngineHost.RegisterScene(BootScene, BuildBoot);
+            EngineHost.RegisterScene("MainBike", BuildMainBike);
+            EngineHost.RegisterScene("UI", BuildUI);
+        }
+
+        // ---- the boot scene ----
+
+        private static void BuildBoot()
+        {
+            BuildSettingsData settings = Settings();
+
+            // the view: a rig holding the game, HUD and UI cameras (Globals, VRMainCamera, CameraStacker)
+            GameObject rig = New("VRRig");
+            Camera hudCamera = NewCamera("HUDCamera", rig.transform);
+            Camera gameCamera = NewCamera("GameCamera", rig.transform);
+            gameCamera.tag = "MainCamera";
+            Add<CameraStacker>(gameCamera.gameObject, c => c.uiCamera = hudCamera);
+            Camera uiCamera = NewCamera("UICamera", rig.transform);
+            Add<CameraStacker>(uiCamera.gameObject, c => c.uiCamera = hudCamera);
+
+            Add<Globals>(New("Globals"), g =>
+            {
+                g.settings = settings;
+                g.gameCamera = gameCamera;
+                g.uiCamera = uiCamera;
+                g.hudCamera = hudCamera;
+            });
+            Add<VRRendering>(New("VRRendering"), r => Set(r, "_head", gameCamera.transform));
+            Add<PerformanceManager>(New("PerformanceManager"));
+            Add<StateManager>(New("StateManager"), m =>
+            {
+                foreach (string id in new[] { "ui", "game", "training", "photon" })
+                {
+                    m.initialStateMachines.Add(Load<StateMachine>("StateMachines/" + id));
+                }
+            });
+            Add<JServicesLookUp>(New("JServicesLookUp"));
+            Add<AssetLocator>(New("AssetLocator"), a => a.paths = JsonUtility.FromJson<AssetLocatorSettings>(Load<TextAsset>("Settings/AssetLocator").text).paths);
+            Add<GameManager>(New("GameManager"));
+            Add<ServerManager>(New("ServerManager"));
+            Add<CheckUnityServices>(New("CheckUnityServices"));
+            Add<LocalSettingsManager>(New("LocalSettingsManager"));
+            Add<Meltetor.UI.Interface.UIMainController>(New("UIMainController"));
+            Add<LocalizationManager>(New("LocalizationManager"));
+            Add<ArcadeManager>(New("ArcadeManager"));
+            Add<UnlockManager>(New("UnlockManager"));
+            Add<AchievementManager>(New("AchievementManager"));
+            Add<IAPChecker>(New("IAPChecker"), c =>
+            {
+                Set(c, "_asset", Load<IAPEntryAsset>("Settings/IAPEntries"));
+                Set(c, "_storeSupport", true);
+            });
+            Add<VRMeltetorHelper>(New("VRMeltetorHelper"), h => h.viewRoot = rig.transform);
+            Add<Haptics>(New("Haptics"));
+            Add<OVRManager>(rig);
+            Add<Passthrough>(New("Passthrough"));
+
+            // the controllers: VRInput with its button mapping, the UI's event system under it, and
+            // the hands the input selector reads
+            GameObject vrInput = New("VRInput");
+            Add<VRInput>(vrInput, v => v.defaultMapping = Load<VRTriggerMap>("Settings/VRMapping"));
+            GameObject eventSystem = New("EventSystem", vrInput.transform);
+            Add<UnityEngine.EventSystems.EventSystem>(eventSystem);
+            Add<VRInputModule>(eventSystem);
+            Transform leftHand = New("LeftHandAnchor", rig.transform).transform;
+            Transform rightHand = New("RightHandAnchor", rig.transform).transform;
+            Add<VRHandedInputSelector>(vrInput, h =>
+            {
+                h.leftHandAnchor = leftHand;
+                h.rightHandAnchor = rightHand;
+                h.view = gameCamera;
+            });
+
+            Add<JobManager>(New("JobManager"));
+            Add<SavePointManager>(New("SavePointManager"));
+            Add<TrackManager>(New("TrackManager"));
+            Add<UnityAudioSoundManager>(New("SoundManager"), m => m.defaultUIAudioSource = Add<AudioSource>(New("UIAudioSource", rig.transform)));
+            Add<PhotonLauncher>(New("PhotonLauncher"));
+
+            Add<SceneLoader>(New("SceneLoader"));
+        }
+
+        private static Camera NewCamera(string name, Transform parent)
+        {
+            GameObject go = New(name, parent);
+            Camera camera = Add<Camera>(go);
+            Add<UnityEngine.Rendering.Universal.UniversalAdditionalCameraData>(go);
+            return camera;
+        }
+
+        /// <summary>The build settings asset with the assets it points to.</summary>
+        private static BuildSettingsData Settings()
+        {
+            BuildSettingsData s = Load<BuildSettingsData>("Settings/BuildSettingsData");
+            s.trackDataProduction = Load<VRacer.DataModel.TrackDescData>("Settings/Tracks");
+            s.aiSettingsProduction = Load<AISettingsData>("Settings/AISettings");
+            s.careerProduction = new List<VRacer.DataModel.CareerGraph> { Load<VRacer.DataModel.CareerGraph>("Settings/Career") };
+            s.achievementsProduction = Load<AchievementList>("Settings/Achievements");
+            StoreList store = Load<StoreList>("Settings/Store");
+            store.list = new List<StoreSectionList> { Load<StoreSectionList>("Settings/StoreBikes") };
+            s.storeProduction = store;
+            s.progressionProduction = Load<Progression>("Settings/Progression");
+            s.gearSettingsProduction = new[] { Load<GearSettingsData>("Settings/GearSettings") };
+            s.bikesProduction = BikeModels();
+            return s;
+        }
+
+
+        // ---- the host's input ----
+
+        /// <summary>Presses a VRInput button through the input its mapping reads, and releases it.</summary>
+        public static void PressVRButton(VRInput.Button button)
+        {
+            VRTrigger trigger = VRInput.Exists ? VRInput.GetTrigger(button) : null;
+            if (trigger == null)
+            {
+                Console.WriteLine("no VR mapping for " + button);
+                return;
+            }
+            if (trigger.type == VRTrigger.Type.Button)
+            {
+                if (!string.IsNullOrEmpty(trigger.axisName))
+                {
+                    EngineHost.TapButton(trigger.axisName);
+                }
+                else
+                {
+                    EngineHost.TapKey(trigger.keyCode);
+                }
+            }
+        }
+
+        // ---- helpers ----
+
+        /// <summary>AssetLocator's serialized paths, as Settings/AssetLocator.json holds them.</summary>
+        [Serializable]
+        private class AssetLocatorSettings
+        {
+            public AssetLocator.PathFinder[] paths;
+        }
+
+        private static GameObject New(string name, Transform parent = null, bool active = true)
+        {
+            GameObject go = new GameObject(name);
+            if (parent != null)
+            {
+                go.transform.SetParent(parent, false);
+            }
+            if (!active)
+            {
+                go.SetActive(false);
+            }
+            return go;
+        }
+
+        private static T Add<T>(GameObject go, Action<T> setup = null) where T : Component
+        {
+            T c = go.GetComponent<T>() ?? go.AddComponent<T>();
+            if (setup != null)
+            {
+                setup(c);
+            }
+            return c;
+        }
+
+        /// <summary>Sets a serialized field by its own name, private ones too.</summary>
+        private static void Set(object target, string field, object value)
+        {
+            EngineHost.Set(target, field, value);
+        }
+
+        /// <summary>An asset of the game's Resources folder; a missing one is an error of the data.</summary>
+        private static T Load<T>(string path) where T : Object
+        {
+            T asset = Resources.Load<T>(path);
+            if (asset == null)
+            {
+                throw new InvalidOperationException("Missing resource " + path + " (" + typeof(T).Name + ") under " + Boot.ResourcesFolder);
+            }
+            return asset;
+        }
+    }
+}

@@ -1,0 +1,21 @@
+// The host's part of the UnityEvent stand-in, written for this project and called only by start/
+// and the tests: the persistent calls a scene file would hold (e.g. a button's On Click list).
+using UnityEngine.Events;
+
+namespace UnityEngine
+{
+    public static partial class EngineHost
+    {
+        /// <summary>Adds a persistent call of target's method, given the event's own arguments.</summary>
+        public static void AddPersistentListener(UnityEventBase unityEvent, Object target, string methodName)
+        {
+            unityEvent.AddPersistent(target, methodName, true, false, null);
+        }
+
+        /// <summary>Adds a persistent call of target's method with one fixed argument (an Object, string, int, float or bool).</summary>
+        public static void AddPersistentListener(UnityEventBase unityEvent, Object target, string methodName, object argument)
+        {
+            unityEvent.AddPersistent(target, methodName, false, true, argument);
+        }
+    }
+}
