@@ -71,7 +71,7 @@ namespace VRacerStart
         }
 
         /// <summary>Runs one input event; false on quit.</summary>
-        private static bool Run(string line)
+        public static bool Run(string line)
         {
             int space = line.IndexOf(' ');
             string command = space < 0 ? line : line.Substring(0, space);

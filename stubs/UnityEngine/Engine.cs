@@ -42,6 +42,11 @@ namespace UnityEngine
 
         internal static void Reset()
         {
+            // the last run quits as the engine quits: every object is disabled and destroyed
+            foreach (GameObject go in s_GameObjects.Where(g => !g.m_Destroyed && !g.m_IsAsset && g.transform.parent == null).ToList())
+            {
+                DestroyGameObject(go);
+            }
             foreach (GameObject go in s_GameObjects.ToList())
             {
                 go.m_Destroyed = true;

@@ -16,7 +16,7 @@ public class BinderTests : GameTest
 
     public BinderTests()
     {
-        _canvas = new GameObject("canvas").AddComponent<Canvas>().transform;
+        _canvas = new GameObject("canvas", typeof(Canvas), typeof(GraphicRaycaster)).transform;
     }
 
     public static T Ui<T>(string name, Transform parent) where T : Component

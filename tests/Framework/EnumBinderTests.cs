@@ -13,7 +13,7 @@ public class EnumBinderTests : GameTest
     /// <summary>A picker: previous and next buttons, a value label, a name template and two marks.</summary>
     public EnumBinderTests()
     {
-        _picker = BinderTests.Ui<RectTransform>("picker", new GameObject("canvas").AddComponent<Canvas>().transform);
+        _picker = BinderTests.Ui<RectTransform>("picker", new GameObject("canvas", typeof(Canvas), typeof(GraphicRaycaster)).transform);
         BinderTests.Ui<Button>("previous", _picker);
         BinderTests.Ui<Button>("next", _picker);
         _label = BinderTests.Ui<TextMeshProUGUI>("value", _picker);

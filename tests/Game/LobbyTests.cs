@@ -12,7 +12,6 @@ public class LobbyTests : GameTest
     readonly LobbyManager _lobby;
     readonly GraphicRaycaster _menu;
     readonly CanvasGroup _faded;
-    static int s_anchors;
 
     /// <summary>The UI scene's parts a popup meets: localization, a menu canvas, the message anchor, the lobby with its template.</summary>
     public LobbyTests()
@@ -23,7 +22,7 @@ public class LobbyTests : GameTest
         Make<UIMessageAnchor>("anchor", a =>
         {
             a.gameObject.AddComponent<Canvas>();
-            a.priority = ++s_anchors; // above the anchors of earlier tests, which an engine reset leaves registered
+            a.gameObject.AddComponent<GraphicRaycaster>();
             a.canvasToFade = new List<CanvasGroup> { _faded };
         });
         UIPopupController template = EngineHost.Asset(() =>

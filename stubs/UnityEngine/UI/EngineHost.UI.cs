@@ -59,7 +59,7 @@ namespace UnityEngine
         /// exactly one): pointer enter (moving the hover from the last clicked object), down, up and
         /// click, each to the first handler up the parent chain, with the selection changed as a press
         /// changes it. False if there is no such object, it is not under enabled canvases, or a
-        /// CanvasGroup above it stops raycasts or interaction.
+        /// CanvasGroup above it stops raycasts or interaction, or its canvas's raycaster is off.
         /// </summary>
         public static bool Click(string path)
         {
@@ -68,6 +68,7 @@ namespace UnityEngine
             if (go == null) return false;
             if (!UISystem.UnderEnabledCanvas(go)) return false;
             if (!UISystem.GroupsBlockRaycasts(go) || !UISystem.GroupsAllowInteraction(go)) return false;
+            if (!UISystem.RaycasterEnabled(go)) return false;
 
             EventSystem es = EventSystem.current;
             if (s_HostPointer == null || s_HostPointerSystem != es)
@@ -158,7 +159,7 @@ namespace UnityEngine
             if (control != null)
             {
                 sb.Append(PathOf(go)).Append(" [").Append(KindOf(control)).Append(']').Append(ValueOf(control));
-                bool usable = control.IsActive() && control.IsInteractable() && UISystem.GroupsBlockRaycasts(go);
+                bool usable = control.IsActive() && control.IsInteractable() && UISystem.GroupsBlockRaycasts(go) && UISystem.RaycasterEnabled(go);
                 if (!usable) sb.Append(" (disabled)");
                 sb.Append('\n');
                 insideControl = true;

@@ -130,6 +130,13 @@ namespace UnityEngine
             return any;
         }
 
+        /// <summary>Whether the pointer reaches go: the raycaster of its canvas is there and enabled.</summary>
+        internal static bool RaycasterEnabled(GameObject go)
+        {
+            EventSystems.BaseRaycaster raycaster = go.GetComponentInParent<EventSystems.BaseRaycaster>();
+            return raycaster != null && raycaster.isActiveAndEnabled;
+        }
+
         // ---- geometry ----
 
         /// <summary>The screen point of a world point, as seen by cam (null: a screen-overlay canvas, where world units are pixels).</summary>
