@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace Cinemachine
 {
-    public struct CameraState
+    internal struct CameraState
     {
         public static CameraState Default
         {
@@ -25,13 +25,5 @@ namespace Cinemachine
         public bool HasLookAt;
         public Vector3 RawPosition;
         public Quaternion RawOrientation;
-
-        public Vector3 FinalPosition { get { return RawPosition; } }
-
-        /// <summary>The orientation with the lens's dutch (roll) applied.</summary>
-        public Quaternion FinalOrientation
-        {
-            get { return Mathf.Abs(Lens.Dutch) > 0.0001f ? RawOrientation * Quaternion.AngleAxis(Lens.Dutch, Vector3.forward) : RawOrientation; }
-        }
     }
 }

@@ -10,71 +10,23 @@ namespace Cinemachine
     [DisallowMultipleComponent]
     public class CinemachineBrain : MonoBehaviour
     {
-        public enum UpdateMethod
-        {
-            FixedUpdate,
-            LateUpdate,
-            SmartUpdate,
-            ManualUpdate
-        }
-
-        public bool m_IgnoreTimeScale;
-        public Transform m_WorldUpOverride;
-        public UpdateMethod m_UpdateMethod = UpdateMethod.SmartUpdate;
-        public CinemachineBlendDefinition m_DefaultBlend = new CinemachineBlendDefinition(CinemachineBlendDefinition.Style.EaseInOut, 2f);
-
-        private ICinemachineCamera m_ActiveCamera;
-
-        public Camera OutputCamera { get { return GetComponent<Camera>(); } }
-
-        public ICinemachineCamera ActiveVirtualCamera
-        {
-            get { return m_ActiveCamera != null && m_ActiveCamera.IsValid ? m_ActiveCamera : null; }
-        }
-
-        public bool IsBlending { get { return false; } }
-
-        public Vector3 DefaultWorldUp
-        {
-            get { return m_WorldUpOverride != null ? m_WorldUpOverride.up : Vector3.up; }
-        }
-
-        public bool IsLive(ICinemachineCamera vcam)
-        {
-            return vcam != null && ReferenceEquals(vcam, ActiveVirtualCamera);
-        }
-
-        protected virtual void OnEnable()
-        {
-            CinemachineCore.Instance.AddActiveBrain(this);
-        }
-
-        protected virtual void OnDisable()
-        {
-            CinemachineCore.Instance.RemoveActiveBrain(this);
-        }
-
-        private void LateUpdate()
-        {
-            if (m_UpdateMethod != UpdateMethod.ManualUpdate) ManualUpdate();
-        }
+        private Camera OutputCamera { get { return GetComponent<Camera>(); } }
 
         /// <summary>Chooses the live camera and moves the output to it.</summary>
-        public void ManualUpdate()
+        private void LateUpdate()
         {
-            float deltaTime = m_IgnoreTimeScale ? Time.unscaledDeltaTime : Time.deltaTime;
-            Vector3 up = DefaultWorldUp;
+            float deltaTime = Time.deltaTime;
+            Vector3 up = Vector3.up;
             CinemachineCore core = CinemachineCore.Instance;
 
-            ICinemachineCamera chosen = TopCameraFromPriorityQueue();
-            m_ActiveCamera = chosen;
+            CinemachineVirtualCameraBase chosen = TopCameraFromPriorityQueue();
 
             for (int i = core.VirtualCameraCount - 1; i >= 0; i--) core.GetVirtualCamera(i).UpdateCameraState(up, deltaTime);
 
             if (chosen == null) return;
             CameraState state = chosen.State;
-            transform.position = state.FinalPosition;
-            transform.rotation = state.FinalOrientation;
+            transform.position = state.RawPosition;
+            transform.rotation = state.RawOrientation;
             Camera cam = OutputCamera;
             if (cam != null)
             {
@@ -85,7 +37,7 @@ namespace Cinemachine
             }
         }
 
-        private ICinemachineCamera TopCameraFromPriorityQueue()
+        private CinemachineVirtualCameraBase TopCameraFromPriorityQueue()
         {
             CinemachineCore core = CinemachineCore.Instance;
             Camera cam = OutputCamera;

@@ -6,25 +6,25 @@ namespace Cinemachine
 {
     public abstract class CinemachineComponentBase : MonoBehaviour
     {
-        public CinemachineVirtualCameraBase VirtualCamera
+        internal CinemachineVirtualCameraBase VirtualCamera
         {
             get { return GetComponentInParent<CinemachineVirtualCameraBase>(); }
         }
 
-        public Transform FollowTarget
+        internal Transform FollowTarget
         {
             get { CinemachineVirtualCameraBase v = VirtualCamera; return v == null ? null : v.Follow; }
         }
 
-        public Transform LookAtTarget
+        internal Transform LookAtTarget
         {
             get { CinemachineVirtualCameraBase v = VirtualCamera; return v == null ? null : v.LookAt; }
         }
 
-        public abstract bool IsValid { get; }
+        internal abstract bool IsValid { get; }
 
-        public abstract CinemachineCore.Stage Stage { get; }
+        internal abstract CinemachineCore.Stage Stage { get; }
 
-        public abstract void MutateCameraState(ref CameraState curState, float deltaTime);
+        internal abstract void MutateCameraState(ref CameraState curState, float deltaTime);
     }
 }

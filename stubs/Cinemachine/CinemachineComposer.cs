@@ -1,32 +1,24 @@
 // Stand-in for Cinemachine.CinemachineComposer (Cinemachine 2), written for this project: the Aim
-// stage that turns the camera so the LookAt target (plus m_TrackedObjectOffset) sits at
-// (m_ScreenX, m_ScreenY) on screen (0,0 the top left, 0.5 the centre); no dead zones, no damping.
+// stage that turns the camera so the LookAt target sits at (m_ScreenX, m_ScreenY) on screen (0,0 the
+// top left, 0.5 the centre); no dead zones, no damping.
 using UnityEngine;
 
 namespace Cinemachine
 {
     public class CinemachineComposer : CinemachineComponentBase
     {
-        public Vector3 m_TrackedObjectOffset = Vector3.zero;
-        public float m_LookaheadTime;
-        public float m_HorizontalDamping = 0.5f;
-        public float m_VerticalDamping = 0.5f;
         public float m_ScreenX = 0.5f;
         public float m_ScreenY = 0.5f;
-        public float m_DeadZoneWidth;
-        public float m_DeadZoneHeight;
-        public float m_SoftZoneWidth = 0.8f;
-        public float m_SoftZoneHeight = 0.8f;
 
-        public override bool IsValid { get { return enabled && LookAtTarget != null; } }
+        internal override bool IsValid { get { return enabled && LookAtTarget != null; } }
 
-        public override CinemachineCore.Stage Stage { get { return CinemachineCore.Stage.Aim; } }
+        internal override CinemachineCore.Stage Stage { get { return CinemachineCore.Stage.Aim; } }
 
-        public override void MutateCameraState(ref CameraState curState, float deltaTime)
+        internal override void MutateCameraState(ref CameraState curState, float deltaTime)
         {
             Transform target = LookAtTarget;
             if (target == null) return;
-            Vector3 aim = target.position + target.rotation * m_TrackedObjectOffset;
+            Vector3 aim = target.position;
             Vector3 dir = aim - curState.RawPosition;
             if (dir.sqrMagnitude < 0.000001f) return;
             Quaternion look = Quaternion.LookRotation(dir, curState.ReferenceUp);

@@ -1,12 +1,11 @@
 // Stand-in for Cinemachine.CinemachineCore (Cinemachine 2), written for this project: the enabled
-// virtual cameras, in priority order (among equal priorities the most recently enabled first), and
-// the active brains.
+// virtual cameras, in priority order (among equal priorities the most recently enabled first).
 using System.Collections.Generic;
 using UnityEngine;
 
 namespace Cinemachine
 {
-    public sealed class CinemachineCore
+    internal sealed class CinemachineCore
     {
         public enum Stage
         {
@@ -20,7 +19,6 @@ namespace Cinemachine
 
         private readonly List<CinemachineVirtualCameraBase> m_ActiveCameras = new List<CinemachineVirtualCameraBase>();
         private readonly Dictionary<CinemachineVirtualCameraBase, int> m_ActivationStamps = new Dictionary<CinemachineVirtualCameraBase, int>();
-        private readonly List<CinemachineBrain> m_ActiveBrains = new List<CinemachineBrain>();
         private int m_Stamp;
 
         public static CinemachineCore Instance
@@ -48,19 +46,6 @@ namespace Cinemachine
             return m_ActiveCameras[index];
         }
 
-        public int BrainCount { get { return m_ActiveBrains.Count; } }
-
-        public CinemachineBrain GetActiveBrain(int index) { return m_ActiveBrains[index]; }
-
-        public bool IsLive(ICinemachineCamera vcam)
-        {
-            foreach (CinemachineBrain b in m_ActiveBrains)
-            {
-                if (b != null && b.IsLive(vcam)) return true;
-            }
-            return false;
-        }
-
         internal void AddActiveCamera(CinemachineVirtualCameraBase vcam)
         {
             m_ActiveCameras.Remove(vcam);
@@ -73,14 +58,6 @@ namespace Cinemachine
             m_ActiveCameras.Remove(vcam);
             m_ActivationStamps.Remove(vcam);
         }
-
-        internal void AddActiveBrain(CinemachineBrain brain)
-        {
-            m_ActiveBrains.Remove(brain);
-            m_ActiveBrains.Insert(0, brain);
-        }
-
-        internal void RemoveActiveBrain(CinemachineBrain brain) { m_ActiveBrains.Remove(brain); }
 
         private void SortCameras()
         {

@@ -6,16 +6,11 @@ namespace Cinemachine
 {
     public abstract class CinemachineExtension : MonoBehaviour
     {
-        public CinemachineVirtualCameraBase VirtualCamera
-        {
-            get { return GetComponent<CinemachineVirtualCameraBase>(); }
-        }
-
         internal void InvokePostPipelineStageCallback(CinemachineVirtualCameraBase vcam, CinemachineCore.Stage stage, ref CameraState state, float deltaTime)
         {
             if (enabled) PostPipelineStageCallback(vcam, stage, ref state, deltaTime);
         }
 
-        protected abstract void PostPipelineStageCallback(CinemachineVirtualCameraBase vcam, CinemachineCore.Stage stage, ref CameraState state, float deltaTime);
+        internal abstract void PostPipelineStageCallback(CinemachineVirtualCameraBase vcam, CinemachineCore.Stage stage, ref CameraState state, float deltaTime);
     }
 }

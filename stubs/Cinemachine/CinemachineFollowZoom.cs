@@ -8,11 +8,10 @@ namespace Cinemachine
     public class CinemachineFollowZoom : CinemachineExtension
     {
         public float m_Width = 2f;
-        public float m_Damping = 1f;
         public float m_MinFOV = 3f;
         public float m_MaxFOV = 60f;
 
-        protected override void PostPipelineStageCallback(CinemachineVirtualCameraBase vcam, CinemachineCore.Stage stage, ref CameraState state, float deltaTime)
+        internal override void PostPipelineStageCallback(CinemachineVirtualCameraBase vcam, CinemachineCore.Stage stage, ref CameraState state, float deltaTime)
         {
             if (stage != CinemachineCore.Stage.Aim) return;
             float distance = state.HasLookAt ? Vector3.Distance(state.ReferenceLookAt, state.RawPosition) : 0f;

@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace Cinemachine
 {
-    public sealed class CinemachinePipeline : MonoBehaviour
+    internal sealed class CinemachinePipeline : MonoBehaviour
     {
     }
 }

@@ -11,10 +11,8 @@ namespace Cinemachine
     [DisallowMultipleComponent]
     public class CinemachineVirtualCamera : CinemachineVirtualCameraBase
     {
-        public const string PipelineName = "cm";
-
-        public Transform m_LookAt;
-        public Transform m_Follow;
+        [SerializeField] private Transform m_LookAt;
+        [SerializeField] private Transform m_Follow;
         public LensSettings m_Lens = LensSettings.Default;
 
         private CameraState m_State = CameraState.Default;
@@ -31,10 +29,10 @@ namespace Cinemachine
             set { m_Follow = value; }
         }
 
-        public override CameraState State { get { return m_State; } }
+        internal override CameraState State { get { return m_State; } }
 
         /// <summary>The hidden child holding the pipeline components, or null when there is none.</summary>
-        public Transform GetComponentOwner()
+        private Transform GetComponentOwner()
         {
             foreach (Transform child in transform)
             {
@@ -43,7 +41,7 @@ namespace Cinemachine
             return null;
         }
 
-        public CinemachineComponentBase[] GetComponentPipeline()
+        private CinemachineComponentBase[] GetComponentPipeline()
         {
             Transform owner = GetComponentOwner();
             if (owner == null) return new CinemachineComponentBase[0];
@@ -52,50 +50,13 @@ namespace Cinemachine
             return list.ToArray();
         }
 
-        public CinemachineComponentBase GetCinemachineComponent(CinemachineCore.Stage stage)
-        {
-            foreach (CinemachineComponentBase c in GetComponentPipeline())
-            {
-                if (c.Stage == stage) return c;
-            }
-            return null;
-        }
-
         public T GetCinemachineComponent<T>() where T : CinemachineComponentBase
         {
             Transform owner = GetComponentOwner();
             return owner == null ? null : owner.GetComponent<T>();
         }
 
-        /// <summary>Adds the component to the pipeline, replacing the one of the same stage.</summary>
-        public T AddCinemachineComponent<T>() where T : CinemachineComponentBase
-        {
-            Transform owner = GetComponentOwner();
-            if (owner == null)
-            {
-                GameObject go = new GameObject(PipelineName);
-                go.hideFlags = HideFlags.HideInHierarchy;
-                go.transform.SetParent(transform, false);
-                go.AddComponent<CinemachinePipeline>();
-                owner = go.transform;
-            }
-            T existing = owner.GetComponent<T>();
-            if (existing != null) return existing;
-            T added = owner.gameObject.AddComponent<T>();
-            foreach (CinemachineComponentBase c in owner.GetComponents<CinemachineComponentBase>())
-            {
-                if (c != added && c.Stage == added.Stage) Object.DestroyImmediate(c);
-            }
-            return added;
-        }
-
-        public void DestroyCinemachineComponent<T>() where T : CinemachineComponentBase
-        {
-            T c = GetCinemachineComponent<T>();
-            if (c != null) Object.DestroyImmediate(c);
-        }
-
-        public override void InternalUpdateCameraState(Vector3 worldUp, float deltaTime)
+        internal override void InternalUpdateCameraState(Vector3 worldUp, float deltaTime)
         {
             CameraState state = CameraState.Default;
             state.RawPosition = transform.position;

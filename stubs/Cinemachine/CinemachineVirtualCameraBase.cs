@@ -4,13 +4,11 @@ using UnityEngine;
 
 namespace Cinemachine
 {
-    public abstract class CinemachineVirtualCameraBase : MonoBehaviour, ICinemachineCamera
+    public abstract class CinemachineVirtualCameraBase : MonoBehaviour
     {
-        public int m_Priority = 10;
+        [SerializeField] private int m_Priority = 10;
 
         private int m_LastUpdateFrame = -1;
-
-        public string Name { get { return name; } }
 
         public int Priority
         {
@@ -22,21 +20,17 @@ namespace Cinemachine
 
         public abstract Transform Follow { get; set; }
 
-        public abstract CameraState State { get; }
-
-        public GameObject VirtualCameraGameObject { get { return this == null ? null : gameObject; } }
-
-        public bool IsValid { get { return !(this == null); } }
+        internal abstract CameraState State { get; }
 
         /// <summary>Computes the state once a frame, however many brains ask.</summary>
-        public void UpdateCameraState(Vector3 worldUp, float deltaTime)
+        internal void UpdateCameraState(Vector3 worldUp, float deltaTime)
         {
             if (m_LastUpdateFrame == Time.frameCount) return;
             m_LastUpdateFrame = Time.frameCount;
             InternalUpdateCameraState(worldUp, deltaTime);
         }
 
-        public abstract void InternalUpdateCameraState(Vector3 worldUp, float deltaTime);
+        internal abstract void InternalUpdateCameraState(Vector3 worldUp, float deltaTime);
 
         protected virtual void OnEnable()
         {

@@ -5,24 +5,22 @@ namespace Cinemachine
     [System.Serializable]
     public struct LensSettings
     {
-        public static LensSettings Default
+        internal static LensSettings Default
         {
-            get { return new LensSettings(40f, 10f, 0.1f, 5000f, 0f); }
+            get { return new LensSettings(40f, 10f, 0.1f, 5000f); }
         }
 
         public float FieldOfView;
-        public float OrthographicSize;
+        internal float OrthographicSize;
         public float NearClipPlane;
         public float FarClipPlane;
-        public float Dutch;
 
-        public LensSettings(float verticalFOV, float orthographicSize, float nearClip, float farClip, float dutch)
+        private LensSettings(float verticalFOV, float orthographicSize, float nearClip, float farClip)
         {
             FieldOfView = verticalFOV;
             OrthographicSize = orthographicSize;
             NearClipPlane = nearClip;
             FarClipPlane = farClip;
-            Dutch = dutch;
         }
     }
 }

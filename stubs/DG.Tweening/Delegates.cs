@@ -3,8 +3,6 @@ namespace DG.Tweening
 {
     public delegate void TweenCallback();
 
-    public delegate void TweenCallback<in T>(T value);
-
     namespace Core
     {
         public delegate T DOGetter<out T>();

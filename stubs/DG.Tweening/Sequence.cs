@@ -21,11 +21,9 @@ namespace DG.Tweening
         private readonly List<Item> m_Items = new List<Item>();
         private List<Item> m_Sorted;
         private int m_NextOrder;
-        private double m_LastInsert;
 
         internal Sequence()
         {
-            easeType = Ease.Linear;
             duration = 0f;
         }
 
@@ -46,45 +44,22 @@ namespace DG.Tweening
             return true;
         }
 
-        internal void InsertTween(double at, Tween t)
+        internal void AppendTween(Tween t)
         {
             if (!CanAdd(t)) return;
             t.sequenceParent = this;
-            // Infinite loops become one loop inside a sequence; the delay becomes an offset.
+            // Infinite loops become one loop inside a sequence.
             if (t.loops < 0) t.loops = 1;
-            double start = Math.Max(0.0, at) + t.delay;
-            t.delay = 0f;
-            t.delayComplete = true;
-            t.elapsedDelay = 0f;
-            t.isPlaying = true;
+            double start = duration;
             m_Items.Add(new Item { start = start, order = m_NextOrder++, tween = t });
             m_Sorted = null;
-            m_LastInsert = Math.Max(0.0, at);
             duration = (float)Math.Max(duration, start + t.FullDuration);
-        }
-
-        internal void AppendTween(Tween t) { InsertTween(duration, t); }
-
-        internal void JoinTween(Tween t) { InsertTween(m_LastInsert, t); }
-
-        internal void PrependTween(Tween t)
-        {
-            if (!CanAdd(t)) return;
-            double length = t.delay + (t.loops < 0 ? t.duration : t.FullDuration);
-            Shift(length);
-            InsertTween(0.0, t);
         }
 
         internal void AddInterval(float interval)
         {
             if (startupDone) return;
             duration += Math.Max(0f, interval);
-        }
-
-        internal void AddPrependInterval(float interval)
-        {
-            if (startupDone) return;
-            Shift(Math.Max(0f, interval));
         }
 
         internal void AddCallback(double at, TweenCallback callback)
@@ -94,21 +69,6 @@ namespace DG.Tweening
             m_Items.Add(new Item { start = at, order = m_NextOrder++, callback = callback });
             m_Sorted = null;
             duration = (float)Math.Max(duration, at);
-        }
-
-        internal void AddPrependCallback(TweenCallback callback)
-        {
-            if (startupDone || callback == null) return;
-            m_Items.Add(new Item { start = 0.0, order = -(++m_NextOrder), callback = callback });
-            m_Sorted = null;
-        }
-
-        private void Shift(double by)
-        {
-            foreach (Item item in m_Items) item.start += by;
-            m_LastInsert += by;
-            duration = (float)(duration + by);
-            m_Sorted = null;
         }
 
         private List<Item> Sorted()
@@ -131,43 +91,20 @@ namespace DG.Tweening
         internal override void ApplyLoop(int loopIndex, double fromPosition, double toPosition, bool fromInclusive, bool internalCallbacks)
         {
             List<Item> items = Sorted();
-            bool backwards = loopType == LoopType.Yoyo && (loopIndex & 1) == 1;
-            if (!backwards)
+            for (int i = 0; i < items.Count && active; i++)
             {
-                for (int i = 0; i < items.Count && active; i++)
+                Item item = items[i];
+                if (item.callback != null)
                 {
-                    Item item = items[i];
-                    if (item.callback != null)
-                    {
-                        bool passed = fromInclusive ? item.start >= fromPosition : item.start > fromPosition;
-                        if (internalCallbacks && passed && item.start <= toPosition) Fire(item.callback);
-                        continue;
-                    }
-                    if (item.start > toPosition) continue;
-                    double end = item.start + item.tween.FullDuration;
-                    bool reached = fromInclusive ? end >= fromPosition : end > fromPosition;
-                    if (!reached) continue;
-                    item.tween.MoveTo(toPosition - item.start, internalCallbacks, internalCallbacks);
+                    bool passed = fromInclusive ? item.start >= fromPosition : item.start > fromPosition;
+                    if (internalCallbacks && passed && item.start <= toPosition) Fire(item.callback);
+                    continue;
                 }
-            }
-            else
-            {
-                // The timeline runs backwards: from duration - fromPosition down to duration - toPosition.
-                double a = duration - fromPosition;
-                double b = duration - toPosition;
-                for (int i = items.Count - 1; i >= 0 && active; i--)
-                {
-                    Item item = items[i];
-                    if (item.callback != null)
-                    {
-                        if (internalCallbacks && item.start < a && item.start >= b) Fire(item.callback);
-                        continue;
-                    }
-                    if (item.start >= a || !item.tween.startupDone) continue;
-                    double end = item.start + item.tween.FullDuration;
-                    if (end < b) continue;
-                    item.tween.MoveTo(b - item.start, false, false);
-                }
+                if (item.start > toPosition) continue;
+                double end = item.start + item.tween.FullDuration;
+                bool reached = fromInclusive ? end >= fromPosition : end > fromPosition;
+                if (!reached) continue;
+                item.tween.MoveTo(toPosition - item.start, internalCallbacks, internalCallbacks);
             }
         }
 

@@ -21,11 +21,5 @@ namespace DG.Tweening
             t.target = target;
             return t;
         }
-
-        /// <summary>Kills the tweens of this material (complete: sends them to their end first).</summary>
-        public static int DOKill(this Material target, bool complete = false)
-        {
-            return DOTween.Kill(target, complete);
-        }
     }
 }

@@ -1,6 +1,6 @@
 // Part of the stand-in for DOTween (DG.Tweening, by Demigiant), written for this project: the live
-// tweens, ticked by the engine's frame loop (after Update, or after LateUpdate for UpdateType.Late)
-// and dropped when the host resets the engine.
+// tweens, ticked by the engine's frame loop (after Update) and dropped when the host resets the
+// engine.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -13,8 +13,7 @@ namespace DG.Tweening
 
         static TweenManager()
         {
-            Engine.OnUpdate += () => Tick(UpdateType.Normal, Time.deltaTime, Time.unscaledDeltaTime, false);
-            Engine.OnLateUpdate += () => Tick(UpdateType.Late, Time.deltaTime, Time.unscaledDeltaTime, false);
+            Engine.OnUpdate += () => Tick(Time.deltaTime, Time.unscaledDeltaTime);
             Engine.OnReset += Reset;
         }
 
@@ -29,33 +28,19 @@ namespace DG.Tweening
             s_Tweens.Add(t);
         }
 
-        /// <summary>The live tweens that are not nested in a sequence.</summary>
-        internal static List<Tween> TopLevel()
-        {
-            List<Tween> result = new List<Tween>();
-            foreach (Tween t in s_Tweens)
-            {
-                if (t.active && t.sequenceParent == null) result.Add(t);
-            }
-            return result;
-        }
-
-        /// <summary>Ticks the tweens of one update type. A tween starts in the frame after the one it
-        /// was created in.</summary>
-        internal static void Tick(UpdateType type, float deltaTime, float unscaledDeltaTime, bool manual)
+        /// <summary>Ticks the tweens. A tween starts in the frame after the one it was created in.</summary>
+        internal static void Tick(float deltaTime, float unscaledDeltaTime)
         {
             foreach (Tween t in s_Tweens.ToArray())
             {
                 if (!t.active || t.sequenceParent != null) continue;
-                UpdateType tweenType = t.updateType == UpdateType.Fixed ? UpdateType.Normal : t.updateType;
-                if (tweenType != type) continue;
-                if (!manual && t.createdFrame == Time.frameCount) continue;
+                if (t.createdFrame == Time.frameCount) continue;
                 if (t.TargetDestroyed)
                 {
                     t.KillSilently();
                     continue;
                 }
-                float dt = (t.isIndependentUpdate ? unscaledDeltaTime : deltaTime) * DOTween.timeScale;
+                float dt = t.isIndependentUpdate ? unscaledDeltaTime : deltaTime;
                 try
                 {
                     t.Update(dt);
@@ -63,7 +48,6 @@ namespace DG.Tweening
                 catch (Exception e)
                 {
                     // As DOTween's safe mode: a tween whose getter or setter fails is killed.
-                    if (!DOTween.useSafeMode) throw;
                     Debug.LogWarning("DOTween: a tween failed and was killed ► " + e.Message + "\n\n" + e);
                     t.KillSilently();
                 }

@@ -7,9 +7,5 @@ namespace DG.Tweening
         internal Tweener()
         {
         }
-
-        /// <summary>From(): the end value becomes the start, written at once, and the tween goes to
-        /// the value the target has now.</summary>
-        internal abstract void SetFrom(bool relative);
     }
 }

@@ -19,11 +19,8 @@ namespace DG.Tweening
         internal bool snapping;
 
         /// <summary>Computes the end value from the start value and the given end (e.g. the shortest
-        /// rotation); not used for relative tweens.</summary>
+        /// rotation).</summary>
         internal Func<T, T, T> endAdjust;
-
-        /// <summary>Runs before the start value is read (e.g. to capture a base rotation).</summary>
-        internal Action beforeStartup;
 
         internal ValueTweener(DOGetter<T> getter, DOSetter<T> setter, T endValue, float duration, ValueOps<T> ops)
         {
@@ -37,50 +34,22 @@ namespace DG.Tweening
         internal override bool Startup()
         {
             if (TargetDestroyed) return false;
-            if (beforeStartup != null) beforeStartup();
-            if (!isFrom)
-            {
-                m_Start = m_Getter();
-                if (isRelative) m_End = m_Ops.Add(m_Start, m_EndArg);
-                else if (endAdjust != null) m_End = endAdjust(m_Start, m_EndArg);
-                else m_End = m_EndArg;
-            }
-            if (isSpeedBased)
-            {
-                // The duration given was a speed, in units per second.
-                float speed = duration;
-                duration = speed > 0f ? m_Ops.Distance(m_Start, m_End) / speed : 0f;
-            }
+            m_Start = m_Getter();
+            if (endAdjust != null) m_End = endAdjust(m_Start, m_EndArg);
+            else m_End = m_EndArg;
             return true;
-        }
-
-        internal override void SetFrom(bool relative)
-        {
-            if (startupDone || TargetDestroyed) return;
-            if (beforeStartup != null) beforeStartup();
-            T current = m_Getter();
-            m_Start = relative ? m_Ops.Add(current, m_EndArg) : m_EndArg;
-            m_End = current;
-            isFrom = true;
-            Write(m_Start);
         }
 
         internal override void ApplyLoop(int loopIndex, double fromPosition, double toPosition, bool fromInclusive, bool internalCallbacks)
         {
             double p = toPosition;
-            if (loopType == LoopType.Yoyo && (loopIndex & 1) == 1) p = duration - p;
             T a = m_Start;
             T b = m_End;
-            if (loopType == LoopType.Incremental && loopIndex > 0)
-            {
-                a = m_Ops.Lerp(m_Start, m_End, loopIndex);
-                b = m_Ops.Lerp(m_Start, m_End, loopIndex + 1);
-            }
             float t = duration <= 0f ? 1f : (float)(p / duration);
             T value;
             if (t <= 0f) value = a;
             else if (t >= 1f) value = b;
-            else value = m_Ops.Lerp(a, b, EaseManager.Evaluate(easeType, t, easeOvershootOrAmplitude, easePeriod));
+            else value = m_Ops.Lerp(a, b, EaseManager.Evaluate(t));
             Write(value);
         }
 

@@ -1,7 +1,5 @@
 // Stand-in for DigitalSalmon.OpenBroadcastStudio (Digital Salmon's OBS integration), written for this
-// project: plain; records whether recording was started and with which settings.
-using UnityEngine;
-
+// project: plain; nothing is recorded.
 namespace DigitalSalmon
 {
     public static class OpenBroadcastStudio
@@ -19,30 +17,12 @@ namespace DigitalSalmon
             public bool UnfilteredLog { get; set; }
         }
 
-        static OpenBroadcastStudio()
-        {
-            Engine.OnReset += () =>
-            {
-                IsRecording = false;
-                LastConfig = null;
-            };
-        }
-
-        /// <summary>Between StartRecording and Stop.</summary>
-        public static bool IsRecording { get; private set; }
-
-        /// <summary>The settings of the last StartRecording.</summary>
-        public static ObsConfigInfo LastConfig { get; private set; }
-
         public static void StartRecording(ObsConfigInfo config)
         {
-            LastConfig = config;
-            IsRecording = true;
         }
 
         public static void Stop()
         {
-            IsRecording = false;
         }
     }
 }

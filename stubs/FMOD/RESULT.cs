@@ -6,7 +6,6 @@ namespace FMOD
     {
         OK,
         ERR_INVALID_HANDLE,
-        ERR_INVALID_PARAM,
-        ERR_EVENT_NOTFOUND
+        ERR_INVALID_PARAM
     }
 }

@@ -1,7 +1,7 @@
 // Stand-in for Firesplash.UnityAssets.SocketIO.SocketIOCommunicator (Firesplash "SocketIO for
 // Unity"), written for this project: the component holding the socket.io instance for
-// socketIOAddress ("host:port"); it connects at Start when autoConnect is set, runs the instance's
-// handlers in Update and closes it when destroyed. See SocketIOInstance.
+// socketIOAddress ("host:port"); it runs the instance's handlers in Update and closes it when
+// destroyed. See SocketIOInstance.
 using UnityEngine;
 
 namespace Firesplash.UnityAssets.SocketIO
@@ -9,9 +9,6 @@ namespace Firesplash.UnityAssets.SocketIO
     public class SocketIOCommunicator : MonoBehaviour
     {
         public string socketIOAddress = "localhost:3000";
-        public bool secureConnection;
-        public bool autoConnect;
-        public bool autoReconnect = true;
 
         private SocketIOInstance m_Instance;
 
@@ -22,11 +19,6 @@ namespace Firesplash.UnityAssets.SocketIO
                 if (m_Instance == null) m_Instance = new SocketIOInstance(this);
                 return m_Instance;
             }
-        }
-
-        private void Start()
-        {
-            if (autoConnect) Instance.Connect(socketIOAddress, autoReconnect);
         }
 
         private void Update()

@@ -14,11 +14,10 @@ namespace Firesplash.UnityAssets.SocketIO
 {
     public delegate void SocketIOEvent(string data);
 
-    public enum SIOStatus
+    internal enum SIOStatus
     {
         DISCONNECTED,
         CONNECTED,
-        RECONNECTING,
         ERROR
     }
 
@@ -40,25 +39,22 @@ namespace Firesplash.UnityAssets.SocketIO
             Status = SIOStatus.DISCONNECTED;
         }
 
-        public SIOStatus Status { get; private set; }
-
-        public string SocketID { get; private set; }
+        private SIOStatus Status { get; set; }
 
         public bool IsConnected() { return Status == SIOStatus.CONNECTED; }
 
         public void Connect()
         {
-            Connect(m_Communicator != null ? m_Communicator.socketIOAddress : m_TargetAddress, m_Communicator != null && m_Communicator.autoReconnect);
+            Connect(m_Communicator != null ? m_Communicator.socketIOAddress : m_TargetAddress);
         }
 
-        public void Connect(string targetAddress, bool enableReconnect)
+        private void Connect(string targetAddress)
         {
             m_TargetAddress = targetAddress;
             int attempt = ++m_Attempt;
             string host;
             int port;
-            bool secure = m_Communicator != null && m_Communicator.secureConnection;
-            if (!ParseAddress(targetAddress, secure, out host, out port))
+            if (!ParseAddress(targetAddress, out host, out port))
             {
                 Fail(attempt, "Invalid server address '" + targetAddress + "'");
                 return;
@@ -92,15 +88,10 @@ namespace Firesplash.UnityAssets.SocketIO
             m_Attempt++;
             bool wasConnected = Status == SIOStatus.CONNECTED;
             Status = SIOStatus.DISCONNECTED;
-            SocketID = null;
             if (wasConnected) Raise("disconnect", "io client disconnect");
         }
 
-        public void Emit(string EventName) { Emit(EventName, null, false); }
-
-        public void Emit(string EventName, string Data) { Emit(EventName, Data, false); }
-
-        public void Emit(string EventName, string Data, bool DataIsPlainText)
+        public void Emit(string EventName, string Data)
         {
             if (!IsConnected()) return;
         }
@@ -111,14 +102,6 @@ namespace Firesplash.UnityAssets.SocketIO
             if (!m_Handlers.TryGetValue(EventName, out list)) m_Handlers[EventName] = list = new List<SocketIOEvent>();
             list.Add(Callback);
         }
-
-        public void Off(string EventName, SocketIOEvent Callback)
-        {
-            List<SocketIOEvent> list;
-            if (m_Handlers.TryGetValue(EventName, out list)) list.Remove(Callback);
-        }
-
-        public void Off(string EventName) { m_Handlers.Remove(EventName); }
 
         /// <summary>Runs what the background connection queued; called from the communicator's Update.</summary>
         internal void DispatchQueue()
@@ -155,10 +138,10 @@ namespace Firesplash.UnityAssets.SocketIO
         }
 
         /// <summary>"host:port", "host", or a URL: the host and port to reach.</summary>
-        private static bool ParseAddress(string address, bool secure, out string host, out int port)
+        private static bool ParseAddress(string address, out string host, out int port)
         {
             host = null;
-            port = secure ? 443 : 80;
+            port = 80;
             if (string.IsNullOrWhiteSpace(address)) return false;
             string a = address.Trim();
             int scheme = a.IndexOf("://", StringComparison.Ordinal);

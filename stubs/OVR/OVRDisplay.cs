@@ -1,5 +1,5 @@
-// Stand-in for OVRDisplay (Oculus / Meta XR integration), written for this project: plain; raises
-// RecenteredPose when the host calls EngineHost.OVRRecenter.
+// Stand-in for OVRDisplay (Oculus / Meta XR integration), written for this project: plain; holds the
+// RecenteredPose handlers (nothing here recenters).
 using System;
 
 public class OVRDisplay
@@ -9,10 +9,5 @@ public class OVRDisplay
     internal void ClearHandlers()
     {
         RecenteredPose = null;
-    }
-
-    internal void RaiseRecentered()
-    {
-        if (RecenteredPose != null) RecenteredPose();
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for OVRHaptics (Oculus / Meta XR integration), written for this project: plain, but each
-// channel records what was sent to it (the last clip, how many) and what Process handed to the
-// device, so a test can see that haptics reached the controllers.
+// channel records how many clips were sent to it and what Process handed to the device, so a test
+// can see that haptics reached the controllers.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -12,13 +12,8 @@ public static class OVRHaptics
 
         internal OVRHapticsChannel() { }
 
-        /// <summary>The last clip given to Preempt, Queue or Mix.</summary>
-        public OVRHapticsClip LastClip { get; private set; }
-
-        /// <summary>How many clips were given to Preempt, Queue or Mix.</summary>
+        /// <summary>How many clips were given to Preempt.</summary>
         public int ClipCount { get; private set; }
-
-        public int PreemptCount { get; private set; }
 
         /// <summary>The last clip that OVRHaptics.Process played on the device.</summary>
         public OVRHapticsClip LastPlayedClip { get; private set; }
@@ -30,21 +25,8 @@ public static class OVRHaptics
         public void Preempt(OVRHapticsClip clip)
         {
             m_Pending.Clear();
-            Add(clip);
-            PreemptCount++;
-        }
-
-        public void Queue(OVRHapticsClip clip) { Add(clip); }
-
-        public void Mix(OVRHapticsClip clip) { Add(clip); }
-
-        public void Clear() { m_Pending.Clear(); }
-
-        private void Add(OVRHapticsClip clip)
-        {
             if (clip == null) return;
             m_Pending.Add(clip);
-            LastClip = clip;
             ClipCount++;
         }
 
@@ -61,15 +43,13 @@ public static class OVRHaptics
         internal void Reset()
         {
             m_Pending.Clear();
-            LastClip = null;
             LastPlayedClip = null;
             ClipCount = 0;
-            PreemptCount = 0;
             PlayedCount = 0;
         }
     }
 
-    public static readonly OVRHapticsChannel[] Channels;
+    private static readonly OVRHapticsChannel[] s_Channels;
     public static readonly OVRHapticsChannel LeftChannel;
     public static readonly OVRHapticsChannel RightChannel;
 
@@ -77,16 +57,16 @@ public static class OVRHaptics
     {
         LeftChannel = new OVRHapticsChannel();
         RightChannel = new OVRHapticsChannel();
-        Channels = new[] { LeftChannel, RightChannel };
+        s_Channels = new[] { LeftChannel, RightChannel };
         Engine.OnReset += () =>
         {
-            foreach (OVRHapticsChannel c in Channels) c.Reset();
+            foreach (OVRHapticsChannel c in s_Channels) c.Reset();
         };
     }
 
     /// <summary>Hands the queued clips of each channel to the device.</summary>
     public static void Process()
     {
-        foreach (OVRHapticsChannel c in Channels) c.Process();
+        foreach (OVRHapticsChannel c in s_Channels) c.Process();
     }
 }

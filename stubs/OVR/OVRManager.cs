@@ -14,8 +14,8 @@ public class OVRManager : MonoBehaviour
     /// <summary>Never null here, whether or not an OVRManager is in the scene.</summary>
     public static OVRDisplay display { get { return s_Display; } }
 
-    /// <summary>None unless the host set one (EngineHost.SetOVRHeadset).</summary>
-    public static OVRPlugin.SystemHeadset systemHeadsetType { get { return OVRPlugin.s_Headset; } }
+    /// <summary>None: no headset is known here.</summary>
+    public static OVRPlugin.SystemHeadset systemHeadsetType { get { return OVRPlugin.SystemHeadset.None; } }
 
     public bool isInsightPassthroughEnabled;
     public bool enableDynamicResolution;

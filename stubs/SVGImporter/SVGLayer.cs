@@ -4,6 +4,5 @@ namespace SVGImporter
 {
     public struct SVGLayer
     {
-        public string name;
     }
 }

@@ -4,11 +4,5 @@ namespace SVGImporter.Rendering
 {
     public struct SVGMatrix
     {
-        public float a;
-        public float b;
-        public float c;
-        public float d;
-        public float e;
-        public float f;
     }
 }

@@ -4,8 +4,5 @@ namespace SVGImporter.LibTessDotNet
 {
     public struct Vec3
     {
-        public float X;
-        public float Y;
-        public float Z;
     }
 }

@@ -7,49 +7,19 @@ namespace TMPro
 {
     public abstract class TMP_Text : MaskableGraphic
     {
-        [SerializeField] protected string m_text = string.Empty;
-        [SerializeField] protected TMP_FontAsset m_fontAsset;
-        [SerializeField] protected Material m_sharedMaterial;
-        [SerializeField] protected float m_fontSize = 36f;
-        [SerializeField] protected bool m_isRichText = true;
+        [SerializeField] private string m_text = string.Empty;
+        [SerializeField] private TMP_FontAsset m_fontAsset;
 
         public virtual string text
         {
             get { return m_text; }
-            set
-            {
-                string v = value ?? string.Empty;
-                if (m_text == v) return;
-                m_text = v;
-                SetVerticesDirty();
-                SetLayoutDirty();
-            }
+            set { m_text = value ?? string.Empty; }
         }
-
-        public void SetText(string sourceText) { text = sourceText; }
 
         public TMP_FontAsset font
         {
             get { return m_fontAsset; }
             set { m_fontAsset = value; }
-        }
-
-        public virtual Material fontSharedMaterial
-        {
-            get { return m_sharedMaterial; }
-            set { m_sharedMaterial = value; }
-        }
-
-        public float fontSize
-        {
-            get { return m_fontSize; }
-            set { m_fontSize = value; }
-        }
-
-        public bool richText
-        {
-            get { return m_isRichText; }
-            set { m_isRichText = value; }
         }
 
         /// <summary>Rebuilds the text's mesh at once; nothing to build here.</summary>

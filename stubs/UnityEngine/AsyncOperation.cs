@@ -8,10 +8,7 @@ namespace UnityEngine
     {
         private Action<AsyncOperation> m_Completed;
 
-        public bool isDone { get; private set; }
-        public float progress { get; internal set; }
-        public int priority { get; set; }
-        public bool allowSceneActivation { get; set; } = true;
+        internal bool isDone { get; private set; }
 
         public event Action<AsyncOperation> completed
         {
@@ -26,7 +23,6 @@ namespace UnityEngine
         internal void Finish()
         {
             if (isDone) return;
-            progress = 1f;
             isDone = true;
             if (m_Completed != null) m_Completed(this);
         }

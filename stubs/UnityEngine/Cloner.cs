@@ -113,7 +113,7 @@ namespace UnityEngine
             if (f.IsDefined(typeof(NonSerializedAttribute), false)) return false;
             if (f.IsDefined(typeof(CompilerGeneratedAttribute), false)) return false;
             if (typeof(Delegate).IsAssignableFrom(f.FieldType)) return false;
-            return f.IsPublic || f.IsDefined(typeof(SerializeField), false) || f.IsDefined(typeof(SerializeReference), false);
+            return f.IsPublic || f.IsDefined(typeof(SerializeField), false);
         }
 
         internal static IEnumerable<FieldInfo> SerializedFields(Type type)

@@ -13,17 +13,14 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal readonly MonoBehaviour m_Owner;
-        internal readonly IEnumerator m_Routine;
         internal readonly Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
         internal object m_Waiting;
         internal float m_ResumeAt;
         internal bool m_Done;
-        internal string m_MethodName;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             m_Owner = owner;
-            m_Routine = routine;
             m_Stack.Push(routine);
         }
     }
@@ -33,10 +30,6 @@ namespace UnityEngine
         internal readonly float m_Seconds;
 
         public WaitForSeconds(float seconds) { m_Seconds = seconds; }
-    }
-
-    public sealed class WaitForFixedUpdate : YieldInstruction
-    {
     }
 
     public sealed class WaitForEndOfFrame : YieldInstruction
@@ -58,7 +51,7 @@ namespace UnityEngine
     {
         private float m_WaitUntil = -1f;
 
-        public float waitTime { get; set; }
+        internal float waitTime { get; set; }
 
         public WaitForSecondsRealtime(float time) { waitTime = time; }
 
@@ -72,24 +65,6 @@ namespace UnityEngine
                 return false;
             }
         }
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        private readonly Func<bool> m_Predicate;
-
-        public WaitUntil(Func<bool> predicate) { m_Predicate = predicate; }
-
-        public override bool keepWaiting { get { return !m_Predicate(); } }
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> m_Predicate;
-
-        public WaitWhile(Func<bool> predicate) { m_Predicate = predicate; }
-
-        public override bool keepWaiting { get { return m_Predicate(); } }
     }
 
     internal static class Coroutines
@@ -106,25 +81,9 @@ namespace UnityEngine
             return c;
         }
 
-        internal static void Stop(MonoBehaviour owner, IEnumerator routine)
-        {
-            foreach (Coroutine c in s_Running)
-            {
-                if (c.m_Owner == owner && c.m_Routine == routine) c.m_Done = true;
-            }
-        }
-
         internal static void Stop(MonoBehaviour owner, Coroutine routine)
         {
             if (routine != null && routine.m_Owner == owner) routine.m_Done = true;
-        }
-
-        internal static void Stop(MonoBehaviour owner, string methodName)
-        {
-            foreach (Coroutine c in s_Running)
-            {
-                if (ReferenceEquals(c.m_Owner, owner) && c.m_MethodName == methodName) c.m_Done = true;
-            }
         }
 
         internal static void StopAll(MonoBehaviour owner)
@@ -193,7 +152,6 @@ namespace UnityEngine
 
         internal enum Phase
         {
-            FixedUpdate,
             Update,
             EndOfFrame
         }
@@ -201,7 +159,6 @@ namespace UnityEngine
         private static bool Ready(Coroutine c, Phase phase)
         {
             object w = c.m_Waiting;
-            if (w is WaitForFixedUpdate) return phase == Phase.FixedUpdate;
             if (w is WaitForEndOfFrame) return phase == Phase.EndOfFrame;
             if (phase != Phase.Update) return false;
             if (w == null) return true;

@@ -1,13 +1,12 @@
 // Stand-in for UnityEngine.Debug (Unity engine), written for this project: log lines go to the
-// console and to Application.logMessageReceived; the host keeps the errors for tests to read.
+// console; the host keeps the errors for tests to read.
 using System;
 
 namespace UnityEngine
 {
-    public enum LogType
+    internal enum LogType
     {
         Error,
-        Assert,
         Warning,
         Log,
         Exception
@@ -17,49 +16,24 @@ namespace UnityEngine
     {
         public static bool isDebugBuild { get { return true; } }
 
-        public static bool developerConsoleVisible { get; set; }
-
         internal static void Write(LogType type, object message, Object context)
         {
             string text = message == null ? "Null" : message.ToString();
             string prefix = type == LogType.Log ? "" : type == LogType.Warning ? "Warning: " : type == LogType.Exception ? "Exception: " : "Error: ";
             if (EngineHost.LogToConsole) Console.WriteLine(prefix + text);
-            if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert) EngineHost.Errors.Add(text);
-            Application.RaiseLog(text, type);
+            if (type == LogType.Error || type == LogType.Exception) EngineHost.Errors.Add(text);
         }
 
         public static void Log(object message) { Write(LogType.Log, message, null); }
         public static void Log(object message, Object context) { Write(LogType.Log, message, context); }
-        public static void LogFormat(string format, params object[] args) { Write(LogType.Log, string.Format(format, args), null); }
-        public static void LogFormat(Object context, string format, params object[] args) { Write(LogType.Log, string.Format(format, args), context); }
         public static void LogWarning(object message) { Write(LogType.Warning, message, null); }
-        public static void LogWarning(object message, Object context) { Write(LogType.Warning, message, context); }
-        public static void LogWarningFormat(string format, params object[] args) { Write(LogType.Warning, string.Format(format, args), null); }
         public static void LogError(object message) { Write(LogType.Error, message, null); }
-        public static void LogError(object message, Object context) { Write(LogType.Error, message, context); }
-        public static void LogErrorFormat(string format, params object[] args) { Write(LogType.Error, string.Format(format, args), null); }
-        public static void LogException(Exception exception) { Write(LogType.Exception, exception, null); }
-        public static void LogException(Exception exception, Object context) { Write(LogType.Exception, exception, context); }
-
-        public static void Assert(bool condition)
-        {
-            if (!condition) Write(LogType.Assert, "Assertion failed", null);
-        }
-
-        public static void Assert(bool condition, object message)
-        {
-            if (!condition) Write(LogType.Assert, message, null);
-        }
+        internal static void LogException(Exception exception) { Write(LogType.Exception, exception, null); }
+        internal static void LogException(Exception exception, Object context) { Write(LogType.Exception, exception, context); }
 
         public static void Break() { }
 
-        public static void DrawLine(Vector3 start, Vector3 end) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration, bool depthTest) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration, bool depthTest) { }
     }
 }

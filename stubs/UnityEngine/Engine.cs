@@ -35,7 +35,6 @@ namespace UnityEngine
             public MonoBehaviour target;
             public string method;
             public float at;
-            public float repeat;
         }
 
         internal static int NextOrder() { return ++s_Order; }
@@ -288,19 +287,9 @@ namespace UnityEngine
 
         internal static void After(float seconds, Action action) { s_Timers.Add((Time.time + seconds, action)); }
 
-        internal static void AddInvoke(MonoBehaviour target, string method, float time, float repeat)
+        internal static void AddInvoke(MonoBehaviour target, string method, float time)
         {
-            s_Invokes.Add(new InvokeEntry { target = target, method = method, at = Time.time + time, repeat = repeat });
-        }
-
-        internal static void CancelInvoke(MonoBehaviour target, string method)
-        {
-            s_Invokes.RemoveAll(i => ReferenceEquals(i.target, target) && (method == null || i.method == method));
-        }
-
-        internal static bool IsInvoking(MonoBehaviour target, string method)
-        {
-            return s_Invokes.Any(i => ReferenceEquals(i.target, target) && (method == null || i.method == method));
+            s_Invokes.Add(new InvokeEntry { target = target, method = method, at = Time.time + time });
         }
 
         private static void RunTimers()
@@ -317,9 +306,8 @@ namespace UnityEngine
                     s_Invokes.Remove(i);
                     continue;
                 }
-                if (i.repeat > 0f) i.at += i.repeat;
-                else s_Invokes.Remove(i);
-                if (i.target.isActiveAndEnabled || i.repeat <= 0f) Messages.Call(i.target, i.method);
+                s_Invokes.Remove(i);
+                Messages.Call(i.target, i.method);
             }
         }
 
@@ -375,7 +363,6 @@ namespace UnityEngine
                 Time.BeginFixedStep();
                 Broadcast("FixedUpdate");
                 Physics.Step(Time.fixedDeltaTime);
-                Coroutines.Resume(Coroutines.Phase.FixedUpdate);
                 Time.EndFixedStep();
             }
 

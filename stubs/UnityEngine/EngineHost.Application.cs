@@ -38,18 +38,13 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Quits as the engine does when the player closes: Application.wantsToQuit may refuse (false);
-        /// otherwise Application.quitting is raised (unless the game already called Application.Quit),
-        /// every active behaviour gets OnApplicationQuit, then every object is destroyed (OnDisable,
-        /// OnDestroy): the scenes' ones, the newest first, then the DontDestroyOnLoad ones.
+        /// Quits as the engine does when the player closes: every active behaviour gets
+        /// OnApplicationQuit, then every object is destroyed (OnDisable, OnDestroy): the scenes' ones,
+        /// the newest first, then the DontDestroyOnLoad ones.
         /// </summary>
         public static bool Quit()
         {
-            if (!Application.QuitRequested)
-            {
-                Application.Quit();
-                if (!Application.QuitRequested) return false;
-            }
+            Application.Quit();
             foreach (MonoBehaviour b in Engine.FindObjects(typeof(MonoBehaviour), false).Cast<MonoBehaviour>())
             {
                 if (b.isActiveAndEnabled) Messages.Call(b, "OnApplicationQuit");

@@ -10,17 +10,8 @@ namespace UnityEngine
     public enum PrimitiveType
     {
         Sphere,
-        Capsule,
         Cylinder,
-        Cube,
-        Plane,
-        Quad
-    }
-
-    public enum SendMessageOptions
-    {
-        RequireReceiver,
-        DontRequireReceiver
+        Cube
     }
 
     public sealed class GameObject : Object
@@ -61,11 +52,7 @@ namespace UnityEngine
 
         public string tag { get; set; } = "Untagged";
 
-        public bool isStatic { get; set; }
-
         public Scene scene { get { return m_Scene; } }
-
-        public bool CompareTag(string tag) { return this.tag == tag; }
 
         public bool activeSelf { get { return m_ActiveSelf; } }
 
@@ -104,15 +91,12 @@ namespace UnityEngine
             return (T)AddComponent(typeof(T));
         }
 
-        public Component AddComponent(Type componentType)
+        internal Component AddComponent(Type componentType)
         {
             if (m_Destroyed) return null;
             foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
             {
-                foreach (Type t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                {
-                    if (t != null && GetComponent(t) == null) AddComponent(t);
-                }
+                if (req.m_Type0 != null && GetComponent(req.m_Type0) == null) AddComponent(req.m_Type0);
             }
             if (typeof(RectTransform).IsAssignableFrom(componentType))
             {
@@ -152,17 +136,12 @@ namespace UnityEngine
             old.m_Destroyed = true;
         }
 
-        internal IEnumerable<Component> LiveComponents
-        {
-            get { return m_Components.Where(c => !c.m_Destroyed).ToList(); }
-        }
-
         public T GetComponent<T>()
         {
             return (T)(object)GetComponent(typeof(T));
         }
 
-        public Component GetComponent(Type type)
+        internal Component GetComponent(Type type)
         {
             foreach (Component c in m_Components)
             {
@@ -171,47 +150,30 @@ namespace UnityEngine
             return null;
         }
 
-        public Component GetComponent(string type)
-        {
-            foreach (Component c in m_Components)
-            {
-                if (!c.m_Destroyed && c.GetType().Name == type) return c;
-            }
-            return null;
-        }
-
-        public bool TryGetComponent<T>(out T component)
+        internal bool TryGetComponent<T>(out T component)
         {
             component = GetComponent<T>();
             return component != null;
         }
 
-        public T[] GetComponents<T>()
+        internal T[] GetComponents<T>()
         {
             return GetComponents(typeof(T)).Cast<T>().ToArray();
         }
 
-        public void GetComponents<T>(List<T> results)
-        {
-            results.Clear();
-            results.AddRange(GetComponents<T>());
-        }
-
-        public Component[] GetComponents(Type type)
+        internal Component[] GetComponents(Type type)
         {
             return m_Components.Where(c => !c.m_Destroyed && type.IsInstanceOfType(c)).ToArray();
         }
 
         public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
 
-        public T GetComponentInChildren<T>(bool includeInactive)
+        internal T GetComponentInChildren<T>(bool includeInactive)
         {
             return (T)(object)GetComponentInChildren(typeof(T), includeInactive);
         }
 
-        public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
-
-        public Component GetComponentInChildren(Type type, bool includeInactive)
+        internal Component GetComponentInChildren(Type type, bool includeInactive)
         {
             return GetComponentsInChildren(type, includeInactive).FirstOrDefault();
         }
@@ -223,15 +185,7 @@ namespace UnityEngine
             return GetComponentsInChildren(typeof(T), includeInactive).Cast<T>().ToArray();
         }
 
-        public void GetComponentsInChildren<T>(List<T> results) { GetComponentsInChildren(false, results); }
-
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
-        {
-            results.Clear();
-            results.AddRange(GetComponentsInChildren<T>(includeInactive));
-        }
-
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
+        internal Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
         {
             List<Component> result = new List<Component>();
             CollectInChildren(type, includeInactive, result);
@@ -250,26 +204,24 @@ namespace UnityEngine
 
         public T GetComponentInParent<T>() { return GetComponentInParent<T>(false); }
 
-        public T GetComponentInParent<T>(bool includeInactive)
+        internal T GetComponentInParent<T>(bool includeInactive)
         {
             return (T)(object)GetComponentInParent(typeof(T), includeInactive);
         }
 
-        public Component GetComponentInParent(Type type) { return GetComponentInParent(type, false); }
-
-        public Component GetComponentInParent(Type type, bool includeInactive)
+        internal Component GetComponentInParent(Type type, bool includeInactive)
         {
             return GetComponentsInParent(type, includeInactive).FirstOrDefault();
         }
 
-        public T[] GetComponentsInParent<T>() { return GetComponentsInParent<T>(false); }
+        internal T[] GetComponentsInParent<T>() { return GetComponentsInParent<T>(false); }
 
-        public T[] GetComponentsInParent<T>(bool includeInactive)
+        internal T[] GetComponentsInParent<T>(bool includeInactive)
         {
             return GetComponentsInParent(typeof(T), includeInactive).Cast<T>().ToArray();
         }
 
-        public Component[] GetComponentsInParent(Type type, bool includeInactive = false)
+        internal Component[] GetComponentsInParent(Type type, bool includeInactive = false)
         {
             List<Component> result = new List<Component>();
             for (Transform t = m_Transform; t != null; t = t.parent)
@@ -277,32 +229,6 @@ namespace UnityEngine
                 if (includeInactive || t.gameObject.activeInHierarchy) result.AddRange(t.gameObject.GetComponents(type));
             }
             return result.ToArray();
-        }
-
-        // ---- messages ----
-
-        public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-
-        public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-
-        public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
-
-        public void SendMessage(string methodName, object value, SendMessageOptions options)
-        {
-            bool received = false;
-            foreach (Component c in LiveComponents)
-            {
-                if (c is MonoBehaviour) received |= Messages.Send(c, methodName, value);
-            }
-            if (!received && options == SendMessageOptions.RequireReceiver)
-                Debug.LogError("SendMessage " + methodName + " has no receiver!");
-        }
-
-        public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-
-        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            foreach (MonoBehaviour m in GetComponentsInChildren<MonoBehaviour>()) Messages.Send(m, methodName, parameter);
         }
 
         // ---- static lookups ----
@@ -322,18 +248,6 @@ namespace UnityEngine
             return Engine.LiveGameObjects().FirstOrDefault(g => g.activeInHierarchy && g.name == name);
         }
 
-        public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-
-        public static GameObject FindGameObjectWithTag(string tag)
-        {
-            return Engine.LiveGameObjects().FirstOrDefault(g => g.activeInHierarchy && g.tag == tag);
-        }
-
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            return Engine.LiveGameObjects().Where(g => g.activeInHierarchy && g.tag == tag).ToArray();
-        }
-
         public static GameObject CreatePrimitive(PrimitiveType type)
         {
             GameObject go = new GameObject(type.ToString());
@@ -342,9 +256,6 @@ namespace UnityEngine
             switch (type)
             {
                 case PrimitiveType.Sphere: go.AddComponent<SphereCollider>(); break;
-                case PrimitiveType.Capsule: go.AddComponent<CapsuleCollider>(); break;
-                case PrimitiveType.Plane:
-                case PrimitiveType.Quad: go.AddComponent<MeshCollider>(); break;
                 default: go.AddComponent<BoxCollider>(); break;
             }
             return go;

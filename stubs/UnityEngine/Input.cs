@@ -42,11 +42,7 @@ namespace UnityEngine
         private static readonly List<(string name, bool down)> s_Queue = new List<(string, bool)>();
 
         public static Vector3 mousePosition { get; internal set; }
-        public static Vector2 mouseScrollDelta { get; internal set; }
-        public static bool mousePresent { get { return true; } }
-        public static int touchCount { get { return 0; } }
-        public static string inputString { get; internal set; } = "";
-        public static bool multiTouchEnabled { get; set; }
+        internal static Vector2 mouseScrollDelta { get; set; }
 
         internal static void Reset()
         {
@@ -79,7 +75,6 @@ namespace UnityEngine
                 if (e.down) s.downFrame = Time.frameCount;
                 else s.upFrame = Time.frameCount;
             }
-            inputString = "";
         }
 
         private static State Get(string name)
@@ -95,32 +90,16 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key) { return Held(KeyName(key)); }
         public static bool GetKeyDown(KeyCode key) { return Down(KeyName(key)); }
         public static bool GetKeyUp(KeyCode key) { return Up(KeyName(key)); }
-        public static bool GetKey(string name) { return Held("key:" + name); }
-        public static bool GetKeyDown(string name) { return Down("key:" + name); }
-        public static bool GetKeyUp(string name) { return Up("key:" + name); }
         public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
         public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
         public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
         public static bool GetButton(string buttonName) { return Held(buttonName); }
-        public static bool GetButtonDown(string buttonName) { return Down(buttonName); }
-        public static bool GetButtonUp(string buttonName) { return Up(buttonName); }
+        internal static bool GetButtonDown(string buttonName) { return Down(buttonName); }
 
         public static float GetAxis(string axisName)
         {
             float v;
             return s_Axes.TryGetValue(axisName, out v) ? v : 0f;
-        }
-
-        public static float GetAxisRaw(string axisName) { return GetAxis(axisName); }
-
-        public static bool anyKey { get { return s_Buttons.Values.Any(s => s.held); } }
-
-        public static bool anyKeyDown { get { return s_Buttons.Values.Any(s => s.downFrame == Time.frameCount); } }
-
-        public static void ResetInputAxes()
-        {
-            s_Axes.Clear();
-            foreach (State s in s_Buttons.Values) s.held = false;
         }
     }
 }

@@ -45,24 +45,16 @@ namespace UnityEngine
             NullValueHandling = NullValueHandling.Include
         };
 
-        public static string ToJson(object obj) { return ToJson(obj, false); }
-
-        public static string ToJson(object obj, bool prettyPrint)
-        {
-            if (obj == null) return "";
-            return JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, Settings);
-        }
-
         public static T FromJson<T>(string json) { return (T)FromJson(json, typeof(T)); }
 
-        public static object FromJson(string json, Type type)
+        internal static object FromJson(string json, Type type)
         {
             if (typeof(Object).IsAssignableFrom(type)) throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + type.Name + ".'");
             if (string.IsNullOrEmpty(json)) return null;
             return JsonConvert.DeserializeObject(json, type, Settings);
         }
 
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
+        internal static void FromJsonOverwrite(string json, object objectToOverwrite)
         {
             if (string.IsNullOrEmpty(json)) return;
             JsonConvert.PopulateObject(json, objectToOverwrite, Settings);

@@ -36,11 +36,6 @@ namespace UnityEngine
             }
         }
 
-        internal static bool Has(object target, string name)
-        {
-            return Find(target.GetType(), name, 0) != null;
-        }
-
         /// <summary>Calls the message if the type declares it; exceptions are logged, as the engine does.</summary>
         internal static object Call(object target, string name, object arg = null)
         {
@@ -54,14 +49,6 @@ namespace UnityEngine
             }
             if (m == null) return null;
             return Invoke(target, m, args);
-        }
-
-        internal static bool Send(object target, string name, object arg)
-        {
-            MethodInfo m = Find(target.GetType(), name, 1) ?? Find(target.GetType(), name, 0);
-            if (m == null) return false;
-            Invoke(target, m, m.GetParameters().Length == 1 ? new[] { arg } : null);
-            return true;
         }
 
         internal static object Invoke(object target, MethodInfo m, object[] args)

@@ -1,7 +1,6 @@
 // Stand-in for UnityEngine.Object (Unity engine), written for this project: destroyed objects
 // compare equal to null, Instantiate deep-copies, Destroy is deferred to the end of the frame.
 using System;
-using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine
@@ -9,27 +8,13 @@ namespace UnityEngine
     [Flags]
     public enum HideFlags
     {
-        None = 0,
         HideInHierarchy = 1,
         HideInInspector = 2,
         DontSaveInEditor = 4,
         NotEditable = 8,
-        DontSaveInBuild = 16,
         DontUnloadUnusedAsset = 32,
         DontSave = 52,
         HideAndDontSave = 61
-    }
-
-    public enum FindObjectsSortMode
-    {
-        None,
-        InstanceID
-    }
-
-    public enum FindObjectsInactive
-    {
-        Exclude,
-        Include
     }
 
     public class Object
@@ -88,7 +73,7 @@ namespace UnityEngine
 
         public static void Destroy(Object obj) { Destroy(obj, 0f); }
 
-        public static void Destroy(Object obj, float t)
+        internal static void Destroy(Object obj, float t)
         {
             if (IsNull(obj)) return;
             if (t > 0f)
@@ -101,9 +86,7 @@ namespace UnityEngine
             Engine.QueueDestroy(obj);
         }
 
-        public static void DestroyImmediate(Object obj) { DestroyImmediate(obj, false); }
-
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
+        public static void DestroyImmediate(Object obj)
         {
             if (IsNull(obj)) return;
             obj.DestroyNow();
@@ -187,24 +170,9 @@ namespace UnityEngine
             return (T)FindObjectOfType(typeof(T), includeInactive);
         }
 
-        public static Object FindObjectOfType(Type type)
-        {
-            return FindObjectOfType(type, false);
-        }
-
-        public static Object FindObjectOfType(Type type, bool includeInactive)
+        internal static Object FindObjectOfType(Type type, bool includeInactive)
         {
             return Engine.FindObjects(type, includeInactive).FirstOrDefault();
-        }
-
-        public static T FindFirstObjectByType<T>() where T : Object
-        {
-            return FindObjectOfType<T>();
-        }
-
-        public static T FindAnyObjectByType<T>() where T : Object
-        {
-            return FindObjectOfType<T>();
         }
 
         public static T[] FindObjectsOfType<T>() where T : Object
@@ -215,26 +183,6 @@ namespace UnityEngine
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object
         {
             return Engine.FindObjects(typeof(T), includeInactive).Cast<T>().ToArray();
-        }
-
-        public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object
-        {
-            return FindObjectsOfType<T>();
-        }
-
-        public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode) where T : Object
-        {
-            return FindObjectsOfType<T>(findObjectsInactive == FindObjectsInactive.Include);
-        }
-
-        public static Object[] FindObjectsOfType(Type type)
-        {
-            return Engine.FindObjects(type, false).ToArray();
-        }
-
-        public static Object[] FindObjectsOfType(Type type, bool includeInactive)
-        {
-            return Engine.FindObjects(type, includeInactive).ToArray();
         }
     }
 }

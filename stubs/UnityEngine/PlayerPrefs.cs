@@ -31,33 +31,23 @@ namespace UnityEngine
         internal static void Forget() { s_Values = null; }
 
         public static void SetInt(string key, int value) { Values[key] = (long)value; }
-        public static void SetFloat(string key, float value) { Values[key] = (double)value; }
         public static void SetString(string key, string value) { Values[key] = value; }
 
         public static int GetInt(string key) { return GetInt(key, 0); }
-        public static int GetInt(string key, int defaultValue)
+        private static int GetInt(string key, int defaultValue)
         {
             object v;
             return Values.TryGetValue(key, out v) && v is long ? (int)(long)v : defaultValue;
         }
 
-        public static float GetFloat(string key) { return GetFloat(key, 0f); }
-        public static float GetFloat(string key, float defaultValue)
-        {
-            object v;
-            return Values.TryGetValue(key, out v) && v is double ? (float)(double)v : defaultValue;
-        }
-
         public static string GetString(string key) { return GetString(key, ""); }
-        public static string GetString(string key, string defaultValue)
+        private static string GetString(string key, string defaultValue)
         {
             object v;
             return Values.TryGetValue(key, out v) && v is string ? (string)v : defaultValue;
         }
 
         public static bool HasKey(string key) { return Values.ContainsKey(key); }
-        public static void DeleteKey(string key) { Values.Remove(key); }
-        public static void DeleteAll() { Values.Clear(); }
 
         public static void Save()
         {

@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.Resources and TextAsset (Unity engine), written for this project:
 // resources are the files of the folders the host names (text and JSON; a ScriptableObject is
-// read from its JSON), and the objects the host registers under a path (prefabs).
+// read from its JSON).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -13,13 +13,6 @@ namespace UnityEngine
     {
         private readonly byte[] m_Bytes;
 
-        public TextAsset() : this("") { }
-
-        public TextAsset(string text)
-        {
-            m_Bytes = Encoding.UTF8.GetBytes(text ?? "");
-        }
-
         internal TextAsset(byte[] bytes) { m_Bytes = bytes; }
 
         public string text
@@ -31,22 +24,12 @@ namespace UnityEngine
             }
         }
 
-        public byte[] bytes { get { return m_Bytes; } }
-
-        public long dataSize { get { return m_Bytes.LongLength; } }
-
         public override string ToString() { return text; }
-    }
-
-    public class ResourceRequest : AsyncOperation
-    {
-        public Object asset { get; internal set; }
     }
 
     public static class Resources
     {
         internal static readonly List<string> Folders = new List<string>();
-        internal static readonly Dictionary<string, Object> Registered = new Dictionary<string, Object>();
         private static readonly Dictionary<(string, Type), Object> s_Loaded = new Dictionary<(string, Type), Object>();
 
         internal static void Reset() { s_Loaded.Clear(); }
@@ -58,7 +41,6 @@ namespace UnityEngine
         public static Object Load(string path, Type systemTypeInstance)
         {
             Object found;
-            if (Registered.TryGetValue(path, out found) && systemTypeInstance.IsInstanceOfType(found)) return found;
             if (s_Loaded.TryGetValue((path, systemTypeInstance), out found) && found) return found;
             found = LoadFile(path, systemTypeInstance);
             if (found != null) s_Loaded[(path, systemTypeInstance)] = found;
@@ -98,41 +80,9 @@ namespace UnityEngine
             return result;
         }
 
-        public static T[] LoadAll<T>(string path) where T : Object
-        {
-            List<T> result = new List<T>();
-            foreach (KeyValuePair<string, Object> pair in Registered)
-            {
-                if ((path.Length == 0 || pair.Key.StartsWith(path.TrimEnd('/') + "/")) && pair.Value is T) result.Add((T)pair.Value);
-            }
-            foreach (string folder in Folders)
-            {
-                string dir = Path.Combine(folder, path);
-                if (!Directory.Exists(dir)) continue;
-                foreach (string file in Directory.GetFiles(dir))
-                {
-                    string rel = Path.Combine(path, Path.GetFileNameWithoutExtension(file)).Replace('\\', '/');
-                    T t = Load<T>(rel);
-                    if (t != null && !result.Contains(t)) result.Add(t);
-                }
-            }
-            return result.ToArray();
-        }
-
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object { return LoadAsync(path, typeof(T)); }
-
-        public static ResourceRequest LoadAsync(string path) { return LoadAsync(path, typeof(Object)); }
-
-        public static ResourceRequest LoadAsync(string path, Type type)
-        {
-            ResourceRequest r = new ResourceRequest { asset = Load(path, type) };
-            r.Finish();
-            return r;
-        }
-
         public static T[] FindObjectsOfTypeAll<T>() where T : Object
         {
-            return Object.FindObjectsOfType<T>(true).Concat(Registered.Values.OfType<T>()).Distinct().ToArray();
+            return Object.FindObjectsOfType<T>(true).Distinct().ToArray();
         }
 
         public static AsyncOperation UnloadUnusedAssets()
@@ -141,7 +91,5 @@ namespace UnityEngine
             op.Finish();
             return op;
         }
-
-        public static void UnloadAsset(Object assetToUnload) { }
     }
 }

@@ -11,21 +11,15 @@ namespace UnityEngine
         public static float timeSinceLevelLoad { get { return time - s_LevelLoadTime; } }
         public static float unscaledTime { get; private set; }
         public static float realtimeSinceStartup { get { return unscaledTime; } }
-        public static double realtimeSinceStartupAsDouble { get { return unscaledTime; } }
-        public static double timeAsDouble { get { return time; } }
+        internal static double realtimeSinceStartupAsDouble { get { return unscaledTime; } }
         public static float fixedTime { get; private set; }
-        public static float fixedUnscaledTime { get { return fixedTime; } }
         public static int frameCount { get; private set; }
         public static float timeScale { get; set; } = 1f;
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float maximumDeltaTime { get; set; } = 0.3333333f;
-        public static float captureDeltaTime { get; set; }
-        public static int captureFramerate { get; set; }
-        public static bool inFixedTimeStep { get { return s_InFixed; } }
+        internal static float maximumDeltaTime { get; set; } = 0.3333333f;
+        internal static bool inFixedTimeStep { get { return s_InFixed; } }
         public static float deltaTime { get { return s_InFixed ? fixedDeltaTime : Mathf.Min(s_UnscaledDelta, maximumDeltaTime) * timeScale; } }
         public static float unscaledDeltaTime { get { return s_UnscaledDelta; } }
-        public static float smoothDeltaTime { get { return deltaTime; } }
-        public static float fixedUnscaledDeltaTime { get { return fixedDeltaTime; } }
 
         private static float s_LevelLoadTime;
 

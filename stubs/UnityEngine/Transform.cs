@@ -19,15 +19,13 @@ namespace UnityEngine
         internal Transform m_Parent;
         internal readonly List<Transform> m_Children = new List<Transform>();
 
-        public bool hasChanged { get; set; }
-
         public Transform parent
         {
             get { return m_Parent; }
             set { SetParent(value, true); }
         }
 
-        public Transform root
+        internal Transform root
         {
             get
             {
@@ -70,13 +68,10 @@ namespace UnityEngine
                 Vector3 ps = p == null ? Vector3.one : p.lossyScale;
                 m_LocalScale = new Vector3(Div(scale.x, ps.x), Div(scale.y, ps.y), Div(scale.z, ps.z));
             }
-            hasChanged = true;
             Engine.HierarchyActivationChanged(m_GameObject, wasActive);
         }
 
         private static float Div(float a, float b) { return b == 0f ? 0f : a / b; }
-
-        public void SetAsFirstSibling() { SetSiblingIndex(0); }
 
         public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
 
@@ -88,11 +83,6 @@ namespace UnityEngine
             List<Transform> list = m_Parent.m_Children;
             list.Remove(this);
             list.Insert(Mathf.Clamp(index, 0, list.Count), this);
-        }
-
-        public void DetachChildren()
-        {
-            foreach (Transform child in new List<Transform>(m_Children)) child.SetParent(null, true);
         }
 
         public bool IsChildOf(Transform p)
@@ -121,26 +111,24 @@ namespace UnityEngine
             return t;
         }
 
-        public Transform FindChild(string n) { return Find(n); }
-
         // ---- local pose ----
 
         public Vector3 localPosition
         {
             get { return m_LocalPosition; }
-            set { m_LocalPosition = value; hasChanged = true; }
+            set { m_LocalPosition = value; }
         }
 
         public Quaternion localRotation
         {
             get { return m_LocalRotation; }
-            set { m_LocalRotation = value.normalized; hasChanged = true; }
+            set { m_LocalRotation = value.normalized; }
         }
 
         public Vector3 localScale
         {
             get { return m_LocalScale; }
-            set { m_LocalScale = value; hasChanged = true; }
+            set { m_LocalScale = value; }
         }
 
         public Vector3 localEulerAngles
@@ -184,18 +172,6 @@ namespace UnityEngine
             rotation = r;
         }
 
-        public void SetLocalPositionAndRotation(Vector3 p, Quaternion r)
-        {
-            localPosition = p;
-            localRotation = r;
-        }
-
-        public void GetPositionAndRotation(out Vector3 p, out Quaternion r)
-        {
-            p = position;
-            r = rotation;
-        }
-
         public Matrix4x4 localToWorldMatrix
         {
             get
@@ -230,11 +206,8 @@ namespace UnityEngine
         public Vector3 TransformPoint(Vector3 p) { return localToWorldMatrix.MultiplyPoint3x4(p); }
         public Vector3 TransformPoint(float x, float y, float z) { return TransformPoint(new Vector3(x, y, z)); }
         public Vector3 InverseTransformPoint(Vector3 p) { return worldToLocalMatrix.MultiplyPoint3x4(p); }
-        public Vector3 InverseTransformPoint(float x, float y, float z) { return InverseTransformPoint(new Vector3(x, y, z)); }
         public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-        public Vector3 TransformDirection(float x, float y, float z) { return TransformDirection(new Vector3(x, y, z)); }
         public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
-        public Vector3 InverseTransformDirection(float x, float y, float z) { return InverseTransformDirection(new Vector3(x, y, z)); }
         public Vector3 TransformVector(Vector3 v) { return localToWorldMatrix.MultiplyVector(v); }
         public Vector3 InverseTransformVector(Vector3 v) { return worldToLocalMatrix.MultiplyVector(v); }
 
@@ -250,13 +223,6 @@ namespace UnityEngine
         public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z), Space.Self); }
 
         public void Translate(float x, float y, float z, Space relativeTo) { Translate(new Vector3(x, y, z), relativeTo); }
-
-        public void Translate(Vector3 translation, Transform relativeTo)
-        {
-            position += relativeTo == null ? translation : relativeTo.TransformDirection(translation);
-        }
-
-        public void Rotate(Vector3 eulers) { Rotate(eulers, Space.Self); }
 
         public void Rotate(Vector3 eulers, Space relativeTo)
         {
@@ -285,8 +251,6 @@ namespace UnityEngine
         }
 
         public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
-
-        public void LookAt(Transform target, Vector3 worldUp) { LookAt(target.position, worldUp); }
 
         public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
 

@@ -5,21 +5,7 @@ namespace FMODUnity
     public enum EmitterGameEvent
     {
         None,
-        ObjectStart,
-        ObjectDestroy,
-        TriggerEnter,
-        TriggerExit,
-        TriggerEnter2D,
-        TriggerExit2D,
-        CollisionEnter,
-        CollisionExit,
-        CollisionEnter2D,
-        CollisionExit2D,
         ObjectEnable,
-        ObjectDisable,
-        MouseEnter,
-        MouseExit,
-        MouseDown,
-        MouseUp
+        ObjectDisable
     }
 }

@@ -12,13 +12,6 @@ namespace FMODUnity
 
         public bool IsNull { get { return Guid == Guid.Empty && string.IsNullOrEmpty(Path); } }
 
-        public static EventReference Find(string path)
-        {
-            EventReference r = new EventReference();
-            r.Path = path;
-            return r;
-        }
-
         public override string ToString()
         {
             return string.IsNullOrEmpty(Path) ? Guid.ToString() : Path;

@@ -7,8 +7,5 @@ namespace FMODUnity
     [AddComponentMenu("FMOD Studio/FMOD Studio Listener")]
     public class StudioListener : MonoBehaviour
     {
-        public GameObject attenuationObject;
-
-        public int ListenerNumber { get; private set; }
     }
 }

@@ -1,5 +1,5 @@
 // Part of the stand-in for the FMOD Studio API, written for this project: the kept state of the
-// buses and VCAs by path, cleared when the host resets the engine.
+// buses by path, cleared when the host resets the engine.
 using System;
 using System.Collections.Generic;
 
@@ -14,10 +14,7 @@ namespace FMOD.Studio
             UnityEngine.Engine.OnReset += () => s_Strips.Clear();
         }
 
-        public string path;
         public float volume = 1f;
-        public bool mute;
-        public bool paused;
 
         internal static MixerStrip Get(string path)
         {
@@ -25,7 +22,6 @@ namespace FMOD.Studio
             if (!s_Strips.TryGetValue(path, out strip))
             {
                 strip = new MixerStrip();
-                strip.path = path;
                 s_Strips[path] = strip;
             }
             return strip;

@@ -12,10 +12,6 @@ namespace ExitGames.Client.Photon
         {
         }
 
-        public Hashtable(int capacity) : base(capacity)
-        {
-        }
-
         public new object this[object key]
         {
             get
@@ -36,7 +32,7 @@ namespace ExitGames.Client.Photon
 
         internal Hashtable Copy()
         {
-            Hashtable copy = new Hashtable(Count);
+            Hashtable copy = new Hashtable();
             foreach (KeyValuePair<object, object> pair in (Dictionary<object, object>)this) copy.Add(pair.Key, pair.Value);
             return copy;
         }

@@ -2,12 +2,12 @@
 // project: registers itself as a callback target while enabled; the callbacks do nothing unless
 // overridden.
 using System.Collections.Generic;
-using ExitGames.Client.Photon;
 using Photon.Realtime;
+using UnityEngine;
 
 namespace Photon.Pun
 {
-    public class MonoBehaviourPunCallbacks : MonoBehaviourPun, IConnectionCallbacks, IMatchmakingCallbacks, IInRoomCallbacks, ILobbyCallbacks
+    public class MonoBehaviourPunCallbacks : MonoBehaviour, IConnectionCallbacks, IMatchmakingCallbacks, ILobbyCallbacks
     {
         public virtual void OnEnable()
         {
@@ -64,14 +64,6 @@ namespace Photon.Pun
         }
 
         public virtual void OnPlayerLeftRoom(Player otherPlayer)
-        {
-        }
-
-        public virtual void OnRoomPropertiesUpdate(Hashtable propertiesThatChanged)
-        {
-        }
-
-        public virtual void OnPlayerPropertiesUpdate(Player targetPlayer, Hashtable changedProps)
         {
         }
     }

@@ -9,7 +9,7 @@ namespace Photon.Pun
         public readonly Player Sender;
         private readonly int m_Timestamp;
 
-        public PhotonMessageInfo(Player player, int timestamp)
+        internal PhotonMessageInfo(Player player, int timestamp)
         {
             Sender = player;
             m_Timestamp = timestamp;

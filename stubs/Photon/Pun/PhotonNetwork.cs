@@ -198,17 +198,6 @@ namespace Photon.Pun
             return true;
         }
 
-        /// <summary>No room exists but the one this process makes, so the room is created.</summary>
-        public static bool JoinOrCreateRoom(string roomName, RoomOptions roomOptions = null)
-        {
-            if (string.IsNullOrEmpty(roomName))
-            {
-                Debug.LogError("JoinOrCreateRoom failed. A roomname is required. If you don't know one, how will you join?");
-                return false;
-            }
-            return CreateRoom(roomName, roomOptions);
-        }
-
         /// <summary>No other machine holds a room, so joining fails with OnJoinRoomFailed a frame later.</summary>
         public static bool JoinRoom(string roomName)
         {
@@ -376,29 +365,13 @@ namespace Photon.Pun
 
         // ---- RPCs ----
 
-        /// <summary>A call reaches the local player's [PunRPC] methods when the target includes it:
-        /// All and AllBuffered at once, the ViaServer targets a frame later, MasterClient when master.</summary>
+        /// <summary>A call reaches the local player's [PunRPC] methods at once when the target
+        /// includes it (All).</summary>
         internal static void RPC(PhotonView view, string methodName, RpcTarget target, object[] parameters)
         {
             if (!InRoom) Debug.LogWarning("RPCs can only be sent in rooms. Call of \"" + methodName + "\" gets executed locally only, if at all.");
             object[] args = parameters ?? new object[0];
-            switch (target)
-            {
-                case RpcTarget.All:
-                case RpcTarget.AllBuffered:
-                    ExecuteRpc(view, methodName, args);
-                    break;
-                case RpcTarget.AllViaServer:
-                case RpcTarget.AllBufferedViaServer:
-                    Later(() =>
-                    {
-                        if (view != null) ExecuteRpc(view, methodName, args);
-                    });
-                    break;
-                case RpcTarget.MasterClient:
-                    if (IsMasterClient) ExecuteRpc(view, methodName, args);
-                    break;
-            }
+            if (target == RpcTarget.All) ExecuteRpc(view, methodName, args);
         }
 
         private static void ExecuteRpc(PhotonView view, string methodName, object[] args)

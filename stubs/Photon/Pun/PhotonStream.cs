@@ -10,7 +10,7 @@ namespace Photon.Pun
         private readonly List<object> m_Data;
         private int m_ReadIndex;
 
-        public PhotonStream(bool write, object[] incomingData)
+        internal PhotonStream(bool write, object[] incomingData)
         {
             IsWriting = write;
             m_Data = incomingData != null ? new List<object>(incomingData) : new List<object>();

@@ -5,11 +5,6 @@ namespace Photon.Pun
     public enum RpcTarget
     {
         All,
-        Others,
-        MasterClient,
-        AllBuffered,
-        OthersBuffered,
-        AllViaServer,
-        AllBufferedViaServer
+        Others
     }
 }

@@ -22,7 +22,6 @@ namespace Photon.Realtime
     public interface IMatchmakingCallbacks
     {
         void OnCreatedRoom();
-        void OnCreateRoomFailed(short returnCode, string message);
         void OnJoinedRoom();
         void OnJoinRoomFailed(short returnCode, string message);
         void OnLeftRoom();
@@ -30,8 +29,6 @@ namespace Photon.Realtime
 
     public interface IInRoomCallbacks
     {
-        void OnPlayerEnteredRoom(Player newPlayer);
-        void OnPlayerLeftRoom(Player otherPlayer);
         void OnRoomPropertiesUpdate(Hashtable propertiesThatChanged);
         void OnPlayerPropertiesUpdate(Player targetPlayer, Hashtable changedProps);
     }

@@ -4,17 +4,6 @@ namespace Photon.Realtime
 {
     public enum DisconnectCause
     {
-        None,
-        ExceptionOnConnect,
-        Exception,
-        ServerTimeout,
-        ClientTimeout,
-        DisconnectByServerLogic,
-        DisconnectByServerReasonUnknown,
-        InvalidAuthentication,
-        MaxCcuReached,
-        InvalidRegion,
-        OperationNotAllowedInCurrentState,
         DisconnectByClientLogic
     }
 }

@@ -16,14 +16,13 @@ namespace Photon.Realtime
             if (options != null)
             {
                 MaxPlayers = options.MaxPlayers;
-                IsOpen = options.IsOpen;
                 IsVisible = options.IsVisible;
             }
             else
             {
-                IsOpen = true;
                 IsVisible = true;
             }
+            IsOpen = true;
         }
 
         internal int MasterClientId { get; set; }

@@ -8,8 +8,6 @@ namespace Photon.Realtime
     {
         public bool IsVisible { get; set; } = true;
 
-        public bool IsOpen { get; set; } = true;
-
         /// <summary>0 means no limit.</summary>
         public int MaxPlayers;
 

@@ -15,6 +15,5 @@ namespace RootMotion.FinalIK
     public class IKConstraintBend
     {
         public Transform bendGoal;
-        public float weight;
     }
 }

@@ -9,13 +9,6 @@ namespace RootMotion.FinalIK
 
         public override IKSolver GetIKSolver() { return solver; }
 
-        /// <summary>Sets the bones and binds the effectors to them.</summary>
-        public void SetReferences(BipedReferences references, UnityEngine.Transform rootNode)
-        {
-            this.references = references;
-            solver.SetToReferences(references);
-        }
-
         private void Awake()
         {
             solver.SetToReferences(references);

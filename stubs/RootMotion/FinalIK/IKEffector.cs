@@ -10,7 +10,6 @@ namespace RootMotion.FinalIK
     {
         public Transform bone;
         public Transform target;
-        public float positionWeight;
         public float rotationWeight;
         public Vector3 position;
         public Quaternion rotation = Quaternion.identity;

@@ -17,18 +17,11 @@ namespace RootMotion.FinalIK
         [Serializable]
         public class Bone : Point
         {
-            public Bone()
-            {
-            }
-
-            public Bone(Transform transform)
+            internal Bone(Transform transform)
             {
                 this.transform = transform;
             }
         }
-
-        public Vector3 IKPosition;
-        public float IKPositionWeight = 1f;
 
         /// <summary>The points (bones) of the solver.</summary>
         public virtual Point[] GetPoints()

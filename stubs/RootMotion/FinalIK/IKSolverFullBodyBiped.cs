@@ -1,9 +1,9 @@
 // Stand-in for RootMotion.FinalIK.IKSolverFullBodyBiped (Final IK by RootMotion), written for this
 // project: plain. Nine effectors (body, left and right shoulder, left and right thigh, left and right
 // hand, left and right foot) and five chains (body, left arm, right arm, left leg, right leg), in the
-// order of FullBodyBipedEffector and of the body plus FullBodyBipedChain.
+// order of FullBodyBipedEffector and of the body plus FullBodyBipedChain; the hand effectors are bound
+// to the hand bones of the references.
 using System;
-using UnityEngine;
 
 namespace RootMotion.FinalIK
 {
@@ -26,15 +26,11 @@ namespace RootMotion.FinalIK
         public IKEffector rightHandEffector { get { return effectors[6]; } }
 
         /// <summary>Binds the effectors to the bones of the biped.</summary>
-        public void SetToReferences(BipedReferences references)
+        internal void SetToReferences(BipedReferences references)
         {
             if (references == null) return;
-            Transform[] bones =
-            {
-                references.pelvis, references.leftUpperArm, references.rightUpperArm, references.leftThigh, references.rightThigh,
-                references.leftHand, references.rightHand, references.leftFoot, references.rightFoot
-            };
-            for (int i = 0; i < effectors.Length; i++) effectors[i].bone = bones[i];
+            effectors[5].bone = references.leftHand;
+            effectors[6].bone = references.rightHand;
         }
     }
 }

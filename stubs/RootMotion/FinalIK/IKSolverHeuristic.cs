@@ -9,9 +9,7 @@ namespace RootMotion.FinalIK
     public class IKSolverHeuristic : IKSolver
     {
         public Transform target;
-        public float tolerance;
         public int maxIterations = 4;
-        public bool useRotationLimits = true;
         public Bone[] bones = new Bone[0];
 
         /// <summary>Makes the chain from the transforms, in order; false (chain unchanged) when one is null.</summary>

@@ -1,7 +1,5 @@
 // Stand-in for Unity.Services.Analytics.AnalyticsService (Unity Gaming Services, Analytics), written
 // for this project: plain, records nothing and sends nothing.
-using System.Collections.Generic;
-
 namespace Unity.Services.Analytics
 {
     public static class AnalyticsService
@@ -14,15 +12,9 @@ namespace Unity.Services.Analytics
         {
             public void StartDataCollection() { }
 
-            public void StopDataCollection() { }
-
             public void RecordEvent(Event e) { }
 
             public void RecordEvent(string eventName) { }
-
-            public void CustomData(string eventName, IDictionary<string, object> eventParams) { }
-
-            public void Flush() { }
         }
     }
 }

@@ -5,23 +5,10 @@ using Unity.Services.Core;
 
 namespace Unity.Services.CloudCode
 {
-    public enum CloudCodeExceptionReason
-    {
-        Unknown,
-        NoInternetConnection,
-        AccessTokenMissing,
-        NotFound,
-        ScriptError,
-        Unauthorized
-    }
-
     public class CloudCodeException : RequestFailedException
     {
-        public CloudCodeExceptionReason Reason { get; }
-
-        public CloudCodeException(CloudCodeExceptionReason reason, int errorCode, string message, Exception innerException = null) : base(errorCode, message, innerException)
+        public CloudCodeException(string message, Exception innerException = null) : base(message, innerException)
         {
-            Reason = reason;
         }
     }
 }

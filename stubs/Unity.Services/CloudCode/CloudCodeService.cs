@@ -1,7 +1,6 @@
 // Stand-in for Unity.Services.CloudCode.CloudCodeService (Unity Gaming Services, Cloud Code),
 // written for this project: there is no service to reach from here, so every call fails as it does
-// with no network: the task faults, on the main thread in a later frame, with a CloudCodeException
-// (NoInternetConnection, transport error).
+// with no network: the task faults, on the main thread in a later frame, with a CloudCodeException.
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Unity.Services.Core;
@@ -26,13 +25,7 @@ namespace Unity.Services.CloudCode
             public async Task<TResult> CallEndpointAsync<TResult>(string function, Dictionary<string, object> args = null)
             {
                 await Task.Yield();
-                throw new CloudCodeException(CloudCodeExceptionReason.NoInternetConnection, CommonErrorCodes.TransportError,
-                    "Cloud Code function '" + function + "' could not be called: no internet connection.");
-            }
-
-            public Task<string> CallEndpointAsync(string function, Dictionary<string, object> args = null)
-            {
-                return CallEndpointAsync<string>(function, args);
+                throw new CloudCodeException("Cloud Code function '" + function + "' could not be called: no internet connection.");
             }
         }
     }

@@ -8,6 +8,5 @@ namespace Unity.Services.CloudCode
     public interface ICloudCodeService
     {
         Task<TResult> CallEndpointAsync<TResult>(string function, Dictionary<string, object> args = null);
-        Task<string> CallEndpointAsync(string function, Dictionary<string, object> args = null);
     }
 }

@@ -5,23 +5,10 @@ using Unity.Services.Core;
 
 namespace Unity.Services.CloudSave
 {
-    public enum CloudSaveExceptionReason
-    {
-        Unknown,
-        NoInternetConnection,
-        AccessTokenMissing,
-        InvalidArgument,
-        NotFound,
-        Conflict
-    }
-
     public class CloudSaveException : RequestFailedException
     {
-        public CloudSaveExceptionReason Reason { get; }
-
-        public CloudSaveException(CloudSaveExceptionReason reason, int errorCode, string message, Exception innerException = null) : base(errorCode, message, innerException)
+        public CloudSaveException(string message, Exception innerException = null) : base(message, innerException)
         {
-            Reason = reason;
         }
     }
 }

@@ -19,9 +19,6 @@ namespace Unity.Services.CloudSave
     public interface IPlayerDataService
     {
         Task<Dictionary<string, Item>> LoadAsync(ISet<string> keys);
-        Task<Dictionary<string, Item>> LoadAllAsync();
         Task<Dictionary<string, string>> SaveAsync(IDictionary<string, object> data);
-        Task DeleteAsync(string key);
-        Task DeleteAllAsync();
     }
 }

@@ -1,8 +1,8 @@
 // Part of the stand-in for Unity Gaming Services' Cloud Save, written for this project: the
 // signed-in player's keys are kept on this machine in
-// Application.persistentDataPath/cloudsave/<PlayerId>.json (key -> value as JSON, write lock,
-// times). Calls need a signed-in player, as the service does; tasks complete on the main thread in a
-// later frame.
+// Application.persistentDataPath/cloudsave/<PlayerId>.json (key -> value as JSON, write lock).
+// Calls need a signed-in player, as the service does; tasks complete on the main thread in a later
+// frame.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -21,8 +21,6 @@ namespace Unity.Services.CloudSave
         {
             public JToken value;
             public string writeLock;
-            public DateTime created;
-            public DateTime modified;
         }
 
         public async Task<Dictionary<string, Item>> LoadAsync(ISet<string> keys)
@@ -32,33 +30,28 @@ namespace Unity.Services.CloudSave
             Dictionary<string, Item> result = new Dictionary<string, Item>();
             foreach (KeyValuePair<string, StoredItem> pair in all)
             {
-                if (keys == null || keys.Count == 0 || keys.Contains(pair.Key)) result[pair.Key] = ToItem(pair.Key, pair.Value);
+                if (keys == null || keys.Count == 0 || keys.Contains(pair.Key)) result[pair.Key] = ToItem(pair.Value);
             }
             return result;
         }
 
-        public Task<Dictionary<string, Item>> LoadAllAsync() { return LoadAsync(null); }
-
         public async Task<Dictionary<string, string>> SaveAsync(IDictionary<string, object> data)
         {
             await Task.Yield();
-            if (data == null) throw new CloudSaveException(CloudSaveExceptionReason.InvalidArgument, 400, "No data to save.");
+            if (data == null) throw new CloudSaveException("No data to save.");
             string path = PlayerFile();
             Dictionary<string, StoredItem> all = Read(path);
             Dictionary<string, string> locks = new Dictionary<string, string>();
-            DateTime now = DateTime.UtcNow;
             foreach (KeyValuePair<string, object> pair in data)
             {
-                if (string.IsNullOrEmpty(pair.Key)) throw new CloudSaveException(CloudSaveExceptionReason.InvalidArgument, 400, "A key is empty.");
+                if (string.IsNullOrEmpty(pair.Key)) throw new CloudSaveException("A key is empty.");
                 StoredItem item;
                 if (!all.TryGetValue(pair.Key, out item))
                 {
                     item = new StoredItem();
-                    item.created = now;
                     all[pair.Key] = item;
                 }
                 item.value = pair.Value == null ? JValue.CreateNull() : JToken.FromObject(pair.Value);
-                item.modified = now;
                 item.writeLock = Guid.NewGuid().ToString("N");
                 locks[pair.Key] = item.writeLock;
             }
@@ -66,26 +59,11 @@ namespace Unity.Services.CloudSave
             return locks;
         }
 
-        public async Task DeleteAsync(string key)
-        {
-            await Task.Yield();
-            string path = PlayerFile();
-            Dictionary<string, StoredItem> all = Read(path);
-            if (all.Remove(key)) Write(path, all);
-        }
-
-        public async Task DeleteAllAsync()
-        {
-            await Task.Yield();
-            string path = PlayerFile();
-            if (File.Exists(path)) File.Delete(path);
-        }
-
         private static string PlayerFile()
         {
-            IAuthenticationService auth = AuthenticationService.Instance;
+            LocalAuthenticationService auth = (LocalAuthenticationService)AuthenticationService.Instance;
             if (!auth.IsSignedIn || string.IsNullOrEmpty(auth.PlayerId))
-                throw new CloudSaveException(CloudSaveExceptionReason.AccessTokenMissing, 401, "Access token is missing - ensure you are signed in through the Authentication SDK and try again.");
+                throw new CloudSaveException("Access token is missing - ensure you are signed in through the Authentication SDK and try again.");
             return Path.Combine(Application.persistentDataPath, "cloudsave", auth.PlayerId + ".json");
         }
 
@@ -101,9 +79,9 @@ namespace Unity.Services.CloudSave
             File.WriteAllText(path, JsonConvert.SerializeObject(all, Formatting.Indented));
         }
 
-        private static Item ToItem(string key, StoredItem stored)
+        private static Item ToItem(StoredItem stored)
         {
-            return new Item(key, stored.value, stored.writeLock, stored.modified, stored.created);
+            return new Item(stored.value);
         }
     }
 }

@@ -2,7 +2,7 @@
 // this project.
 namespace Unity.Services.Core
 {
-    public enum ServicesInitializationState
+    internal enum ServicesInitializationState
     {
         Uninitialized,
         Initializing,

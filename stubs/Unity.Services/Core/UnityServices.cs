@@ -19,11 +19,9 @@ namespace Unity.Services.Core
             };
         }
 
-        public static ServicesInitializationState State { get; private set; } = ServicesInitializationState.Uninitialized;
+        private static ServicesInitializationState State { get; set; } = ServicesInitializationState.Uninitialized;
 
-        public static Task InitializeAsync() { return InitializeAsync(new InitializationOptions()); }
-
-        public static Task InitializeAsync(InitializationOptions options)
+        public static Task InitializeAsync()
         {
             if (s_Initialization == null) s_Initialization = Initialize();
             return s_Initialization;

@@ -4,11 +4,7 @@ namespace UnityEngine
 {
     public static class GUI
     {
-        public static Color color { get; set; } = Color.white;
-
         public static Color contentColor { get; set; } = Color.white;
-
-        public static Color backgroundColor { get; set; } = Color.white;
 
         public static void DrawTexture(Rect position, Texture image)
         {

@@ -8,7 +8,6 @@
 // bindings the most actuated one wins. Interactions and processors are not applied.
 using System;
 using System.Collections.Generic;
-using UnityEngine.InputSystem.Utilities;
 
 namespace UnityEngine.InputSystem
 {
@@ -21,59 +20,40 @@ namespace UnityEngine.InputSystem
         private InputActionPhase m_Phase = InputActionPhase.Disabled;
         private object m_Value;
         private float m_Magnitude;
-        private bool m_Pressed;
-        private int m_PressedFrame = -1;
-        private int m_ReleasedFrame = -1;
-        private int m_PerformedFrame = -1;
 
-        public event Action<CallbackContext> started;
         public event Action<CallbackContext> performed;
         public event Action<CallbackContext> canceled;
 
-        public InputAction(string name = null, InputActionType type = InputActionType.Value, string binding = null, string interactions = null, string processors = null, string expectedControlType = null)
+        internal InputAction(string name, InputActionType type, string expectedControlType)
         {
             this.name = name;
             this.type = type;
             this.expectedControlType = expectedControlType;
-            id = Guid.NewGuid();
-            if (!string.IsNullOrEmpty(binding)) m_Bindings.Add(new InputBinding(binding, name, null, processors, interactions));
         }
 
-        public string name { get; private set; }
+        internal string name { get; private set; }
 
-        public InputActionType type { get; private set; }
+        internal InputActionType type { get; private set; }
 
-        public Guid id { get; internal set; }
+        internal Guid id { get; set; }
 
-        public string expectedControlType { get; set; }
+        internal string expectedControlType { get; set; }
 
-        public InputActionMap actionMap { get; internal set; }
-
-        public ReadOnlyArray<InputBinding> bindings { get { return new ReadOnlyArray<InputBinding>(m_Bindings.ToArray()); } }
-
-        public bool enabled { get { return m_Enabled; } }
-
-        public InputActionPhase phase
-        {
-            get { InputActionUpdater.SyncIfNeeded(); return m_Phase; }
-        }
-
-        public bool triggered { get { return WasPerformedThisFrame(); } }
+        internal InputActionMap actionMap { get; set; }
 
         internal List<InputBinding> BindingList { get { return m_Bindings; } }
 
-        public void Enable()
+        internal void Enable()
         {
             if (m_Enabled) return;
             m_Enabled = true;
             m_Phase = InputActionPhase.Waiting;
             m_Value = null;
             m_Magnitude = 0f;
-            m_Pressed = false;
             InputActionUpdater.Register(this);
         }
 
-        public void Disable()
+        internal void Disable()
         {
             if (!m_Enabled) return;
             InputActionUpdater.Unregister(this);
@@ -87,43 +67,6 @@ namespace UnityEngine.InputSystem
             m_Phase = InputActionPhase.Disabled;
             m_Value = null;
             m_Magnitude = 0f;
-            m_Pressed = false;
-        }
-
-        public TValue ReadValue<TValue>() where TValue : struct
-        {
-            InputActionUpdater.SyncIfNeeded();
-            return Convert<TValue>(m_Value, this);
-        }
-
-        public object ReadValueAsObject()
-        {
-            InputActionUpdater.SyncIfNeeded();
-            return m_Value;
-        }
-
-        public bool IsPressed()
-        {
-            InputActionUpdater.SyncIfNeeded();
-            return m_Pressed;
-        }
-
-        public bool WasPressedThisFrame()
-        {
-            InputActionUpdater.SyncIfNeeded();
-            return m_PressedFrame == Time.frameCount;
-        }
-
-        public bool WasReleasedThisFrame()
-        {
-            InputActionUpdater.SyncIfNeeded();
-            return m_ReleasedFrame == Time.frameCount;
-        }
-
-        public bool WasPerformedThisFrame()
-        {
-            InputActionUpdater.SyncIfNeeded();
-            return m_PerformedFrame == Time.frameCount;
         }
 
         public override string ToString()
@@ -138,9 +81,6 @@ namespace UnityEngine.InputSystem
             float magnitude;
             object value = Evaluate(out magnitude);
             bool pressed = magnitude >= PressPoint;
-            if (pressed && !m_Pressed) m_PressedFrame = frame;
-            if (!pressed && m_Pressed) m_ReleasedFrame = frame;
-            m_Pressed = pressed;
             bool changed = !Equals(value, m_Value);
 
             switch (type)
@@ -150,9 +90,8 @@ namespace UnityEngine.InputSystem
                     m_Magnitude = magnitude;
                     if (pressed && m_Phase == InputActionPhase.Waiting)
                     {
-                        Raise(InputActionPhase.Started, started);
+                        m_Phase = InputActionPhase.Started;
                         Raise(InputActionPhase.Performed, performed);
-                        m_PerformedFrame = frame;
                     }
                     else if (!pressed && (m_Phase == InputActionPhase.Started || m_Phase == InputActionPhase.Performed))
                     {
@@ -166,7 +105,6 @@ namespace UnityEngine.InputSystem
                     if (changed)
                     {
                         Raise(InputActionPhase.Performed, performed);
-                        m_PerformedFrame = frame;
                     }
                     break;
                 default:
@@ -175,14 +113,12 @@ namespace UnityEngine.InputSystem
                     m_Magnitude = magnitude;
                     if (actuated && m_Phase == InputActionPhase.Waiting)
                     {
-                        Raise(InputActionPhase.Started, started);
+                        m_Phase = InputActionPhase.Started;
                         Raise(InputActionPhase.Performed, performed);
-                        m_PerformedFrame = frame;
                     }
                     else if (actuated && changed)
                     {
                         Raise(InputActionPhase.Performed, performed);
-                        m_PerformedFrame = frame;
                     }
                     else if (!actuated && (m_Phase == InputActionPhase.Started || m_Phase == InputActionPhase.Performed))
                     {
@@ -196,7 +132,7 @@ namespace UnityEngine.InputSystem
         private void Raise(InputActionPhase newPhase, Action<CallbackContext> handlers)
         {
             m_Phase = newPhase;
-            CallbackContext context = new CallbackContext(this, newPhase, m_Value, m_Magnitude, Time.realtimeSinceStartupAsDouble);
+            CallbackContext context = new CallbackContext(this, newPhase, m_Value, m_Magnitude);
             if (handlers != null)
             {
                 foreach (Delegate d in handlers.GetInvocationList())
@@ -211,7 +147,6 @@ namespace UnityEngine.InputSystem
                     }
                 }
             }
-            if (actionMap != null) actionMap.RaiseActionTriggered(context);
         }
 
         private bool WantsVector2(string path)
@@ -237,20 +172,20 @@ namespace UnityEngine.InputSystem
                 {
                     int end = i + 1;
                     while (end < m_Bindings.Count && m_Bindings[end].isPartOfComposite) end++;
-                    value = EvaluateComposite(b.effectivePath, i + 1, end, mask, out m);
+                    value = EvaluateComposite(b.path, i + 1, end, mask, out m);
                 }
                 else
                 {
                     if (mask != null && mask.Value.groups != null && !InputBinding.HasGroup(b.groups, mask.Value.groups)) continue;
-                    if (WantsVector2(b.effectivePath))
+                    if (WantsVector2(b.path))
                     {
-                        Vector2 v = InputControlReader.ReadVector2(b.effectivePath);
+                        Vector2 v = InputControlReader.ReadVector2(b.path);
                         value = v;
                         m = v.magnitude;
                     }
                     else
                     {
-                        float f = InputControlReader.ReadFloat(b.effectivePath);
+                        float f = InputControlReader.ReadFloat(b.path);
                         value = f;
                         m = Mathf.Abs(f);
                     }
@@ -271,7 +206,7 @@ namespace UnityEngine.InputSystem
             {
                 InputBinding part = m_Bindings[i];
                 if (mask != null && mask.Value.groups != null && !InputBinding.HasGroup(part.groups, mask.Value.groups)) continue;
-                float v = Mathf.Abs(InputControlReader.ReadFloat(part.effectivePath));
+                float v = Mathf.Abs(InputControlReader.ReadFloat(part.path));
                 float old;
                 string key = part.name ?? "";
                 parts[key] = parts.TryGetValue(key, out old) ? Mathf.Max(old, v) : v;

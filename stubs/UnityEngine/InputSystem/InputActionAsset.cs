@@ -15,25 +15,11 @@ namespace UnityEngine.InputSystem
         private readonly List<InputActionMap> m_Maps = new List<InputActionMap>();
         private InputControlScheme[] m_ControlSchemes = new InputControlScheme[0];
 
-        public ReadOnlyArray<InputActionMap> actionMaps { get { return new ReadOnlyArray<InputActionMap>(m_Maps.ToArray()); } }
-
         public ReadOnlyArray<InputControlScheme> controlSchemes { get { return new ReadOnlyArray<InputControlScheme>(m_ControlSchemes); } }
 
         public InputBinding? bindingMask { get; set; }
 
         public ReadOnlyArray<InputDevice>? devices { get; set; }
-
-        public bool enabled
-        {
-            get
-            {
-                foreach (InputActionMap m in m_Maps)
-                {
-                    if (m.enabled) return true;
-                }
-                return false;
-            }
-        }
 
         public IEnumerable<InputBinding> bindings
         {
@@ -45,11 +31,6 @@ namespace UnityEngine.InputSystem
             }
         }
 
-        public InputAction this[string actionNameOrId]
-        {
-            get { return FindAction(actionNameOrId, true); }
-        }
-
         public static InputActionAsset FromJson(string json)
         {
             if (json == null) throw new ArgumentNullException("json");
@@ -58,7 +39,7 @@ namespace UnityEngine.InputSystem
             return asset;
         }
 
-        public void LoadFromJson(string json)
+        private void LoadFromJson(string json)
         {
             JObject root = JObject.Parse(json);
             m_Maps.Clear();
@@ -79,7 +60,7 @@ namespace UnityEngine.InputSystem
                             InputActionType type;
                             if (!Enum.TryParse((string)a["type"] ?? "Value", true, out type)) type = InputActionType.Value;
                             string expected = (string)a["expectedControlType"] ?? (string)a["expectedControlLayout"];
-                            InputAction action = new InputAction((string)a["name"], type, null, (string)a["interactions"], (string)a["processors"], string.IsNullOrEmpty(expected) ? null : expected);
+                            InputAction action = new InputAction((string)a["name"], type, string.IsNullOrEmpty(expected) ? null : expected);
                             action.id = ParseId(a["id"]);
                             map.AddAction(action);
                         }
@@ -90,7 +71,7 @@ namespace UnityEngine.InputSystem
                         InputAction compositeAction = null;
                         foreach (JToken b in bindingsToken)
                         {
-                            InputBinding binding = new InputBinding((string)b["path"], (string)b["action"], (string)b["groups"], (string)b["processors"], (string)b["interactions"], (string)b["name"]);
+                            InputBinding binding = new InputBinding((string)b["path"], (string)b["action"], (string)b["groups"], (string)b["name"]);
                             binding.id = ParseId(b["id"]);
                             binding.isComposite = (bool?)b["isComposite"] ?? false;
                             binding.isPartOfComposite = (bool?)b["isPartOfComposite"] ?? false;
@@ -106,7 +87,7 @@ namespace UnityEngine.InputSystem
             JArray schemesToken = root["controlSchemes"] as JArray;
             if (schemesToken != null)
             {
-                foreach (JToken s in schemesToken) schemes.Add(new InputControlScheme((string)s["name"], (string)s["bindingGroup"]));
+                foreach (JToken s in schemesToken) schemes.Add(new InputControlScheme());
             }
             m_ControlSchemes = schemes.ToArray();
         }
@@ -182,7 +163,7 @@ namespace UnityEngine.InputSystem
         {
             foreach (InputActionMap m in m_Maps)
             {
-                foreach (InputAction a in m) yield return a;
+                foreach (InputAction a in m.Actions) yield return a;
             }
         }
 

@@ -2,14 +2,14 @@
 // written for this project.
 namespace UnityEngine.InputSystem
 {
-    public enum InputActionType
+    internal enum InputActionType
     {
         Value,
         Button,
         PassThrough
     }
 
-    public enum InputActionPhase
+    internal enum InputActionPhase
     {
         Disabled,
         Waiting,

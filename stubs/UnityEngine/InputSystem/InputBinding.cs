@@ -7,37 +7,29 @@ namespace UnityEngine.InputSystem
     [Serializable]
     public struct InputBinding
     {
-        public const char Separator = ';';
+        private const char Separator = ';';
 
-        public string name { get; set; }
-        public Guid id { get; set; }
-        public string path { get; set; }
-        public string overridePath { get; set; }
-        public string interactions { get; set; }
-        public string processors { get; set; }
-        public string groups { get; set; }
-        public string action { get; set; }
-        public bool isComposite { get; set; }
-        public bool isPartOfComposite { get; set; }
+        internal string name { get; set; }
+        internal Guid id { get; set; }
+        internal string path { get; set; }
+        internal string groups { get; set; }
+        internal string action { get; set; }
+        internal bool isComposite { get; set; }
+        internal bool isPartOfComposite { get; set; }
 
-        public string effectivePath { get { return overridePath ?? path; } }
-
-        public InputBinding(string path, string action = null, string groups = null, string processors = null, string interactions = null, string name = null)
+        internal InputBinding(string path, string action, string groups, string name)
         {
             this.path = path;
             this.action = action;
             this.groups = groups;
-            this.processors = processors;
-            this.interactions = interactions;
             this.name = name;
             id = Guid.Empty;
-            overridePath = null;
             isComposite = false;
             isPartOfComposite = false;
         }
 
         /// <summary>True when every field set in this mask equals the binding's (groups: one of them).</summary>
-        public bool Matches(InputBinding binding)
+        internal bool Matches(InputBinding binding)
         {
             if (path != null && !string.Equals(path, binding.path, StringComparison.OrdinalIgnoreCase)) return false;
             if (action != null && !string.Equals(action, binding.action, StringComparison.OrdinalIgnoreCase)) return false;
@@ -62,7 +54,7 @@ namespace UnityEngine.InputSystem
 
         public override string ToString()
         {
-            return (string.IsNullOrEmpty(action) ? "" : action + ":") + effectivePath;
+            return (string.IsNullOrEmpty(action) ? "" : action + ":") + path;
         }
     }
 }

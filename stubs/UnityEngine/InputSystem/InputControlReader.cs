@@ -1,6 +1,6 @@
 // Part of the stand-in for the Input System package, written for this project: reads a binding's
-// control path from the engine's legacy input state, which the host feeds (EngineHost.SetKey,
-// SetButton, SetAxis, SetMousePosition):
+// control path from the engine's legacy input state, which the host feeds (EngineHost.TapKey,
+// SetButton, SetAxis):
 //   "<Keyboard>/a", "<Keyboard>/space", ...  -> the key (Input.GetKey);
 //   "<Mouse>/leftButton" (right, middle)     -> the mouse button; "<Mouse>/position", "/scroll";
 //   any other path P, e.g. "<Gamepad>/buttonSouth" or "<Gamepad>/leftTrigger"

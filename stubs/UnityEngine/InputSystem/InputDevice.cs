@@ -5,9 +5,5 @@ namespace UnityEngine.InputSystem
 {
     public class InputDevice
     {
-        public string name { get; set; }
-        public int deviceId { get; set; }
-
-        public override string ToString() { return name; }
     }
 }

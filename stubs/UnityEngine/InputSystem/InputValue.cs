@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.InputSystem.InputValue (Input System package), written for this project:
-// the value a PlayerInput sends with an "On<Action>" message.
+// the value the package's PlayerInput sends with an "On<Action>" message; the game's handlers take it
+// (there is no PlayerInput here, so nothing sends one).
 namespace UnityEngine.InputSystem
 {
     public class InputValue
@@ -10,8 +11,6 @@ namespace UnityEngine.InputSystem
         {
             m_Context = context;
         }
-
-        public object Get() { return m_Context.ReadValueAsObject(); }
 
         public TValue Get<TValue>() where TValue : struct { return m_Context.ReadValue<TValue>(); }
 

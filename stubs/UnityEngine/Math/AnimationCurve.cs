@@ -56,18 +56,13 @@ namespace UnityEngine
             get { return KeyList.Count; }
         }
 
-        public Keyframe this[int index]
-        {
-            get { return KeyList[index]; }
-        }
-
-        public WrapMode preWrapMode
+        internal WrapMode preWrapMode
         {
             get { return m_PreWrapMode; }
             set { m_PreWrapMode = value; }
         }
 
-        public WrapMode postWrapMode
+        internal WrapMode postWrapMode
         {
             get { return m_PostWrapMode; }
             set { m_PostWrapMode = value; }
@@ -117,47 +112,10 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Replaces the key at index (re-sorting by time) and returns its new index. If another key
-        /// already has key.time, the replaced key keeps its old time instead.
-        /// </summary>
-        public int MoveKey(int index, Keyframe key)
-        {
-            if (index < 0 || index >= KeyList.Count)
-            {
-                throw new ArgumentOutOfRangeException(nameof(index));
-            }
-            for (int i = 0; i < KeyList.Count; i++)
-            {
-                if (i != index && KeyList[i].time == key.time)
-                {
-                    key.time = KeyList[index].time;
-                    break;
-                }
-            }
-            KeyList.RemoveAt(index);
-            int newIndex = 0;
-            while (newIndex < KeyList.Count && KeyList[newIndex].time <= key.time)
-            {
-                newIndex++;
-            }
-            KeyList.Insert(newIndex, key);
-            return newIndex;
-        }
-
-        public void RemoveKey(int index)
-        {
-            if (index < 0 || index >= KeyList.Count)
-            {
-                throw new ArgumentOutOfRangeException(nameof(index));
-            }
-            KeyList.RemoveAt(index);
-        }
-
-        /// <summary>
         /// Gives the key at index equal in and out tangents: the slope between its neighbours
         /// (the one-sided slope at an end), scaled by (1 - weight) for weight in [0, 1].
         /// </summary>
-        public void SmoothTangents(int index, float weight)
+        internal void SmoothTangents(int index, float weight)
         {
             if (index < 0 || index >= KeyList.Count)
             {
@@ -306,24 +264,6 @@ namespace UnityEngine
             return new AnimationCurve(
                 new Keyframe(timeStart, valueStart, 0f, slope),
                 new Keyframe(timeEnd, valueEnd, slope, 0f));
-        }
-
-        /// <summary>S-shaped curve with flat ends from (timeStart, valueStart) to (timeEnd, valueEnd).</summary>
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            if (timeStart == timeEnd)
-            {
-                return new AnimationCurve(new Keyframe(timeStart, valueStart));
-            }
-            return new AnimationCurve(
-                new Keyframe(timeStart, valueStart, 0f, 0f),
-                new Keyframe(timeEnd, valueEnd, 0f, 0f));
-        }
-
-        /// <summary>Flat curve of value between timeStart and timeEnd.</summary>
-        public static AnimationCurve Constant(float timeStart, float timeEnd, float value)
-        {
-            return Linear(timeStart, value, timeEnd, value);
         }
     }
 }

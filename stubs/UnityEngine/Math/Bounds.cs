@@ -37,7 +37,7 @@ namespace UnityEngine
             set { m_Extents = value * 0.5f; }
         }
 
-        public Vector3 extents
+        internal Vector3 extents
         {
             get { return m_Extents; }
             set { m_Extents = value; }
@@ -57,14 +57,14 @@ namespace UnityEngine
             set { SetMinMax(min, value); }
         }
 
-        public void SetMinMax(Vector3 min, Vector3 max)
+        internal void SetMinMax(Vector3 min, Vector3 max)
         {
             m_Extents = (max - min) * 0.5f;
             m_Center = min + m_Extents;
         }
 
         /// <summary>Grows the box to include point.</summary>
-        public void Encapsulate(Vector3 point)
+        internal void Encapsulate(Vector3 point)
         {
             SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point));
         }
@@ -77,16 +77,10 @@ namespace UnityEngine
         }
 
         /// <summary>Grows the size by amount on every axis (the extents by half of it).</summary>
-        public void Expand(float amount)
+        internal void Expand(float amount)
         {
             amount *= 0.5f;
             m_Extents += new Vector3(amount, amount, amount);
-        }
-
-        /// <summary>Grows the size by amount per axis (the extents by half of it).</summary>
-        public void Expand(Vector3 amount)
-        {
-            m_Extents += amount * 0.5f;
         }
 
         /// <summary>True when the point is inside the box or on its surface.</summary>
@@ -100,7 +94,7 @@ namespace UnityEngine
         }
 
         /// <summary>True when the two boxes overlap or touch.</summary>
-        public bool Intersects(Bounds bounds)
+        internal bool Intersects(Bounds bounds)
         {
             Vector3 aMin = min;
             Vector3 aMax = max;
@@ -109,84 +103,6 @@ namespace UnityEngine
             return aMin.x <= bMax.x && aMax.x >= bMin.x
                 && aMin.y <= bMax.y && aMax.y >= bMin.y
                 && aMin.z <= bMax.z && aMax.z >= bMin.z;
-        }
-
-        /// <summary>The point of the box nearest to point (point itself when inside).</summary>
-        public Vector3 ClosestPoint(Vector3 point)
-        {
-            Vector3 lo = min;
-            Vector3 hi = max;
-            return new Vector3(
-                Mathf.Clamp(point.x, lo.x, hi.x),
-                Mathf.Clamp(point.y, lo.y, hi.y),
-                Mathf.Clamp(point.z, lo.z, hi.z));
-        }
-
-        /// <summary>Squared distance from point to the box, 0 inside.</summary>
-        public float SqrDistance(Vector3 point)
-        {
-            return (ClosestPoint(point) - point).sqrMagnitude;
-        }
-
-        public bool IntersectRay(Ray ray)
-        {
-            float distance;
-            return IntersectRay(ray, out distance);
-        }
-
-        /// <summary>
-        /// Slab test. On a hit, distance is where the ray enters the box along its direction; it is
-        /// negative (or zero) when the ray starts inside.
-        /// </summary>
-        public bool IntersectRay(Ray ray, out float distance)
-        {
-            Vector3 origin = ray.origin;
-            Vector3 dir = ray.direction;
-            Vector3 lo = min;
-            Vector3 hi = max;
-            float tMin = float.NegativeInfinity;
-            float tMax = float.PositiveInfinity;
-            for (int i = 0; i < 3; i++)
-            {
-                if (MathF.Abs(dir[i]) < 1e-12f)
-                {
-                    if (origin[i] < lo[i] || origin[i] > hi[i])
-                    {
-                        distance = 0f;
-                        return false;
-                    }
-                    continue;
-                }
-                float inv = 1f / dir[i];
-                float t1 = (lo[i] - origin[i]) * inv;
-                float t2 = (hi[i] - origin[i]) * inv;
-                if (t1 > t2)
-                {
-                    float t = t1;
-                    t1 = t2;
-                    t2 = t;
-                }
-                if (t1 > tMin)
-                {
-                    tMin = t1;
-                }
-                if (t2 < tMax)
-                {
-                    tMax = t2;
-                }
-                if (tMin > tMax)
-                {
-                    distance = 0f;
-                    return false;
-                }
-            }
-            if (tMax < 0f)
-            {
-                distance = 0f;
-                return false;
-            }
-            distance = tMin;
-            return true;
         }
 
         public static bool operator ==(Bounds lhs, Bounds rhs)
@@ -217,11 +133,6 @@ namespace UnityEngine
         public override string ToString()
         {
             return ToString(null, null);
-        }
-
-        public string ToString(string format)
-        {
-            return ToString(format, null);
         }
 
         /// <summary>"Center: (..), Extents: (..)" with vectors formatted as F2 unless a format is given.</summary>

@@ -34,7 +34,7 @@ namespace UnityEngine
             m_OutTangent = 0f;
         }
 
-        public Keyframe(float time, float value, float inTangent, float outTangent)
+        internal Keyframe(float time, float value, float inTangent, float outTangent)
         {
             m_Time = time;
             m_Value = value;

@@ -7,8 +7,7 @@ namespace UnityEngine
     /// <summary>
     /// Bit mask of the 32 layers, convertible to and from int. The layer names come from a static
     /// table holding Unity's built-in names (Default, TransparentFX, Ignore Raycast, Water, UI at
-    /// 0, 1, 2, 4, 5); the others start empty and are set with SetLayerName, which stands in for
-    /// the project's tag and layer settings. JSON holds the mask as value.
+    /// 0, 1, 2, 4, 5); the others are empty. JSON holds the mask as value.
     /// </summary>
     [Serializable]
     [JsonObject(MemberSerialization.OptIn)]
@@ -19,12 +18,6 @@ namespace UnityEngine
         [SerializeField]
         [JsonProperty("value")]
         private int m_Mask;
-
-        public int value
-        {
-            get { return m_Mask; }
-            set { m_Mask = value; }
-        }
 
         public static implicit operator int(LayerMask mask)
         {
@@ -56,54 +49,6 @@ namespace UnityEngine
                 }
             }
             return -1;
-        }
-
-        /// <summary>Name of the layer, or "" for an unnamed layer or an index outside 0..31.</summary>
-        public static string LayerToName(int layer)
-        {
-            if (layer < 0 || layer >= LayerNames.Length)
-            {
-                return "";
-            }
-            lock (LayerNames)
-            {
-                return LayerNames[layer] ?? "";
-            }
-        }
-
-        /// <summary>Mask with the bits of the named layers set; unknown names are skipped.</summary>
-        public static int GetMask(params string[] layerNames)
-        {
-            if (layerNames == null)
-            {
-                throw new ArgumentNullException(nameof(layerNames));
-            }
-            int mask = 0;
-            foreach (string name in layerNames)
-            {
-                int layer = NameToLayer(name);
-                if (layer != -1)
-                {
-                    mask |= 1 << layer;
-                }
-            }
-            return mask;
-        }
-
-        /// <summary>
-        /// Stand-in only (not Unity API): names a layer, as the project's layer settings do in Unity.
-        /// An empty or null name clears it.
-        /// </summary>
-        public static void SetLayerName(int layer, string layerName)
-        {
-            if (layer < 0 || layer >= LayerNames.Length)
-            {
-                throw new ArgumentOutOfRangeException(nameof(layer), "Layer must be in 0..31.");
-            }
-            lock (LayerNames)
-            {
-                LayerNames[layer] = layerName ?? "";
-            }
         }
 
         private static string[] CreateDefaultNames()

@@ -43,7 +43,7 @@ namespace UnityEngine
             m03 = column3.x; m13 = column3.y; m23 = column3.z; m33 = column3.w;
         }
 
-        public float this[int row, int column]
+        internal float this[int row, int column]
         {
             get { return this[row + column * 4]; }
             set { this[row + column * 4] = value; }
@@ -100,7 +100,7 @@ namespace UnityEngine
             }
         }
 
-        public static Matrix4x4 zero
+        internal static Matrix4x4 zero
         {
             get { return new Matrix4x4(Vector4.zero, Vector4.zero, Vector4.zero, Vector4.zero); }
         }
@@ -117,12 +117,7 @@ namespace UnityEngine
             }
         }
 
-        public bool isIdentity
-        {
-            get { return this == identity; }
-        }
-
-        public Matrix4x4 transpose
+        internal Matrix4x4 transpose
         {
             get { return Transpose(this); }
         }
@@ -133,7 +128,7 @@ namespace UnityEngine
             get { return Inverse(this); }
         }
 
-        public float determinant
+        internal float determinant
         {
             get { return (float)Determinant(ToDoubles(this)); }
         }
@@ -186,7 +181,7 @@ namespace UnityEngine
             }
         }
 
-        public Vector4 GetRow(int index)
+        internal Vector4 GetRow(int index)
         {
             switch (index)
             {
@@ -206,16 +201,8 @@ namespace UnityEngine
             this[3, index] = column.w;
         }
 
-        public void SetRow(int index, Vector4 row)
-        {
-            this[index, 0] = row.x;
-            this[index, 1] = row.y;
-            this[index, 2] = row.z;
-            this[index, 3] = row.w;
-        }
-
         /// <summary>Full projective transform of a point: M * (p, 1), divided by the resulting w.</summary>
-        public Vector3 MultiplyPoint(Vector3 point)
+        internal Vector3 MultiplyPoint(Vector3 point)
         {
             float rx = m00 * point.x + m01 * point.y + m02 * point.z + m03;
             float ry = m10 * point.x + m11 * point.y + m12 * point.z + m13;
@@ -243,11 +230,6 @@ namespace UnityEngine
                 m20 * vector.x + m21 * vector.y + m22 * vector.z);
         }
 
-        public void SetTRS(Vector3 pos, Quaternion q, Vector3 s)
-        {
-            this = TRS(pos, q, s);
-        }
-
         /// <summary>Translation * Rotation * Scale.</summary>
         public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
         {
@@ -261,21 +243,7 @@ namespace UnityEngine
                 new Vector4(pos.x, pos.y, pos.z, 1f));
         }
 
-        public static Matrix4x4 Translate(Vector3 vector)
-        {
-            Matrix4x4 m = identity;
-            m.m03 = vector.x;
-            m.m13 = vector.y;
-            m.m23 = vector.z;
-            return m;
-        }
-
-        public static Matrix4x4 Rotate(Quaternion q)
-        {
-            return TRS(Vector3.zero, q, Vector3.one);
-        }
-
-        public static Matrix4x4 Scale(Vector3 vector)
+        internal static Matrix4x4 Scale(Vector3 vector)
         {
             Matrix4x4 m = identity;
             m.m00 = vector.x;
@@ -284,13 +252,13 @@ namespace UnityEngine
             return m;
         }
 
-        public static Matrix4x4 Transpose(Matrix4x4 m)
+        internal static Matrix4x4 Transpose(Matrix4x4 m)
         {
             return new Matrix4x4(m.GetRow(0), m.GetRow(1), m.GetRow(2), m.GetRow(3));
         }
 
         /// <summary>The inverse, or the zero matrix when m is singular.</summary>
-        public static Matrix4x4 Inverse(Matrix4x4 m)
+        internal static Matrix4x4 Inverse(Matrix4x4 m)
         {
             // Gauss-Jordan elimination with partial pivoting, in double precision.
             double[,] a = ToDoubles(m);
@@ -363,11 +331,6 @@ namespace UnityEngine
             return result;
         }
 
-        public static float Determinant(Matrix4x4 m)
-        {
-            return m.determinant;
-        }
-
         private static double[,] ToDoubles(Matrix4x4 m)
         {
             var a = new double[4, 4];
@@ -430,20 +393,6 @@ namespace UnityEngine
                 lhs.m30 * vector.x + lhs.m31 * vector.y + lhs.m32 * vector.z + lhs.m33 * vector.w);
         }
 
-        /// <summary>Column-wise comparison with Vector4's tolerance.</summary>
-        public static bool operator ==(Matrix4x4 lhs, Matrix4x4 rhs)
-        {
-            return lhs.GetColumn(0) == rhs.GetColumn(0)
-                && lhs.GetColumn(1) == rhs.GetColumn(1)
-                && lhs.GetColumn(2) == rhs.GetColumn(2)
-                && lhs.GetColumn(3) == rhs.GetColumn(3);
-        }
-
-        public static bool operator !=(Matrix4x4 lhs, Matrix4x4 rhs)
-        {
-            return !(lhs == rhs);
-        }
-
         public override bool Equals(object other)
         {
             return other is Matrix4x4 m && Equals(m);
@@ -466,11 +415,6 @@ namespace UnityEngine
         public override string ToString()
         {
             return ToString(null, null);
-        }
-
-        public string ToString(string format)
-        {
-            return ToString(format, null);
         }
 
         /// <summary>Four lines, one per row, elements separated by tabs and formatted as F5 by default.</summary>

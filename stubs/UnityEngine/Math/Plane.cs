@@ -27,90 +27,6 @@ namespace UnityEngine
             m_Distance = -Vector3.Dot(m_Normal, inPoint);
         }
 
-        /// <summary>Plane facing inNormal (normalised) with the given distance term.</summary>
-        public Plane(Vector3 inNormal, float d)
-        {
-            m_Normal = Vector3.Normalize(inNormal);
-            m_Distance = d;
-        }
-
-        /// <summary>Plane through three points; clockwise seen from the front.</summary>
-        public Plane(Vector3 a, Vector3 b, Vector3 c)
-        {
-            m_Normal = Vector3.Normalize(Vector3.Cross(b - a, c - a));
-            m_Distance = -Vector3.Dot(m_Normal, a);
-        }
-
-        public Vector3 normal
-        {
-            get { return m_Normal; }
-            set { m_Normal = value; }
-        }
-
-        public float distance
-        {
-            get { return m_Distance; }
-            set { m_Distance = value; }
-        }
-
-        public Plane flipped
-        {
-            get { return new Plane(-m_Normal, -m_Distance); }
-        }
-
-        public void SetNormalAndPosition(Vector3 inNormal, Vector3 inPoint)
-        {
-            m_Normal = Vector3.Normalize(inNormal);
-            m_Distance = -Vector3.Dot(m_Normal, inPoint);
-        }
-
-        public void Set3Points(Vector3 a, Vector3 b, Vector3 c)
-        {
-            m_Normal = Vector3.Normalize(Vector3.Cross(b - a, c - a));
-            m_Distance = -Vector3.Dot(m_Normal, a);
-        }
-
-        public void Flip()
-        {
-            m_Normal = -m_Normal;
-            m_Distance = -m_Distance;
-        }
-
-        public void Translate(Vector3 translation)
-        {
-            m_Distance += Vector3.Dot(m_Normal, translation);
-        }
-
-        public static Plane Translate(Plane plane, Vector3 translation)
-        {
-            return new Plane(plane.m_Normal, plane.m_Distance + Vector3.Dot(plane.m_Normal, translation));
-        }
-
-        public Vector3 ClosestPointOnPlane(Vector3 point)
-        {
-            float d = Vector3.Dot(m_Normal, point) + m_Distance;
-            return point - m_Normal * d;
-        }
-
-        /// <summary>Signed distance: positive on the side the normal points to.</summary>
-        public float GetDistanceToPoint(Vector3 point)
-        {
-            return Vector3.Dot(m_Normal, point) + m_Distance;
-        }
-
-        /// <summary>True when the point is strictly on the side the normal points to.</summary>
-        public bool GetSide(Vector3 point)
-        {
-            return Vector3.Dot(m_Normal, point) + m_Distance > 0f;
-        }
-
-        public bool SameSide(Vector3 inPt0, Vector3 inPt1)
-        {
-            float d0 = GetDistanceToPoint(inPt0);
-            float d1 = GetDistanceToPoint(inPt1);
-            return (d0 > 0f && d1 > 0f) || (d0 <= 0f && d1 <= 0f);
-        }
-
         /// <summary>
         /// Distance along the ray to the plane. Returns true only for a hit in front of the origin;
         /// enter is 0 when the ray is parallel, and negative when the plane is behind the ray.
@@ -131,11 +47,6 @@ namespace UnityEngine
         public override string ToString()
         {
             return ToString(null, null);
-        }
-
-        public string ToString(string format)
-        {
-            return ToString(format, null);
         }
 
         /// <summary>"(normal:(..), distance:..)" formatted as F2 unless a format is given.</summary>

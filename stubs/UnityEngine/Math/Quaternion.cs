@@ -14,7 +14,7 @@ namespace UnityEngine
     [JsonObject(MemberSerialization.Fields)]
     public struct Quaternion : IEquatable<Quaternion>, IFormattable
     {
-        public const float kEpsilon = 1e-6f;
+        internal const float kEpsilon = 1e-6f;
 
         public float x;
         public float y;
@@ -29,32 +29,6 @@ namespace UnityEngine
             this.w = w;
         }
 
-        public float this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0: return x;
-                    case 1: return y;
-                    case 2: return z;
-                    case 3: return w;
-                    default: throw new IndexOutOfRangeException("Invalid Quaternion index!");
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0: x = value; break;
-                    case 1: y = value; break;
-                    case 2: z = value; break;
-                    case 3: w = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid Quaternion index!");
-                }
-            }
-        }
-
         public static Quaternion identity { get { return new Quaternion(0f, 0f, 0f, 1f); } }
 
         /// <summary>Euler angles in degrees, each in [0, 360). Setting it replaces the rotation.</summary>
@@ -64,56 +38,9 @@ namespace UnityEngine
             set { this = Euler(value); }
         }
 
-        public Quaternion normalized { get { return Normalize(this); } }
+        internal Quaternion normalized { get { return Normalize(this); } }
 
-        public void Set(float newX, float newY, float newZ, float newW)
-        {
-            x = newX;
-            y = newY;
-            z = newZ;
-            w = newW;
-        }
-
-        public void Normalize()
-        {
-            this = Normalize(this);
-        }
-
-        public void SetLookRotation(Vector3 view)
-        {
-            this = LookRotation(view, Vector3.up);
-        }
-
-        public void SetLookRotation(Vector3 view, Vector3 up)
-        {
-            this = LookRotation(view, up);
-        }
-
-        public void SetFromToRotation(Vector3 fromDirection, Vector3 toDirection)
-        {
-            this = FromToRotation(fromDirection, toDirection);
-        }
-
-        /// <summary>Angle in degrees and unit axis of this rotation; axis (1, 0, 0) for no rotation.</summary>
-        public void ToAngleAxis(out float angle, out Vector3 axis)
-        {
-            Quaternion q = Normalize(this);
-            if (q.w < 0f)
-            {
-                q = new Quaternion(-q.x, -q.y, -q.z, -q.w);
-            }
-            float sinHalf = MathF.Sqrt(q.x * q.x + q.y * q.y + q.z * q.z);
-            if (sinHalf < 1e-6f)
-            {
-                angle = 0f;
-                axis = new Vector3(1f, 0f, 0f);
-                return;
-            }
-            angle = 2f * MathF.Atan2(sinHalf, q.w) * Mathf.Rad2Deg;
-            axis = new Vector3(q.x / sinHalf, q.y / sinHalf, q.z / sinHalf);
-        }
-
-        public static Quaternion Normalize(Quaternion q)
+        internal static Quaternion Normalize(Quaternion q)
         {
             float mag = MathF.Sqrt(Dot(q, q));
             if (mag < Mathf.Epsilon)
@@ -123,7 +50,7 @@ namespace UnityEngine
             return new Quaternion(q.x / mag, q.y / mag, q.z / mag, q.w / mag);
         }
 
-        public static float Dot(Quaternion a, Quaternion b)
+        internal static float Dot(Quaternion a, Quaternion b)
         {
             return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
         }
@@ -209,7 +136,7 @@ namespace UnityEngine
         }
 
         /// <summary>Shortest rotation taking the direction fromDirection to toDirection.</summary>
-        public static Quaternion FromToRotation(Vector3 fromDirection, Vector3 toDirection)
+        internal static Quaternion FromToRotation(Vector3 fromDirection, Vector3 toDirection)
         {
             Vector3 from = fromDirection.normalized;
             Vector3 to = toDirection.normalized;
@@ -237,7 +164,7 @@ namespace UnityEngine
         }
 
         /// <summary>Constant angular speed interpolation along the shorter arc.</summary>
-        public static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)
+        internal static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)
         {
             float dot = Dot(a, b);
             if (dot < 0f)
@@ -273,7 +200,7 @@ namespace UnityEngine
             return LerpUnclamped(a, b, Mathf.Clamp01(t));
         }
 
-        public static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t)
+        internal static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t)
         {
             float sign = Dot(a, b) < 0f ? -1f : 1f;
             float wa = 1f - t;
@@ -284,17 +211,6 @@ namespace UnityEngine
                 wa * a.z + wb * b.z,
                 wa * a.w + wb * b.w);
             return Normalize(result);
-        }
-
-        /// <summary>Turns from towards to by at most maxDegreesDelta degrees.</summary>
-        public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta)
-        {
-            float angle = Angle(from, to);
-            if (angle == 0f)
-            {
-                return to;
-            }
-            return SlerpUnclamped(from, to, MathF.Min(1f, maxDegreesDelta / angle));
         }
 
         public static Quaternion operator *(Quaternion lhs, Quaternion rhs)
@@ -445,11 +361,6 @@ namespace UnityEngine
         public override string ToString()
         {
             return ToString(null, null);
-        }
-
-        public string ToString(string format)
-        {
-            return ToString(format, null);
         }
 
         /// <summary>"(x, y, z, w)" with each component formatted as F5 unless a format is given.</summary>

@@ -5,7 +5,7 @@ namespace UnityEngine
 {
     /// <summary>
     /// Static pseudo-random source, backed by a System.Random. It starts from an arbitrary seed,
-    /// as Unity does; InitState makes the sequence repeatable. Calls are thread-safe.
+    /// as Unity does. Calls are thread-safe.
     /// </summary>
     public static class Random
     {
@@ -13,15 +13,6 @@ namespace UnityEngine
 
         private static readonly object Gate = new object();
         private static System.Random _generator = new System.Random();
-
-        /// <summary>Restarts the sequence from seed.</summary>
-        public static void InitState(int seed)
-        {
-            lock (Gate)
-            {
-                _generator = new System.Random(seed);
-            }
-        }
 
         /// <summary>Uniform float in [0, 1], both ends included.</summary>
         public static float value
@@ -77,7 +68,7 @@ namespace UnityEngine
         }
 
         /// <summary>Uniform point on the sphere of radius 1.</summary>
-        public static Vector3 onUnitSphere
+        internal static Vector3 onUnitSphere
         {
             get
             {
@@ -97,25 +88,6 @@ namespace UnityEngine
                 float radius = MathF.Sqrt(value);
                 return new Vector2(radius * MathF.Cos(angle), radius * MathF.Sin(angle));
             }
-        }
-
-        /// <summary>Uniformly distributed random rotation.</summary>
-        public static Quaternion rotation
-        {
-            get
-            {
-                float u1 = value;
-                float u2 = Range(0f, 2f * MathF.PI);
-                float u3 = Range(0f, 2f * MathF.PI);
-                float a = MathF.Sqrt(1f - u1);
-                float b = MathF.Sqrt(u1);
-                return new Quaternion(a * MathF.Sin(u2), a * MathF.Cos(u2), b * MathF.Sin(u3), b * MathF.Cos(u3));
-            }
-        }
-
-        public static Quaternion rotationUniform
-        {
-            get { return rotation; }
         }
     }
 }

@@ -50,11 +50,6 @@ namespace UnityEngine
             return ToString(null, null);
         }
 
-        public string ToString(string format)
-        {
-            return ToString(format, null);
-        }
-
         /// <summary>"Origin: (..), Dir: (..)" with vectors formatted as F2 unless a format is given.</summary>
         public string ToString(string format, IFormatProvider formatProvider)
         {

@@ -42,36 +42,15 @@ namespace UnityEngine
             m_Height = size.y;
         }
 
-        public Rect(Rect source)
-        {
-            m_XMin = source.m_XMin;
-            m_YMin = source.m_YMin;
-            m_Width = source.m_Width;
-            m_Height = source.m_Height;
-        }
+        internal static Rect zero { get { return new Rect(0f, 0f, 0f, 0f); } }
 
-        public static Rect zero { get { return new Rect(0f, 0f, 0f, 0f); } }
-
-        public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax)
-        {
-            return new Rect(xmin, ymin, xmax - xmin, ymax - ymin);
-        }
-
-        public void Set(float x, float y, float width, float height)
-        {
-            m_XMin = x;
-            m_YMin = y;
-            m_Width = width;
-            m_Height = height;
-        }
-
-        public float x
+        internal float x
         {
             get { return m_XMin; }
             set { m_XMin = value; }
         }
 
-        public float y
+        internal float y
         {
             get { return m_YMin; }
             set { m_YMin = value; }
@@ -87,16 +66,6 @@ namespace UnityEngine
         {
             get { return m_Height; }
             set { m_Height = value; }
-        }
-
-        public Vector2 position
-        {
-            get { return new Vector2(m_XMin, m_YMin); }
-            set
-            {
-                m_XMin = value.x;
-                m_YMin = value.y;
-            }
         }
 
         public Vector2 size
@@ -117,28 +86,6 @@ namespace UnityEngine
             {
                 m_XMin = value.x - m_Width / 2f;
                 m_YMin = value.y - m_Height / 2f;
-            }
-        }
-
-        /// <summary>Setting min keeps max in place.</summary>
-        public Vector2 min
-        {
-            get { return new Vector2(xMin, yMin); }
-            set
-            {
-                xMin = value.x;
-                yMin = value.y;
-            }
-        }
-
-        /// <summary>Setting max keeps min in place.</summary>
-        public Vector2 max
-        {
-            get { return new Vector2(xMax, yMax); }
-            set
-            {
-                xMax = value.x;
-                yMax = value.y;
             }
         }
 
@@ -186,65 +133,6 @@ namespace UnityEngine
             return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
         }
 
-        /// <summary>As Contains(Vector2), z ignored.</summary>
-        public bool Contains(Vector3 point)
-        {
-            return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
-        }
-
-        /// <summary>With allowInverse, a negative width or height is treated as its mirror.</summary>
-        public bool Contains(Vector3 point, bool allowInverse)
-        {
-            if (!allowInverse)
-            {
-                return Contains(point);
-            }
-            return OrderMinMax(this).Contains(point);
-        }
-
-        /// <summary>True when the two rectangles share some area (touching edges do not count).</summary>
-        public bool Overlaps(Rect other)
-        {
-            return other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
-        }
-
-        /// <summary>With allowInverse, negative widths or heights are treated as their mirrors.</summary>
-        public bool Overlaps(Rect other, bool allowInverse)
-        {
-            if (!allowInverse)
-            {
-                return Overlaps(other);
-            }
-            return OrderMinMax(this).Overlaps(OrderMinMax(other));
-        }
-
-        private static Rect OrderMinMax(Rect rect)
-        {
-            if (rect.xMin > rect.xMax)
-            {
-                float t = rect.xMin;
-                rect.xMin = rect.xMax;
-                rect.xMax = t;
-            }
-            if (rect.yMin > rect.yMax)
-            {
-                float t = rect.yMin;
-                rect.yMin = rect.yMax;
-                rect.yMax = t;
-            }
-            return rect;
-        }
-
-        public static bool operator ==(Rect lhs, Rect rhs)
-        {
-            return lhs.m_XMin == rhs.m_XMin && lhs.m_YMin == rhs.m_YMin && lhs.m_Width == rhs.m_Width && lhs.m_Height == rhs.m_Height;
-        }
-
-        public static bool operator !=(Rect lhs, Rect rhs)
-        {
-            return !(lhs == rhs);
-        }
-
         public override bool Equals(object other)
         {
             return other is Rect r && Equals(r);
@@ -263,11 +151,6 @@ namespace UnityEngine
         public override string ToString()
         {
             return ToString(null, null);
-        }
-
-        public string ToString(string format)
-        {
-            return ToString(format, null);
         }
 
         /// <summary>"(x:.., y:.., width:.., height:..)" formatted as F2 unless a format is given.</summary>

@@ -12,8 +12,8 @@ namespace UnityEngine
     [JsonObject(MemberSerialization.Fields)]
     public struct Vector3 : IEquatable<Vector3>, IFormattable
     {
-        public const float kEpsilon = 1e-5f;
-        public const float kEpsilonNormalSqrt = 1e-15f;
+        internal const float kEpsilon = 1e-5f;
+        internal const float kEpsilonNormalSqrt = 1e-15f;
 
         public float x;
         public float y;
@@ -64,31 +64,17 @@ namespace UnityEngine
         public static Vector3 left { get { return new Vector3(-1f, 0f, 0f); } }
         public static Vector3 right { get { return new Vector3(1f, 0f, 0f); } }
         public static Vector3 forward { get { return new Vector3(0f, 0f, 1f); } }
-        public static Vector3 back { get { return new Vector3(0f, 0f, -1f); } }
-        public static Vector3 positiveInfinity { get { return new Vector3(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity); } }
-        public static Vector3 negativeInfinity { get { return new Vector3(float.NegativeInfinity, float.NegativeInfinity, float.NegativeInfinity); } }
+        internal static Vector3 back { get { return new Vector3(0f, 0f, -1f); } }
+        internal static Vector3 positiveInfinity { get { return new Vector3(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity); } }
+        internal static Vector3 negativeInfinity { get { return new Vector3(float.NegativeInfinity, float.NegativeInfinity, float.NegativeInfinity); } }
 
         public float magnitude { get { return MathF.Sqrt(x * x + y * y + z * z); } }
         public float sqrMagnitude { get { return x * x + y * y + z * z; } }
         public Vector3 normalized { get { return Normalize(this); } }
 
-        public void Set(float newX, float newY, float newZ)
-        {
-            x = newX;
-            y = newY;
-            z = newZ;
-        }
-
         public void Normalize()
         {
             this = Normalize(this);
-        }
-
-        public void Scale(Vector3 scale)
-        {
-            x *= scale.x;
-            y *= scale.y;
-            z *= scale.z;
         }
 
         /// <summary>Unit vector, or zero when the magnitude is not above kEpsilon.</summary>
@@ -101,9 +87,6 @@ namespace UnityEngine
             }
             return zero;
         }
-
-        public static float Magnitude(Vector3 vector) { return vector.magnitude; }
-        public static float SqrMagnitude(Vector3 vector) { return vector.sqrMagnitude; }
 
         public static float Dot(Vector3 lhs, Vector3 rhs)
         {
@@ -143,7 +126,7 @@ namespace UnityEngine
             return LerpUnclamped(a, b, Mathf.Clamp01(t));
         }
 
-        public static Vector3 LerpUnclamped(Vector3 a, Vector3 b, float t)
+        internal static Vector3 LerpUnclamped(Vector3 a, Vector3 b, float t)
         {
             return new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
         }
@@ -157,7 +140,7 @@ namespace UnityEngine
             return SlerpUnclamped(a, b, Mathf.Clamp01(t));
         }
 
-        public static Vector3 SlerpUnclamped(Vector3 a, Vector3 b, float t)
+        internal static Vector3 SlerpUnclamped(Vector3 a, Vector3 b, float t)
         {
             float magA = a.magnitude;
             float magB = b.magnitude;
@@ -189,110 +172,11 @@ namespace UnityEngine
             return dir * length;
         }
 
-        public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta)
-        {
-            Vector3 delta = target - current;
-            float sqrDist = delta.sqrMagnitude;
-            if (sqrDist == 0f || (maxDistanceDelta >= 0f && sqrDist <= maxDistanceDelta * maxDistanceDelta))
-            {
-                return target;
-            }
-            float dist = MathF.Sqrt(sqrDist);
-            return current + delta / dist * maxDistanceDelta;
-        }
-
-        /// <summary>
-        /// Turns current towards target by at most maxRadiansDelta and changes its length by at most
-        /// maxMagnitudeDelta.
-        /// </summary>
-        public static Vector3 RotateTowards(Vector3 current, Vector3 target, float maxRadiansDelta, float maxMagnitudeDelta)
-        {
-            float magCurrent = current.magnitude;
-            float magTarget = target.magnitude;
-            if (magCurrent < kEpsilon || magTarget < kEpsilon)
-            {
-                return MoveTowards(current, target, maxMagnitudeDelta);
-            }
-            float newMag = Mathf.MoveTowards(magCurrent, magTarget, maxMagnitudeDelta);
-            Vector3 dirCurrent = current / magCurrent;
-            Vector3 dirTarget = target / magTarget;
-            float dot = Mathf.Clamp(Dot(dirCurrent, dirTarget), -1f, 1f);
-            float angle = MathF.Acos(dot);
-            if (angle <= maxRadiansDelta || angle < 1e-6f)
-            {
-                return dirTarget * newMag;
-            }
-            Vector3 axis = dot < -1f + kEpsilon ? AnyPerpendicular(dirCurrent) : Cross(dirCurrent, dirTarget).normalized;
-            Vector3 dir = Quaternion.AngleAxis(maxRadiansDelta * Mathf.Rad2Deg, axis) * dirCurrent;
-            return dir * newMag;
-        }
-
-        public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime)
-        {
-            return SmoothDamp(current, target, ref currentVelocity, smoothTime, Mathf.Infinity, Time.deltaTime);
-        }
-
-        public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed)
-        {
-            return SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
-        }
-
-        /// <summary>
-        /// Critically damped spring towards target, reaching it in roughly smoothTime
-        /// seconds and moving at most maxSpeed per second, over deltaTime seconds.
-        /// </summary>
-        public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
-        {
-            smoothTime = Mathf.Max(0.0001f, smoothTime);
-            float omega = 2f / smoothTime;
-            float k = omega * deltaTime;
-            float decay = 1f / (1f + k + 0.48f * k * k + 0.235f * k * k * k);
-
-            Vector3 originalTarget = target;
-            Vector3 change = current - target;
-            float maxChange = maxSpeed * smoothTime;
-            change = ClampMagnitude(change, maxChange);
-            target = current - change;
-
-            Vector3 temp = (currentVelocity + omega * change) * deltaTime;
-            currentVelocity = (currentVelocity - omega * temp) * decay;
-            Vector3 result = target + (change + temp) * decay;
-
-            // Never overshoot the original target.
-            if (Dot(originalTarget - current, result - originalTarget) > 0f)
-            {
-                result = originalTarget;
-                currentVelocity = zero;
-            }
-            return result;
-        }
-
-        public static Vector3 ClampMagnitude(Vector3 vector, float maxLength)
-        {
-            float sqrMag = vector.sqrMagnitude;
-            if (sqrMag > maxLength * maxLength)
-            {
-                float mag = MathF.Sqrt(sqrMag);
-                return vector / mag * maxLength;
-            }
-            return vector;
-        }
-
         /// <summary>Mirror of inDirection about the plane whose normal is inNormal.</summary>
         public static Vector3 Reflect(Vector3 inDirection, Vector3 inNormal)
         {
             float factor = -2f * Dot(inNormal, inDirection);
             return new Vector3(factor * inNormal.x + inDirection.x, factor * inNormal.y + inDirection.y, factor * inNormal.z + inDirection.z);
-        }
-
-        public static Vector3 Project(Vector3 vector, Vector3 onNormal)
-        {
-            float sqrMag = Dot(onNormal, onNormal);
-            if (sqrMag < Mathf.Epsilon)
-            {
-                return zero;
-            }
-            return onNormal * (Dot(vector, onNormal) / sqrMag);
         }
 
         public static Vector3 ProjectOnPlane(Vector3 vector, Vector3 planeNormal)
@@ -326,33 +210,6 @@ namespace UnityEngine
             float unsigned = Angle(from, to);
             float sign = Mathf.Sign(Dot(axis, Cross(from, to)));
             return unsigned * sign;
-        }
-
-        /// <summary>Makes normal unit length and tangent unit length and perpendicular to it.</summary>
-        public static void OrthoNormalize(ref Vector3 normal, ref Vector3 tangent)
-        {
-            normal = Normalize(normal);
-            if (normal == zero)
-            {
-                normal = right;
-            }
-            tangent = Normalize(tangent - normal * Dot(normal, tangent));
-            if (tangent == zero)
-            {
-                tangent = AnyPerpendicular(normal);
-            }
-        }
-
-        /// <summary>As the two-vector overload, then binormal made perpendicular to both.</summary>
-        public static void OrthoNormalize(ref Vector3 normal, ref Vector3 tangent, ref Vector3 binormal)
-        {
-            OrthoNormalize(ref normal, ref tangent);
-            binormal = binormal - normal * Dot(normal, binormal) - tangent * Dot(tangent, binormal);
-            binormal = Normalize(binormal);
-            if (binormal == zero)
-            {
-                binormal = Cross(normal, tangent);
-            }
         }
 
         /// <summary>Some unit vector perpendicular to the unit vector v.</summary>
@@ -402,11 +259,6 @@ namespace UnityEngine
         public override string ToString()
         {
             return ToString(null, null);
-        }
-
-        public string ToString(string format)
-        {
-            return ToString(format, null);
         }
 
         /// <summary>"(x, y, z)" with each component formatted as F2 unless a format is given.</summary>

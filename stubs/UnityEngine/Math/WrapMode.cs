@@ -2,15 +2,12 @@
 namespace UnityEngine
 {
     /// <summary>
-    /// What happens past the ends of an animation or curve. Once and Clamp share a value.
+    /// What happens past the ends of an animation or curve.
     /// </summary>
-    public enum WrapMode
+    internal enum WrapMode
     {
-        Once = 1,
         Loop = 2,
         PingPong = 4,
-        Default = 0,
         ClampForever = 8,
-        Clamp = 1,
     }
 }

@@ -1,6 +1,6 @@
 // Part of the stand-in for the Unity engine, written for this project: moves the audio sources,
-// animators, directors and video players along with the frames (after the Update phase) and puts
-// their static state back to the engine's defaults when the host resets the engine.
+// directors and video players along with the frames (after the Update phase) and puts their static
+// state back to the engine's defaults when the host resets the engine.
 using System.Runtime.CompilerServices;
 
 namespace UnityEngine
@@ -19,7 +19,6 @@ namespace UnityEngine
         private static void Frame()
         {
             AudioSource.AdvanceAll(Time.unscaledDeltaTime);
-            Animator.AdvanceAll();
             Playables.PlayableDirector.AdvanceAll();
             Video.VideoPlayer.AdvanceAll(Time.unscaledDeltaTime);
         }
@@ -28,7 +27,6 @@ namespace UnityEngine
         {
             AudioListener.Reset();
             AudioSource.ResetAll();
-            Animator.ResetAll();
             Playables.PlayableDirector.ResetAll();
             Video.VideoPlayer.ResetAll();
             Profiling.Profiler.enabled = false;

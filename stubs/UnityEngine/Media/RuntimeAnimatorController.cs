@@ -1,6 +1,6 @@
-// Stand-in for UnityEngine.RuntimeAnimatorController, AnimatorOverrideController and Avatar (Unity
-// engine), written for this project: plain, they hold their clips; an override controller swaps
-// clips by the original clip's name as the engine's does.
+// Stand-in for UnityEngine.RuntimeAnimatorController and AnimatorOverrideController (Unity engine),
+// written for this project: plain, they hold their clips; an override controller swaps clips by the
+// original clip's name as the engine's does.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -9,26 +9,9 @@ namespace UnityEngine
     {
         [SerializeField] private AnimationClip[] m_Clips = new AnimationClip[0];
 
-        /// <summary>A controller whose states are the given clips, each state named as its clip.</summary>
-        public RuntimeAnimatorController(params AnimationClip[] clips)
-        {
-            m_Clips = clips == null ? new AnimationClip[0] : (AnimationClip[])clips.Clone();
-        }
-
         protected RuntimeAnimatorController() { }
 
-        public virtual AnimationClip[] animationClips { get { return (AnimationClip[])m_Clips.Clone(); } }
-
-        /// <summary>The clip a state plays: by the state's name, else by its hash.</summary>
-        internal AnimationClip FindClip(string stateName, int stateHash)
-        {
-            foreach (AnimationClip c in animationClips)
-            {
-                if (c == null) continue;
-                if (stateName != null ? c.name == stateName : Animator.StringToHash(c.name) == stateHash) return c;
-            }
-            return null;
-        }
+        internal virtual AnimationClip[] animationClips { get { return (AnimationClip[])m_Clips.Clone(); } }
     }
 
     public class AnimatorOverrideController : RuntimeAnimatorController
@@ -44,7 +27,7 @@ namespace UnityEngine
             runtimeAnimatorController = controller;
         }
 
-        public RuntimeAnimatorController runtimeAnimatorController
+        internal RuntimeAnimatorController runtimeAnimatorController
         {
             get { return m_Controller; }
             set
@@ -80,7 +63,7 @@ namespace UnityEngine
             }
         }
 
-        public AnimationClip this[AnimationClip clip]
+        internal AnimationClip this[AnimationClip clip]
         {
             get
             {
@@ -103,21 +86,8 @@ namespace UnityEngine
             }
         }
 
-        public int overridesCount { get { return Originals.Length; } }
-
-        public void GetOverrides(List<KeyValuePair<AnimationClip, AnimationClip>> overrides)
-        {
-            overrides.Clear();
-            foreach (AnimationClip c in Originals) overrides.Add(new KeyValuePair<AnimationClip, AnimationClip>(c, this[c]));
-        }
-
-        public void ApplyOverrides(IList<KeyValuePair<AnimationClip, AnimationClip>> overrides)
-        {
-            foreach (KeyValuePair<AnimationClip, AnimationClip> pair in overrides) this[pair.Key] = pair.Value;
-        }
-
         /// <summary>The controller's clips with their overrides in place.</summary>
-        public override AnimationClip[] animationClips
+        internal override AnimationClip[] animationClips
         {
             get
             {
@@ -130,82 +100,5 @@ namespace UnityEngine
                 return clips;
             }
         }
-    }
-
-    public class Avatar : Object
-    {
-        [SerializeField] private bool m_IsHuman;
-        [SerializeField] private bool m_IsValid = true;
-
-        public Avatar(bool isHuman)
-        {
-            m_IsHuman = isHuman;
-        }
-
-        private Avatar() { }
-
-        public bool isHuman { get { return m_IsHuman; } }
-
-        public bool isValid { get { return m_IsValid; } }
-    }
-
-    public enum HumanBodyBones
-    {
-        Hips = 0,
-        LeftUpperLeg = 1,
-        RightUpperLeg = 2,
-        LeftLowerLeg = 3,
-        RightLowerLeg = 4,
-        LeftFoot = 5,
-        RightFoot = 6,
-        Spine = 7,
-        Chest = 8,
-        Neck = 9,
-        Head = 10,
-        LeftShoulder = 11,
-        RightShoulder = 12,
-        LeftUpperArm = 13,
-        RightUpperArm = 14,
-        LeftLowerArm = 15,
-        RightLowerArm = 16,
-        LeftHand = 17,
-        RightHand = 18,
-        LeftToes = 19,
-        RightToes = 20,
-        LeftEye = 21,
-        RightEye = 22,
-        Jaw = 23,
-        LeftThumbProximal = 24,
-        LeftThumbIntermediate = 25,
-        LeftThumbDistal = 26,
-        LeftIndexProximal = 27,
-        LeftIndexIntermediate = 28,
-        LeftIndexDistal = 29,
-        LeftMiddleProximal = 30,
-        LeftMiddleIntermediate = 31,
-        LeftMiddleDistal = 32,
-        LeftRingProximal = 33,
-        LeftRingIntermediate = 34,
-        LeftRingDistal = 35,
-        LeftLittleProximal = 36,
-        LeftLittleIntermediate = 37,
-        LeftLittleDistal = 38,
-        RightThumbProximal = 39,
-        RightThumbIntermediate = 40,
-        RightThumbDistal = 41,
-        RightIndexProximal = 42,
-        RightIndexIntermediate = 43,
-        RightIndexDistal = 44,
-        RightMiddleProximal = 45,
-        RightMiddleIntermediate = 46,
-        RightMiddleDistal = 47,
-        RightRingProximal = 48,
-        RightRingIntermediate = 49,
-        RightRingDistal = 50,
-        RightLittleProximal = 51,
-        RightLittleIntermediate = 52,
-        RightLittleDistal = 53,
-        UpperChest = 54,
-        LastBone = 55
     }
 }

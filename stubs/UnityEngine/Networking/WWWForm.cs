@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.WWWForm (Unity engine), written for this project: builds the form body
-// for real, url-encoded, or multipart when it holds binary data.
+// for real, multipart with the binary data it holds (empty, url-encoded, when it holds none).
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
@@ -20,22 +20,6 @@ namespace UnityEngine
             m_Boundary = "----UnityFormBoundary" + System.Guid.NewGuid().ToString("N").Substring(0, 16);
         }
 
-        public void AddField(string fieldName, string value) { AddField(fieldName, value, Encoding.UTF8); }
-
-        public void AddField(string fieldName, string value, Encoding e)
-        {
-            m_Names.Add(fieldName);
-            m_Values.Add(e.GetBytes(value ?? ""));
-            m_FileNames.Add(null);
-            m_Types.Add("text/plain; charset=\"" + e.WebName + "\"");
-        }
-
-        public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
-
-        public void AddBinaryData(string fieldName, byte[] contents) { AddBinaryData(fieldName, contents, null, null); }
-
-        public void AddBinaryData(string fieldName, byte[] contents, string fileName) { AddBinaryData(fieldName, contents, fileName, null); }
-
         public void AddBinaryData(string fieldName, byte[] contents, string fileName, string mimeType)
         {
             m_Multipart = true;
@@ -45,7 +29,7 @@ namespace UnityEngine
             m_Types.Add(mimeType ?? "application/octet-stream");
         }
 
-        public Dictionary<string, string> headers
+        internal Dictionary<string, string> headers
         {
             get
             {
@@ -55,7 +39,7 @@ namespace UnityEngine
             }
         }
 
-        public byte[] data
+        internal byte[] data
         {
             get
             {
@@ -73,14 +57,6 @@ namespace UnityEngine
                             Write(s, "\r\n");
                         }
                         Write(s, "--" + m_Boundary + "--");
-                    }
-                    else
-                    {
-                        for (int i = 0; i < m_Names.Count; i++)
-                        {
-                            if (i > 0) Write(s, "&");
-                            Write(s, Networking.WebRequests.Escape(m_Names[i]) + "=" + Networking.WebRequests.Escape(Encoding.UTF8.GetString(m_Values[i])));
-                        }
                     }
                     return s.ToArray();
                 }

@@ -1,15 +1,13 @@
 // Part of the stand-in for the Unity engine, written for this project: runs the requests of WWW and
 // UnityWebRequest on background tasks (HttpClient for http and https, the file system for file://
 // URLs and plain paths) and finishes them on the main thread, in the frame loop after the Update
-// phase, so that callbacks and coroutines resume there. Only the hosts that EngineHost.NetworkFilter
-// lets through are contacted (loopback ones unless the host says otherwise); any other fails as a
-// machine without network does.
+// phase, so that callbacks and coroutines resume there. Only loopback hosts are contacted; any
+// other fails as a machine without network does.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Http;
-using System.Net.Http.Headers;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
@@ -24,28 +22,19 @@ namespace UnityEngine.Networking
         public byte[] body;
         public string contentType;
         public readonly List<KeyValuePair<string, string>> headers = new List<KeyValuePair<string, string>>();
-        /// <summary>Seconds; 0 for none.</summary>
-        public int timeout;
-        /// <summary>When set, the response body is written to this file instead of being kept.</summary>
-        public string downloadPath;
 
         // ---- the outcome, set by the background task ----
         public long responseCode;
         public byte[] data;
-        public readonly Dictionary<string, string> responseHeaders = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         /// <summary>"404 Not Found" for an http error status; null otherwise.</summary>
         public string status;
         /// <summary>Why no response came (no network, refused, timeout, missing file...); null when one came.</summary>
         public string connectionError;
-        public long bytesReceived;
-        public long bytesSent;
         public volatile bool aborted;
 
         internal readonly CancellationTokenSource cancel = new CancellationTokenSource();
         internal Task task;
         internal Action<WebRequestJob> finish;
-
-        public bool Running { get { return task != null && !task.IsCompleted; } }
 
         public void Abort()
         {
@@ -147,11 +136,6 @@ namespace UnityEngine.Networking
             return tasks.Length == 0 || Task.WaitAll(tasks, timeout);
         }
 
-        internal static int PendingCount
-        {
-            get { lock (s_Pending) return s_Pending.Count; }
-        }
-
         private static void Reset()
         {
             lock (s_Pending)
@@ -218,19 +202,15 @@ namespace UnityEngine.Networking
                 return;
             }
             byte[] bytes = File.ReadAllBytes(path);
-            job.bytesReceived = bytes.Length;
             job.responseCode = 200;
-            job.responseHeaders["Content-Length"] = bytes.Length.ToString();
             if (job.method == "HEAD") return;
-            if (job.downloadPath != null) File.WriteAllBytes(job.downloadPath, bytes);
-            else job.data = bytes;
+            job.data = bytes;
         }
 
         private static async Task RunHttp(WebRequestJob job, Uri uri)
         {
             using (CancellationTokenSource linked = CancellationTokenSource.CreateLinkedTokenSource(job.cancel.Token))
             {
-                if (job.timeout > 0) linked.CancelAfter(TimeSpan.FromSeconds(job.timeout));
                 using (HttpRequestMessage message = new HttpRequestMessage(new HttpMethod(job.method), uri))
                 {
                     if (job.body != null)
@@ -240,7 +220,6 @@ namespace UnityEngine.Networking
                         {
                             message.Content.Headers.TryAddWithoutValidation("Content-Type", job.contentType);
                         }
-                        job.bytesSent = job.body.Length;
                     }
                     foreach (KeyValuePair<string, string> h in job.headers)
                     {
@@ -254,23 +233,10 @@ namespace UnityEngine.Networking
                     using (HttpResponseMessage response = await Client.SendAsync(message, HttpCompletionOption.ResponseHeadersRead, linked.Token).ConfigureAwait(false))
                     {
                         job.responseCode = (int)response.StatusCode;
-                        AddHeaders(job, response.Headers);
-                        AddHeaders(job, response.Content.Headers);
                         if (job.responseCode >= 400) job.status = job.responseCode + " " + response.ReasonPhrase;
-                        byte[] bytes = await response.Content.ReadAsByteArrayAsync(linked.Token).ConfigureAwait(false);
-                        job.bytesReceived = bytes.Length;
-                        if (job.downloadPath != null) File.WriteAllBytes(job.downloadPath, bytes);
-                        else job.data = bytes;
+                        job.data = await response.Content.ReadAsByteArrayAsync(linked.Token).ConfigureAwait(false);
                     }
                 }
-            }
-        }
-
-        private static void AddHeaders(WebRequestJob job, HttpHeaders headers)
-        {
-            foreach (KeyValuePair<string, IEnumerable<string>> h in headers)
-            {
-                job.responseHeaders[h.Key] = string.Join(", ", h.Value);
             }
         }
 
@@ -281,16 +247,6 @@ namespace UnityEngine.Networking
             if (data == null || data.Length == 0) return "";
             int skip = data.Length >= 3 && data[0] == 0xef && data[1] == 0xbb && data[2] == 0xbf ? 3 : 0;
             return System.Text.Encoding.UTF8.GetString(data, skip, data.Length - skip);
-        }
-
-        internal static string Escape(string s)
-        {
-            return s == null ? null : Uri.EscapeDataString(s).Replace("%20", "+");
-        }
-
-        internal static string Unescape(string s)
-        {
-            return s == null ? null : Uri.UnescapeDataString(s.Replace("+", " "));
         }
     }
 }

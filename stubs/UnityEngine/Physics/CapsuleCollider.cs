@@ -30,12 +30,6 @@ namespace UnityEngine
             set { Fit(); m_Height = value; }
         }
 
-        public int direction
-        {
-            get { Fit(); return m_Direction; }
-            set { Fit(); m_Direction = value; }
-        }
-
         private void Fit()
         {
             if (m_Fitted || m_GameObject == null) return;

@@ -19,14 +19,14 @@ namespace UnityEngine
             set { m_Enabled = value; }
         }
 
-        public bool isTrigger
+        internal bool isTrigger
         {
             get { return m_IsTrigger; }
             set { m_IsTrigger = value; }
         }
 
         /// <summary>The Rigidbody on this object or the nearest parent that has one.</summary>
-        public Rigidbody attachedRigidbody
+        internal Rigidbody attachedRigidbody
         {
             get
             {
@@ -48,31 +48,6 @@ namespace UnityEngine
                 if (!IsLive || !GetShape(out shape)) return new Bounds(Vector3.zero, Vector3.zero);
                 return shape.Bounds();
             }
-        }
-
-        /// <summary>The point of the collider nearest to position (position itself when inside).</summary>
-        public Vector3 ClosestPoint(Vector3 position)
-        {
-            PhysicsShape shape;
-            if (!IsLive || !GetShape(out shape)) return position;
-            return shape.ClosestPoint(position);
-        }
-
-        public Vector3 ClosestPointOnBounds(Vector3 position)
-        {
-            return bounds.ClosestPoint(position);
-        }
-
-        /// <summary>Casts the ray against this collider only.</summary>
-        public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
-        {
-            hitInfo = default(RaycastHit);
-            PhysicsShape shape;
-            if (!IsLive || !GetShape(out shape) || ray.direction.sqrMagnitude < 1e-12f || maxDistance < 0f) return false;
-            ShapeHit h;
-            if (!shape.Raycast(ray.origin, ray.direction, maxDistance, out h)) return false;
-            hitInfo = RaycastHit.Make(this, shape, h);
-            return true;
         }
 
         /// <summary>Enabled, not destroyed, on an active object in a scene.</summary>

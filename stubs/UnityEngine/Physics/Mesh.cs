@@ -135,16 +135,6 @@ namespace UnityEngine
             }
         }
 
-        public Vector4[] tangents
-        {
-            get { return (Vector4[])m_Store.tangents.Clone(); }
-            set
-            {
-                Vector4[] checkedValue;
-                if (Checked(value, "tangents", out checkedValue)) Edit().tangents = checkedValue;
-            }
-        }
-
         public Color[] colors
         {
             get { return (Color[])m_Store.colors.Clone(); }
@@ -165,18 +155,6 @@ namespace UnityEngine
         {
             get { return Channel(1); }
             set { SetUVs(1, value); }
-        }
-
-        public Vector2[] uv3
-        {
-            get { return Channel(2); }
-            set { SetUVs(2, value); }
-        }
-
-        public Vector2[] uv4
-        {
-            get { return Channel(3); }
-            set { SetUVs(3, value); }
         }
 
         internal Vector2[] Channel(int channel)
@@ -231,19 +209,13 @@ namespace UnityEngine
 
         public void SetVertices(List<Vector3> inVertices) { SetVertexArray(inVertices == null ? new Vector3[0] : inVertices.ToArray()); }
 
-        public void SetVertices(Vector3[] inVertices) { vertices = inVertices; }
-
         public void SetNormals(List<Vector3> inNormals) { normals = inNormals == null ? null : inNormals.ToArray(); }
-
-        public void SetNormals(Vector3[] inNormals) { normals = inNormals; }
 
         public void SetColors(List<Color> inColors) { colors = inColors == null ? null : inColors.ToArray(); }
 
-        public void SetColors(Color[] inColors) { colors = inColors; }
-
         public void SetUVs(int channel, List<Vector2> uvs) { SetUVs(channel, uvs == null ? null : uvs.ToArray()); }
 
-        public void SetUVs(int channel, Vector2[] uvs)
+        internal void SetUVs(int channel, Vector2[] uvs)
         {
             if (channel < 0 || channel >= UVChannels)
             {
@@ -252,24 +224,6 @@ namespace UnityEngine
             }
             Vector2[] checkedValue;
             if (Checked(uvs, "uv" + (channel == 0 ? "" : (channel + 1).ToString()), out checkedValue)) Edit().uvs[channel] = checkedValue;
-        }
-
-        public void GetVertices(List<Vector3> vertices)
-        {
-            vertices.Clear();
-            vertices.AddRange(m_Store.vertices);
-        }
-
-        public void GetNormals(List<Vector3> normals)
-        {
-            normals.Clear();
-            normals.AddRange(m_Store.normals);
-        }
-
-        public void GetUVs(int channel, List<Vector2> uvs)
-        {
-            uvs.Clear();
-            uvs.AddRange(m_Store.uvs[channel]);
         }
 
         // ---- indices ----
@@ -364,11 +318,6 @@ namespace UnityEngine
             return subs[submesh].topology;
         }
 
-        public void SetTriangles(int[] triangles, int submesh, bool calculateBounds = true, int baseVertex = 0)
-        {
-            SetIndices(triangles, MeshTopology.Triangles, submesh, calculateBounds, baseVertex);
-        }
-
         public void SetTriangles(List<int> triangles, int submesh, bool calculateBounds = true, int baseVertex = 0)
         {
             SetIndices(triangles == null ? null : triangles.ToArray(), MeshTopology.Triangles, submesh, calculateBounds, baseVertex);
@@ -434,7 +383,7 @@ namespace UnityEngine
         public void Clear() { Clear(true); }
 
         /// <summary>Removes all vertex data and indices; the submesh count stays.</summary>
-        public void Clear(bool keepVertexLayout)
+        internal void Clear(bool keepVertexLayout)
         {
             Store s = Edit();
             s.vertices = new Vector3[0];
@@ -532,14 +481,6 @@ namespace UnityEngine
                 result[i] = new Vector4(t.x, t.y, t.z, w);
             }
             Edit().tangents = result;
-        }
-
-        public void MarkDynamic()
-        {
-        }
-
-        public void UploadMeshData(bool markNoLongerReadable)
-        {
         }
 
         /// <summary>

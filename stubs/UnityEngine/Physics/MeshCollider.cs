@@ -6,7 +6,6 @@ namespace UnityEngine
     public class MeshCollider : Collider
     {
         [SerializeField] private Mesh m_Mesh;
-        [SerializeField] private bool m_Convex;
         private bool m_MeshChosen;
 
         public Mesh sharedMesh
@@ -21,12 +20,6 @@ namespace UnityEngine
                 m_MeshChosen = true;
                 m_Mesh = value;
             }
-        }
-
-        public bool convex
-        {
-            get { return m_Convex; }
-            set { m_Convex = value; }
         }
 
         private void ChooseMesh()

@@ -6,9 +6,7 @@ namespace UnityEngine
     {
         Triangles = 0,
         Quads = 2,
-        Lines = 3,
-        LineStrip = 4,
-        Points = 5
+        Lines = 3
     }
 }
 

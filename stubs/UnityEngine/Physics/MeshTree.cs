@@ -1,7 +1,6 @@
 // Part of the stand-in for Unity's physics, written for this project: a mesh's triangles in the
 // mesh's own space with a bounding-volume tree over them, built once per change of the mesh and
 // shared by every mesh collider that uses it; queries come in transformed to mesh space.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -23,7 +22,6 @@ namespace UnityEngine
         internal readonly Vector3[] vertices;
         internal readonly int[] triangles;
         internal readonly Vector2[] uv;
-        internal readonly Vector2[] uv2;
         internal readonly Bounds bounds;
         private readonly int[] m_Order;
         private readonly Vector3[] m_Centroid;
@@ -36,7 +34,6 @@ namespace UnityEngine
             vertices = mesh.m_Vertices;
             triangles = mesh.TriangleIndices();
             uv = mesh.Channel(0);
-            uv2 = mesh.Channel(1);
             int count = triangles.Length / 3;
             m_Centroid = new Vector3[count];
             m_Min = new Vector3[count];
@@ -232,12 +229,6 @@ namespace UnityEngine
                 }
                 for (int i = n.start; i < n.start + n.count; i++) result.Add(m_Order[i]);
             }
-        }
-
-        /// <summary>All triangles with valid indices.</summary>
-        internal int[] AllTriangles()
-        {
-            return m_Order;
         }
     }
 }

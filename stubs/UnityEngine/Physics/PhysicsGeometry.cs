@@ -167,12 +167,6 @@ namespace UnityEngine
             return box.ToWorld(l);
         }
 
-        public static bool BoxContains(in Obb box, Vector3 p)
-        {
-            Vector3 l = box.ToLocal(p);
-            return MathF.Abs(l.x) <= box.half.x && MathF.Abs(l.y) <= box.half.y && MathF.Abs(l.z) <= box.half.z;
-        }
-
         // ---- segment distances ----
 
         /// <summary>True when segment ab crosses the box (or lies in it).</summary>

@@ -111,45 +111,6 @@ namespace UnityEngine
             }
         }
 
-        // ---- closest point ----
-
-        /// <summary>The point of the shape nearest to p; p itself inside a sphere, capsule or box.</summary>
-        public Vector3 ClosestPoint(Vector3 p)
-        {
-            switch (kind)
-            {
-                case ShapeKind.Rounded:
-                {
-                    Vector3 s = PhysicsGeometry.ClosestOnSegment(p, p0, p1);
-                    Vector3 away = p - s;
-                    if (away.sqrMagnitude <= radius * radius) return p;
-                    return s + away.normalized * radius;
-                }
-                case ShapeKind.Box:
-                    return PhysicsGeometry.ClosestOnBox(p, box);
-                default:
-                {
-                    Vector3 best = p;
-                    float bestSqr = float.PositiveInfinity;
-                    foreach (int tri in tree.AllTriangles())
-                    {
-                        Vector3 a;
-                        Vector3 b;
-                        Vector3 c;
-                        Triangle(tri, out a, out b, out c);
-                        Vector3 q = PhysicsGeometry.ClosestOnTriangle(p, a, b, c);
-                        float d = (q - p).sqrMagnitude;
-                        if (d < bestSqr)
-                        {
-                            bestSqr = d;
-                            best = q;
-                        }
-                    }
-                    return best;
-                }
-            }
-        }
-
         // ---- rays ----
 
         /// <summary>The ray (unit direction) entering the shape within maxDistance; not when it starts inside.</summary>

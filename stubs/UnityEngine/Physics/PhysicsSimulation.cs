@@ -46,7 +46,7 @@ namespace UnityEngine
             Engine.OnUpdate += UpdateStep;
         }
 
-        public static Vector3 gravity { get; set; } = DefaultGravity;
+        internal static Vector3 gravity { get; set; } = DefaultGravity;
 
         public static SimulationMode simulationMode { get; set; } = SimulationMode.FixedUpdate;
 

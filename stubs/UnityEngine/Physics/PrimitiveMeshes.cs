@@ -1,7 +1,7 @@
 // Part of the stand-in for the Unity engine, written for this project: the meshes of the built-in
-// primitives (GameObject.CreatePrimitive) with the engine's sizes - a unit cube, a 1x1 quad facing
-// -Z, a 10x10 plane facing +Y, a sphere of radius 0.5, and a cylinder and capsule 2 high and 0.5
-// in radius along Y - so that their mesh colliders and bounds are real.
+// primitives (GameObject.CreatePrimitive) with the engine's sizes - a unit cube, a sphere of radius
+// 0.5, and a cylinder 2 high and 0.5 in radius along Y - so that their mesh colliders and bounds are
+// real.
 using System;
 using System.Collections.Generic;
 
@@ -15,16 +15,7 @@ namespace UnityEngine
             switch (type)
             {
                 case PrimitiveType.Cube: mesh = Cube(); break;
-                case PrimitiveType.Quad: mesh = Quad(); break;
-                case PrimitiveType.Plane: mesh = Plane(); break;
                 case PrimitiveType.Sphere: mesh = Lathe(Arc(0.5f, 0f, 16, -90f, 90f), 0f); break;
-                case PrimitiveType.Capsule:
-                {
-                    List<Vector2> profile = Arc(0.5f, -0.5f, 8, -90f, 0f);
-                    profile.AddRange(Arc(0.5f, 0.5f, 8, 0f, 90f));
-                    mesh = Lathe(profile, 0.5f);
-                    break;
-                }
                 default:
                 {
                     List<Vector2> profile = new List<Vector2>
@@ -71,39 +62,6 @@ namespace UnityEngine
                 uv.Add(new Vector2(0f, 1f));
                 AddOutward(t, v, b, b + 1, b + 2, n);
                 AddOutward(t, v, b, b + 2, b + 3, n);
-            }
-            return Build(v, uv, t);
-        }
-
-        private static Mesh Quad()
-        {
-            List<Vector3> v = new List<Vector3> { new Vector3(-0.5f, -0.5f, 0f), new Vector3(0.5f, -0.5f, 0f), new Vector3(-0.5f, 0.5f, 0f), new Vector3(0.5f, 0.5f, 0f) };
-            List<Vector2> uv = new List<Vector2> { new Vector2(0f, 0f), new Vector2(1f, 0f), new Vector2(0f, 1f), new Vector2(1f, 1f) };
-            List<int> t = new List<int> { 0, 3, 1, 3, 0, 2 };
-            return Build(v, uv, t);
-        }
-
-        private static Mesh Plane()
-        {
-            List<Vector3> v = new List<Vector3>();
-            List<Vector2> uv = new List<Vector2>();
-            List<int> t = new List<int>();
-            for (int z = 0; z <= 10; z++)
-            {
-                for (int x = 0; x <= 10; x++)
-                {
-                    v.Add(new Vector3(5f - x, 0f, 5f - z));
-                    uv.Add(new Vector2(x / 10f, z / 10f));
-                }
-            }
-            for (int z = 0; z < 10; z++)
-            {
-                for (int x = 0; x < 10; x++)
-                {
-                    int a = z * 11 + x;
-                    AddOutward(t, v, a, a + 1, a + 12, Vector3.up);
-                    AddOutward(t, v, a, a + 12, a + 11, Vector3.up);
-                }
             }
             return Build(v, uv, t);
         }

@@ -12,7 +12,6 @@ namespace UnityEngine
         private int m_TriangleIndex;
         private Vector3 m_Barycentric;
         private Vector2 m_UV;
-        private Vector2 m_UV2;
 
         public Vector3 point
         {
@@ -46,21 +45,6 @@ namespace UnityEngine
         /// <summary>The uv at the hit point on a mesh collider, else zero.</summary>
         public Vector2 textureCoord { get { return m_UV; } }
 
-        public Vector2 textureCoord2 { get { return m_UV2; } }
-
-        public Rigidbody rigidbody { get { return m_Collider == null ? null : m_Collider.attachedRigidbody; } }
-
-        /// <summary>The Rigidbody's transform when the collider has one, else the collider's.</summary>
-        public Transform transform
-        {
-            get
-            {
-                Rigidbody rb = rigidbody;
-                if (rb != null) return rb.transform;
-                return m_Collider == null ? null : m_Collider.transform;
-            }
-        }
-
         internal static RaycastHit Make(Collider collider, in PhysicsShape shape, in ShapeHit h)
         {
             RaycastHit hit = new RaycastHit();
@@ -73,7 +57,6 @@ namespace UnityEngine
             {
                 hit.m_Barycentric = h.barycentric;
                 hit.m_UV = Interpolate(shape.tree, shape.tree.uv, h.triangle, h.barycentric);
-                hit.m_UV2 = Interpolate(shape.tree, shape.tree.uv2, h.triangle, h.barycentric);
             }
             return hit;
         }
@@ -83,16 +66,6 @@ namespace UnityEngine
             if (uv == null || uv.Length != mesh.vertices.Length) return Vector2.zero;
             int[] t = mesh.triangles;
             return uv[t[triangle * 3]] * bary.x + uv[t[triangle * 3 + 1]] * bary.y + uv[t[triangle * 3 + 2]] * bary.z;
-        }
-
-        /// <summary>A sweep that starts touching the collider: distance 0, point zero, normal against the sweep.</summary>
-        internal static RaycastHit StartOverlap(Collider collider, Vector3 direction)
-        {
-            RaycastHit hit = new RaycastHit();
-            hit.m_Collider = collider;
-            hit.m_Normal = -direction;
-            hit.m_TriangleIndex = -1;
-            return hit;
         }
     }
 }

@@ -6,21 +6,11 @@ namespace UnityEngine
     public enum RigidbodyInterpolation
     {
         None,
-        Interpolate,
-        Extrapolate
-    }
-
-    public enum ForceMode
-    {
-        Force = 0,
-        Impulse = 1,
-        VelocityChange = 2,
-        Acceleration = 5
+        Interpolate
     }
 
     public class Rigidbody : Component
     {
-        [SerializeField] private float m_Mass = 1f;
         [SerializeField] private float m_Drag;
         [SerializeField] private float m_AngularDrag = 0.05f;
         [SerializeField] private bool m_UseGravity = true;
@@ -29,8 +19,6 @@ namespace UnityEngine
         private bool m_DetectCollisions = true;
         private Vector3 m_Velocity;
         private Vector3 m_AngularVelocity;
-        private Vector3 m_Acceleration;
-        private bool m_Sleeping;
         private bool m_HasTargetPosition;
         private Vector3 m_TargetPosition;
         private bool m_HasTargetRotation;
@@ -39,24 +27,6 @@ namespace UnityEngine
         public Rigidbody()
         {
             Physics.Register(this);
-        }
-
-        public float mass
-        {
-            get { return m_Mass; }
-            set { m_Mass = Mathf.Max(value, 1e-7f); }
-        }
-
-        public float drag
-        {
-            get { return m_Drag; }
-            set { m_Drag = Mathf.Max(value, 0f); }
-        }
-
-        public float angularDrag
-        {
-            get { return m_AngularDrag; }
-            set { m_AngularDrag = Mathf.Max(value, 0f); }
         }
 
         public bool useGravity
@@ -87,21 +57,13 @@ namespace UnityEngine
         public Vector3 velocity
         {
             get { return m_Velocity; }
-            set
-            {
-                m_Velocity = value;
-                m_Sleeping = false;
-            }
+            set { m_Velocity = value; }
         }
 
         public Vector3 angularVelocity
         {
             get { return m_AngularVelocity; }
-            set
-            {
-                m_AngularVelocity = value;
-                m_Sleeping = false;
-            }
+            set { m_AngularVelocity = value; }
         }
 
         /// <summary>The body's position: its Transform's, which is kept in step with it.</summary>
@@ -122,7 +84,6 @@ namespace UnityEngine
         {
             m_HasTargetPosition = true;
             m_TargetPosition = position;
-            m_Sleeping = false;
         }
 
         /// <summary>Turns the body to rot at the next physics step.</summary>
@@ -130,7 +91,6 @@ namespace UnityEngine
         {
             m_HasTargetRotation = true;
             m_TargetRotation = rot.normalized;
-            m_Sleeping = false;
         }
 
         /// <summary>MovePosition and MoveRotation together.</summary>
@@ -139,37 +99,6 @@ namespace UnityEngine
             MovePosition(position);
             MoveRotation(rotation);
         }
-
-        public void AddForce(Vector3 force) { AddForce(force, ForceMode.Force); }
-
-        /// <summary>Force and Acceleration act over the next step; Impulse and VelocityChange at once.</summary>
-        public void AddForce(Vector3 force, ForceMode mode)
-        {
-            if (m_IsKinematic) return;
-            switch (mode)
-            {
-                case ForceMode.Force: m_Acceleration += force / m_Mass; break;
-                case ForceMode.Acceleration: m_Acceleration += force; break;
-                case ForceMode.Impulse: m_Velocity += force / m_Mass; break;
-                default: m_Velocity += force; break;
-            }
-            m_Sleeping = false;
-        }
-
-        public void AddForce(float x, float y, float z) { AddForce(new Vector3(x, y, z), ForceMode.Force); }
-
-        public void AddForce(float x, float y, float z, ForceMode mode) { AddForce(new Vector3(x, y, z), mode); }
-
-        public void Sleep()
-        {
-            m_Sleeping = true;
-            m_Velocity = Vector3.zero;
-            m_AngularVelocity = Vector3.zero;
-        }
-
-        public void WakeUp() { m_Sleeping = false; }
-
-        public bool IsSleeping() { return m_Sleeping; }
 
         /// <summary>Enabled-like state for the step: not destroyed, on an active object in a scene.</summary>
         internal bool IsLive
@@ -196,14 +125,12 @@ namespace UnityEngine
                 t.rotation = m_TargetRotation;
                 m_HasTargetRotation = false;
             }
-            if (m_IsKinematic || m_Sleeping)
+            if (m_IsKinematic)
             {
-                m_Acceleration = Vector3.zero;
                 return;
             }
-            Vector3 a = m_Acceleration;
+            Vector3 a = Vector3.zero;
             if (m_UseGravity) a += gravity;
-            m_Acceleration = Vector3.zero;
             m_Velocity += a * dt;
             m_Velocity *= 1f / (1f + dt * m_Drag);
             m_AngularVelocity *= 1f / (1f + dt * m_AngularDrag);

@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.Camera (Unity engine), written for this project: the projection is
 // computed for real (matrices, world/viewport/screen conversions, rays), from the camera's
 // transform and from the screen or target texture size; drawing (Render) does nothing but raise the
-// render pipeline's camera events.
+// render pipeline's camera event.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Rendering;
@@ -13,46 +13,31 @@ namespace UnityEngine
         Skybox = 1,
         Color = 2,
         SolidColor = 2,
-        Depth = 3,
-        Nothing = 4
+        Depth = 3
     }
 
     [Flags]
     public enum DepthTextureMode
     {
         None = 0,
-        Depth = 1,
-        DepthNormals = 2,
-        MotionVectors = 4
+        Depth = 1
     }
 
     [Flags]
     public enum CameraType
     {
         Game = 1,
-        SceneView = 2,
-        Preview = 4,
-        VR = 8,
-        Reflection = 16
+        VR = 8
     }
 
     public enum StereoTargetEyeMask
     {
         None = 0,
-        Left = 1,
-        Right = 2,
         Both = 3
     }
 
     public class Camera : Behaviour
     {
-        public enum MonoOrStereoscopicEye
-        {
-            Left = 0,
-            Right = 1,
-            Mono = 2
-        }
-
         private static readonly List<Camera> s_All = new List<Camera>();
 
         [SerializeField] private float m_FieldOfView = 60f;
@@ -63,17 +48,12 @@ namespace UnityEngine
         [SerializeField] private Rect m_Rect = new Rect(0f, 0f, 1f, 1f);
         [SerializeField] private float m_Depth;
         [SerializeField] private int m_CullingMask = -1;
-        [SerializeField] private int m_EventMask = -1;
         [SerializeField] private CameraClearFlags m_ClearFlags = CameraClearFlags.Skybox;
         [SerializeField] private Color m_BackgroundColor = new Color(0.192f, 0.302f, 0.475f, 0f);
         [SerializeField] private RenderTexture m_TargetTexture;
         [SerializeField] private StereoTargetEyeMask m_StereoTargetEye = StereoTargetEyeMask.Both;
         [SerializeField] private CameraType m_CameraType = CameraType.Game;
         [SerializeField] private DepthTextureMode m_DepthTextureMode = DepthTextureMode.None;
-        [SerializeField] private bool m_AllowHDR = true;
-        [SerializeField] private bool m_AllowMSAA = true;
-        [SerializeField] private bool m_UseOcclusionCulling = true;
-        [SerializeField] private int m_TargetDisplay;
         private bool m_AspectSet;
         private float m_Aspect;
         private bool m_ProjectionSet;
@@ -116,25 +96,9 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>The camera being rendered, during the render pipeline's camera events; else null.</summary>
-        public static Camera current { get; internal set; }
-
-        public static Camera[] allCameras { get { return Live().ToArray(); } }
-
-        public static int allCamerasCount { get { return Live().Count; } }
-
-        public static int GetAllCameras(Camera[] cameras)
-        {
-            List<Camera> live = Live();
-            int n = Math.Min(cameras.Length, live.Count);
-            for (int i = 0; i < n; i++) cameras[i] = live[i];
-            return n;
-        }
-
         internal static void ResetAll()
         {
             lock (s_All) s_All.RemoveAll(c => c.m_Destroyed || (c.m_GameObject != null && c.m_GameObject.m_Destroyed));
-            current = null;
         }
 
         /// <summary>The cameras the engine would draw this frame, in depth order.</summary>
@@ -177,22 +141,10 @@ namespace UnityEngine
             set { m_OrthographicSize = value; }
         }
 
-        public float depth
-        {
-            get { return m_Depth; }
-            set { m_Depth = value; }
-        }
-
         public int cullingMask
         {
             get { return m_CullingMask; }
             set { m_CullingMask = value; }
-        }
-
-        public int eventMask
-        {
-            get { return m_EventMask; }
-            set { m_EventMask = value; }
         }
 
         public CameraClearFlags clearFlags
@@ -213,21 +165,11 @@ namespace UnityEngine
             set { m_TargetTexture = value; }
         }
 
-        public RenderTexture activeTexture { get { return m_TargetTexture; } }
-
-        public int targetDisplay
-        {
-            get { return m_TargetDisplay; }
-            set { m_TargetDisplay = value; }
-        }
-
         public StereoTargetEyeMask stereoTargetEye
         {
             get { return m_StereoTargetEye; }
             set { m_StereoTargetEye = value; }
         }
-
-        public bool stereoEnabled { get { return false; } }
 
         public CameraType cameraType
         {
@@ -239,24 +181,6 @@ namespace UnityEngine
         {
             get { return m_DepthTextureMode; }
             set { m_DepthTextureMode = value; }
-        }
-
-        public bool allowHDR
-        {
-            get { return m_AllowHDR; }
-            set { m_AllowHDR = value; }
-        }
-
-        public bool allowMSAA
-        {
-            get { return m_AllowMSAA; }
-            set { m_AllowMSAA = value; }
-        }
-
-        public bool useOcclusionCulling
-        {
-            get { return m_UseOcclusionCulling; }
-            set { m_UseOcclusionCulling = value; }
         }
 
         /// <summary>The viewport, in parts of the target (0..1).</summary>
@@ -283,7 +207,7 @@ namespace UnityEngine
         }
 
         /// <summary>The viewport in pixels of the screen or of the target texture.</summary>
-        public Rect pixelRect
+        internal Rect pixelRect
         {
             get
             {
@@ -293,21 +217,7 @@ namespace UnityEngine
                 float y0 = Mathf.Clamp01(m_Rect.yMin), y1 = Mathf.Clamp01(m_Rect.yMax);
                 return new Rect(x0 * w, y0 * h, Mathf.Max(0f, x1 - x0) * w, Mathf.Max(0f, y1 - y0) * h);
             }
-            set
-            {
-                float w, h;
-                TargetSize(out w, out h);
-                m_Rect = new Rect(w > 0f ? value.x / w : 0f, h > 0f ? value.y / h : 0f, w > 0f ? value.width / w : 0f, h > 0f ? value.height / h : 0f);
-            }
         }
-
-        public int pixelWidth { get { return Mathf.RoundToInt(pixelRect.width); } }
-
-        public int pixelHeight { get { return Mathf.RoundToInt(pixelRect.height); } }
-
-        public int scaledPixelWidth { get { return pixelWidth; } }
-
-        public int scaledPixelHeight { get { return pixelHeight; } }
 
         /// <summary>Width over height of the viewport, unless set.</summary>
         public float aspect
@@ -324,8 +234,6 @@ namespace UnityEngine
                 m_AspectSet = true;
             }
         }
-
-        public void ResetAspect() { m_AspectSet = false; }
 
         // ---- matrices ----
 
@@ -346,9 +254,7 @@ namespace UnityEngine
             }
         }
 
-        public Matrix4x4 cameraToWorldMatrix { get { return worldToCameraMatrix.inverse; } }
-
-        public void ResetWorldToCameraMatrix() { m_ViewSet = false; }
+        internal Matrix4x4 cameraToWorldMatrix { get { return worldToCameraMatrix.inverse; } }
 
         public Matrix4x4 projectionMatrix
         {
@@ -365,20 +271,6 @@ namespace UnityEngine
                 m_ProjectionSet = true;
             }
         }
-
-        public Matrix4x4 nonJitteredProjectionMatrix
-        {
-            get { return projectionMatrix; }
-            set { projectionMatrix = value; }
-        }
-
-        public Matrix4x4 cullingMatrix { get { return projectionMatrix * worldToCameraMatrix; } }
-
-        public void ResetProjectionMatrix() { m_ProjectionSet = false; }
-
-        public Matrix4x4 GetStereoProjectionMatrix(MonoOrStereoscopicEye eye) { return projectionMatrix; }
-
-        public Matrix4x4 GetStereoViewMatrix(MonoOrStereoscopicEye eye) { return worldToCameraMatrix; }
 
         internal static Matrix4x4 Perspective(float fov, float aspect, float near, float far)
         {
@@ -415,27 +307,23 @@ namespace UnityEngine
             return new Vector3((clip.x / w + 1f) * 0.5f, (clip.y / w + 1f) * 0.5f, -view.z);
         }
 
-        public Vector3 WorldToViewportPoint(Vector3 position, MonoOrStereoscopicEye eye) { return WorldToViewportPoint(position); }
-
         /// <summary>x and y in pixels from the bottom-left of the screen (or target texture); z as in WorldToViewportPoint.</summary>
         public Vector3 WorldToScreenPoint(Vector3 position) { return ViewportToScreenPoint(WorldToViewportPoint(position)); }
 
-        public Vector3 WorldToScreenPoint(Vector3 position, MonoOrStereoscopicEye eye) { return WorldToScreenPoint(position); }
-
-        public Vector3 ViewportToScreenPoint(Vector3 position)
+        internal Vector3 ViewportToScreenPoint(Vector3 position)
         {
             Rect r = pixelRect;
             return new Vector3(r.x + position.x * r.width, r.y + position.y * r.height, position.z);
         }
 
-        public Vector3 ScreenToViewportPoint(Vector3 position)
+        internal Vector3 ScreenToViewportPoint(Vector3 position)
         {
             Rect r = pixelRect;
             return new Vector3(r.width > 0f ? (position.x - r.x) / r.width : 0f, r.height > 0f ? (position.y - r.y) / r.height : 0f, position.z);
         }
 
         /// <summary>The world point at viewport (x, y), z world units in front of the camera.</summary>
-        public Vector3 ViewportToWorldPoint(Vector3 position)
+        internal Vector3 ViewportToWorldPoint(Vector3 position)
         {
             Matrix4x4 inverseProjection = projectionMatrix.inverse;
             float x = position.x * 2f - 1f, y = position.y * 2f - 1f;
@@ -448,12 +336,6 @@ namespace UnityEngine
             return cameraToWorldMatrix.MultiplyPoint3x4(view);
         }
 
-        public Vector3 ViewportToWorldPoint(Vector3 position, MonoOrStereoscopicEye eye) { return ViewportToWorldPoint(position); }
-
-        public Vector3 ScreenToWorldPoint(Vector3 position) { return ViewportToWorldPoint(ScreenToViewportPoint(position)); }
-
-        public Vector3 ScreenToWorldPoint(Vector3 position, MonoOrStereoscopicEye eye) { return ScreenToWorldPoint(position); }
-
         /// <summary>The ray from the near plane through the viewport point.</summary>
         public Ray ViewportPointToRay(Vector3 position)
         {
@@ -462,17 +344,13 @@ namespace UnityEngine
             return new Ray(from, to - from);
         }
 
-        public Ray ViewportPointToRay(Vector3 position, MonoOrStereoscopicEye eye) { return ViewportPointToRay(position); }
-
         public Ray ScreenPointToRay(Vector3 position) { return ViewportPointToRay(ScreenToViewportPoint(position)); }
 
-        public Ray ScreenPointToRay(Vector3 position, MonoOrStereoscopicEye eye) { return ScreenPointToRay(position); }
-
-        public Ray ScreenPointToRay(Vector2 position) { return ScreenPointToRay(new Vector3(position.x, position.y, 0f)); }
+        internal Ray ScreenPointToRay(Vector2 position) { return ScreenPointToRay(new Vector3(position.x, position.y, 0f)); }
 
         // ---- drawing ----
 
-        /// <summary>Draws nothing; raises the render pipeline's events for this camera.</summary>
+        /// <summary>Draws nothing; raises the render pipeline's event for this camera.</summary>
         public void Render()
         {
             RenderPipelineManager.RenderCamera(this);
@@ -485,37 +363,6 @@ namespace UnityEngine
             if (cubemap == null || cubemap.dimension != TextureDimension.Cube) return false;
             RenderPipelineManager.RenderCamera(this);
             return true;
-        }
-
-        public void CopyFrom(Camera other)
-        {
-            if (other == null) return;
-            m_FieldOfView = other.m_FieldOfView;
-            m_NearClipPlane = other.m_NearClipPlane;
-            m_FarClipPlane = other.m_FarClipPlane;
-            m_Orthographic = other.m_Orthographic;
-            m_OrthographicSize = other.m_OrthographicSize;
-            m_Rect = other.m_Rect;
-            m_Depth = other.m_Depth;
-            m_CullingMask = other.m_CullingMask;
-            m_EventMask = other.m_EventMask;
-            m_ClearFlags = other.m_ClearFlags;
-            m_BackgroundColor = other.m_BackgroundColor;
-            m_TargetTexture = other.m_TargetTexture;
-            m_StereoTargetEye = other.m_StereoTargetEye;
-            m_CameraType = other.m_CameraType;
-            m_DepthTextureMode = other.m_DepthTextureMode;
-            m_AllowHDR = other.m_AllowHDR;
-            m_AllowMSAA = other.m_AllowMSAA;
-            m_UseOcclusionCulling = other.m_UseOcclusionCulling;
-            m_TargetDisplay = other.m_TargetDisplay;
-            m_AspectSet = other.m_AspectSet;
-            m_Aspect = other.m_Aspect;
-            m_ProjectionSet = other.m_ProjectionSet;
-            m_Projection = other.m_Projection;
-            m_ViewSet = other.m_ViewSet;
-            m_View = other.m_View;
-            transform.SetPositionAndRotation(other.transform.position, other.transform.rotation);
         }
     }
 }

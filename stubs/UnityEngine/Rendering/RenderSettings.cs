@@ -4,13 +4,6 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
-    public enum FogMode
-    {
-        Linear = 1,
-        Exponential = 2,
-        ExponentialSquared = 3
-    }
-
     public static class RenderSettings
     {
         public static Material skybox { get; set; }
@@ -22,15 +15,6 @@ namespace UnityEngine
         public static Color ambientLight { get; set; }
         public static float ambientIntensity { get; set; }
         public static bool fog { get; set; }
-        public static FogMode fogMode { get; set; }
-        public static Color fogColor { get; set; }
-        public static float fogDensity { get; set; }
-        public static float fogStartDistance { get; set; }
-        public static float fogEndDistance { get; set; }
-        public static float reflectionIntensity { get; set; }
-        public static int defaultReflectionResolution { get; set; }
-        public static Texture customReflection { get; set; }
-        public static Color subtractiveShadowColor { get; set; }
 
         static RenderSettings() { Reset(); }
 
@@ -45,15 +29,6 @@ namespace UnityEngine
             ambientLight = ambientSkyColor;
             ambientIntensity = 1f;
             fog = false;
-            fogMode = FogMode.ExponentialSquared;
-            fogColor = new Color(0.5f, 0.5f, 0.5f, 1f);
-            fogDensity = 0.01f;
-            fogStartDistance = 0f;
-            fogEndDistance = 300f;
-            reflectionIntensity = 1f;
-            defaultReflectionResolution = 128;
-            customReflection = null;
-            subtractiveShadowColor = new Color(0.42f, 0.478f, 0.627f, 1f);
         }
     }
 }
@@ -62,9 +37,6 @@ namespace UnityEngine.Rendering
 {
     public enum AmbientMode
     {
-        Skybox = 0,
-        Trilight = 1,
-        Flat = 3,
-        Custom = 4
+        Skybox = 0
     }
 }

@@ -12,17 +12,9 @@ namespace UnityEngine
         [SerializeField] private Material[] m_Materials = new Material[0];
         [SerializeField] private ShadowCastingMode m_CastShadows = ShadowCastingMode.On;
         [SerializeField] private bool m_ReceiveShadows = true;
-        [SerializeField] private int m_SortingOrder;
-        [SerializeField] private int m_SortingLayerID;
-        [SerializeField] private string m_SortingLayerName = "Default";
-        [SerializeField] private bool m_ForceRenderingOff;
-        [SerializeField] private uint m_RenderingLayerMask = 1;
         [SerializeField] private int m_LightmapIndex = -1;
         [SerializeField] private Vector4 m_LightmapScaleOffset = new Vector4(1f, 1f, 0f, 0f);
         [SerializeField] private LightProbeUsage m_LightProbeUsage = LightProbeUsage.BlendProbes;
-        [SerializeField] private ReflectionProbeUsage m_ReflectionProbeUsage = ReflectionProbeUsage.BlendProbes;
-        [SerializeField] private Transform m_ProbeAnchor;
-        [SerializeField] private bool m_AllowOcclusionWhenDynamic = true;
         /// <summary>The copies this renderer made for .material; a copy made by another renderer is not one of them.</summary>
         private readonly HashSet<Material> m_OwnInstances = new HashSet<Material>();
 
@@ -30,12 +22,6 @@ namespace UnityEngine
         {
             get { return m_Enabled; }
             set { m_Enabled = value; }
-        }
-
-        /// <summary>Drawn by some camera: enabled, active and not forced off (no culling here).</summary>
-        public bool isVisible
-        {
-            get { return m_Enabled && !m_ForceRenderingOff && gameObject != null && gameObject.activeInHierarchy; }
         }
 
         // ---- materials ----
@@ -73,23 +59,6 @@ namespace UnityEngine
             }
         }
 
-        public Material[] materials
-        {
-            get
-            {
-                for (int i = 0; i < m_Materials.Length; i++) m_Materials[i] = Own(m_Materials[i]);
-                return (Material[])m_Materials.Clone();
-            }
-            set
-            {
-                sharedMaterials = value;
-                foreach (Material m in m_Materials)
-                {
-                    if (m != null) m_OwnInstances.Add(m);
-                }
-            }
-        }
-
         private Material Own(Material shared)
         {
             if (shared == null || m_OwnInstances.Contains(shared)) return shared;
@@ -97,18 +66,6 @@ namespace UnityEngine
             copy.name = shared.name + " (Instance)";
             m_OwnInstances.Add(copy);
             return copy;
-        }
-
-        public void GetSharedMaterials(List<Material> m)
-        {
-            m.Clear();
-            m.AddRange(m_Materials);
-        }
-
-        public void GetMaterials(List<Material> m)
-        {
-            m.Clear();
-            m.AddRange(materials);
         }
 
         // ---- settings ----
@@ -123,36 +80,6 @@ namespace UnityEngine
         {
             get { return m_ReceiveShadows; }
             set { m_ReceiveShadows = value; }
-        }
-
-        public int sortingOrder
-        {
-            get { return m_SortingOrder; }
-            set { m_SortingOrder = value; }
-        }
-
-        public int sortingLayerID
-        {
-            get { return m_SortingLayerID; }
-            set { m_SortingLayerID = value; }
-        }
-
-        public string sortingLayerName
-        {
-            get { return m_SortingLayerName; }
-            set { m_SortingLayerName = value; }
-        }
-
-        public bool forceRenderingOff
-        {
-            get { return m_ForceRenderingOff; }
-            set { m_ForceRenderingOff = value; }
-        }
-
-        public uint renderingLayerMask
-        {
-            get { return m_RenderingLayerMask; }
-            set { m_RenderingLayerMask = value; }
         }
 
         public int lightmapIndex
@@ -171,24 +98,6 @@ namespace UnityEngine
         {
             get { return m_LightProbeUsage; }
             set { m_LightProbeUsage = value; }
-        }
-
-        public ReflectionProbeUsage reflectionProbeUsage
-        {
-            get { return m_ReflectionProbeUsage; }
-            set { m_ReflectionProbeUsage = value; }
-        }
-
-        public Transform probeAnchor
-        {
-            get { return m_ProbeAnchor; }
-            set { m_ProbeAnchor = value; }
-        }
-
-        public bool allowOcclusionWhenDynamic
-        {
-            get { return m_AllowOcclusionWhenDynamic; }
-            set { m_AllowOcclusionWhenDynamic = value; }
         }
 
         public Matrix4x4 localToWorldMatrix { get { return transform.localToWorldMatrix; } }
@@ -212,16 +121,6 @@ namespace UnityEngine
 
         /// <summary>The box in world space, when the points given by GetLocalBounds are already in world space.</summary>
         internal virtual bool LocalBoundsAreWorld { get { return false; } }
-
-        public Bounds localBounds
-        {
-            get
-            {
-                Bounds b;
-                GetLocalBounds(out b);
-                return b;
-            }
-        }
 
         /// <summary>The axis-aligned world box around the transformed local box.</summary>
         public Bounds bounds
@@ -257,23 +156,12 @@ namespace UnityEngine.Rendering
     {
         Off = 0,
         On = 1,
-        TwoSided = 2,
-        ShadowsOnly = 3
+        TwoSided = 2
     }
 
     public enum LightProbeUsage
     {
         Off = 0,
-        BlendProbes = 1,
-        UseProxyVolume = 2,
-        CustomProvided = 4
-    }
-
-    public enum ReflectionProbeUsage
-    {
-        Off = 0,
-        BlendProbes = 1,
-        BlendProbesAndSkybox = 2,
-        Simple = 3
+        BlendProbes = 1
     }
 }

@@ -1,5 +1,5 @@
 // Part of the stand-in for the Unity engine, written for this project: hooks the rendering
-// stand-ins into the frame loop (the cameras' render events after LateUpdate) and puts their static
+// stand-ins into the frame loop (the cameras' render event after LateUpdate) and puts their static
 // state back to the engine's defaults when the host resets the engine.
 using System.Runtime.CompilerServices;
 
@@ -22,7 +22,6 @@ namespace UnityEngine
             Cursor.Reset();
             RenderSettings.Reset();
             QualitySettings.Reset();
-            Rendering.GraphicsSettings.Reset();
             Rendering.RenderPipelineManager.Reset();
             Shader.ResetGlobals();
             RenderTexture.ResetAll();

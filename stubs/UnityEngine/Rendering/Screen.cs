@@ -4,26 +4,20 @@ namespace UnityEngine
 {
     public enum FullScreenMode
     {
-        ExclusiveFullScreen = 0,
         FullScreenWindow = 1,
-        MaximizedWindow = 2,
         Windowed = 3
     }
 
     public enum ScreenOrientation
     {
-        Portrait = 1,
-        PortraitUpsideDown = 2,
-        LandscapeLeft = 3,
-        LandscapeRight = 4,
-        AutoRotation = 5
+        LandscapeLeft = 3
     }
 
     public struct Resolution
     {
-        public int width { get; set; }
-        public int height { get; set; }
-        public int refreshRate { get; set; }
+        internal int width { get; set; }
+        internal int height { get; set; }
+        internal int refreshRate { get; set; }
 
         public override string ToString() { return width + " x " + height + " @ " + refreshRate + "Hz"; }
     }
@@ -41,7 +35,7 @@ namespace UnityEngine
 
         public static int height { get { return s_Height; } }
 
-        public static float dpi { get; set; } = 96f;
+        internal static float dpi { get; set; } = 96f;
 
         public static bool fullScreen
         {
@@ -49,24 +43,24 @@ namespace UnityEngine
             set { s_Mode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed; }
         }
 
-        public static FullScreenMode fullScreenMode
+        internal static FullScreenMode fullScreenMode
         {
             get { return s_Mode; }
             set { s_Mode = value; }
         }
 
-        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
+        internal static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
 
-        public static int sleepTimeout { get; set; } = -2;
+        internal static int sleepTimeout { get; set; } = -2;
 
-        public static Rect safeArea { get { return new Rect(0f, 0f, s_Width, s_Height); } }
+        internal static Rect safeArea { get { return new Rect(0f, 0f, s_Width, s_Height); } }
 
-        public static Resolution currentResolution
+        internal static Resolution currentResolution
         {
             get { return new Resolution { width = s_Width, height = s_Height, refreshRate = 60 }; }
         }
 
-        public static Resolution[] resolutions
+        internal static Resolution[] resolutions
         {
             get
             {
@@ -85,12 +79,12 @@ namespace UnityEngine
             SetResolution(width, height, fullscreen ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed);
         }
 
-        public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate)
+        internal static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate)
         {
             SetResolution(width, height, fullscreen);
         }
 
-        public static void SetResolution(int width, int height, FullScreenMode fullscreenMode)
+        internal static void SetResolution(int width, int height, FullScreenMode fullscreenMode)
         {
             s_Width = Mathf.Max(1, width);
             s_Height = Mathf.Max(1, height);

@@ -5,16 +5,13 @@ namespace UnityEngine
     public enum FilterMode
     {
         Point = 0,
-        Bilinear = 1,
-        Trilinear = 2
+        Bilinear = 1
     }
 
     public enum TextureWrapMode
     {
         Repeat = 0,
-        Clamp = 1,
-        Mirror = 2,
-        MirrorOnce = 3
+        Clamp = 1
     }
 
     public enum TextureFormat
@@ -25,19 +22,9 @@ namespace UnityEngine
         RGBA32 = 4,
         ARGB32 = 5,
         RGB565 = 7,
-        R16 = 9,
         DXT1 = 10,
         DXT5 = 12,
-        RGBA4444 = 13,
-        BGRA32 = 14,
-        RHalf = 15,
-        RGHalf = 16,
-        RGBAHalf = 17,
-        RFloat = 18,
-        RGFloat = 19,
-        RGBAFloat = 20,
-        BC7 = 25,
-        R8 = 63
+        BC7 = 25
     }
 
     public class Texture : Object
@@ -46,7 +33,6 @@ namespace UnityEngine
         [SerializeField] internal int m_Height;
         [SerializeField] private FilterMode m_FilterMode = FilterMode.Bilinear;
         [SerializeField] private TextureWrapMode m_WrapMode = TextureWrapMode.Repeat;
-        [SerializeField] private int m_AnisoLevel = 1;
         [SerializeField] internal int m_MipmapCount = 1;
         [SerializeField] internal Rendering.TextureDimension m_Dimension = Rendering.TextureDimension.Tex2D;
 
@@ -74,25 +60,12 @@ namespace UnityEngine
             set { m_WrapMode = value; }
         }
 
-        public int anisoLevel
-        {
-            get { return m_AnisoLevel; }
-            set { m_AnisoLevel = value; }
-        }
-
         public int mipmapCount { get { return m_MipmapCount; } }
 
         public virtual Rendering.TextureDimension dimension
         {
             get { return m_Dimension; }
             set { m_Dimension = value; }
-        }
-
-        public virtual bool isReadable { get { return true; } }
-
-        public Vector2 texelSize
-        {
-            get { return new Vector2(m_Width == 0 ? 0f : 1f / m_Width, m_Height == 0 ? 0f : 1f / m_Height); }
         }
 
         internal static int MipCount(int width, int height)
@@ -113,13 +86,7 @@ namespace UnityEngine.Rendering
 {
     public enum TextureDimension
     {
-        Unknown = -1,
-        None = 0,
-        Any = 1,
         Tex2D = 2,
-        Tex3D = 3,
-        Cube = 4,
-        Tex2DArray = 5,
-        CubeArray = 6
+        Cube = 4
     }
 }

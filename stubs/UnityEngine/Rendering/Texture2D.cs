@@ -1,13 +1,11 @@
 // Stand-in for UnityEngine.Texture2D (Unity engine), written for this project: keeps real pixel
-// data (SetPixel/GetPixel, LoadImage/EncodeToPNG); Apply, ReadPixels and compression do nothing.
+// data (SetPixel/GetPixel, LoadImage/EncodeToPNG); Apply and ReadPixels do nothing.
 using System;
 
 namespace UnityEngine
 {
     public class Texture2D : Texture
     {
-        private static Texture2D s_White, s_Black, s_Gray, s_Red;
-
         [SerializeField] private TextureFormat m_Format = TextureFormat.RGBA32;
         /// <summary>Bottom row first; made on first use.</summary>
         [SerializeField] private Color[] m_Pixels;
@@ -17,9 +15,6 @@ namespace UnityEngine
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
 
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
-            : this(width, height, textureFormat, mipChain, false) { }
-
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear)
         {
             m_Width = Math.Max(width, 0);
             m_Height = Math.Max(height, 0);
@@ -39,23 +34,6 @@ namespace UnityEngine
         {
             get { return m_Height; }
             set { throw new InvalidOperationException("Texture2D.height can't be set; use Reinitialize."); }
-        }
-
-        public static Texture2D whiteTexture { get { return Solid(ref s_White, "UnityWhite", Color.white); } }
-        public static Texture2D blackTexture { get { return Solid(ref s_Black, "UnityBlack", Color.black); } }
-        public static Texture2D grayTexture { get { return Solid(ref s_Gray, "UnityGray", Color.gray); } }
-        public static Texture2D redTexture { get { return Solid(ref s_Red, "UnityRed", Color.red); } }
-
-        private static Texture2D Solid(ref Texture2D cache, string name, Color c)
-        {
-            if (cache == null)
-            {
-                cache = new Texture2D(4, 4, TextureFormat.RGBA32, false) { name = name };
-                Color[] pixels = new Color[16];
-                for (int i = 0; i < 16; i++) pixels[i] = c;
-                cache.m_Pixels = pixels;
-            }
-            return cache;
         }
 
         private Color[] Pixels
@@ -87,93 +65,23 @@ namespace UnityEngine
             return Pixels[Wrap(y, m_Height) * m_Width + Wrap(x, m_Width)];
         }
 
-        public Color GetPixel(int x, int y, int mipLevel) { return GetPixel(x, y); }
-
-        public Color GetPixelBilinear(float u, float v)
-        {
-            if (m_Width == 0 || m_Height == 0) return default(Color);
-            float fx = u * m_Width - 0.5f, fy = v * m_Height - 0.5f;
-            int x0 = Mathf.FloorToInt(fx), y0 = Mathf.FloorToInt(fy);
-            float tx = fx - x0, ty = fy - y0;
-            Color a = Color.Lerp(GetPixel(x0, y0), GetPixel(x0 + 1, y0), tx);
-            Color b = Color.Lerp(GetPixel(x0, y0 + 1), GetPixel(x0 + 1, y0 + 1), tx);
-            return Color.Lerp(a, b, ty);
-        }
-
         public void SetPixel(int x, int y, Color color)
         {
             if (x < 0 || y < 0 || x >= m_Width || y >= m_Height) return;
             Pixels[y * m_Width + x] = color;
         }
 
-        public void SetPixel(int x, int y, Color color, int mipLevel) { SetPixel(x, y, color); }
-
-        public Color[] GetPixels() { return (Color[])Pixels.Clone(); }
-
-        public Color[] GetPixels(int miplevel) { return GetPixels(); }
-
-        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
-        {
-            Color[] result = new Color[blockWidth * blockHeight];
-            for (int j = 0; j < blockHeight; j++)
-            {
-                for (int i = 0; i < blockWidth; i++) result[j * blockWidth + i] = GetPixel(x + i, y + j);
-            }
-            return result;
-        }
-
-        public void SetPixels(Color[] colors)
-        {
-            if (colors == null) throw new ArgumentNullException("colors");
-            if (colors.Length != m_Width * m_Height) throw new ArgumentException("Array size must be width * height.");
-            Array.Copy(colors, Pixels, colors.Length);
-        }
-
-        public void SetPixels(Color[] colors, int miplevel) { SetPixels(colors); }
-
-        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
-        {
-            for (int j = 0; j < blockHeight; j++)
-            {
-                for (int i = 0; i < blockWidth; i++) SetPixel(x + i, y + j, colors[j * blockWidth + i]);
-            }
-        }
-
         public void Apply() { }
-
-        public void Apply(bool updateMipmaps) { }
-
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
 
         /// <summary>Reads from RenderTexture.active, which holds no pixels here: the texture keeps its own.</summary>
         public void ReadPixels(Rect source, int destX, int destY) { }
 
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps) { }
 
-        public bool Reinitialize(int width, int height) { return Reinitialize(width, height, m_Format, m_MipmapCount > 1); }
-
-        public bool Reinitialize(int width, int height, TextureFormat format, bool hasMipMap)
-        {
-            m_Width = Math.Max(width, 0);
-            m_Height = Math.Max(height, 0);
-            m_Format = format;
-            m_MipmapCount = hasMipMap ? MipCount(m_Width, m_Height) : 1;
-            m_Pixels = null;
-            return true;
-        }
-
-        public bool Resize(int width, int height) { return Reinitialize(width, height); }
-
-        public bool Resize(int width, int height, TextureFormat format, bool hasMipMap) { return Reinitialize(width, height, format, hasMipMap); }
-
-        public void Compress(bool highQuality) { }
-
         // ---- encoding ----
 
         /// <summary>Reads a PNG (pixels too) or a JPEG (its size only: the pixels become gray).</summary>
-        public bool LoadImage(byte[] data) { return LoadImage(data, false); }
-
-        public bool LoadImage(byte[] data, bool markNonReadable)
+        public bool LoadImage(byte[] data)
         {
             ImageCodec.Image image = ImageCodec.Decode(data);
             if (image == null) return false;

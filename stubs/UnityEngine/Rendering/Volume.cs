@@ -9,23 +9,17 @@ namespace UnityEngine.Rendering
     [Serializable]
     public abstract class VolumeParameter
     {
-        [SerializeField] public bool m_OverrideState;
-
-        public bool overrideState
-        {
-            get { return m_OverrideState; }
-            set { m_OverrideState = value; }
-        }
+        [SerializeField] internal bool m_OverrideState;
     }
 
     [Serializable]
     public class VolumeParameter<T> : VolumeParameter
     {
-        [SerializeField] public T m_Value;
+        [SerializeField] internal T m_Value;
 
         public VolumeParameter() { }
 
-        public VolumeParameter(T value, bool overrideState)
+        internal VolumeParameter(T value, bool overrideState)
         {
             m_Value = value;
             m_OverrideState = overrideState;
@@ -37,55 +31,14 @@ namespace UnityEngine.Rendering
             set { m_Value = value; }
         }
 
-        public void Override(T x)
-        {
-            m_OverrideState = true;
-            value = x;
-        }
-
-        public static implicit operator T(VolumeParameter<T> prop) { return prop.m_Value; }
-
         public override string ToString() { return m_Value + " (override: " + m_OverrideState + ")"; }
-    }
-
-    [Serializable]
-    public class BoolParameter : VolumeParameter<bool>
-    {
-        public BoolParameter() { }
-        public BoolParameter(bool value, bool overrideState = false) : base(value, overrideState) { }
-    }
-
-    [Serializable]
-    public class IntParameter : VolumeParameter<int>
-    {
-        public IntParameter() { }
-        public IntParameter(int value, bool overrideState = false) : base(value, overrideState) { }
     }
 
     [Serializable]
     public class FloatParameter : VolumeParameter<float>
     {
         public FloatParameter() { }
-        public FloatParameter(float value, bool overrideState = false) : base(value, overrideState) { }
-    }
-
-    [Serializable]
-    public class MinFloatParameter : FloatParameter
-    {
-        [SerializeField] public float min;
-
-        public MinFloatParameter() { }
-
-        public MinFloatParameter(float value, float min, bool overrideState = false) : base(value, overrideState)
-        {
-            this.min = min;
-        }
-
-        public override float value
-        {
-            get { return m_Value; }
-            set { m_Value = Mathf.Max(value, min); }
-        }
+        internal FloatParameter(float value, bool overrideState = false) : base(value, overrideState) { }
     }
 
     [Serializable]
@@ -96,7 +49,7 @@ namespace UnityEngine.Rendering
 
         public ClampedFloatParameter() { }
 
-        public ClampedFloatParameter(float value, float min, float max, bool overrideState = false) : base(value, overrideState)
+        internal ClampedFloatParameter(float value, float min, float max, bool overrideState = false) : base(value, overrideState)
         {
             this.min = min;
             this.max = max;
@@ -109,86 +62,19 @@ namespace UnityEngine.Rendering
         }
     }
 
-    [Serializable]
-    public class ColorParameter : VolumeParameter<Color>
-    {
-        public ColorParameter() { }
-        public ColorParameter(Color value, bool overrideState = false) : base(value, overrideState) { }
-    }
-
-    [Serializable]
-    public class Vector2Parameter : VolumeParameter<Vector2>
-    {
-        public Vector2Parameter() { }
-        public Vector2Parameter(Vector2 value, bool overrideState = false) : base(value, overrideState) { }
-    }
-
     public class VolumeComponent : ScriptableObject
     {
-        [SerializeField] public bool active = true;
-
-        public string displayName { get; protected set; } = "";
-
-        public void SetAllOverridesTo(bool state)
-        {
-            foreach (System.Reflection.FieldInfo f in GetType().GetFields())
-            {
-                VolumeParameter p = f.GetValue(this) as VolumeParameter;
-                if (p != null) p.overrideState = state;
-            }
-        }
     }
 
     public sealed class VolumeProfile : ScriptableObject
     {
-        [SerializeField] public List<VolumeComponent> components = new List<VolumeComponent>();
-        [NonSerialized] public bool isDirty = true;
-
-        public T Add<T>(bool overrides = false) where T : VolumeComponent
-        {
-            return (T)Add(typeof(T), overrides);
-        }
-
-        public VolumeComponent Add(Type type, bool overrides = false)
-        {
-            if (Has(type)) throw new InvalidOperationException("Component already exists in the volume");
-            VolumeComponent c = (VolumeComponent)CreateInstance(type);
-            c.name = type.Name;
-            c.SetAllOverridesTo(overrides);
-            components.Add(c);
-            isDirty = true;
-            return c;
-        }
-
-        public void Remove<T>() where T : VolumeComponent { Remove(typeof(T)); }
-
-        public void Remove(Type type)
-        {
-            components.RemoveAll(c => c != null && c.GetType() == type);
-            isDirty = true;
-        }
-
-        public bool Has<T>() where T : VolumeComponent { return Has(typeof(T)); }
-
-        public bool Has(Type type)
-        {
-            foreach (VolumeComponent c in components)
-            {
-                if (c != null && c.GetType() == type) return true;
-            }
-            return false;
-        }
+        [SerializeField] internal List<VolumeComponent> components = new List<VolumeComponent>();
 
         public bool TryGet<T>(out T component) where T : VolumeComponent
         {
-            return TryGet(typeof(T), out component);
-        }
-
-        public bool TryGet<T>(Type type, out T component) where T : VolumeComponent
-        {
             foreach (VolumeComponent c in components)
             {
-                if (c != null && c.GetType() == type)
+                if (c != null && c.GetType() == typeof(T))
                 {
                     component = (T)c;
                     return true;
@@ -197,8 +83,6 @@ namespace UnityEngine.Rendering
             component = null;
             return false;
         }
-
-        public void Reset() { isDirty = true; }
 
         /// <summary>A copy with copies of the components, as the instance a Volume makes of its shared profile.</summary>
         internal VolumeProfile Copy()
@@ -216,10 +100,8 @@ namespace UnityEngine.Rendering
     public class Volume : MonoBehaviour
     {
         [SerializeField] public bool isGlobal = true;
-        [SerializeField] public float priority;
-        [SerializeField] public float blendDistance;
         [SerializeField] public float weight = 1f;
-        [SerializeField] public VolumeProfile sharedProfile;
+        [SerializeField] internal VolumeProfile sharedProfile;
         [NonSerialized] private VolumeProfile m_InternalProfile;
 
         /// <summary>This volume's own copy of the shared profile, made on first use (or the one assigned).</summary>
@@ -235,7 +117,5 @@ namespace UnityEngine.Rendering
             }
             set { m_InternalProfile = value; }
         }
-
-        public bool HasInstantiatedProfile() { return m_InternalProfile != null; }
     }
 }

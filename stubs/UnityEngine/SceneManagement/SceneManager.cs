@@ -12,40 +12,23 @@ namespace UnityEngine.SceneManagement
         Additive
     }
 
-    public enum UnloadSceneOptions
-    {
-        None,
-        UnloadAllEmbeddedSceneObjects
-    }
-
     public struct Scene
     {
         internal int m_Handle;
 
         internal Scene(int handle) { m_Handle = handle; }
 
-        public int handle { get { return m_Handle; } }
-
         internal SceneManager.SceneData Data { get { return SceneManager.DataOf(m_Handle); } }
 
         public string name { get { return Data == null ? null : Data.name; } }
-        public string path { get { return Data == null ? null : "Assets/Scenes/" + Data.name + ".unity"; } }
-        public int buildIndex { get { return Data == null ? -1 : SceneManager.BuildIndexOf(Data.name); } }
-        public bool isLoaded { get { return Data != null && Data.loaded; } }
-        public int rootCount { get { return GetRootGameObjects().Length; } }
+        internal bool isLoaded { get { return Data != null && Data.loaded; } }
 
-        public bool IsValid() { return Data != null; }
+        internal bool IsValid() { return Data != null; }
 
-        public GameObject[] GetRootGameObjects()
+        internal GameObject[] GetRootGameObjects()
         {
             int h = m_Handle;
             return Engine.LiveGameObjects().Where(g => g.scene.m_Handle == h && g.transform.parent == null).ToArray();
-        }
-
-        public void GetRootGameObjects(List<GameObject> rootGameObjects)
-        {
-            rootGameObjects.Clear();
-            rootGameObjects.AddRange(GetRootGameObjects());
         }
 
         public static bool operator ==(Scene a, Scene b) { return a.m_Handle == b.m_Handle; }
@@ -73,7 +56,6 @@ namespace UnityEngine.SceneManagement
         }
 
         private static readonly Dictionary<string, Action> s_Builders = new Dictionary<string, Action>();
-        private static readonly List<string> s_BuildOrder = new List<string>();
         private static readonly List<SceneData> s_Scenes = new List<SceneData>();
         private static readonly List<Request> s_Requests = new List<Request>();
         private static int s_NextHandle;
@@ -81,19 +63,11 @@ namespace UnityEngine.SceneManagement
         private static SceneData s_Building;
         private static SceneData s_DontDestroy;
 
-        public static event Action<Scene, LoadSceneMode> sceneLoaded;
-        public static event Action<Scene> sceneUnloaded;
-        public static event Action<Scene, Scene> activeSceneChanged;
-
         internal static void Reset()
         {
             s_Scenes.Clear();
             s_Requests.Clear();
             s_Builders.Clear();
-            s_BuildOrder.Clear();
-            sceneLoaded = null;
-            sceneUnloaded = null;
-            activeSceneChanged = null;
             s_DontDestroy = null;
             s_Building = null;
             s_Active = NewScene("Untitled");
@@ -112,11 +86,8 @@ namespace UnityEngine.SceneManagement
             return s_Scenes.FirstOrDefault(s => s.handle == handle);
         }
 
-        internal static int BuildIndexOf(string name) { return s_BuildOrder.IndexOf(name); }
-
         internal static void Register(string name, Action build)
         {
-            if (!s_BuildOrder.Contains(name)) s_BuildOrder.Add(name);
             s_Builders[name] = build;
         }
 
@@ -140,7 +111,6 @@ namespace UnityEngine.SceneManagement
         }
 
         public static int sceneCount { get { return s_Scenes.Count; } }
-        public static int sceneCountInBuildSettings { get { return s_BuildOrder.Count; } }
 
         public static Scene GetActiveScene() { return CreationSceneOf(s_Active); }
 
@@ -150,38 +120,14 @@ namespace UnityEngine.SceneManagement
         {
             SceneData d = scene.Data;
             if (d == null || !s_Scenes.Contains(d)) return false;
-            Scene old = GetActiveScene();
             s_Active = d;
-            if (activeSceneChanged != null) activeSceneChanged(old, scene);
             return true;
         }
-
-        public static Scene GetSceneAt(int index) { return new Scene(s_Scenes[index].handle); }
 
         public static Scene GetSceneByName(string name)
         {
             return CreationSceneOf(s_Scenes.FirstOrDefault(s => s.name == name));
         }
-
-        public static Scene GetSceneByBuildIndex(int index)
-        {
-            return index >= 0 && index < s_BuildOrder.Count ? GetSceneByName(s_BuildOrder[index]) : default(Scene);
-        }
-
-        public static Scene CreateScene(string name) { return new Scene(NewScene(name).handle); }
-
-        public static void MoveGameObjectToScene(GameObject go, Scene scene) { go.MoveToScene(scene); }
-
-        private static string NameOf(int buildIndex)
-        {
-            return buildIndex >= 0 && buildIndex < s_BuildOrder.Count ? s_BuildOrder[buildIndex] : "#" + buildIndex;
-        }
-
-        public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
-
-        public static void LoadScene(int sceneBuildIndex) { LoadScene(NameOf(sceneBuildIndex), LoadSceneMode.Single); }
-
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) { LoadScene(NameOf(sceneBuildIndex), mode); }
 
         /// <summary>Loads at the end of this frame, as the engine loads in the next one.</summary>
         public static void LoadScene(string sceneName, LoadSceneMode mode)
@@ -189,12 +135,6 @@ namespace UnityEngine.SceneManagement
             if (!Known(sceneName)) return;
             s_Requests.Add(new Request { name = sceneName, mode = mode, op = null, frame = -1 });
         }
-
-        public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(sceneName, LoadSceneMode.Single); }
-
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { return LoadSceneAsync(NameOf(sceneBuildIndex), LoadSceneMode.Single); }
-
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode) { return LoadSceneAsync(NameOf(sceneBuildIndex), mode); }
 
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
@@ -206,9 +146,7 @@ namespace UnityEngine.SceneManagement
 
         public static AsyncOperation UnloadSceneAsync(string sceneName) { return UnloadSceneAsync(GetSceneByName(sceneName)); }
 
-        public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) { return UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex)); }
-
-        public static AsyncOperation UnloadSceneAsync(Scene scene)
+        internal static AsyncOperation UnloadSceneAsync(Scene scene)
         {
             if (!scene.IsValid() || !scene.isLoaded)
             {
@@ -233,11 +171,6 @@ namespace UnityEngine.SceneManagement
             foreach (Request r in s_Requests.ToList())
             {
                 if (r.op == null || r.frame >= Time.frameCount) continue;
-                if (r.name != null && !r.op.allowSceneActivation)
-                {
-                    r.op.progress = 0.9f;
-                    continue;
-                }
                 s_Requests.Remove(r);
                 if (r.name != null) Load(r.name, r.mode);
                 else Unload(r.unload);
@@ -279,7 +212,6 @@ namespace UnityEngine.SceneManagement
                 }
             });
             if (mode == LoadSceneMode.Single) Time.LevelLoaded();
-            if (sceneLoaded != null) sceneLoaded(scene, mode);
             return scene;
         }
 
@@ -291,7 +223,6 @@ namespace UnityEngine.SceneManagement
             d.loaded = false;
             s_Scenes.Remove(d);
             if (s_Active == d) s_Active = s_Scenes.FirstOrDefault();
-            if (sceneUnloaded != null) sceneUnloaded(scene);
         }
     }
 }

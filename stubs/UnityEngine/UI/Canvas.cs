@@ -22,13 +22,9 @@ namespace UnityEngine
         [SerializeField] private Camera m_Camera;
         [SerializeField] private float m_PlaneDistance = 100f;
         [SerializeField] private float m_ScaleFactor = 1f;
-        [SerializeField] private float m_ReferencePixelsPerUnit = 100f;
-        [SerializeField] private bool m_PixelPerfect;
         [SerializeField] private bool m_OverrideSorting;
         [SerializeField] private int m_SortingOrder;
         [SerializeField] private int m_SortingLayerID;
-        [SerializeField] private string m_SortingLayerName = "Default";
-        [SerializeField] private int m_TargetDisplay;
 
         public Canvas()
         {
@@ -52,32 +48,10 @@ namespace UnityEngine
             set { m_Camera = value; }
         }
 
-        public float planeDistance
+        internal float planeDistance
         {
             get { return m_PlaneDistance; }
             set { m_PlaneDistance = value; }
-        }
-
-        public float scaleFactor
-        {
-            get { return m_ScaleFactor; }
-            set
-            {
-                m_ScaleFactor = value <= 0f ? 1f : value;
-                UpdateScreenLayout();
-            }
-        }
-
-        public float referencePixelsPerUnit
-        {
-            get { return m_ReferencePixelsPerUnit; }
-            set { m_ReferencePixelsPerUnit = value; }
-        }
-
-        public bool pixelPerfect
-        {
-            get { return m_PixelPerfect; }
-            set { m_PixelPerfect = value; }
         }
 
         public bool overrideSorting
@@ -96,18 +70,6 @@ namespace UnityEngine
         {
             get { return m_SortingLayerID; }
             set { m_SortingLayerID = value; }
-        }
-
-        public string sortingLayerName
-        {
-            get { return m_SortingLayerName; }
-            set { m_SortingLayerName = value; }
-        }
-
-        public int targetDisplay
-        {
-            get { return m_TargetDisplay; }
-            set { m_TargetDisplay = value; }
         }
 
         /// <summary>The enabled canvas in the parents, or null.</summary>
@@ -164,17 +126,6 @@ namespace UnityEngine
                 return root.renderMode == RenderMode.ScreenSpaceOverlay || (root.renderMode == RenderMode.ScreenSpaceCamera && root.worldCamera == null);
             }
         }
-
-        public Rect pixelRect
-        {
-            get
-            {
-                Vector2 size = UISystem.ScreenSize;
-                return new Rect(0f, 0f, size.x, size.y);
-            }
-        }
-
-        public static void ForceUpdateCanvases() { UISystem.UpdateCanvases(); }
 
         /// <summary>Drives the RectTransform of a root screen-space canvas, as the engine does every frame.</summary>
         internal void UpdateScreenLayout()

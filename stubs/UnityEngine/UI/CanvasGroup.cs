@@ -28,12 +28,10 @@ namespace UnityEngine
             set { m_BlocksRaycasts = value; }
         }
 
-        public bool ignoreParentGroups
+        internal bool ignoreParentGroups
         {
             get { return m_IgnoreParentGroups; }
             set { m_IgnoreParentGroups = value; }
         }
-
-        public bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera) { return blocksRaycasts; }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.CanvasRenderer (Unity engine), written for this project: plain, holds
-// the color and alpha the UI's transitions give it; nothing is drawn.
+// the color the UI's transitions give it; nothing is drawn.
 namespace UnityEngine
 {
     public sealed class CanvasRenderer : Component
@@ -8,14 +8,8 @@ namespace UnityEngine
 
         public bool cull { get; set; }
 
-        public void SetColor(Color color) { m_Color = color; }
+        internal void SetColor(Color color) { m_Color = color; }
 
-        public Color GetColor() { return m_Color; }
-
-        public void SetAlpha(float alpha) { m_Color.a = alpha; }
-
-        public float GetAlpha() { return m_Color.a; }
-
-        public void Clear() { }
+        internal Color GetColor() { return m_Color; }
     }
 }

@@ -24,7 +24,7 @@ namespace UnityEngine
 
         /// <summary>The names from the root to go, joined with '/'; where siblings share a name (as
         /// the copies Instantiate makes do), each gets "#n" after it, n counting from 1 in sibling order.</summary>
-        public static string PathOf(GameObject go)
+        private static string PathOf(GameObject go)
         {
             if (go == null) return "";
             List<string> names = new List<string>();

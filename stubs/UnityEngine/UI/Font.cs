@@ -1,32 +1,15 @@
-// Stand-in for UnityEngine.Font and the text enums FontStyle, TextAnchor, HorizontalWrapMode and
+// Stand-in for UnityEngine.Font and the text enums FontStyle, HorizontalWrapMode and
 // VerticalWrapMode (Unity engine), written for this project: plain values; no glyphs are made.
 namespace UnityEngine
 {
     public enum FontStyle
     {
-        Normal,
-        Bold,
-        Italic,
-        BoldAndItalic
-    }
-
-    public enum TextAnchor
-    {
-        UpperLeft,
-        UpperCenter,
-        UpperRight,
-        MiddleLeft,
-        MiddleCenter,
-        MiddleRight,
-        LowerLeft,
-        LowerCenter,
-        LowerRight
+        Normal
     }
 
     public enum HorizontalWrapMode
     {
-        Wrap,
-        Overflow
+        Wrap
     }
 
     public enum VerticalWrapMode
@@ -37,8 +20,5 @@ namespace UnityEngine
 
     public class Font : Object
     {
-        public Font() { }
-
-        public Font(string name) { this.name = name; }
     }
 }

@@ -181,12 +181,5 @@ namespace UnityEngine
             world = ray.GetPoint(enter);
             return true;
         }
-
-        /// <summary>The screen point of the center of rt's rect.</summary>
-        internal static Vector2 ScreenCenter(RectTransform rt, Camera cam)
-        {
-            Rect r = rt.rect;
-            return WorldToScreen(cam, rt.TransformPoint(new Vector3(r.center.x, r.center.y, 0f)));
-        }
     }
 }

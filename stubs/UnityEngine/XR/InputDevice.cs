@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.XR.InputDevice (Unity engine), written for this project: a handle to one of
-// the simulated devices (see XRState); it reads the feature values and pose the host fed, and records
-// the haptic impulses sent to it in EngineHost.XRHapticImpulses.
+// the simulated devices (see XRState); it reports no feature values, and records the haptic impulses
+// sent to it in EngineHost.XRHapticImpulses.
 using System;
 
 namespace UnityEngine.XR
@@ -24,8 +24,6 @@ namespace UnityEngine.XR
             }
         }
 
-        public string manufacturer { get { return isValid ? "Oculus" : null; } }
-
         public InputDeviceCharacteristics characteristics
         {
             get
@@ -35,80 +33,12 @@ namespace UnityEngine.XR
             }
         }
 
-        public InputDeviceRole role
-        {
-            get
-            {
-                XRDeviceRecord d = Record;
-                return d == null ? InputDeviceRole.Unknown : d.role;
-            }
-        }
-
         // ---- feature values ----
 
-        public bool TryGetFeatureValue(InputFeatureUsage<bool> usage, out bool value) { return TryGet(usage.name, out value); }
-
-        public bool TryGetFeatureValue(InputFeatureUsage<uint> usage, out uint value) { return TryGet(usage.name, out value); }
-
-        public bool TryGetFeatureValue(InputFeatureUsage<float> usage, out float value) { return TryGet(usage.name, out value); }
-
-        public bool TryGetFeatureValue(InputFeatureUsage<Vector2> usage, out Vector2 value) { return TryGet(usage.name, out value); }
-
-        public bool TryGetFeatureValue(InputFeatureUsage<Vector3> usage, out Vector3 value) { return TryGet(usage.name, out value); }
-
-        public bool TryGetFeatureValue(InputFeatureUsage<Quaternion> usage, out Quaternion value)
+        /// <summary>No feature values are fed to the simulated devices: false.</summary>
+        public bool TryGetFeatureValue(InputFeatureUsage<bool> usage, out bool value)
         {
-            if (TryGet(usage.name, out value)) return true;
-            value = Quaternion.identity;
-            return false;
-        }
-
-        public bool TryGetFeatureValue(InputFeatureUsage<InputTrackingState> usage, out InputTrackingState value) { return TryGet(usage.name, out value); }
-
-        /// <summary>A value the host fed with EngineHost.SetXRFeature, else the pose features from the
-        /// node's pose; false for anything else.</summary>
-        private bool TryGet<T>(string usageName, out T value)
-        {
-            value = default(T);
-            XRDeviceRecord d = Record;
-            if (d == null || usageName == null) return false;
-            object fed;
-            if (d.features.TryGetValue(usageName, out fed)) return Convert(fed, out value);
-            XRNodePose pose = XRState.Pose(d.node);
-            switch (usageName.ToLowerInvariant())
-            {
-                case "deviceposition":
-                    return pose.tracked && Convert(InputTracking.GetLocalPosition(d.node), out value);
-                case "devicerotation":
-                    return pose.tracked && Convert(pose.rotation, out value);
-                case "istracked":
-                    return Convert(pose.tracked, out value);
-                case "trackingstate":
-                    return Convert(pose.tracked ? InputTrackingState.Position | InputTrackingState.Rotation : InputTrackingState.None, out value);
-            }
-            return false;
-        }
-
-        private static bool Convert<T>(object fed, out T value)
-        {
-            value = default(T);
-            if (fed is T)
-            {
-                value = (T)fed;
-                return true;
-            }
-            if (fed is IConvertible && typeof(IConvertible).IsAssignableFrom(typeof(T)) && !typeof(T).IsEnum)
-            {
-                try
-                {
-                    value = (T)System.Convert.ChangeType(fed, typeof(T), System.Globalization.CultureInfo.InvariantCulture);
-                    return true;
-                }
-                catch (Exception)
-                {
-                    return false;
-                }
-            }
+            value = false;
             return false;
         }
 
@@ -119,7 +49,6 @@ namespace UnityEngine.XR
             capabilities = default(HapticCapabilities);
             XRDeviceRecord d = Record;
             if (d == null || !d.haptics) return false;
-            capabilities.numChannels = 1;
             capabilities.supportsImpulse = true;
             return true;
         }
@@ -132,15 +61,10 @@ namespace UnityEngine.XR
             XRState.HapticImpulses.Add(new EngineHost.XRHapticImpulse
             {
                 node = d.node,
-                channel = channel,
                 amplitude = Mathf.Clamp01(amplitude),
                 duration = duration
             });
             return true;
-        }
-
-        public void StopHaptics()
-        {
         }
 
         // ---- equality ----
@@ -150,9 +74,5 @@ namespace UnityEngine.XR
         public override bool Equals(object obj) { return obj is InputDevice && Equals((InputDevice)obj); }
 
         public override int GetHashCode() { return m_DeviceId.GetHashCode(); }
-
-        public static bool operator ==(InputDevice a, InputDevice b) { return a.Equals(b); }
-
-        public static bool operator !=(InputDevice a, InputDevice b) { return !a.Equals(b); }
     }
 }

@@ -25,13 +25,6 @@ namespace UnityEngine.XR
             }
         }
 
-        /// <summary>The device at the node, or an invalid device.</summary>
-        public static InputDevice GetDeviceAtXRNode(XRNode node)
-        {
-            XRDeviceRecord d = XRState.AtNode(node);
-            return d == null ? default(InputDevice) : new InputDevice(d.id);
-        }
-
         public static void GetDevicesAtXRNode(XRNode node, List<InputDevice> inputDevices)
         {
             if (inputDevices == null) throw new ArgumentNullException("inputDevices");
@@ -47,17 +40,6 @@ namespace UnityEngine.XR
             foreach (XRDeviceRecord d in XRState.Devices)
             {
                 if (d.connected && d.role == role) inputDevices.Add(new InputDevice(d.id));
-            }
-        }
-
-        /// <summary>The devices that have all the characteristics asked for.</summary>
-        public static void GetDevicesWithCharacteristics(InputDeviceCharacteristics desiredCharacteristics, List<InputDevice> inputDevices)
-        {
-            if (inputDevices == null) throw new ArgumentNullException("inputDevices");
-            inputDevices.Clear();
-            foreach (XRDeviceRecord d in XRState.Devices)
-            {
-                if (d.connected && (d.characteristics & desiredCharacteristics) == desiredCharacteristics) inputDevices.Add(new InputDevice(d.id));
             }
         }
 

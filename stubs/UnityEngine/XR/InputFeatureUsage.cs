@@ -6,9 +6,9 @@ namespace UnityEngine.XR
 {
     public struct InputFeatureUsage<T> : IEquatable<InputFeatureUsage<T>>
     {
-        public string name { get; set; }
+        internal string name { get; set; }
 
-        public InputFeatureUsage(string usageName)
+        internal InputFeatureUsage(string usageName)
         {
             name = usageName;
         }
@@ -18,9 +18,5 @@ namespace UnityEngine.XR
         public override bool Equals(object obj) { return obj is InputFeatureUsage<T> && Equals((InputFeatureUsage<T>)obj); }
 
         public override int GetHashCode() { return name == null ? 0 : name.GetHashCode(); }
-
-        public static bool operator ==(InputFeatureUsage<T> a, InputFeatureUsage<T> b) { return a.Equals(b); }
-
-        public static bool operator !=(InputFeatureUsage<T> a, InputFeatureUsage<T> b) { return !a.Equals(b); }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.XR.InputTracking (Unity engine), written for this project: the poses of the
-// tracked nodes, as the host set them with EngineHost.SetXRNodePose (zero and identity otherwise).
+// tracked nodes of the simulated devices, which stay at rest (zero and identity).
 using System;
 using System.Collections.Generic;
 
@@ -7,9 +7,6 @@ namespace UnityEngine.XR
 {
     public static class InputTracking
     {
-        /// <summary>When set, the head and eye nodes report no position (zero).</summary>
-        public static bool disablePositionalTracking { get; set; }
-
         public static void GetNodeStates(List<XRNodeState> nodeStates)
         {
             if (nodeStates == null) throw new ArgumentNullException("nodeStates");
@@ -22,8 +19,6 @@ namespace UnityEngine.XR
                 state.nodeType = node;
                 state.uniqueID = XRState.NodeId(node);
                 state.tracked = pose.tracked;
-                state.position = GetLocalPosition(node);
-                state.rotation = pose.rotation;
                 nodeStates.Add(state);
             }
         }
@@ -44,7 +39,6 @@ namespace UnityEngine.XR
         public static Vector3 GetLocalPosition(XRNode node)
         {
             if (!XRState.Present) return Vector3.zero;
-            if (disablePositionalTracking && XRState.IsHeadNode(node)) return Vector3.zero;
             return XRState.Pose(node).position;
         }
 
@@ -54,10 +48,9 @@ namespace UnityEngine.XR
             return XRState.Pose(node).rotation;
         }
 
-        /// <summary>Counted in EngineHost.XRRecenterCount.</summary>
+        /// <summary>The simulated devices stay at rest: nothing to recenter.</summary>
         public static void Recenter()
         {
-            XRState.RecenterCount++;
         }
     }
 }

@@ -8,13 +8,6 @@ namespace UnityEngine
 {
     public interface ISubsystem
     {
-        bool running { get; }
-
-        void Start();
-
-        void Stop();
-
-        void Destroy();
     }
 
     public static class SubsystemManager

@@ -13,7 +13,6 @@ namespace UnityEngine.XR
 
         public struct XRRenderPass
         {
-            public int renderPassIndex;
             public RenderTextureDescriptor renderTargetDesc;
         }
 
@@ -23,11 +22,11 @@ namespace UnityEngine.XR
 
         public FoveatedRenderingFlags foveatedRenderingFlags { get; set; }
 
-        public void Start() { running = true; }
+        internal void Start() { running = true; }
 
-        public void Stop() { running = false; }
+        internal void Stop() { running = false; }
 
-        public void Destroy()
+        internal void Destroy()
         {
             running = false;
             SubsystemManager.Unregister(this);
@@ -38,7 +37,6 @@ namespace UnityEngine.XR
         public void GetRenderPass(int renderPassIndex, out XRRenderPass renderPass)
         {
             renderPass = new XRRenderPass();
-            renderPass.renderPassIndex = renderPassIndex;
             renderPass.renderTargetDesc = new RenderTextureDescriptor(XRSettings.eyeTextureWidth, XRSettings.eyeTextureHeight);
         }
 

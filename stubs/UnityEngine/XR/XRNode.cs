@@ -8,9 +8,6 @@ namespace UnityEngine.XR
         CenterEye,
         Head,
         LeftHand,
-        RightHand,
-        GameController,
-        TrackingReference,
-        HardwareTracker
+        RightHand
     }
 }

@@ -10,18 +10,6 @@ namespace UnityEngine.XR
 
         private static float s_ResolutionScale = 1f;
         private static float s_ViewportScale = 1f;
-        private static bool? s_Enabled;
-
-        /// <summary>True while a device is present, unless set otherwise.</summary>
-        public static bool enabled
-        {
-            get { return s_Enabled ?? XRState.Present; }
-            set { s_Enabled = value; }
-        }
-
-        public static bool isDeviceActive { get { return XRState.Present && enabled; } }
-
-        public static string loadedDeviceName { get { return XRState.Present ? XRState.DisplayName : ""; } }
 
         public static float eyeTextureResolutionScale
         {
@@ -44,7 +32,6 @@ namespace UnityEngine.XR
         {
             s_ResolutionScale = 1f;
             s_ViewportScale = 1f;
-            s_Enabled = null;
         }
     }
 }

@@ -1,7 +1,6 @@
 // Part of the stand-in for the Unity engine's XR module, written for this project: the simulated
-// headset and controllers that the host feeds through EngineHost (presence, poses, feature values)
-// and the haptic impulses sent to them. With nothing fed there is no device, as with no headset.
-using System;
+// headset and controllers that the host makes present through EngineHost (at rest, tracked), and
+// the haptic impulses sent to them. Until then there is no device, as with no headset.
 using System.Collections.Generic;
 
 namespace UnityEngine.XR
@@ -15,7 +14,6 @@ namespace UnityEngine.XR
         public InputDeviceRole role;
         public bool haptics;
         public bool connected;
-        public readonly Dictionary<string, object> features = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
     }
 
     internal sealed class XRNodePose
@@ -27,7 +25,6 @@ namespace UnityEngine.XR
 
     internal static class XRState
     {
-        internal const string DisplayName = "oculus display";
         internal const string HeadName = "Oculus Headset";
         internal const string ControllerName = "Oculus Touch Controller";
 
@@ -36,7 +33,6 @@ namespace UnityEngine.XR
         internal static readonly List<EngineHost.XRHapticImpulse> HapticImpulses = new List<EngineHost.XRHapticImpulse>();
         internal static XRDisplaySubsystem Display;
         internal static bool Present;
-        internal static int RecenterCount;
         private static ulong s_NextId = 1;
 
         static XRState()
@@ -58,9 +54,7 @@ namespace UnityEngine.XR
             if (Display != null) Display.Destroy();
             Display = null;
             Present = false;
-            RecenterCount = 0;
             XRSettings.Reset();
-            InputTracking.disablePositionalTracking = false;
         }
 
         /// <summary>The nodes the headset and the two controllers report.</summary>

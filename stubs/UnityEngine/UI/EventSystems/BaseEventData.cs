@@ -1,30 +1,18 @@
 // Stand-in for UnityEngine.EventSystems.AbstractEventData and BaseEventData (Unity UI package),
-// written for this project: the data an event carries, which a handler may mark as used.
+// written for this project: the data an event carries.
 namespace UnityEngine.EventSystems
 {
     public abstract class AbstractEventData
     {
-        protected bool m_Used;
+        private bool m_Used;
 
         public virtual void Reset() { m_Used = false; }
 
-        public virtual void Use() { m_Used = true; }
-
-        public virtual bool used { get { return m_Used; } }
+        internal bool used { get { return m_Used; } }
     }
 
     public class BaseEventData : AbstractEventData
     {
-        private readonly EventSystem m_EventSystem;
-
-        public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
-
-        public BaseInputModule currentInputModule { get { return m_EventSystem == null ? null : m_EventSystem.currentInputModule; } }
-
-        public GameObject selectedObject
-        {
-            get { return m_EventSystem == null ? null : m_EventSystem.currentSelectedGameObject; }
-            set { if (m_EventSystem != null) m_EventSystem.SetSelectedGameObject(value, this); }
-        }
+        internal BaseEventData(EventSystem eventSystem) { }
     }
 }

@@ -46,8 +46,6 @@ namespace UnityEngine.EventSystems
             return new RaycastResult();
         }
 
-        protected static GameObject FindCommonRoot(GameObject g1, GameObject g2) { return PointerEvents.FindCommonRoot(g1, g2); }
-
         protected void HandlePointerExitAndEnter(PointerEventData currentPointerData, GameObject newEnterTarget)
         {
             PointerEvents.ExitAndEnter(currentPointerData, newEnterTarget);
@@ -62,14 +60,14 @@ namespace UnityEngine.EventSystems
 
         public virtual bool IsPointerOverGameObject(int pointerId) { return false; }
 
-        public virtual bool ShouldActivateModule() { return enabled && gameObject.activeInHierarchy; }
+        internal virtual bool ShouldActivateModule() { return enabled && gameObject.activeInHierarchy; }
 
         public virtual void DeactivateModule() { }
 
-        public virtual void ActivateModule() { }
+        internal virtual void ActivateModule() { }
 
-        public virtual void UpdateModule() { }
+        internal virtual void UpdateModule() { }
 
-        public virtual bool IsModuleSupported() { return true; }
+        internal virtual bool IsModuleSupported() { return true; }
     }
 }

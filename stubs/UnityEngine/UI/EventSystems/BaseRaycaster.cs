@@ -13,9 +13,9 @@ namespace UnityEngine.EventSystems
 
         public abstract Camera eventCamera { get; }
 
-        public virtual int sortOrderPriority { get { return int.MinValue; } }
+        internal virtual int sortOrderPriority { get { return int.MinValue; } }
 
-        public virtual int renderOrderPriority { get { return int.MinValue; } }
+        internal virtual int renderOrderPriority { get { return int.MinValue; } }
 
         public BaseRaycaster rootRaycaster
         {

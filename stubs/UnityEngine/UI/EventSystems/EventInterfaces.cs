@@ -56,11 +56,6 @@ namespace UnityEngine.EventSystems
         void OnDrop(PointerEventData eventData);
     }
 
-    public interface IScrollHandler : IEventSystemHandler
-    {
-        void OnScroll(PointerEventData eventData);
-    }
-
     public interface IUpdateSelectedHandler : IEventSystemHandler
     {
         void OnUpdateSelected(BaseEventData eventData);
@@ -71,18 +66,13 @@ namespace UnityEngine.EventSystems
         void OnSelect(BaseEventData eventData);
     }
 
-    public interface IDeselectHandler : IEventSystemHandler
+    internal interface IDeselectHandler : IEventSystemHandler
     {
         void OnDeselect(BaseEventData eventData);
     }
 
-    public interface ISubmitHandler : IEventSystemHandler
+    internal interface ISubmitHandler : IEventSystemHandler
     {
         void OnSubmit(BaseEventData eventData);
-    }
-
-    public interface ICancelHandler : IEventSystemHandler
-    {
-        void OnCancel(BaseEventData eventData);
     }
 }

@@ -2,7 +2,6 @@
 // the current event system (the last one enabled), the selected object with its select/deselect
 // events, raycasts through every enabled raycaster, and each frame the choice of input module and
 // its Process call.
-using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -51,7 +50,7 @@ namespace UnityEngine.EventSystems
 
         internal static void ResetAll() { s_Systems.Clear(); }
 
-        public bool sendNavigationEvents
+        internal bool sendNavigationEvents
         {
             get { return m_sendNavigationEvents; }
             set { m_sendNavigationEvents = value; }
@@ -65,17 +64,13 @@ namespace UnityEngine.EventSystems
 
         public BaseInputModule currentInputModule { get { return m_CurrentInputModule; } }
 
-        public GameObject firstSelectedGameObject
+        internal GameObject firstSelectedGameObject
         {
             get { return m_FirstSelected; }
             set { m_FirstSelected = value; }
         }
 
         public GameObject currentSelectedGameObject { get { return m_CurrentSelected; } }
-
-        public bool alreadySelecting { get { return m_SelectionGuard; } }
-
-        public bool isFocused { get { return true; } }
 
         private BaseEventData baseEventDataCache
         {
@@ -86,7 +81,7 @@ namespace UnityEngine.EventSystems
             }
         }
 
-        public void UpdateModules()
+        internal void UpdateModules()
         {
             m_SystemInputModules.Clear();
             foreach (BaseInputModule module in GetComponents<BaseInputModule>())
@@ -116,10 +111,10 @@ namespace UnityEngine.EventSystems
             }
         }
 
-        public void SetSelectedGameObject(GameObject selected) { SetSelectedGameObject(selected, baseEventDataCache); }
+        internal void SetSelectedGameObject(GameObject selected) { SetSelectedGameObject(selected, baseEventDataCache); }
 
         /// <summary>Hits of every enabled raycaster, front-most first.</summary>
-        public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
+        internal void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
         {
             raycastResults.Clear();
             foreach (BaseRaycaster module in BaseRaycaster.Active())
@@ -152,13 +147,6 @@ namespace UnityEngine.EventSystems
                 return rhs.depth.CompareTo(lhs.depth);
             if (lhs.distance != rhs.distance) return lhs.distance.CompareTo(rhs.distance);
             return lhs.index.CompareTo(rhs.index);
-        }
-
-        public bool IsPointerOverGameObject() { return IsPointerOverGameObject(-1); }
-
-        public bool IsPointerOverGameObject(int pointerId)
-        {
-            return m_CurrentInputModule != null && m_CurrentInputModule.IsPointerOverGameObject(pointerId);
         }
 
         protected override void OnEnable()
@@ -194,7 +182,7 @@ namespace UnityEngine.EventSystems
             }
         }
 
-        protected virtual void Update()
+        private void Update()
         {
             if (current != this) return;
             UpdateModules();

@@ -21,15 +21,13 @@ namespace UnityEngine.EventSystems
         private static readonly EventFunction<IDragHandler> s_DragHandler = (h, d) => h.OnDrag(ValidateEventData<PointerEventData>(d));
         private static readonly EventFunction<IEndDragHandler> s_EndDragHandler = (h, d) => h.OnEndDrag(ValidateEventData<PointerEventData>(d));
         private static readonly EventFunction<IDropHandler> s_DropHandler = (h, d) => h.OnDrop(ValidateEventData<PointerEventData>(d));
-        private static readonly EventFunction<IScrollHandler> s_ScrollHandler = (h, d) => h.OnScroll(ValidateEventData<PointerEventData>(d));
         private static readonly EventFunction<IUpdateSelectedHandler> s_UpdateSelectedHandler = (h, d) => h.OnUpdateSelected(d);
         private static readonly EventFunction<ISelectHandler> s_SelectHandler = (h, d) => h.OnSelect(d);
         private static readonly EventFunction<IDeselectHandler> s_DeselectHandler = (h, d) => h.OnDeselect(d);
         private static readonly EventFunction<ISubmitHandler> s_SubmitHandler = (h, d) => h.OnSubmit(d);
-        private static readonly EventFunction<ICancelHandler> s_CancelHandler = (h, d) => h.OnCancel(d);
 
-        public static EventFunction<IPointerEnterHandler> pointerEnterHandler { get { return s_PointerEnterHandler; } }
-        public static EventFunction<IPointerExitHandler> pointerExitHandler { get { return s_PointerExitHandler; } }
+        internal static EventFunction<IPointerEnterHandler> pointerEnterHandler { get { return s_PointerEnterHandler; } }
+        internal static EventFunction<IPointerExitHandler> pointerExitHandler { get { return s_PointerExitHandler; } }
         public static EventFunction<IPointerDownHandler> pointerDownHandler { get { return s_PointerDownHandler; } }
         public static EventFunction<IPointerUpHandler> pointerUpHandler { get { return s_PointerUpHandler; } }
         public static EventFunction<IPointerClickHandler> pointerClickHandler { get { return s_PointerClickHandler; } }
@@ -38,14 +36,12 @@ namespace UnityEngine.EventSystems
         public static EventFunction<IDragHandler> dragHandler { get { return s_DragHandler; } }
         public static EventFunction<IEndDragHandler> endDragHandler { get { return s_EndDragHandler; } }
         public static EventFunction<IDropHandler> dropHandler { get { return s_DropHandler; } }
-        public static EventFunction<IScrollHandler> scrollHandler { get { return s_ScrollHandler; } }
         public static EventFunction<IUpdateSelectedHandler> updateSelectedHandler { get { return s_UpdateSelectedHandler; } }
-        public static EventFunction<ISelectHandler> selectHandler { get { return s_SelectHandler; } }
-        public static EventFunction<IDeselectHandler> deselectHandler { get { return s_DeselectHandler; } }
-        public static EventFunction<ISubmitHandler> submitHandler { get { return s_SubmitHandler; } }
-        public static EventFunction<ICancelHandler> cancelHandler { get { return s_CancelHandler; } }
+        internal static EventFunction<ISelectHandler> selectHandler { get { return s_SelectHandler; } }
+        internal static EventFunction<IDeselectHandler> deselectHandler { get { return s_DeselectHandler; } }
+        internal static EventFunction<ISubmitHandler> submitHandler { get { return s_SubmitHandler; } }
 
-        public static T ValidateEventData<T>(BaseEventData data) where T : class
+        private static T ValidateEventData<T>(BaseEventData data) where T : class
         {
             T result = data as T;
             if (result == null) throw new ArgumentException(string.Format("Invalid type: {0} passed to event expecting {1}", data == null ? "null" : data.GetType().ToString(), typeof(T)));
@@ -98,7 +94,7 @@ namespace UnityEngine.EventSystems
             return null;
         }
 
-        public static bool CanHandleEvent<T>(GameObject go) where T : IEventSystemHandler
+        private static bool CanHandleEvent<T>(GameObject go) where T : IEventSystemHandler
         {
             return GetEventList<T>(go).Count != 0;
         }

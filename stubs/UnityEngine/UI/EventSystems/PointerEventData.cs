@@ -9,22 +9,12 @@ namespace UnityEngine.EventSystems
     {
         public enum InputButton
         {
-            Left = 0,
-            Right = 1,
-            Middle = 2
-        }
-
-        public enum FramePressState
-        {
-            Pressed,
-            Released,
-            PressedAndReleased,
-            NotChanged
+            Left = 0
         }
 
         private GameObject m_PointerPress;
 
-        public List<GameObject> hovered = new List<GameObject>();
+        internal List<GameObject> hovered = new List<GameObject>();
 
         public PointerEventData(EventSystem eventSystem) : base(eventSystem)
         {
@@ -78,10 +68,6 @@ namespace UnityEngine.EventSystems
 
         public InputButton button { get; set; }
 
-        public Camera enterEventCamera { get { return pointerCurrentRaycast.module == null ? null : pointerCurrentRaycast.module.eventCamera; } }
-
-        public Camera pressEventCamera { get { return pointerPressRaycast.module == null ? null : pointerPressRaycast.module.eventCamera; } }
-
         public GameObject pointerPress
         {
             get { return m_PointerPress; }
@@ -94,8 +80,6 @@ namespace UnityEngine.EventSystems
         }
 
         public bool IsPointerMoving() { return delta.sqrMagnitude > 0f; }
-
-        public bool IsScrolling() { return scrollDelta.sqrMagnitude > 0f; }
 
         public override string ToString()
         {

@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.EventSystems.StandaloneInputModule (Unity UI package), written for this
-// project: drives the UI with the mouse of the legacy Input (Input.mousePosition, left button,
-// scroll wheel) and sends submit/cancel from the "Submit"/"Cancel" buttons to the selected object.
+// project: drives the UI with the mouse of the legacy Input (Input.mousePosition, left button) and
+// sends submit from the "Submit" button to the selected object.
 namespace UnityEngine.EventSystems
 {
     [AddComponentMenu("Event/Standalone Input Module")]
@@ -9,31 +9,16 @@ namespace UnityEngine.EventSystems
         [SerializeField]
         private string m_SubmitButton = "Submit";
 
-        [SerializeField]
-        private string m_CancelButton = "Cancel";
-
         private PointerEventData m_Pointer;
         private Vector2 m_LastMousePosition;
         private bool m_HasLastMousePosition;
-
-        public string submitButton
-        {
-            get { return m_SubmitButton; }
-            set { m_SubmitButton = value; }
-        }
-
-        public string cancelButton
-        {
-            get { return m_CancelButton; }
-            set { m_CancelButton = value; }
-        }
 
         public override bool IsPointerOverGameObject(int pointerId)
         {
             return m_Pointer != null && m_Pointer.pointerEnter != null;
         }
 
-        public override void ActivateModule()
+        internal override void ActivateModule()
         {
             base.ActivateModule();
             m_LastMousePosition = Input.mousePosition;
@@ -60,7 +45,7 @@ namespace UnityEngine.EventSystems
             ProcessMouseEvent();
         }
 
-        protected bool SendUpdateEventToSelectedObject()
+        private bool SendUpdateEventToSelectedObject()
         {
             if (eventSystem.currentSelectedGameObject == null) return false;
             BaseEventData data = GetBaseEventData();
@@ -68,12 +53,11 @@ namespace UnityEngine.EventSystems
             return data.used;
         }
 
-        protected bool SendSubmitEventToSelectedObject()
+        private bool SendSubmitEventToSelectedObject()
         {
             if (eventSystem.currentSelectedGameObject == null) return false;
             BaseEventData data = GetBaseEventData();
             if (Input.GetButtonDown(m_SubmitButton)) ExecuteEvents.Execute(eventSystem.currentSelectedGameObject, data, ExecuteEvents.submitHandler);
-            if (Input.GetButtonDown(m_CancelButton)) ExecuteEvents.Execute(eventSystem.currentSelectedGameObject, data, ExecuteEvents.cancelHandler);
             return data.used;
         }
 
@@ -107,12 +91,6 @@ namespace UnityEngine.EventSystems
             }
             PointerEvents.ExitAndEnter(data, currentOverGo);
             PointerEvents.Drag(eventSystem, data);
-
-            if (data.scrollDelta.sqrMagnitude > 0f)
-            {
-                GameObject scrollHandler = ExecuteEvents.GetEventHandler<IScrollHandler>(currentOverGo);
-                ExecuteEvents.ExecuteHierarchy(scrollHandler, data, ExecuteEvents.scrollHandler);
-            }
         }
     }
 }

@@ -15,23 +15,5 @@ namespace UnityEngine.EventSystems
         protected virtual void OnDestroy() { }
 
         public virtual bool IsActive() { return isActiveAndEnabled; }
-
-        protected virtual void OnValidate() { }
-
-        protected virtual void Reset() { }
-
-        protected virtual void OnRectTransformDimensionsChange() { }
-
-        protected virtual void OnBeforeTransformParentChanged() { }
-
-        protected virtual void OnTransformParentChanged() { }
-
-        protected virtual void OnDidApplyAnimationProperties() { }
-
-        protected virtual void OnCanvasGroupChanged() { }
-
-        protected virtual void OnCanvasHierarchyChanged() { }
-
-        public bool IsDestroyed() { return this == null; }
     }
 }

@@ -9,13 +9,7 @@ namespace UnityEngine
         /// <summary>Adds a persistent call of target's method, given the event's own arguments.</summary>
         public static void AddPersistentListener(UnityEventBase unityEvent, Object target, string methodName)
         {
-            unityEvent.AddPersistent(target, methodName, true, false, null);
-        }
-
-        /// <summary>Adds a persistent call of target's method with one fixed argument (an Object, string, int, float or bool).</summary>
-        public static void AddPersistentListener(UnityEventBase unityEvent, Object target, string methodName, object argument)
-        {
-            unityEvent.AddPersistent(target, methodName, false, true, argument);
+            unityEvent.AddPersistent(target, methodName);
         }
     }
 }

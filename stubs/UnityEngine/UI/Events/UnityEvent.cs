@@ -27,35 +27,20 @@ namespace UnityEngine.Events
             }
         }
 
-        protected void AddDelegate(Delegate call)
+        internal void AddDelegate(Delegate call)
         {
             if (call == null) return;
             Listeners.Add(call);
         }
 
-        protected void RemoveDelegate(Delegate call)
-        {
-            if (call == null) return;
-            Listeners.RemoveAll(d => Equals(d.Target, call.Target) && d.Method == call.Method);
-        }
-
         public void RemoveAllListeners() { Listeners.Clear(); }
 
-        /// <summary>A serialized call: a method of a target object, given the event's arguments
-        /// (dynamic), none, or one fixed argument.</summary>
+        /// <summary>A serialized call: a method of a target object, given the event's arguments.</summary>
         [Serializable]
         internal class PersistentCall
         {
             public Object m_Target;
             public string m_MethodName;
-            public bool m_Dynamic;
-            public bool m_HasArgument;
-            public Object m_ObjectArgument;
-            public string m_StringArgument;
-            public int m_IntArgument;
-            public float m_FloatArgument;
-            public bool m_BoolArgument;
-            public string m_ArgumentType;
         }
 
         [SerializeField]
@@ -70,48 +55,19 @@ namespace UnityEngine.Events
             }
         }
 
-        public int GetPersistentEventCount() { return PersistentCalls.Count; }
-
-        public Object GetPersistentTarget(int index) { return PersistentCalls[index].m_Target; }
-
-        public string GetPersistentMethodName(int index) { return PersistentCalls[index].m_MethodName; }
-
         /// <summary>Adds a persistent call (the host's part: what a scene file would hold).</summary>
-        internal void AddPersistent(Object target, string methodName, bool dynamic, bool hasArgument, object argument)
+        internal void AddPersistent(Object target, string methodName)
         {
-            PersistentCall c = new PersistentCall { m_Target = target, m_MethodName = methodName, m_Dynamic = dynamic, m_HasArgument = hasArgument };
-            if (hasArgument)
-            {
-                if (argument is Object) { c.m_ObjectArgument = (Object)argument; c.m_ArgumentType = "object"; }
-                else if (argument is string) { c.m_StringArgument = (string)argument; c.m_ArgumentType = "string"; }
-                else if (argument is int) { c.m_IntArgument = (int)argument; c.m_ArgumentType = "int"; }
-                else if (argument is float) { c.m_FloatArgument = (float)argument; c.m_ArgumentType = "float"; }
-                else if (argument is bool) { c.m_BoolArgument = (bool)argument; c.m_ArgumentType = "bool"; }
-                else if (argument == null) { c.m_ArgumentType = "object"; }
-                else throw new ArgumentException("A persistent call takes an Object, string, int, float or bool argument, not " + argument.GetType().Name);
-            }
-            PersistentCalls.Add(c);
-        }
-
-        private static object ArgumentOf(PersistentCall c)
-        {
-            switch (c.m_ArgumentType)
-            {
-                case "string": return c.m_StringArgument;
-                case "int": return c.m_IntArgument;
-                case "float": return c.m_FloatArgument;
-                case "bool": return c.m_BoolArgument;
-                default: return c.m_ObjectArgument;
-            }
+            PersistentCalls.Add(new PersistentCall { m_Target = target, m_MethodName = methodName });
         }
 
         /// <summary>Runs the persistent calls whose target is alive, with the event's arguments.</summary>
-        protected void InvokePersistent(params object[] eventArgs)
+        internal void InvokePersistent(params object[] eventArgs)
         {
             foreach (PersistentCall c in PersistentCalls.ToArray())
             {
                 if (c.m_Target == null || string.IsNullOrEmpty(c.m_MethodName)) continue;
-                object[] args = c.m_Dynamic ? eventArgs : c.m_HasArgument ? new[] { ArgumentOf(c) } : new object[0];
+                object[] args = eventArgs;
                 MethodInfo m = FindMethod(c.m_Target.GetType(), c.m_MethodName, args);
                 if (m == null)
                 {
@@ -150,7 +106,7 @@ namespace UnityEngine.Events
         }
 
         /// <summary>The listeners as they are when Invoke starts, without those whose target object was destroyed.</summary>
-        protected Delegate[] Snapshot()
+        internal Delegate[] Snapshot()
         {
             return Listeners.Where(d => !(d.Target is Object) || (Object)d.Target != null).ToArray();
         }
@@ -162,8 +118,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) { AddDelegate(call); }
-
-        public void RemoveListener(UnityAction call) { RemoveDelegate(call); }
 
         public void Invoke()
         {
@@ -177,54 +131,10 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction<T0> call) { AddDelegate(call); }
 
-        public void RemoveListener(UnityAction<T0> call) { RemoveDelegate(call); }
-
         public void Invoke(T0 arg0)
         {
             InvokePersistent(arg0);
             foreach (Delegate d in Snapshot()) ((UnityAction<T0>)d)(arg0);
-        }
-    }
-
-    [Serializable]
-    public class UnityEvent<T0, T1> : UnityEventBase
-    {
-        public void AddListener(UnityAction<T0, T1> call) { AddDelegate(call); }
-
-        public void RemoveListener(UnityAction<T0, T1> call) { RemoveDelegate(call); }
-
-        public void Invoke(T0 arg0, T1 arg1)
-        {
-            InvokePersistent(arg0, arg1);
-            foreach (Delegate d in Snapshot()) ((UnityAction<T0, T1>)d)(arg0, arg1);
-        }
-    }
-
-    [Serializable]
-    public class UnityEvent<T0, T1, T2> : UnityEventBase
-    {
-        public void AddListener(UnityAction<T0, T1, T2> call) { AddDelegate(call); }
-
-        public void RemoveListener(UnityAction<T0, T1, T2> call) { RemoveDelegate(call); }
-
-        public void Invoke(T0 arg0, T1 arg1, T2 arg2)
-        {
-            InvokePersistent(arg0, arg1, arg2);
-            foreach (Delegate d in Snapshot()) ((UnityAction<T0, T1, T2>)d)(arg0, arg1, arg2);
-        }
-    }
-
-    [Serializable]
-    public class UnityEvent<T0, T1, T2, T3> : UnityEventBase
-    {
-        public void AddListener(UnityAction<T0, T1, T2, T3> call) { AddDelegate(call); }
-
-        public void RemoveListener(UnityAction<T0, T1, T2, T3> call) { RemoveDelegate(call); }
-
-        public void Invoke(T0 arg0, T1 arg1, T2 arg2, T3 arg3)
-        {
-            InvokePersistent(arg0, arg1, arg2, arg3);
-            foreach (Delegate d in Snapshot()) ((UnityAction<T0, T1, T2, T3>)d)(arg0, arg1, arg2, arg3);
         }
     }
 }

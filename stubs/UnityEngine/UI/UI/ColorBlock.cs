@@ -5,7 +5,7 @@ using System;
 namespace UnityEngine.UI
 {
     [Serializable]
-    public struct ColorBlock
+    internal struct ColorBlock
     {
         [SerializeField] private Color m_NormalColor;
         [SerializeField] private Color m_HighlightedColor;

@@ -13,13 +13,13 @@ namespace UnityEngine.UI
     {
         private static Material s_DefaultUI;
 
-        [SerializeField] protected Material m_Material;
+        [SerializeField] private Material m_Material;
         [SerializeField] private Color m_Color = Color.white;
         [SerializeField] private bool m_RaycastTarget = true;
 
         [System.NonSerialized] private CanvasRenderer m_CanvasRenderer;
 
-        public static Material defaultGraphicMaterial
+        internal static Material defaultGraphicMaterial
         {
             get
             {
@@ -35,7 +35,6 @@ namespace UnityEngine.UI
             {
                 if (m_Color == value) return;
                 m_Color = value;
-                SetVerticesDirty();
             }
         }
 
@@ -80,35 +79,13 @@ namespace UnityEngine.UI
             }
         }
 
-        public virtual Material defaultMaterial { get { return defaultGraphicMaterial; } }
+        internal virtual Material defaultMaterial { get { return defaultGraphicMaterial; } }
 
         public virtual Material material
         {
             get { return m_Material != null ? m_Material : defaultMaterial; }
-            set
-            {
-                if (m_Material == value) return;
-                m_Material = value;
-                SetMaterialDirty();
-            }
+            set { m_Material = value; }
         }
-
-        public virtual Material materialForRendering { get { return material; } }
-
-        public virtual Texture mainTexture { get { return null; } }
-
-        public virtual void SetAllDirty()
-        {
-            SetLayoutDirty();
-            SetVerticesDirty();
-            SetMaterialDirty();
-        }
-
-        public virtual void SetLayoutDirty() { }
-
-        public virtual void SetVerticesDirty() { }
-
-        public virtual void SetMaterialDirty() { }
 
         /// <summary>Fills the mesh: by default one quad over the rect in the graphic's color.</summary>
         protected virtual void OnPopulateMesh(VertexHelper vh)
@@ -124,7 +101,7 @@ namespace UnityEngine.UI
             vh.AddTriangle(2, 3, 0);
         }
 
-        public Rect GetPixelAdjustedRect() { return rectTransform == null ? Rect.zero : rectTransform.rect; }
+        internal Rect GetPixelAdjustedRect() { return rectTransform == null ? Rect.zero : rectTransform.rect; }
 
         /// <summary>Whether a screen point that falls on the rect hits this graphic: no CanvasGroup above stops raycasts.</summary>
         public virtual bool Raycast(Vector2 sp, Camera eventCamera)
@@ -133,25 +110,18 @@ namespace UnityEngine.UI
             return UISystem.GroupsBlockRaycasts(gameObject);
         }
 
-        public virtual void SetNativeSize() { }
-
-        public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha)
+        internal virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha)
         {
             CrossFadeColor(targetColor, duration, ignoreTimeScale, useAlpha, true);
         }
 
-        public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha, bool useRGB)
+        internal virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha, bool useRGB)
         {
             if (!useRGB && !useAlpha) return;
             Color current = canvasRenderer.GetColor();
             Color next = useRGB ? targetColor : new Color(current.r, current.g, current.b, targetColor.a);
             if (!useAlpha) next.a = current.a;
             canvasRenderer.SetColor(next);
-        }
-
-        public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale)
-        {
-            canvasRenderer.SetAlpha(alpha);
         }
     }
 }

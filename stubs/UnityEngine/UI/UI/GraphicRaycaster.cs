@@ -9,16 +9,7 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(Canvas))]
     public class GraphicRaycaster : BaseRaycaster
     {
-        public enum BlockingObjects
-        {
-            None = 0,
-            TwoD = 1,
-            ThreeD = 2,
-            All = 3
-        }
-
         [SerializeField] private bool m_IgnoreReversedGraphics = true;
-        [SerializeField] private BlockingObjects m_BlockingObjects = BlockingObjects.None;
 
         private Canvas m_Canvas;
 
@@ -26,12 +17,6 @@ namespace UnityEngine.UI
         {
             get { return m_IgnoreReversedGraphics; }
             set { m_IgnoreReversedGraphics = value; }
-        }
-
-        public BlockingObjects blockingObjects
-        {
-            get { return m_BlockingObjects; }
-            set { m_BlockingObjects = value; }
         }
 
         private Canvas canvas
@@ -43,7 +28,7 @@ namespace UnityEngine.UI
             }
         }
 
-        public override int sortOrderPriority
+        internal override int sortOrderPriority
         {
             get
             {

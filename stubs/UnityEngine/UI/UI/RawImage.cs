@@ -10,12 +10,7 @@ namespace UnityEngine.UI
         public Texture texture
         {
             get { return m_Texture; }
-            set
-            {
-                if (m_Texture == value) return;
-                m_Texture = value;
-                SetMaterialDirty();
-            }
+            set { m_Texture = value; }
         }
 
         public Rect uvRect
@@ -23,7 +18,5 @@ namespace UnityEngine.UI
             get { return m_UVRect; }
             set { m_UVRect = value; }
         }
-
-        public override Texture mainTexture { get { return m_Texture; } }
     }
 }

@@ -12,9 +12,7 @@ namespace UnityEngine.UI
         public enum Transition
         {
             None,
-            ColorTint,
-            SpriteSwap,
-            Animation
+            ColorTint
         }
 
         protected enum SelectionState
@@ -45,32 +43,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public ColorBlock colors
-        {
-            get { return m_Colors; }
-            set
-            {
-                m_Colors = value;
-                OnSetProperty();
-            }
-        }
-
-        public Graphic targetGraphic
-        {
-            get { return m_TargetGraphic; }
-            set
-            {
-                m_TargetGraphic = value;
-                OnSetProperty();
-            }
-        }
-
-        public Image image
-        {
-            get { return m_TargetGraphic as Image; }
-            set { m_TargetGraphic = value; }
-        }
-
         public bool interactable
         {
             get { return m_Interactable; }
@@ -84,19 +56,13 @@ namespace UnityEngine.UI
             }
         }
 
-        protected bool isPointerInside { get { return m_IsPointerInside; } set { m_IsPointerInside = value; } }
-
-        protected bool isPointerDown { get { return m_IsPointerDown; } set { m_IsPointerDown = value; } }
-
-        protected bool hasSelection { get { return m_HasSelection; } set { m_HasSelection = value; } }
-
         /// <summary>Interactable, and no enabled CanvasGroup above (up to one ignoring its parents) forbids it.</summary>
-        public virtual bool IsInteractable()
+        internal virtual bool IsInteractable()
         {
             return m_Interactable && UISystem.GroupsAllowInteraction(gameObject);
         }
 
-        protected SelectionState currentSelectionState
+        private SelectionState currentSelectionState
         {
             get
             {
@@ -128,7 +94,7 @@ namespace UnityEngine.UI
             base.OnDisable();
         }
 
-        protected virtual void InstantClearState()
+        private void InstantClearState()
         {
             m_IsPointerInside = false;
             m_IsPointerDown = false;
@@ -206,12 +172,6 @@ namespace UnityEngine.UI
         {
             m_HasSelection = false;
             EvaluateAndTransitionToSelectionState();
-        }
-
-        public virtual void Select()
-        {
-            if (EventSystem.current == null || EventSystem.current.alreadySelecting) return;
-            EventSystem.current.SetSelectedGameObject(gameObject);
         }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.UI.Text (Unity UI package), written for this project: plain, holds the
-// string and how it is set (font, size, style, alignment, overflow); nothing is drawn.
+// string and how it is set (font, size, style, overflow); nothing is drawn.
 namespace UnityEngine.UI
 {
     public class Text : MaskableGraphic
@@ -7,25 +7,16 @@ namespace UnityEngine.UI
         [SerializeField] private Font m_Font;
         [SerializeField] private int m_FontSize = 14;
         [SerializeField] private FontStyle m_FontStyle = FontStyle.Normal;
-        [SerializeField] private TextAnchor m_Alignment = TextAnchor.UpperLeft;
-        [SerializeField] private bool m_RichText = true;
         [SerializeField] private bool m_BestFit;
         [SerializeField] private int m_MaxSize = 40;
         [SerializeField] private HorizontalWrapMode m_HorizontalOverflow = HorizontalWrapMode.Wrap;
         [SerializeField] private VerticalWrapMode m_VerticalOverflow = VerticalWrapMode.Truncate;
-        [SerializeField] protected string m_Text = string.Empty;
+        [SerializeField] private string m_Text = string.Empty;
 
         public virtual string text
         {
             get { return m_Text; }
-            set
-            {
-                string v = value ?? string.Empty;
-                if (m_Text == v) return;
-                m_Text = v;
-                SetVerticesDirty();
-                SetLayoutDirty();
-            }
+            set { m_Text = value ?? string.Empty; }
         }
 
         public Font font
@@ -44,18 +35,6 @@ namespace UnityEngine.UI
         {
             get { return m_FontStyle; }
             set { m_FontStyle = value; }
-        }
-
-        public TextAnchor alignment
-        {
-            get { return m_Alignment; }
-            set { m_Alignment = value; }
-        }
-
-        public bool supportRichText
-        {
-            get { return m_RichText; }
-            set { m_RichText = value; }
         }
 
         public bool resizeTextForBestFit
@@ -81,7 +60,5 @@ namespace UnityEngine.UI
             get { return m_VerticalOverflow; }
             set { m_VerticalOverflow = value; }
         }
-
-        public override Texture mainTexture { get { return null; } }
     }
 }

@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.UI.Toggle (Unity UI package), written for this project: isOn, changed by
-// a click or a submit when interactable, fires onValueChanged on a change (not from
-// SetIsOnWithoutNotify); in a ToggleGroup, turning one on turns the others off, and the last one on
-// stays on unless the group allows switching off. The check graphic is shown by its alpha.
+// a click or a submit when interactable, fires onValueChanged on a change (not when its group turns
+// it off quietly); in a ToggleGroup, turning one on turns the others off, and the last one on stays
+// on unless the group allows switching off.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -10,20 +10,10 @@ namespace UnityEngine.UI
 {
     public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
     {
-        public enum ToggleTransition
-        {
-            None,
-            Fade
-        }
-
         [Serializable]
         public class ToggleEvent : UnityEvent<bool>
         {
         }
-
-        public ToggleTransition toggleTransition = ToggleTransition.Fade;
-
-        public Graphic graphic;
 
         [SerializeField] private ToggleGroup m_Group;
 
@@ -34,11 +24,7 @@ namespace UnityEngine.UI
         public ToggleGroup group
         {
             get { return m_Group; }
-            set
-            {
-                SetToggleGroup(value, true);
-                PlayEffect(true);
-            }
+            set { SetToggleGroup(value, true); }
         }
 
         public bool isOn
@@ -47,25 +33,18 @@ namespace UnityEngine.UI
             set { Set(value, true); }
         }
 
-        public void SetIsOnWithoutNotify(bool value) { Set(value, false); }
+        internal void SetIsOnWithoutNotify(bool value) { Set(value, false); }
 
         protected override void OnEnable()
         {
             base.OnEnable();
             SetToggleGroup(m_Group, false);
-            PlayEffect(true);
         }
 
         protected override void OnDisable()
         {
             SetToggleGroup(null, false);
             base.OnDisable();
-        }
-
-        protected override void Start()
-        {
-            base.Start();
-            PlayEffect(true);
         }
 
         private void SetToggleGroup(ToggleGroup newGroup, bool setMemberValue)
@@ -88,14 +67,7 @@ namespace UnityEngine.UI
                     m_Group.NotifyToggleOn(this, sendCallback);
                 }
             }
-            PlayEffect(toggleTransition == ToggleTransition.None);
             if (sendCallback) onValueChanged.Invoke(m_IsOn);
-        }
-
-        private void PlayEffect(bool instant)
-        {
-            if (graphic == null) return;
-            graphic.CrossFadeAlpha(m_IsOn ? 1f : 0f, instant ? 0f : 0.1f, true);
         }
 
         private void InternalToggle()

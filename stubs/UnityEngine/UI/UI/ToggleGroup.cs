@@ -12,7 +12,7 @@ namespace UnityEngine.UI
     {
         [SerializeField] private bool m_AllowSwitchOff;
 
-        protected List<Toggle> m_Toggles = new List<Toggle>();
+        private List<Toggle> m_Toggles = new List<Toggle>();
 
         public bool allowSwitchOff
         {
@@ -39,7 +39,7 @@ namespace UnityEngine.UI
         }
 
         /// <summary>Turns the other toggles off, firing their events if sendCallback.</summary>
-        public void NotifyToggleOn(Toggle toggle, bool sendCallback = true)
+        internal void NotifyToggleOn(Toggle toggle, bool sendCallback = true)
         {
             ValidateToggleIsInGroup(toggle);
             foreach (Toggle t in m_Toggles.ToList())
@@ -50,18 +50,18 @@ namespace UnityEngine.UI
             }
         }
 
-        public void UnregisterToggle(Toggle toggle)
+        internal void UnregisterToggle(Toggle toggle)
         {
             m_Toggles.Remove(toggle);
         }
 
-        public void RegisterToggle(Toggle toggle)
+        internal void RegisterToggle(Toggle toggle)
         {
             if (!m_Toggles.Contains(toggle)) m_Toggles.Add(toggle);
         }
 
         /// <summary>Turns the first toggle on if none is and switching off is not allowed; leaves only the first of several on.</summary>
-        public void EnsureValidState()
+        private void EnsureValidState()
         {
             if (!allowSwitchOff && !AnyTogglesOn() && m_Toggles.Count != 0)
             {
@@ -80,23 +80,10 @@ namespace UnityEngine.UI
             }
         }
 
-        public bool AnyTogglesOn() { return m_Toggles.Find(x => x.isOn) != null; }
+        internal bool AnyTogglesOn() { return m_Toggles.Find(x => x.isOn) != null; }
 
-        public IEnumerable<Toggle> ActiveToggles() { return m_Toggles.Where(x => x.isOn); }
+        private IEnumerable<Toggle> ActiveToggles() { return m_Toggles.Where(x => x.isOn); }
 
-        public Toggle GetFirstActiveToggle() { return ActiveToggles().FirstOrDefault(); }
-
-        /// <summary>Turns every toggle off, firing their events if sendCallback.</summary>
-        public void SetAllTogglesOff(bool sendCallback = true)
-        {
-            bool oldAllowSwitchOff = m_AllowSwitchOff;
-            m_AllowSwitchOff = true;
-            foreach (Toggle t in m_Toggles.ToList())
-            {
-                if (sendCallback) t.isOn = false;
-                else t.SetIsOnWithoutNotify(false);
-            }
-            m_AllowSwitchOff = oldAllowSwitchOff;
-        }
+        private Toggle GetFirstActiveToggle() { return ActiveToggles().FirstOrDefault(); }
     }
 }

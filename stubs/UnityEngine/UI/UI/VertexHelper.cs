@@ -11,10 +11,6 @@ namespace UnityEngine.UI
         private readonly List<Vector2> m_Uv0S = new List<Vector2>();
         private readonly List<int> m_Indices = new List<int>();
 
-        public int currentVertCount { get { return m_Positions.Count; } }
-
-        public int currentIndexCount { get { return m_Indices.Count; } }
-
         public void Clear()
         {
             m_Positions.Clear();
@@ -23,14 +19,14 @@ namespace UnityEngine.UI
             m_Indices.Clear();
         }
 
-        public void AddVert(Vector3 position, Color color, Vector2 uv0)
+        internal void AddVert(Vector3 position, Color color, Vector2 uv0)
         {
             m_Positions.Add(position);
             m_Colors.Add(color);
             m_Uv0S.Add(uv0);
         }
 
-        public void AddTriangle(int idx0, int idx1, int idx2)
+        internal void AddTriangle(int idx0, int idx1, int idx2)
         {
             m_Indices.Add(idx0);
             m_Indices.Add(idx1);

@@ -25,7 +25,5 @@ namespace UnityEngine.XR.Management
             }
             set { m_Manager = value; }
         }
-
-        public bool InitManagerOnStart { get; set; } = true;
     }
 }
