@@ -90,7 +90,7 @@ public class BikeFade : JMonoBehaviour {
     /// stripped from the clone, which is put on the parent's layer or on UI when there is no
     /// parent.
     /// </summary>
-    public GameObject InstantiateModel(Transform transform, int i)
+    public GameObject InstantiateModel(Transform transform, int i = 0)
     {
         // The helmet is enabled briefly so clones made while it is hidden still come out active;
         // its old state is restored afterwards.

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Meltetor;
-using Meltetor.Cloud;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,5 +1,4 @@
 using Cinemachine;
-using DogAssets;
 using Meltetor;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using System;
 using Cinemachine;
-using DogAssets;
 using Meltetor;
 using UnityEngine;
 

@@ -27,6 +27,13 @@ public class ComboSliderController : MonoBehaviour {
         _binder = Meltetor.UI.EnumBinder.Bind(gameObject, labelTemplate, valueLabel, graduation, prop, range, enums);
     }
 
+    /// <summary>
+    /// Labels given one by one; with none, the range's numbers are shown.
+    /// </summary>
+    public void Bind(PropertyController<int> prop, Vector2Int range, params string[] enums) {
+        Bind(prop, range, enums.Length > 0 ? enums : null, null);
+    }
+
     public void Bind(PropertyController<bool> prop, string[] enums = null, string title = null) {
         RefreshLabelTemplate(title);
         // Without labels the bool is shown as OFF and ON.

@@ -2,7 +2,6 @@ using Meltetor.VR;
 using Newtonsoft.Json;
 using System.IO;
 using UnityEngine;
-using UnityEngine.InputSystem.HID;
 using UnityEngine.XR;
 
 /// <summary>

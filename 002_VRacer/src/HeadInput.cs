@@ -31,10 +31,10 @@ public class HeadInput : IExternalHardwareInput
 			_input.y = Mathf.Lerp(headPositionClamped.y, _input.y, forwardLeaningDamp);
 			break;
 		case ControlMode.Triggers:
-			_input.y = Mathf.Lerp(JMonoSingleton<VRMeltetorHelper>.Instance.GetAccelerationFromControllers(leftSide: true), _input.y, accelerationDampening);
+			_input.y = Mathf.Lerp(JMonoSingleton<VRMeltetorHelper>.Instance.GetAccelerationFromControllers(useTriggers: true), _input.y, accelerationDampening);
 			break;
 		case ControlMode.TriggerAndRoll:
-			_input.y = Mathf.Lerp(JMonoSingleton<VRMeltetorHelper>.Instance.GetAccelerationFromControllers(leftSide: false), _input.y, accelerationDampening);
+			_input.y = Mathf.Lerp(JMonoSingleton<VRMeltetorHelper>.Instance.GetAccelerationFromControllers(useTriggers: false), _input.y, accelerationDampening);
 			break;
 		}
 		return _input;

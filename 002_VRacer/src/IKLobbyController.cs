@@ -1,9 +1,9 @@
 using UnityEngine;
 using Photon.Pun;
-using Photon.Voice.PUN;
 using JetBrains.Annotations;
 using RootMotion.FinalIK;
 using Photon.Voice.Unity;
+using Meltetor;
 
 /// <summary>
 /// Replays a lobby player's networked head and hand poses on a VRIK rig, with finger curl and a

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Meltetor.VR;
 using Meltetor.StateMachines;
+using Meltetor;
 
 /// <summary>
 /// Fills the player state with head and hand poses and finger values, only in the listed UI states

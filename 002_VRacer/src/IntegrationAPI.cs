@@ -1,4 +1,3 @@
-using Meltetor.AR;
 using Meltetor.StateMachines;
 using UnityEngine;
 using UnityEngine.XR;

@@ -92,7 +92,7 @@ public class LeaningRangeGrid : MonoBehaviour
         var idxs = new List<int>() { 0 };
         foreach (var l in lines)
         {
-            LineTools.Render(l, points, idxs, color);
+            LineTools.Render(l, points, idxs, color, false);
         }
     }
 

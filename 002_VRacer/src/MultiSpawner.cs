@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using JMultiplayer;
 using Photon.Pun;
 using Photon.Realtime;
 using Meltetor;

@@ -4,7 +4,6 @@ using DG.Tweening;
 using FMOD.Studio;
 using FMODUnity;
 using Meltetor.StateMachines;
-using Meltetor.Timers;
 using Meltetor.VR;
 using UnityEngine;
 using UnityEngine.Audio;

@@ -2,13 +2,11 @@ using System;
 using Meltetor.VR;
 using Cinemachine;
 using Newtonsoft.Json;
-using Speedrunner.Agent;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
 using VRacer.UI.View;
-using VRacer.UI.View.Loader;
 using Object = UnityEngine.Object;
 
 /// <summary>

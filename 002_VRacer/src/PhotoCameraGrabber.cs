@@ -1,6 +1,5 @@
 using Meltetor.VR;
 using UnityEngine;
-using VRacer.Procedural.Track.Segments;
 
 public class PhotoCameraGrabber : MonoBehaviour
 {

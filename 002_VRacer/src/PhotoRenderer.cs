@@ -1,4 +1,3 @@
-using Speedrunner.Agent;
 using UnityEngine;
 using UnityEngine.UI;
 using usky;

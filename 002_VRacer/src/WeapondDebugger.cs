@@ -1,4 +1,3 @@
-using Meltetor.Audio;
 using UnityEngine;
 
 public class WeapondDebugger : MonoBehaviour

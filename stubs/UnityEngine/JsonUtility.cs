@@ -45,6 +45,11 @@ namespace UnityEngine
             NullValueHandling = NullValueHandling.Include
         };
 
+        public static string ToJson(object obj, bool prettyPrint = false)
+        {
+            return obj == null ? "" : JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, Settings);
+        }
+
         public static T FromJson<T>(string json) { return (T)FromJson(json, typeof(T)); }
 
         internal static object FromJson(string json, Type type)

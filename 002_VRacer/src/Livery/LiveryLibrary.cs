@@ -142,7 +142,7 @@ namespace Livery
         /// 3,021,005. DecodeStoreId recovers them only while liveryIndex stays within 0..998,
         /// liveryType within 0..9 and variation within 0..99.
         /// </summary>
-        public static int GetLiveryStoreId(LiveryType liveryType, int type, int variation, int liveryIndex)
+        public static int GetLiveryStoreId(LiveryType liveryType, int type, int variation, int liveryIndex = 0)
         {
             return type * TYPE_OFFSET + variation * VAR_OFFSET + (int)liveryType * LIVERYTYPE_OFFSET + (liveryIndex + 1);
         }

@@ -21,7 +21,7 @@ namespace Meltetor {
     {
       LobbyManager.Instance.DisplayPopup(new PopupContext("fullscreen title",
         "fullscreen help", PopupContext.Mode.YesNo, true,
-        onValidate: () => { _fullscreenReplay = Instantiate(fullscreenReplay);}));
+        okCallback: () => { _fullscreenReplay = Instantiate(fullscreenReplay);}));
       
       
     }

@@ -31,7 +31,7 @@ namespace Meltetor
             {
                 JMonoSingleton<LobbyManager>.Instance.DisplayPopup(new PopupContext(
                     "no replay title", "no replay warning", PopupContext.Mode.Okay,
-                    closeOnConfirm: true, confirm: () => { JMonoSingleton<StateManager>.Instance.GetStateMachine("ui").PopState(); }));
+                    okCallback: () => { JMonoSingleton<StateManager>.Instance.GetStateMachine("ui").PopState(); }));
                 return;
             }
 

@@ -2,9 +2,7 @@ using UnityEngine;
 using FMODUnity;
 using Cinemachine;
 using UnityEngine.Rendering.Universal;
-using Meltetor.Photon;
 using Meltetor.UI;
-using Meltetor.Localization;
 using Meltetor.StateMachines;
 
 namespace Meltetor 

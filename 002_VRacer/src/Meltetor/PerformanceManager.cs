@@ -177,7 +177,8 @@ namespace Meltetor
         {
             Low = 0,
             Medium = 1,
-            High = 2
+            High = 2,
+            HighFPS = 3
         }
 
         /// <summary>

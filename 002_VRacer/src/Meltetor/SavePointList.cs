@@ -6,7 +6,6 @@ using UnityEngine.UI;
 using Meltetor.UI;
 using Meltetor.UI.Interface;
 using System;
-using VRacer.UI.List;
 using VRacer.DataModel;
 using VRacer.UI.View;
 

@@ -136,6 +136,19 @@ namespace UnityEngine.Playables
 
         public void SetTimeUpdateMode(DirectorUpdateMode value) { if (IsValid()) m_Data.updateMode = value; }
 
+        public bool Connect(Playable source, int sourceOutputPort, Playable destination, int destinationInputPort)
+        {
+            if (source.m_Node == null || destination.m_Node == null || destinationInputPort < 0) return false;
+            if (destinationInputPort >= destination.m_Node.inputs.Count) destination.m_Node.SetInputCount(destinationInputPort + 1);
+            destination.m_Node.inputs[destinationInputPort] = source.m_Node;
+            return true;
+        }
+
+        public void Disconnect(Playable input, int inputPort)
+        {
+            if (input.m_Node != null && inputPort >= 0 && inputPort < input.m_Node.inputs.Count) input.m_Node.inputs[inputPort] = null;
+        }
+
         public Playable GetRootPlayable(int index)
         {
             List<PlayableNode> roots = IsValid() ? Roots() : new List<PlayableNode>();
@@ -177,6 +190,20 @@ namespace UnityEngine.Animations
         public void SetInputWeight(int inputIndex, float weight) { m_Playable.SetInputWeight(inputIndex, weight); }
 
         public static implicit operator Playable(AnimationMixerPlayable playable) { return playable.m_Playable; }
+    }
+
+    public struct AnimationClipPlayable
+    {
+        internal Playable m_Playable;
+
+        public AnimationClip clip { get; private set; }
+
+        public static AnimationClipPlayable Create(PlayableGraph graph, AnimationClip clip)
+        {
+            return new AnimationClipPlayable { m_Playable = Playable.Create(graph), clip = clip };
+        }
+
+        public static implicit operator Playable(AnimationClipPlayable playable) { return playable.m_Playable; }
     }
 
     public struct AnimationPlayableOutput

@@ -49,7 +49,8 @@ namespace VRacer.DataModel
             End,
             CheckPoint,
             Pickup,
-            AISpeed
+            AISpeed,
+            Preloader
         }
     }
 }

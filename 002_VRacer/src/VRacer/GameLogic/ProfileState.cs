@@ -279,7 +279,7 @@ namespace VRacer.GameLogic
                     JMonoSingleton<ServerManager>.Instance.SaveToScreenshotLibrary(tex);
                     Destroy(tex);
                 },
-                ()=> Destroy(tex), null, null));
+                ()=> Destroy(tex)));
             }));
         }
 

@@ -6,7 +6,6 @@ using Livery;
 using Newtonsoft.Json;
 using VRacer.TrackEditor;
 using VRacer.Leaderboard;
-using VRacer.Service;
 
 namespace VRacer.Server
 {

@@ -13,6 +13,7 @@ public class FurnitureTestTrackSequence : ITrackSequence
 
     public float Length => length;
     public float TrackHeight => 0;
+    public float FurnitureWallColliderSpacing => 10;
 
     protected Vector3 Forward => Vector3.forward;
 

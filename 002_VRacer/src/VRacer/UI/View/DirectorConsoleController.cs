@@ -150,7 +150,7 @@ namespace VRacer.UI.View
 
         public void ShowDirectoKeyFrameHelp()
         {
-            PopupContext ctx = new PopupContext("replay help title", "replay help", PopupContext.Mode.Ok, true, null, null, null, null, null);
+            PopupContext ctx = new PopupContext("replay help title", "replay help", PopupContext.Mode.Ok, true, null, null, null);
             JMonoSingleton<LobbyManager>.Instance.DisplayPopup(ctx);
         }
 
@@ -225,9 +225,9 @@ namespace VRacer.UI.View
                                     JMonoSingleton<Meltetor.StateMachines.StateManager>.Instance.GetStateMachine("ui").PushState("director");
                                 });
                             },
-                            null, null, null));
+                            null));
                     },
-                    null, null, null));
+                    null));
             });
             }
     }

@@ -1,12 +1,6 @@
-using BestHTTP;
-using BestHTTP.JSON;
-using MyBox;
 using TMPro;
 using UnityEngine;
-using VRacer.Control;
-using VRacer.Photon;
 using VRacer.Server;
-using VRacer.Service;
 using VRacer.UI.View;
 
 namespace VRacer.UI.View {

@@ -1,10 +1,7 @@
 using TMPro;
 using UnityEngine;
-using VRacer.Control;
-using VRacer.Service;
 using VRacer.UI.View;
 using UnityEngine.UI;
-using VRacer.UI.Controller;
 using Meltetor.UI;
 
 namespace VRacer.UI.View {

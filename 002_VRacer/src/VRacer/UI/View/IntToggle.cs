@@ -14,7 +14,7 @@ namespace VRacer.UI.View
 		protected Toggle _toggle;
 		protected int _id;
 
-		protected void InitToggle(PropertyController<int> prop, bool interactable)
+		protected void InitToggle(PropertyController<int> prop, bool interactable = true)
 		{
 			_prop = prop;
 			_toggle = GetComponentInChildren<Toggle>();

@@ -1,15 +1,14 @@
 using System.Collections;
 using System.Collections.Generic;
-using Cinemachine.Utility;
 using Meltetor;
 using Meltetor.StateMachines;
 using Meltetor.UI;
+using Livery;
 using Photon.Pun;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using VRacer.Livery;
 
 namespace VRacer.UI.View
 {

@@ -116,6 +116,14 @@ namespace VRacer.UI.View
             Animate
         }
 
+        /// <summary>
+        /// The panel modes by name, for SetMode.
+        /// </summary>
+        public static class PanelMode
+        {
+            public const int Live = (int)Mode.Aim;
+        }
+
         public event Action<Mode> OnModeChanged;
         public event Action OnExit;
 

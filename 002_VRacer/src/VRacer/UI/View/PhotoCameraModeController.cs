@@ -1,10 +1,6 @@
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
-using VRacer.Core.Settings;
-using VRacer.EscapeMenu;
-using VRacer.Extensions;
-using VRacer.Settings;
 
 namespace VRacer.UI.View
 {

@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Meltetor.StateMachines;
 using TMPro;
-using Meltetor.Extentions;
 using Meltetor.VR;
 using Meltetor.UI;
 using VRacer.UI;
@@ -88,7 +87,7 @@ namespace VRacer.UI.View
                 // always leaves a nonzero xp.
                 if (Globals.Profile.raceHistory.xp == 0)
                     Globals.Profile.raceHistory.xp = 10;
-                Globals.Profile.Save(onlineChanged: false);
+                Globals.Profile.Save(forceSaveToServer: false);
 
                 _sm.PushNextSiblingState();
             }

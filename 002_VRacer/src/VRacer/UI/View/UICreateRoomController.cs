@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Meltetor;
 using Meltetor.UI;
+using Meltetor.StateMachines;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -19,9 +20,9 @@ namespace VRacer.UI.View
         public TextMeshProUGUI code;
         public GameObject codeDisplay;
         public ComboSliderController reservedController;
-        public PropertyController<bool> isSpectator = new PropertyController<bool>(defaultValue: false);
-        public PropertyController<bool> isPrivateRoom = new PropertyController<bool>(defaultValue: false);
-        public PropertyController<int> reserved = new PropertyController<int>(defaultValue: 0);
+        public PropertyController<bool> isSpectator = new PropertyController<bool>(false);
+        public PropertyController<bool> isPrivateRoom = new PropertyController<bool>(false);
+        public PropertyController<int> reserved = new PropertyController<int>(0);
         // Start is called before the first frame update
         void Start()
         {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Meltetor.StateMachines;
-using Meltetor.Extentions;
 
 namespace VRacer.UI.View
 {

@@ -1,6 +1,5 @@
 using System.Collections;
 using UnityEngine;
-using VRacer.Service;
 
 
 namespace VRacer.UI.View {

@@ -3,13 +3,9 @@ using System.Collections.Generic;
 using Cinemachine;
 using DG.Tweening;
 using Meltetor;
-using Meltetor.App.ErrorHandling;
-using Meltetor.Events;
-using Meltetor.Net;
 using Meltetor.StateMachines;
 using Meltetor.UI;
 using Meltetor.UI.Interface;
-using Meltetor.UI.View;
 using Photon.Pun;
 using Photon.Realtime;
 using TMPro;
@@ -17,13 +13,8 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions;
-using VRacer.AI;
-using VRacer.Data;
-using VRacer.Data.Profile;
 using VRacer.DataModel;
-using VRacer.Physics;
 using VRacer.Server;
-using VRacer.Server.Data;
 using VRacer.TrackEditor;
 namespace VRacer.UI.View
 {

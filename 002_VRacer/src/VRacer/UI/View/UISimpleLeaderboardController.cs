@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using VRacer.Control;
 using VRacer.Leaderboard;
 using VRacer.Server;
 

@@ -1,4 +1,3 @@
-using JExtensions;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

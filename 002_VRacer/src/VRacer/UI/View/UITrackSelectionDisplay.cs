@@ -137,7 +137,7 @@ namespace VRacer.UI.View
 			// unknown.
 			if (!planetSystem.InProgress && desc != null)
 			{
-				planetSystem.GetComponent<PlanetRotate>().Init(desc.latitude, desc.longitude, move: false, delegate
+				planetSystem.GetComponent<PlanetRotate>().Init(desc.latitude, desc.longitude, slow: false, delegate
 				{
 					trackDescription.Init(desc.name, desc.difficulty.ToString(), desc.comfort.ToString(), desc.latitude, desc.longitude);
 				});

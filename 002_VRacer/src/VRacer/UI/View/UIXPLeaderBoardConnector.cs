@@ -1,10 +1,8 @@
 using DG.Tweening;
 using System.Collections.Generic;
 using UnityEngine;
-using VRacer.Control;
 using VRacer.Leaderboard;
 using VRacer.Server;
-using VRacer.Service;
 
 namespace VRacer.UI.View {    
     /// <summary>

@@ -1,0 +1,70 @@
+using System;
+using Meltetor.StateMachines;
+using UnityEngine;
+
+/// <summary>
+/// Follows the bike during a race and holds the in-race windows (uiAnchor) and the pause window.
+/// The pause input toggles the pause while EnablePause is set: time stops, the pause window shows
+/// and OnPause fires. Abort leaves the race through the game state machine's abort state, then
+/// restarts it or goes back to the menu.
+/// </summary>
+public class InGamePauseController : JMonoBehaviour
+{
+    public Transform uiAnchor;
+    public GameObject pauseWindow;
+    public string abortState = "abortrace";
+
+    public bool EnablePause { get; set; } = true;
+    public bool Paused { get; private set; }
+
+    public event Action OnPause;
+
+    private void OnEnable()
+    {
+        if (pauseWindow)
+        {
+            pauseWindow.SetActive(false);
+        }
+    }
+
+    private void OnDisable()
+    {
+        if (Paused)
+        {
+            TogglePause();
+        }
+    }
+
+    private void Update()
+    {
+        if (EnablePause && InputProxy.Exists && InputProxy.Instance.PressPause != null && InputProxy.Instance.PressPause())
+        {
+            TogglePause();
+        }
+    }
+
+    public void TogglePause()
+    {
+        Paused = !Paused;
+        Time.timeScale = Paused ? 0f : 1f;
+        AudioListener.pause = Paused;
+        if (pauseWindow)
+        {
+            pauseWindow.SetActive(Paused);
+        }
+        if (Paused)
+        {
+            OnPause?.Invoke();
+        }
+    }
+
+    public void Abort(bool restart)
+    {
+        if (Paused)
+        {
+            TogglePause();
+        }
+        Globals.restart = restart;
+        JMonoSingleton<StateManager>.Instance.GetStateMachine("game").PushState(abortState);
+    }
+}
