@@ -23,6 +23,9 @@ namespace VRacerStart
             "  seconds S    run S seconds of game time\n" +
             "  key K        press and release the key K (a KeyCode name, e.g. Escape, A, Alpha1)\n" +
             "  press B      press and release the VR button B (a VRInput.Button name, e.g. One, Start)\n" +
+            "  down X       hold down X: a key, a VR button, or mouse (the left mouse button)\n" +
+            "  up X         let go X\n" +
+            "  mouse X Y    put the pointer at X, Y: fractions of the screen from its lower left corner\n" +
             "  click PATH   click the active UI object at PATH (the full path, or its unique end)\n" +
             "  screen       print what is on screen: the texts and controls of the active canvases\n" +
             "  quit         quit (also at the end of input)";
@@ -119,6 +122,42 @@ namespace VRacerStart
                         }
                         Scenes.PressVRButton(button);
                         Frames(2);
+                        return true;
+                    }
+                case "down":
+                case "up":
+                    {
+                        bool down = command == "down";
+                        KeyCode key;
+                        VRInput.Button button;
+                        if (arg == "mouse")
+                        {
+                            EngineHost.SetKey(KeyCode.Mouse0, down);
+                        }
+                        else if (Enum.TryParse(arg, true, out key))
+                        {
+                            EngineHost.SetKey(key, down);
+                        }
+                        else if (Enum.TryParse(arg, true, out button))
+                        {
+                            Scenes.SetVRButton(button, down);
+                        }
+                        else
+                        {
+                            return Bad(line);
+                        }
+                        Frames(1);
+                        return true;
+                    }
+                case "mouse":
+                    {
+                        string[] xy = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                        float x, y;
+                        if (xy.Length != 2 || !float.TryParse(xy[0], NumberStyles.Float, CultureInfo.InvariantCulture, out x) || !float.TryParse(xy[1], NumberStyles.Float, CultureInfo.InvariantCulture, out y))
+                        {
+                            return Bad(line);
+                        }
+                        EngineHost.SetMousePosition(new Vector3(x * UnityEngine.Screen.width, y * UnityEngine.Screen.height, 0f));
                         return true;
                     }
                 case "click":

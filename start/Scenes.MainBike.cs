@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Livery;
 using UnityEngine;
 using VRacer.Bike;
@@ -13,8 +14,36 @@ namespace VRacerStart
     {
         private static void BuildMainBike()
         {
-            GameObject bike = New("MainBike");
-            Transform motoRoot = New("MotoRoot", bike.transform).transform;
+            Bike("MainBike", BikeEngine.BikeType.Player);
+
+            // the race's managers: the opponents (the player among them, the others made from the
+            // bike's template), the ride recorder, replays and their films
+            Add<Meltetor.RaceReplayManager>(New("RaceReplayManager"));
+            Add<Meltetor.FilmController>(New("FilmController"));
+            Add<OpponentManager>(New("OpponentManager"), o =>
+            {
+                o.replayTemplate = EngineHost.Asset(() => Bike("Opponent", BikeEngine.BikeType.AI)).GetComponent<BikeEngine>();
+                o.opponentNames = new[] { "Ava", "Bo", "Cy", "Dee", "Eli" };
+                o.opponentSkins = new string[] { null };
+            });
+            Add<BikeRecorder>(New("BikeRecorder"));
+            // the player's input: it gives the main bike its input (the mouse outside VR) at start
+            Add<InputController>(New("InputController"));
+
+            BuildWeapons();
+            BuildLivery();
+            BuildRace();
+        }
+
+        /// <summary>
+        /// A bike: the engine with the parts its code reads, its gear box and its engine sound. The
+        /// bike's own object is what moves (the mover's root and the engine's motoRoot, with the
+        /// rigidbody and the collider); its first child is the banking moto.
+        /// </summary>
+        private static GameObject Bike(string name, BikeEngine.BikeType type)
+        {
+            GameObject bike = New(name);
+            Transform motoRoot = bike.transform;
             Transform moto = New("Moto", motoRoot).transform;
             Transform model = New("Model", moto).transform;
             Transform model3D = New("Model3D", moto).transform;
@@ -28,17 +57,38 @@ namespace VRacerStart
             Add<Rigidbody>(motoRoot.gameObject, r => r.isKinematic = true);
             CapsuleCollider capsule = Add<CapsuleCollider>(motoRoot.gameObject);
 
-            GameObject gears = New("Gears", bike.transform);
-            Add<Gears>(gears, g => g.gearSettings = Load<GearSettingsData>("Settings/GearSettings"));
+            Gears gearBox = Add<Gears>(bike, g => g.gearSettings = Load<GearSettingsData>("Settings/GearSettings"));
             Add<BikeMoverController>(bike, m =>
             {
                 m.root = motoRoot;
                 m.capsule = capsule;
+                m.floor = (1 << LayerMask.NameToLayer("Track")) | (1 << LayerMask.NameToLayer("TrackBorder"));
+                m.borderLayer = LayerMask.NameToLayer("TrackBorder");
+                Set(m, "_gears", gearBox);
             });
-            Add<BikePickupController>(bike);
+            // the start line's calibration (on while the rider waits there): the box the rider grabs to place the view
+            GameObject box = New("CalibrationBox", bike.transform, false);
+            Add<Calibration>(bike, c =>
+            {
+                c.calibrationBox = box;
+                c.grabber = Add<VRGrabWorld>(box);
+                c.enabled = false;
+            });
+            // the energy: below half, the engine's power falls with it (to half, when empty)
+            Add<BikePickupController>(bike, p =>
+            {
+                p.lowEnergyEngineDamage = AnimationCurve.Linear(0f, 0.5f, 0.5f, 1f);
+                p.smokeEffect = EngineHost.Asset(() => New("Smoke"));
+            });
+            Add<BikeFloorCollision>(bike);
+            Add<BikeFx>(bike, f =>
+            {
+                f.engineSound = Add<FMODUnity.StudioEventEmitter>(New("OpponentEngine", bike.transform));
+                f.effects = new List<BikeFx.Fx>();
+            });
             Add<BikeEngine>(bike, b =>
             {
-                b.currentType = BikeEngine.BikeType.Player;
+                b.currentType = type;
                 b.motoRoot = motoRoot;
                 b.moto = moto;
                 b.model = model;
@@ -49,16 +99,9 @@ namespace VRacerStart
             Add<BikeFade>(bike, f =>
             {
                 f.model3D = model3D;
-                f.useFade = false;
+                f.useFade = type != BikeEngine.BikeType.Player;
             });
-
-            // the race's managers: the opponents (the player among them), replays and their films
-            Add<Meltetor.RaceReplayManager>(New("RaceReplayManager"));
-            Add<Meltetor.FilmController>(New("FilmController"));
-            Add<OpponentManager>(New("OpponentManager"));
-
-            BuildWeapons();
-            BuildLivery();
+            return bike;
         }
 
         /// <summary>The engine sound (a prefab): FMOD emitters for the engine, the borders and the curbs.</summary>
@@ -86,9 +129,10 @@ namespace VRacerStart
         {
             Add<PickupManager>(New("PickupManager"), p =>
             {
+                p.nonExclusivePickups = new List<Pickup> { Pickup.AutoTurbo };
                 p.explosionData = ScriptableObject.CreateInstance<ExplosionData>();
-                p.mine = Prefab<Mine>("Mine");
-                p.neonCoin = Prefab<NeonCoin>("NeonCoin");
+                p.mine = Solid<Mine>("Mine");
+                p.neonCoin = Solid<NeonCoin>("NeonCoin");
                 p.missile = Prefab<Missile>("Missile");
                 p.laser = Prefab<Laser>("Laser");
                 p.machineGun = Prefab<MachineGun>("MachineGun");
@@ -130,6 +174,18 @@ namespace VRacerStart
                 }
             }
             return models;
+        }
+
+        /// <summary>A prefab of a thing the bikes hit: the component, a trigger sphere and a renderer.</summary>
+        private static T Solid<T>(string name) where T : Component
+        {
+            return EngineHost.Asset(() =>
+            {
+                GameObject go = New(name);
+                Add<SphereCollider>(go, c => Set(c, "m_IsTrigger", true));
+                Add<MeshRenderer>(go);
+                return Add<T>(go).gameObject;
+            }).GetComponent<T>();
         }
 
         /// <summary>A prefab holding one component and nothing else.</summary>

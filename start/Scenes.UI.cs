@@ -35,12 +35,14 @@ namespace VRacerStart
             // the menu root; its pages follow the "ui" state machine: the splash, then the menu
             // panel (every "main" state) with the main menu's buttons (selectmode)
             GameObject ui = New("UI");
+            Add<UIMessageAnchor>(New("MessageAnchor", ui.transform), a => a.canvasToFade = new List<CanvasGroup>());
             GameObject states = New("States", ui.transform);
             Add<StateListenerActivator>(states, a => a.stateMachine = "ui");
             BuildSplash(states.transform);
             UIMainPanelController panel = BuildMainPanel(states.transform);
             BuildSelectMode(states.transform);
-            Add<UICoreController>(ui, c => c.mainPanel = panel);
+            UICoreController core = Add<UICoreController>(ui, c => c.mainPanel = panel);
+            BuildRacePages(states.transform, core);
         }
 
         /// <summary>The menu panel, shown in the "main" states: a canvas with the title, the player's name and the lists the pages fill.</summary>
@@ -77,6 +79,7 @@ namespace VRacerStart
                 p.nav = nav;
                 p.tabBackground = tabBackground;
                 p.navButtonTemplate = NavButtonTemplate();
+                p.tabTemplate = TabTemplate();
             });
         }
 
@@ -115,6 +118,21 @@ namespace VRacerStart
                 Add<RankDisplay>(rank, r => r.label = rankLabel);
                 return go;
             }).transform;
+        }
+
+        /// <summary>A tab of the menu panel (a prefab): a toggle with its localized label.</summary>
+        private static Toggle TabTemplate()
+        {
+            return EngineHost.Asset(() =>
+            {
+                GameObject go = NewUI("Tab", null);
+                Add<Image>(go);
+                Add<Toggle>(go);
+                GameObject label = NewUI("Label", go.transform);
+                Add<TextMeshProUGUI>(label);
+                Add<LocalizedText>(label, t => t.space = "tab");
+                return go;
+            }).GetComponent<Toggle>();
         }
 
         /// <summary>The splash: the intro timeline plays (and holds) until the profile is loaded, then the main menu opens.</summary>

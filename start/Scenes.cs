@@ -21,6 +21,10 @@ namespace VRacerStart
 
         public static void Register()
         {
+            ProjectSettings project = JsonUtility.FromJson<ProjectSettings>(Load<TextAsset>("Settings/Project").text);
+            EngineHost.SetLayerNames(project.layers);
+            Time.fixedDeltaTime = project.fixedTimestep;
+            RegisterTracks();
             EngineHost.RegisterScene(BootScene, BuildBoot);
             EngineHost.RegisterScene("MainBike", BuildMainBike);
             EngineHost.RegisterScene("UI", BuildUI);
@@ -47,6 +51,8 @@ namespace VRacerStart
                 g.gameCamera = gameCamera;
                 g.uiCamera = uiCamera;
                 g.hudCamera = hudCamera;
+                g.pickupPrefabs = new[] { PickupPrefab("Turbo", PickupTypes("Settings/PickupsTurbo"), Pickup.AutoTurbo), PickupPrefab("Weapon", PickupTypes("Settings/PickupsWeapon"), Pickup.RandomWeapon) };
+                Set(g, "_turnHelper", Prefab<TrackTurnHelper>("TurnHelper"));
             });
             Add<VRRendering>(New("VRRendering"), r => Set(r, "_head", gameCamera.transform));
             Add<PerformanceManager>(New("PerformanceManager"));
@@ -96,10 +102,19 @@ namespace VRacerStart
 
             Add<JobManager>(New("JobManager"));
             Add<SavePointManager>(New("SavePointManager"));
-            Add<TrackManager>(New("TrackManager"));
-            Add<UnityAudioSoundManager>(New("SoundManager"), m => m.defaultUIAudioSource = Add<AudioSource>(New("UIAudioSource", rig.transform)));
+            Add<TrackManager>(New("TrackManager"), t =>
+            {
+                t.warmup = EngineHost.Asset(() => New("Warmup"));
+                t.trackHelperMaterial = new Material(Shader.Find("Unlit/Color"));
+            });
+            Add<UnityAudioSoundManager>(New("SoundManager"), m =>
+            {
+                m.defaultUIAudioSource = Add<AudioSource>(New("UIAudioSource", rig.transform));
+                m.assets = SoundAssets();
+            });
             Add<PhotonLauncher>(New("PhotonLauncher"));
 
+            BuildRaceManagers();
             Add<SceneLoader>(New("SceneLoader"));
         }
 
@@ -125,11 +140,30 @@ namespace VRacerStart
             s.progressionProduction = Load<Progression>("Settings/Progression");
             s.gearSettingsProduction = new[] { Load<GearSettingsData>("Settings/GearSettings") };
             s.bikesProduction = BikeModels();
+            s.scoreCalculator = Load<VRacer.DataModel.ScoreCalculatorData>("Settings/ScoreCalculator");
             return s;
         }
 
 
         // ---- the host's input ----
+
+        /// <summary>Holds down or lets go a VRInput button, through the input its mapping reads.</summary>
+        public static void SetVRButton(VRInput.Button button, bool down)
+        {
+            VRTrigger trigger = VRInput.Exists ? VRInput.GetTrigger(button) : null;
+            if (trigger == null || trigger.type != VRTrigger.Type.Button)
+            {
+                Console.WriteLine("no VR mapping for " + button);
+            }
+            else if (!string.IsNullOrEmpty(trigger.axisName))
+            {
+                EngineHost.SetButton(trigger.axisName, down);
+            }
+            else
+            {
+                EngineHost.SetKey(trigger.keyCode, down);
+            }
+        }
 
         /// <summary>Presses a VRInput button through the input its mapping reads, and releases it.</summary>
         public static void PressVRButton(VRInput.Button button)
@@ -154,6 +188,14 @@ namespace VRacerStart
         }
 
         // ---- helpers ----
+
+        /// <summary>The project's settings the game depends on, as Settings/Project.json holds them: the physics step (90 a second, the race timer's rate) and the layer names by index.</summary>
+        [Serializable]
+        private class ProjectSettings
+        {
+            public float fixedTimestep;
+            public string[] layers;
+        }
 
         /// <summary>AssetLocator's serialized paths, as Settings/AssetLocator.json holds them.</summary>
         [Serializable]

@@ -31,6 +31,18 @@ namespace UnityEngine
             return mask;
         }
 
+        /// <summary>The project's layer names (its tag manager), by index; empty ones stay unnamed.</summary>
+        internal static void SetNames(string[] names)
+        {
+            lock (LayerNames)
+            {
+                for (int i = 0; i < names.Length && i < LayerNames.Length; i++)
+                {
+                    if (!string.IsNullOrEmpty(names[i])) LayerNames[i] = names[i];
+                }
+            }
+        }
+
         /// <summary>Index of the named layer, or -1 when no layer has that name.</summary>
         public static int NameToLayer(string layerName)
         {

@@ -21,8 +21,10 @@ namespace UnityEngine
         private Vector3 m_AngularVelocity;
         private bool m_HasTargetPosition;
         private Vector3 m_TargetPosition;
+        private Vector3 m_PositionWhenMoved;
         private bool m_HasTargetRotation;
         private Quaternion m_TargetRotation;
+        private Quaternion m_RotationWhenMoved;
 
         public Rigidbody()
         {
@@ -79,18 +81,20 @@ namespace UnityEngine
             set { transform.rotation = value; }
         }
 
-        /// <summary>Moves the body to position at the next physics step.</summary>
+        /// <summary>Moves the body to position at the next physics step, unless its Transform is moved before then (the later teleport wins).</summary>
         public void MovePosition(Vector3 position)
         {
             m_HasTargetPosition = true;
             m_TargetPosition = position;
+            m_PositionWhenMoved = transform.position;
         }
 
-        /// <summary>Turns the body to rot at the next physics step.</summary>
+        /// <summary>Turns the body to rot at the next physics step, unless its Transform is turned before then.</summary>
         public void MoveRotation(Quaternion rot)
         {
             m_HasTargetRotation = true;
             m_TargetRotation = rot.normalized;
+            m_RotationWhenMoved = transform.rotation;
         }
 
         /// <summary>MovePosition and MoveRotation together.</summary>
@@ -110,6 +114,10 @@ namespace UnityEngine
         internal void Step(float dt, Vector3 gravity)
         {
             Transform t = transform;
+            if (m_HasTargetPosition && t.position != m_PositionWhenMoved)
+            {
+                m_HasTargetPosition = false;
+            }
             if (m_HasTargetPosition)
             {
                 if (m_IsKinematic && dt > 0f) m_Velocity = (m_TargetPosition - t.position) / dt;

@@ -11,5 +11,11 @@ namespace UnityEngine
         {
             unityEvent.AddPersistent(target, methodName);
         }
+
+        /// <summary>Adds a persistent call of target's method with a bool argument set in the scene.</summary>
+        public static void AddPersistentListener(UnityEventBase unityEvent, Object target, string methodName, bool argument)
+        {
+            unityEvent.AddPersistent(target, methodName, argument);
+        }
     }
 }
