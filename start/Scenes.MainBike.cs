@@ -137,6 +137,17 @@ namespace VRacerStart
                 p.laser = Prefab<Laser>("Laser");
                 p.machineGun = Prefab<MachineGun>("MachineGun");
                 p.homingMissile = Prefab<HomingMissile>("HomingMissile");
+                p.homingMissileTarget = EngineHost.Asset(() =>
+                {
+                    GameObject go = New("HomingMissileLock");
+                    Add<HomingMissileLock>(go, l =>
+                    {
+                        l.canvasTryLock = Add<TargetHUDController>(New("TryLock", go.transform));
+                        l.canvasLocked = Add<TargetHUDController>(New("Locked", go.transform));
+                        l.lockingFill = Add<UnityEngine.UI.Image>(New("Fill", go.transform));
+                    });
+                    return go;
+                }).GetComponent<HomingMissileLock>();
                 p.emp = Prefab<EMP>("EMP");
                 p.killerDrone = Prefab<KillerDrone>("KillerDrone");
             });

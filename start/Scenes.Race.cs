@@ -24,6 +24,7 @@ namespace VRacerStart
         private static void BuildRaceManagers()
         {
             Add<TimeManager>(New("TimeManager"));
+            Add<AnalyticsManager>(New("AnalyticsManager"));
             GameObject leaderboards = New("LeaderBoardService");
             Add<LeaderBoardService>(leaderboards, l =>
             {
@@ -34,6 +35,7 @@ namespace VRacerStart
                 l.gsweeklyChallengeLeaderboard = Add<VRacer.Leaderboard.NodeServerLeaderBoardManager>(New("WeeklyOnline", leaderboards.transform));
                 l.gsNeonLeaderboard = Add<VRacer.Leaderboard.NodeServerLeaderBoardManager>(New("NeonOnline", leaderboards.transform));
             });
+            Add<VRacer.Leaderboard.QuickRaceLeaderBoardManager>(leaderboards);
             GameObject music = New("MusicManager");
             Add<MusicManager>(music, m =>
             {
@@ -234,24 +236,36 @@ namespace VRacerStart
         }
 
         /// <summary>
-        /// The pages that start a race: quick race (free race against the AI) and time trial, each
-        /// a track list (UITrackSelector, on the menu panel's tabs and list), the mode's options
-        /// (OptionsGameModeController) and the play button (UICoreController.TryPlay).
+        /// The pages that start a race, and the results: the quick race's modes
+        /// (Settings/QuickRaceMenu.json: combat, eliminator, free ride, neon) and time trial lead to
+        /// the race setup (the track list of UITrackSelector on the menu panel's tabs and list, the
+        /// mode's options of OptionsGameModeController, the play button: UICoreController.TryPlay);
+        /// after a race, the podium.
         /// </summary>
         private static void BuildRacePages(Transform states, UICoreController core)
         {
+            GameObject modes = New("QuickRaceModes", states);
+            Add<StateActivated>(modes, s => s.statePattern = new ListeningToStates { states = "quickrace", searchPattern = StateSearchPattern.OnlyThisState });
+            Add<UINavController>(modes, n => n.buttons = JsonUtility.FromJson<MainMenuSettings>(Load<TextAsset>("Settings/QuickRaceMenu").text).buttons);
+
             GameObject page = NewUI("RaceSetup", states);
-            Add<StateActivated>(page, s => s.statePattern = new ListeningToStates { states = "quickrace,timetrial", searchPattern = StateSearchPattern.OnlyThisState });
+            Add<StateActivated>(page, s => s.statePattern = new ListeningToStates { states = RaceSetupStates, searchPattern = StateSearchPattern.OnlyThisState });
             Add<Canvas>(page);
             Add<GraphicRaycaster>(page);
             Add<GameTypeState>(page, s => s.mapping = new[]
             {
-                new GameTypeState.StateToGameType { state = "quickrace", type = GameType.QuickRace },
+                new GameTypeState.StateToGameType { state = "combat", type = GameType.QuickRace },
+                new GameTypeState.StateToGameType { state = "eliminator", type = GameType.QuickRace },
+                new GameTypeState.StateToGameType { state = "freeride", type = GameType.QuickRace },
+                new GameTypeState.StateToGameType { state = "neon", type = GameType.QuickRace },
                 new GameTypeState.StateToGameType { state = "timetrial", type = GameType.QuickRace }
             });
             Add<GameModeState>(page, s => s.mapping = new[]
             {
-                new GameModeState.StateToGameMode { state = "quickrace", mode = GameMode.FreeForAll },
+                new GameModeState.StateToGameMode { state = "combat", mode = GameMode.Combat },
+                new GameModeState.StateToGameMode { state = "eliminator", mode = GameMode.Eliminator },
+                new GameModeState.StateToGameMode { state = "freeride", mode = GameMode.FreeForAll },
+                new GameModeState.StateToGameMode { state = "neon", mode = GameMode.MineAttack },
                 new GameModeState.StateToGameMode { state = "timetrial", mode = GameMode.TimeTrial }
             });
             Button play = MenuButton(page.transform, "Play", core, "TryPlay");
@@ -262,7 +276,14 @@ namespace VRacerStart
                 s.medalCounter = MedalCounter(page.transform);
             });
             BuildGameModeOptions(page.transform);
+            BuildPodium(states);
+
+            GameObject backToMenu = New("BackToMenu", states);
+            Add<StateActivated>(backToMenu, s => s.statePattern = new ListeningToStates { states = "backtomenu", searchPattern = StateSearchPattern.OnlyThisState });
+            Add<BackToMenuState>(backToMenu);
         }
+
+        private const string RaceSetupStates = "combat,eliminator,freeride,neon,timetrial";
 
         /// <summary>A track of the list (a prefab): a toggle with the track's name, thumbnail, medal and locks.</summary>
         private static UITrackToggle TrackToggleTemplate()
@@ -305,15 +326,18 @@ namespace VRacerStart
         }
 
         /// <summary>
-        /// The modes' options, each group shown on the page of its mode: the free race's (laps,
-        /// opponents, difficulty, weapons, turbo, engine; behind its options button), the time
-        /// trial's (ghosts, engine); the others' groups stay hidden here.
+        /// The modes' options, each group shown on the page of its mode: combat's and the
+        /// eliminator's (laps, difficulty, engine), the free race's (laps, opponents, difficulty,
+        /// weapons, turbo, engine; behind its options button), neon's (difficulty), the time
+        /// trial's (ghosts, engine); the weekly challenge's stays hidden here.
         /// </summary>
         private static void BuildGameModeOptions(Transform parent)
         {
             GameObject go = NewUI("Options", parent);
-            GameObject free = ModeGroup("FreeRace", go.transform, "quickrace");
+            GameObject combat = ModeGroup("Combat", go.transform, "combat,eliminator");
+            GameObject free = ModeGroup("FreeRace", go.transform, "freeride");
             GameObject freeOptions = NewUI("FreeRaceOptions", free.transform);
+            GameObject neon = ModeGroup("Neon", go.transform, "neon");
             GameObject timeTrial = ModeGroup("TimeTrial", go.transform, "timetrial");
             GameObject others = NewUI("Others", go.transform);
             others.SetActive(false);
@@ -328,11 +352,11 @@ namespace VRacerStart
                 o.freeEngine = ComboSlider(freeOptions.transform, "Engine");
                 o.timeTrialGhostCount = ComboSlider(timeTrial.transform, "Ghosts");
                 o.timeTrialEngine = ComboSlider(timeTrial.transform, "Engine");
-                o.combatLapCount = ComboSlider(others.transform, "CombatLaps");
-                o.combatDifficulty = new[] { ComboSlider(others.transform, "CombatDifficulty") };
-                o.combatEngine = ComboSlider(others.transform, "CombatEngine");
+                o.combatLapCount = ComboSlider(combat.transform, "Laps");
+                o.combatDifficulty = new[] { ComboSlider(combat.transform, "Difficulty"), ComboSlider(neon.transform, "Difficulty") };
+                o.combatEngine = ComboSlider(combat.transform, "Engine");
                 o.weeklyGhostCount = ComboSlider(others.transform, "WeeklyGhosts");
-                o.trackEditorNeonToggle = Add<Toggle>(NewUI("Neon", go.transform));
+                o.trackEditorNeonToggle = Add<Toggle>(NewUI("TrackEditorNeon", go.transform));
             });
             MenuButton(free.transform, "RaceOptions", options, "ToggleFreeRideOptions");
         }
@@ -407,20 +431,33 @@ namespace VRacerStart
         }
 
         /// <summary>A labelled button calling a method of target when clicked.</summary>
-        private static Button MenuButton(Transform parent, string label, Object target, string method, bool? argument = null)
+        private static Button MenuButton(Transform parent, string label, Object target, string method)
+        {
+            Button button = LabelledButton(parent, label);
+            EngineHost.AddPersistentListener(button.onClick, target, method);
+            return button;
+        }
+
+        private static Button MenuButton(Transform parent, string label, Object target, string method, bool argument)
+        {
+            Button button = LabelledButton(parent, label);
+            EngineHost.AddPersistentListener(button.onClick, target, method, argument);
+            return button;
+        }
+
+        private static Button MenuButton(Transform parent, string label, Object target, string method, int argument)
+        {
+            Button button = LabelledButton(parent, label);
+            EngineHost.AddPersistentListener(button.onClick, target, method, argument);
+            return button;
+        }
+
+        private static Button LabelledButton(Transform parent, string label)
         {
             GameObject go = NewUI(label, parent);
             Add<Image>(go);
             Button button = Add<Button>(go);
             Add<TextMeshProUGUI>(NewUI("Label", go.transform), t => t.text = label);
-            if (argument == null)
-            {
-                EngineHost.AddPersistentListener(button.onClick, target, method);
-            }
-            else
-            {
-                EngineHost.AddPersistentListener(button.onClick, target, method, argument.Value);
-            }
             return button;
         }
     }

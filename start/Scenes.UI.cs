@@ -155,6 +155,12 @@ namespace VRacerStart
             GameObject page = New("SelectMode", parent);
             Add<StateActivated>(page, s => s.statePattern = new ListeningToStates { states = "selectmode", searchPattern = StateSearchPattern.OnlyThisState });
             Add<UINavController>(page, n => n.buttons = JsonUtility.FromJson<MainMenuSettings>(Load<TextAsset>("Settings/MainMenu").text).buttons);
+
+            // the exit: it saves the profile and asks; yes quits through the game state exit
+            GameObject exit = NewUI("ExitGame", page.transform);
+            Add<Canvas>(exit);
+            Add<GraphicRaycaster>(exit);
+            MenuButton(exit.transform, "Exit", Add<UIExitGameButton>(exit), "ExitGame");
         }
 
         [System.Serializable]

@@ -1,12 +1,14 @@
 using System;
 using Meltetor.StateMachines;
+using Meltetor.VR;
 using UnityEngine;
 
 /// <summary>
 /// Follows the bike during a race and holds the in-race windows (uiAnchor) and the pause window.
-/// The pause input toggles the pause while EnablePause is set: time stops, the pause window shows
-/// and OnPause fires. Abort leaves the race through the game state machine's abort state, then
-/// restarts it or goes back to the menu.
+/// The pause input (the input proxy's pause when the rider's input sets one, else the menu button
+/// of the controllers, or Escape) toggles the pause while EnablePause is set: time stops, the
+/// pause window shows and OnPause fires. Abort leaves the race through the game state machine's
+/// abort state, then restarts it or goes back to the menu.
 /// </summary>
 public class InGamePauseController : JMonoBehaviour
 {
@@ -18,6 +20,8 @@ public class InGamePauseController : JMonoBehaviour
     public bool Paused { get; private set; }
 
     public event Action OnPause;
+
+    private bool _pauseHeld;
 
     private void OnEnable()
     {
@@ -37,9 +41,20 @@ public class InGamePauseController : JMonoBehaviour
 
     private void Update()
     {
-        if (EnablePause && InputProxy.Exists && InputProxy.Instance.PressPause != null && InputProxy.Instance.PressPause())
+        bool held = InputProxy.Exists && InputProxy.Instance.PressPause != null ? InputProxy.Instance.PressPause() : VRInput.GetTrigger(VRInput.Button.Start)?.IsDown() == true;
+        held |= Input.GetKey(KeyCode.Escape);
+        if (EnablePause && held && !_pauseHeld)
         {
             TogglePause();
+        }
+        _pauseHeld = held;
+    }
+
+    private void LateUpdate()
+    {
+        if (Globals.MainBike != null)
+        {
+            transform.SetPositionAndRotation(Globals.MainBike.transform.position, Globals.MainBike.transform.rotation);
         }
     }
 

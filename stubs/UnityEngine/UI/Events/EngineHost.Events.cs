@@ -17,5 +17,11 @@ namespace UnityEngine
         {
             unityEvent.AddPersistent(target, methodName, argument);
         }
+
+        /// <summary>Adds a persistent call of target's method with an int argument set in the scene.</summary>
+        public static void AddPersistentListener(UnityEventBase unityEvent, Object target, string methodName, int argument)
+        {
+            unityEvent.AddPersistent(target, methodName, argument);
+        }
     }
 }

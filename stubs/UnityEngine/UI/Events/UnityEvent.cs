@@ -41,9 +41,11 @@ namespace UnityEngine.Events
         {
             public Object m_Target;
             public string m_MethodName;
-            /// <summary>A bool argument set in the scene, given in place of the event's own.</summary>
+            /// <summary>A bool or int argument set in the scene, given in place of the event's own.</summary>
             public bool m_HasBoolArgument;
             public bool m_BoolArgument;
+            public bool m_HasIntArgument;
+            public int m_IntArgument;
         }
 
         [SerializeField]
@@ -69,13 +71,18 @@ namespace UnityEngine.Events
             PersistentCalls.Add(new PersistentCall { m_Target = target, m_MethodName = methodName, m_HasBoolArgument = true, m_BoolArgument = argument });
         }
 
+        internal void AddPersistent(Object target, string methodName, int argument)
+        {
+            PersistentCalls.Add(new PersistentCall { m_Target = target, m_MethodName = methodName, m_HasIntArgument = true, m_IntArgument = argument });
+        }
+
         /// <summary>Runs the persistent calls whose target is alive, with the event's arguments.</summary>
         internal void InvokePersistent(params object[] eventArgs)
         {
             foreach (PersistentCall c in PersistentCalls.ToArray())
             {
                 if (c.m_Target == null || string.IsNullOrEmpty(c.m_MethodName)) continue;
-                object[] args = c.m_HasBoolArgument ? new object[] { c.m_BoolArgument } : eventArgs;
+                object[] args = c.m_HasBoolArgument ? new object[] { c.m_BoolArgument } : c.m_HasIntArgument ? new object[] { c.m_IntArgument } : eventArgs;
                 MethodInfo m = FindMethod(c.m_Target.GetType(), c.m_MethodName, args);
                 if (m == null)
                 {
