@@ -24,6 +24,9 @@ namespace VRacerStart
             "  key K        press and release the key K (a KeyCode name, e.g. Escape, A, Alpha1)\n" +
             "  press B      press and release the VR button B (a VRInput.Button name, e.g. One, Start)\n" +
             "  click PATH   click the active UI object at PATH (the full path, or its unique end)\n" +
+            "  slide PATH V drag the slider at PATH to the value V\n" +
+            "  language L   the player's language (the profile's, as the platform sets it), e.g. french\n" +
+            "  sound        print what FMOD holds: the buses' volumes, the events playing\n" +
             "  screen       print what is on screen: the texts and controls of the active canvases\n" +
             "  quit         quit (also at the end of input)";
 
@@ -127,6 +130,32 @@ namespace VRacerStart
                         Console.WriteLine("nothing to click at " + arg);
                     }
                     Frames(1);
+                    return true;
+                case "slide":
+                    {
+                        int last = arg.LastIndexOf(' ');
+                        float value;
+                        if (last < 0 || !float.TryParse(arg.Substring(last + 1), NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+                        {
+                            return Bad(line);
+                        }
+                        if (!EngineHost.Slide(arg.Substring(0, last).Trim(), value))
+                        {
+                            Console.WriteLine("no slider at " + arg.Substring(0, last).Trim());
+                        }
+                        Frames(1);
+                        return true;
+                    }
+                case "language":
+                    if (arg.Length == 0)
+                    {
+                        return Bad(line);
+                    }
+                    Scenes.ChooseLanguage(arg);
+                    Frames(1);
+                    return true;
+                case "sound":
+                    Console.Write("--- sound ---\n" + EngineHost.Sound() + "---\n");
                     return true;
                 case "screen":
                     Console.Write(Screen());

@@ -67,9 +67,9 @@ namespace VRacerStart
             return EngineHost.Asset(() =>
             {
                 GameObject go = New("EngineSoundTemplate");
-                FMODUnity.StudioEventEmitter engine = Add<FMODUnity.StudioEventEmitter>(New("Engine", go.transform));
-                FMODUnity.StudioEventEmitter border = Add<FMODUnity.StudioEventEmitter>(New("Border", go.transform));
-                FMODUnity.StudioEventEmitter curb = Add<FMODUnity.StudioEventEmitter>(New("Curb", go.transform));
+                FMODUnity.StudioEventEmitter engine = Emitter("Engine", go.transform, "event:/Bike/Engine", false);
+                FMODUnity.StudioEventEmitter border = Emitter("Border", go.transform, "event:/Bike/Border", true);
+                FMODUnity.StudioEventEmitter curb = Emitter("Curb", go.transform, "event:/Bike/Curb", true);
                 return Add<EngineSoundController>(go, c =>
                 {
                     c.engine = engine;

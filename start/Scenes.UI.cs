@@ -40,6 +40,7 @@ namespace VRacerStart
             BuildSplash(states.transform);
             UIMainPanelController panel = BuildMainPanel(states.transform);
             BuildSelectMode(states.transform);
+            BuildOptions(states.transform);
             Add<UICoreController>(ui, c => c.mainPanel = panel);
         }
 

@@ -16,6 +16,13 @@ namespace FMODUnity
 
         private EventInstance m_Instance;
 
+        public EventInstance EventInstance { get { return m_Instance; } }
+
+        public bool IsPlaying()
+        {
+            return m_Instance.isValid() && m_Instance.m_Data.state == PLAYBACK_STATE.PLAYING;
+        }
+
         private void OnDestroy()
         {
             if (m_Instance.isValid())

@@ -1,16 +1,23 @@
 // Stand-in for FMOD.Studio.EventInstance (FMOD Studio API), written for this project: plain, nothing
 // is heard, but the playback state (playing from start until stop; events are taken as lasting until
 // stopped), the parameter values and the object it is attached to are kept. A released instance
-// stays valid until it is stopped, as in FMOD.
+// stays valid until it is stopped, as in FMOD. Instances are listed for the host (EngineHost.Sound).
 using System.Collections.Generic;
 using UnityEngine;
 
 namespace FMOD.Studio
 {
-    internal struct EventInstance
+    public struct EventInstance
     {
         internal sealed class Data
         {
+            internal static readonly List<Data> s_All = new List<Data>();
+
+            static Data()
+            {
+                UnityEngine.Engine.OnReset += () => s_All.Clear();
+            }
+
             public string path;
             public PLAYBACK_STATE state = PLAYBACK_STATE.STOPPED;
             public bool released;
@@ -24,6 +31,7 @@ namespace FMOD.Studio
         {
             m_Data = new Data();
             m_Data.path = path;
+            Data.s_All.Add(m_Data);
         }
 
         public bool isValid()
@@ -52,6 +60,13 @@ namespace FMOD.Studio
             if (!isValid()) return RESULT.ERR_INVALID_HANDLE;
             m_Data.released = true;
             return RESULT.OK;
+        }
+
+        public RESULT getParameterByName(string name, out float value)
+        {
+            value = 0f;
+            if (!isValid()) return RESULT.ERR_INVALID_HANDLE;
+            return m_Data.parameters.TryGetValue(name ?? "", out value) ? RESULT.OK : RESULT.ERR_INVALID_PARAM;
         }
 
         public RESULT setParameterByName(string name, float value)

@@ -16,6 +16,9 @@ namespace FMOD.Studio
 
         public float volume = 1f;
 
+        /// <summary>The buses found so far, by path.</summary>
+        internal static IEnumerable<KeyValuePair<string, MixerStrip>> All { get { return s_Strips; } }
+
         internal static MixerStrip Get(string path)
         {
             MixerStrip strip;

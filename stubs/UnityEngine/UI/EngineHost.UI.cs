@@ -1,6 +1,7 @@
 // The host's part of the UI stand-in, written for this project and called only by start/ and the
 // tests: a pointer click on a UI object by its path (siblings of one name told apart by "#n"),
-// delivered as the event system delivers one, and a text dump of the UI on screen.
+// delivered as the event system delivers one, a drag of a slider to a value, and a text dump of the
+// UI on screen.
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
@@ -113,6 +114,21 @@ namespace UnityEngine
             PointerEvents.ExitAndEnter(data, go);
             PointerEvents.Press(es, data, go);
             PointerEvents.Release(data, go);
+            return true;
+        }
+
+        /// <summary>
+        /// The pointer drags the slider at path (as Click finds it) to value: false if there is no
+        /// slider there that a click would reach.
+        /// </summary>
+        public static bool Slide(string path, float value)
+        {
+            UISystem.UpdateCanvases();
+            GameObject go = FindByPath(path);
+            Slider slider = go != null ? go.GetComponent<Slider>() : null;
+            if (slider == null || !slider.IsActive() || !slider.IsInteractable() || !UISystem.UnderEnabledCanvas(go)) return false;
+            if (!UISystem.GroupsBlockRaycasts(go) || !UISystem.GroupsAllowInteraction(go) || !UISystem.RaycasterEnabled(go)) return false;
+            slider.value = value;
             return true;
         }
 
