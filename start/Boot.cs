@@ -55,10 +55,11 @@ namespace VRacerStart
         /// </summary>
         public static void Start(string persistentDataPath)
         {
-            // the game keeps worker threads busy (JobManager); the player's thread pool has room
-            // for its tasks (web requests, file and service calls) besides them
+            // the game keeps worker threads busy (JobManager's, which never end, not even when the
+            // engine is reset); each boot gives the player's thread pool room for its tasks (web
+            // requests, file and service calls) besides them
             ThreadPool.GetMinThreads(out int workers, out int io);
-            ThreadPool.SetMinThreads(Math.Max(workers, 32), Math.Max(io, 32));
+            ThreadPool.SetMinThreads(Math.Max(workers, 32) + 8, Math.Max(io, 32));
 
             EngineHost.Reset(Path.GetFullPath(persistentDataPath));
             EngineHost.InternetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;

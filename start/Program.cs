@@ -151,8 +151,9 @@ namespace VRacerStart
                     {
                         return Bad(line);
                     }
+                    // a second for the profile to be written, as a player reads the menu
                     Scenes.ChooseLanguage(arg);
-                    Frames(1);
+                    Seconds(1);
                     return true;
                 case "sound":
                     Console.Write("--- sound ---\n" + EngineHost.Sound() + "---\n");

@@ -61,6 +61,20 @@ public class LocalizationTests : GameTest
     }
 
     [Fact]
+    public void ALanguageTheTableDoesNotHoldFallsBackToTheFirstAndAForcedOneIsLookedUpInstead()
+    {
+        LocalizationManager localization = Scene();
+        localization.SetLanguage("klingon");
+        Assert.Equal("Hello", localization.Get("menu.title"));
+
+        localization.SetLanguage("fr");
+        localization.forcedLanguage = "e";
+        localization.SetLanguage(localization.currentLanguage);
+        Assert.Equal("Hello", localization.Get("menu.title"));
+        Assert.Equal("fr", localization.currentLanguage);
+    }
+
+    [Fact]
     public void LabelsAreTranslatedInTheirSpaceAndRefreshedOnALanguageChange()
     {
         LocalizationManager localization = Scene();
