@@ -27,6 +27,9 @@ namespace VRacerStart
             "  up X         let go X\n" +
             "  mouse X Y    put the pointer at X, Y: fractions of the screen from its lower left corner\n" +
             "  click PATH   click the active UI object at PATH (the full path, or its unique end)\n" +
+            "  slide PATH V drag the slider at PATH to the value V\n" +
+            "  language L   the player's language (the profile's, as the platform sets it), e.g. french\n" +
+            "  sound        print what FMOD holds: the buses' volumes, the events playing\n" +
             "  screen       print what is on screen: the texts and controls of the active canvases\n" +
             "  quit         quit (also at the end of input)";
 
@@ -166,6 +169,33 @@ namespace VRacerStart
                         Console.WriteLine("nothing to click at " + arg);
                     }
                     Frames(1);
+                    return true;
+                case "slide":
+                    {
+                        int last = arg.LastIndexOf(' ');
+                        float value;
+                        if (last < 0 || !float.TryParse(arg.Substring(last + 1), NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+                        {
+                            return Bad(line);
+                        }
+                        if (!EngineHost.Slide(arg.Substring(0, last).Trim(), value))
+                        {
+                            Console.WriteLine("no slider at " + arg.Substring(0, last).Trim());
+                        }
+                        Frames(1);
+                        return true;
+                    }
+                case "language":
+                    if (arg.Length == 0)
+                    {
+                        return Bad(line);
+                    }
+                    // a second for the profile to be written, as a player reads the menu
+                    Scenes.ChooseLanguage(arg);
+                    Seconds(1);
+                    return true;
+                case "sound":
+                    Console.Write("--- sound ---\n" + EngineHost.Sound() + "---\n");
                     return true;
                 case "screen":
                     Console.Write(Screen());

@@ -27,8 +27,6 @@ namespace VRacerStart
                 o.opponentSkins = new string[] { null };
             });
             Add<BikeRecorder>(New("BikeRecorder"));
-            // the player's input: it gives the main bike its input (the mouse outside VR) at start
-            Add<InputController>(New("InputController"));
 
             BuildWeapons();
             BuildLivery();
@@ -110,9 +108,9 @@ namespace VRacerStart
             return EngineHost.Asset(() =>
             {
                 GameObject go = New("EngineSoundTemplate");
-                FMODUnity.StudioEventEmitter engine = Add<FMODUnity.StudioEventEmitter>(New("Engine", go.transform));
-                FMODUnity.StudioEventEmitter border = Add<FMODUnity.StudioEventEmitter>(New("Border", go.transform));
-                FMODUnity.StudioEventEmitter curb = Add<FMODUnity.StudioEventEmitter>(New("Curb", go.transform));
+                FMODUnity.StudioEventEmitter engine = Emitter("Engine", go.transform, "event:/Bike/Engine", false);
+                FMODUnity.StudioEventEmitter border = Emitter("Border", go.transform, "event:/Bike/Border", true);
+                FMODUnity.StudioEventEmitter curb = Emitter("Curb", go.transform, "event:/Bike/Curb", true);
                 return Add<EngineSoundController>(go, c =>
                 {
                     c.engine = engine;

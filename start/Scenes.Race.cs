@@ -18,7 +18,7 @@ namespace VRacerStart
     {
         /// <summary>
         /// The race's managers, in the boot scene: lap times, the leaderboards (local files; the
-        /// node server's boards for the online types), music, the input's buttons (InputProxy), the
+        /// node server's boards for the online types), the input's buttons (InputProxy), the
         /// custom tracks the track loader clears, and the popups.
         /// </summary>
         private static void BuildRaceManagers()
@@ -36,14 +36,6 @@ namespace VRacerStart
                 l.gsNeonLeaderboard = Add<VRacer.Leaderboard.NodeServerLeaderBoardManager>(New("NeonOnline", leaderboards.transform));
             });
             Add<VRacer.Leaderboard.QuickRaceLeaderBoardManager>(leaderboards);
-            GameObject music = New("MusicManager");
-            Add<MusicManager>(music, m =>
-            {
-                m.mixer = EngineHost.NewAsset<UnityEngine.Audio.AudioMixer>();
-                m.music1 = Add<FMODUnity.StudioEventEmitter>(New("Music1", music.transform));
-                m.music2 = Add<FMODUnity.StudioEventEmitter>(New("Music2", music.transform));
-                m.menuEmitter = Add<FMODUnity.StudioEventEmitter>(New("Menu", music.transform));
-            });
             Add<InputProxy>(New("InputProxy"));
             Add<CustomTrackManager>(New("CustomTrackManager"), m =>
             {
@@ -89,23 +81,6 @@ namespace VRacerStart
                 category.material = new Material(Shader.Find("Unlit/Color"));
             }
             return types;
-        }
-
-        /// <summary>The sounds of the UI's events and the announcer's: a blank clip each.</summary>
-        private static UnityAudioAssets SoundAssets()
-        {
-            UnityAudioAssets assets = ScriptableObject.CreateInstance<UnityAudioAssets>();
-            foreach (SoundEvent e in System.Enum.GetValues(typeof(SoundEvent)))
-            {
-                assets.mapping.Add(new UnityAudioAssets.Entry { evt = e, clip = EngineHost.NewAsset<AudioClip>() });
-            }
-            assets.announceMapping = ScriptableObject.CreateInstance<UnityAduioAnnounceMap>();
-            assets.announceMapping.list = new List<UnityAduioAnnounceMap.Clips>();
-            foreach (AnnounceEvent e in System.Enum.GetValues(typeof(AnnounceEvent)))
-            {
-                assets.announceMapping.list.Add(new UnityAduioAnnounceMap.Clips { type = e, clip = EngineHost.NewAsset<AudioClip>() });
-            }
-            return assets;
         }
 
         /// <summary>A popup (a prefab): its title, its text, and the ok and cancel buttons, each with its label.</summary>

@@ -41,6 +41,7 @@ namespace VRacerStart
             BuildSplash(states.transform);
             UIMainPanelController panel = BuildMainPanel(states.transform);
             BuildSelectMode(states.transform);
+            BuildOptions(states.transform);
             UICoreController core = Add<UICoreController>(ui, c => c.mainPanel = panel);
             BuildRacePages(states.transform, core);
         }

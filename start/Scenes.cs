@@ -107,11 +107,7 @@ namespace VRacerStart
                 t.warmup = EngineHost.Asset(() => New("Warmup"));
                 t.trackHelperMaterial = new Material(Shader.Find("Unlit/Color"));
             });
-            Add<UnityAudioSoundManager>(New("SoundManager"), m =>
-            {
-                m.defaultUIAudioSource = Add<AudioSource>(New("UIAudioSource", rig.transform));
-                m.assets = SoundAssets();
-            });
+            Add<UnityAudioSoundManager>(New("SoundManager"), m => m.defaultUIAudioSource = Add<AudioSource>(New("UIAudioSource", rig.transform)));
             Add<PhotonLauncher>(New("PhotonLauncher"));
 
             BuildRaceManagers();
