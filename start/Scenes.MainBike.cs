@@ -23,7 +23,7 @@ namespace VRacerStart
             Add<OpponentManager>(New("OpponentManager"), o =>
             {
                 o.replayTemplate = EngineHost.Asset(() => Bike("Opponent", BikeEngine.BikeType.AI)).GetComponent<BikeEngine>();
-                o.opponentNames = new[] { "Ava", "Bo", "Cy", "Dee", "Eli" };
+                o.opponentNames = new[] { "Ava", "Bo", "Cy", "Dee", "Eli", "Fay" };
                 o.opponentSkins = new string[] { null };
             });
             Add<BikeRecorder>(New("BikeRecorder"));

@@ -131,7 +131,18 @@ namespace VRacerStart
             });
             Add<StartRaceState>(GameState("startrace", states.transform), s => s.countdownObjects = CountDownTemplate());
             Add<RaceState>(GameState("racing", states.transform));
-            Add<EndOfRaceState>(GameState("endofrace", states.transform));
+            Add<EndOfRaceState>(GameState("endofrace", states.transform), s => s.victoryFireworks = EngineHost.Asset(() =>
+            {
+                GameObject go = New("VictoryFireworks");
+                Add<VictoryFireworks>(go, f =>
+                {
+                    f.globalFireworks = EngineHost.Asset(() => Add<ParticleSystem>(New("Fireworks")).gameObject);
+                    f.sideFireworks = EngineHost.Asset(() => New("SideFireworks"));
+                    f.swoosh = ScriptableObject.CreateInstance<SimpleAudioEvent>();
+                    f.pow = ScriptableObject.CreateInstance<SimpleAudioEvent>();
+                });
+                return go;
+            }).GetComponent<VictoryFireworks>());
             Add<AbortRaceState>(GameState("abortrace", states.transform));
             Add<ExitGameState>(GameState("exit", states.transform));
         }
@@ -333,7 +344,32 @@ namespace VRacerStart
                 o.weeklyGhostCount = ComboSlider(others.transform, "WeeklyGhosts");
                 o.trackEditorNeonToggle = Add<Toggle>(NewUI("TrackEditorNeon", go.transform));
             });
+            // the best times (the best scores in neon) on the selected track
+            GameObject board = ModeGroup("Leaderboard", go.transform, "timetrial,neon");
+            Add<UISimpleLeaderboardController>(board, b =>
+            {
+                b.container = NewUI("Entries", board.transform).transform;
+                b.template = LeaderboardEntryTemplate();
+            });
+            Add<UIQuickRaceLeaderboardConnector>(board);
             MenuButton(free.transform, "RaceOptions", options, "ToggleFreeRideOptions");
+        }
+
+        /// <summary>A line of a leaderboard (a prefab): the rank, the rider, the time or score and the gap.</summary>
+        private static UILeaderboardItem LeaderboardEntryTemplate()
+        {
+            return EngineHost.Asset(() =>
+            {
+                GameObject go = NewUI("Entry", null);
+                Add<Image>(go);
+                return Add<UILeaderboardItem>(go, e =>
+                {
+                    e.rank = Add<TextMeshProUGUI>(NewUI("Rank", go.transform));
+                    e.user = Add<TextMeshProUGUI>(NewUI("Rider", go.transform));
+                    e.time = Add<TextMeshProUGUI>(NewUI("Time", go.transform));
+                    e.deltaTime = Add<TextMeshProUGUI>(NewUI("Gap", go.transform));
+                }).gameObject;
+            }).GetComponent<UILeaderboardItem>();
         }
 
         private static GameObject ModeGroup(string name, Transform parent, string state)
@@ -390,7 +426,13 @@ namespace VRacerStart
             GameObject weapon = NewUI("Weapon", go.transform);
             Add<RawImage>(weapon);
             Add<DashBoardWeapon>(weapon);
+            // the gap to the ghost, shown from the start of the race (the ghost is chosen at the start line)
             GameObject checkpoint = NewUI("Checkpoint", go.transform);
+            Add<StateActivated>(checkpoint, s =>
+            {
+                s.stateMachine = "game";
+                s.statePattern = new ListeningToStates { states = "racing", searchPattern = StateSearchPattern.OnlyThisState };
+            });
             Add<HUDCheckpoint>(checkpoint, c => c.checkPointTime = Add<Text>(checkpoint));
         }
 

@@ -292,6 +292,8 @@ public class ServerManager : JMonoSingleton<ServerManager>
     private void OnNodeServerConnected()
     {
         _connectionState = OnlineState.Online;
+        // The player's entries (local leaderboards, authored tracks) carry the signed-in id.
+        Globals.Profile.userId = _nodeServer.UserId;
         JLog("Node server connected as " + _nodeServer.UserId);
     }
 

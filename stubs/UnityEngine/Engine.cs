@@ -209,7 +209,12 @@ namespace UnityEngine
             }
             else
             {
-                foreach (MonoBehaviour b in affected) CallOnDisable(b);
+                // deactivating an object stops the coroutines of its behaviours at once
+                foreach (MonoBehaviour b in affected)
+                {
+                    Coroutines.StopAll(b);
+                    CallOnDisable(b);
+                }
             }
         }
 

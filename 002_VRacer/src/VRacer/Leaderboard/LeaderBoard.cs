@@ -65,6 +65,10 @@ namespace VRacer.Leaderboard
 			}
 		}
 
+		public LeaderBoardItem()
+		{
+		}
+
 		public LeaderBoardItem(string id, string user, int score, int rank, int xpRank, string country) : base(id, user, rank, score, null)
 		{
 			this.xpRank = xpRank;
