@@ -202,7 +202,15 @@ namespace UnityEngine
                     else continue;
                     f.SetValue(target, value);
                 }
-                if (!t.IsValueType && !t.IsArray && !(value is string) && !(value is IList)) FillNulls(value, depth + 1);
+                if (value is IList)
+                {
+                    // the elements of a list or array of serialized classes are filled too
+                    foreach (object element in (IList)value)
+                    {
+                        if (element != null && !(element is Object) && !(element is string) && !element.GetType().IsValueType) FillNulls(element, depth + 1);
+                    }
+                }
+                else if (!t.IsValueType && !(value is string)) FillNulls(value, depth + 1);
             }
         }
 
