@@ -24,6 +24,7 @@ namespace VRacerStart
             "  key K        press and release the key K (a KeyCode name, e.g. Escape, A, Alpha1)\n" +
             "  press B      press and release the VR button B (a VRInput.Button name, e.g. One, Start)\n" +
             "  click PATH   click the active UI object at PATH (the full path, or its unique end)\n" +
+            "  spray X Y    aim the livery editor's spray gun at screen point X Y (pixels) and pull its trigger\n" +
             "  screen       print what is on screen: the texts and controls of the active canvases\n" +
             "  quit         quit (also at the end of input)";
 
@@ -128,6 +129,27 @@ namespace VRacerStart
                     }
                     Frames(1);
                     return true;
+                case "spray":
+                    {
+                        // outside VR the spray gun's pointer follows the mouse; its trigger is a VR
+                        // controller's, which the host pulls here
+                        string[] xy = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                        float x, y;
+                        if (xy.Length != 2 || !float.TryParse(xy[0], NumberStyles.Float, CultureInfo.InvariantCulture, out x) || !float.TryParse(xy[1], NumberStyles.Float, CultureInfo.InvariantCulture, out y))
+                        {
+                            return Bad(line);
+                        }
+                        EngineHost.SetMousePosition(new Vector2(x, y));
+                        Frames(2);
+                        if (!Livery.DecalEditorController.Exists)
+                        {
+                            Console.WriteLine("no spray gun: the livery editor is not open");
+                            return true;
+                        }
+                        Livery.DecalEditorController.Instance.DoAction();
+                        Frames(2);
+                        return true;
+                    }
                 case "screen":
                     Console.Write(Screen());
                     return true;

@@ -28,8 +28,7 @@ namespace VRacerStart
             Add<Rigidbody>(motoRoot.gameObject, r => r.isKinematic = true);
             CapsuleCollider capsule = Add<CapsuleCollider>(motoRoot.gameObject);
 
-            GameObject gears = New("Gears", bike.transform);
-            Add<Gears>(gears, g => g.gearSettings = Load<GearSettingsData>("Settings/GearSettings"));
+            Add<Gears>(bike, g => g.gearSettings = Load<GearSettingsData>("Settings/GearSettings"));
             Add<BikeMoverController>(bike, m =>
             {
                 m.root = motoRoot;
@@ -59,6 +58,7 @@ namespace VRacerStart
 
             BuildWeapons();
             BuildLivery();
+            BuildGarageBike(bike);
         }
 
         /// <summary>The engine sound (a prefab): FMOD emitters for the engine, the borders and the curbs.</summary>

@@ -41,6 +41,7 @@ namespace VRacerStart
             UIMainPanelController panel = BuildMainPanel(states.transform);
             BuildSelectMode(states.transform);
             Add<UICoreController>(ui, c => c.mainPanel = panel);
+            BuildGarage(states.transform, panel);
         }
 
         /// <summary>The menu panel, shown in the "main" states: a canvas with the title, the player's name and the lists the pages fill.</summary>

@@ -47,6 +47,7 @@ namespace VRacerStart
                 g.gameCamera = gameCamera;
                 g.uiCamera = uiCamera;
                 g.hudCamera = hudCamera;
+                g.lineMaterialTemplate = new Material(Shader.Find("Unlit/Color"));
             });
             Add<VRRendering>(New("VRRendering"), r => Set(r, "_head", gameCamera.transform));
             Add<PerformanceManager>(New("PerformanceManager"));

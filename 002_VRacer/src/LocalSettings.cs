@@ -206,7 +206,7 @@ public class LocalSettings
     /// </summary>
     public bool IsVariationOwned(int type)
     {
-        return IsStoreItemOwned(LiveryLibrary.GetVariationStoreId(type, GetSelectedVariation(type)));
+        return IsVariationOwned(type, GetSelectedVariation(type));
     }
 
     /// <summary>
@@ -364,14 +364,18 @@ public class LocalSettings
         _liveries.Remove(LiveryKey(type, 0));
     }
 
+    /// <summary>
+    /// A variation is sold as its first store livery, as the variation list's buy button sells it.
+    /// </summary>
     private static bool IsVariationOwned(int type, int variation)
     {
-        return IsStoreItemOwned(LiveryLibrary.GetVariationStoreId(type, variation));
+        return IsStoreItemOwned(LiveryLibrary.GetLiveryStoreId(LiveryType.Store, type, variation));
     }
 
     /// <summary>
-    /// Store liveries follow the store's rule; custom, premium and granted ones are owned when the
-    /// livery service has them for this player. No livery (-1) is owned.
+    /// Store liveries follow the store's rule; custom ones are owned while the profile holds them
+    /// (the check runs when the profile is ready, before the livery service has read it); premium
+    /// and granted ones when the livery service has them for this player. No livery (-1) is owned.
     /// </summary>
     private static bool IsLiveryOwned(int liveryStoreId)
     {
@@ -383,6 +387,10 @@ public class LocalSettings
         if (liveryType == LiveryType.Store)
         {
             return IsStoreItemOwned(liveryStoreId);
+        }
+        if (liveryType == LiveryType.Custom && Globals.Profile != null)
+        {
+            return Globals.Profile.userLiveries.FindAll(json => DecalComposition.FromJSON(json).Match(type, variation)).Count > index;
         }
         return JServices.Exists<ILiveryService>() && JServices.Get<ILiveryService>().Exists(liveryStoreId);
     }

@@ -26,6 +26,10 @@ namespace Livery
         /// </summary>
         int AddNewLivery(int type, int variation);
         /// <summary>
+        /// Removes a custom livery; the later ones of its type and variation take the ids one down.
+        /// </summary>
+        void DeleteLivery(int id);
+        /// <summary>
         /// compWithEdits is optional and defaults to null.
         /// </summary>
         void EditComposition(DecalModelRoot root, DecalComposition comp, DecalComposition compWithEdits = null);

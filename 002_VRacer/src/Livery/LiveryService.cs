@@ -163,6 +163,22 @@ namespace Livery
             return id;
         }
 
+        public void DeleteLivery(int id)
+        {
+            LiveryType liveryType;
+            int type, baseVar, modifier;
+            LiveryLibrary.DecodeStoreId(id, out liveryType, out type, out baseVar, out modifier);
+            foreach (CompressedLivery livery in GetFilteredLiveries(type, baseVar, LiveryType.Custom))
+            {
+                if (livery.id == id)
+                {
+                    _userLiveries.Remove(livery);
+                    SaveLiveries();
+                    return;
+                }
+            }
+        }
+
         /// <summary>
         /// Rewrites the whole profile list from the in-memory entries, so entries not held here are
         /// dropped on save.

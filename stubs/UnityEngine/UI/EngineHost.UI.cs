@@ -120,7 +120,8 @@ namespace UnityEngine
         /// What the UI shows: for each active, enabled root canvas (by sorting order, then in the
         /// order made), one line per active control or non-empty text under it, e.g.
         /// <c>Canvas/Menu/PlayButton [Button] "Play"</c>, <c>Canvas/Menu/Music [Toggle] on "Music"</c>,
-        /// <c>Canvas/Menu/Volume [Slider] 0.5</c>, <c>Canvas/Title [Text] "Hello"</c>. A control's label is
+        /// <c>Canvas/Menu/Volume [Slider] 0.5</c>, <c>Canvas/Title [Text] "Hello"</c>, and a partly filled
+        /// image as a bar, <c>Canvas/Stat/Bar [Bar] 0.4</c>. A control's label is
         /// the first text inside it; texts inside a control get no line of their own. Controls that a
         /// click would not reach or that are not interactable are marked " (disabled)". Subtrees under
         /// a disabled canvas or faded to alpha 0 by CanvasGroups are not shown.
@@ -168,6 +169,8 @@ namespace UnityEngine
             {
                 string text = TextOf(go);
                 if (text != null) sb.Append(PathOf(go)).Append(" [Text] ").Append(Quote(text)).Append('\n');
+                Image bar = go.GetComponent<Image>();
+                if (bar != null && bar.enabled && bar.fillAmount < 1f) sb.Append(PathOf(go)).Append(" [Bar] ").Append(bar.fillAmount.ToString("0.##", CultureInfo.InvariantCulture)).Append('\n');
             }
             foreach (Transform child in go.transform.m_Children.ToList()) DumpObject(child.gameObject, insideControl, sb);
         }

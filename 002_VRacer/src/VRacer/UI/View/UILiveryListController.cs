@@ -238,7 +238,7 @@ namespace VRacer.UI.View
 
         public void DeleteLivery()
         {
-            Debug.LogError("TBC");
+            JMonoSingleton<LobbyManager>.Instance.DisplayPopup(new Meltetor.UI.Interface.PopupContext("deleteLiveryTitle", "deleteLivery", Meltetor.UI.Interface.PopupContext.Mode.YesNo, true, null, DoDeleteLivery));
         }
         private void RefreshLiveryCount(IAPId id)
         {
@@ -250,9 +250,15 @@ namespace VRacer.UI.View
             iapStore.SetActive(_iap.FullGame == false && val == 0);
             iapCustomLiveryCountLabel.gameObject.SetActive(_iap.FullGame == false);
         }
+        /// <summary>
+        /// Deletes the selected custom livery; the type's first store livery is selected instead.
+        /// </summary>
         private void DoDeleteLivery()
         {
-            Debug.LogError("TBC");
+            JServices.Get<ILiveryService>().DeleteLivery(JMonoSingleton<LocalSettingsManager>.Instance.Settings.GetSelectedLivery(_type));
+            var store = _livery.GetFilteredLiveries(_type, _variation, LiveryType.Store);
+            JMonoSingleton<LocalSettingsManager>.Instance.Settings.SetSelectedLivery(_type, store.Count > 0 ? store[0].id : -1);
+            SelectCategory(1);
         }
         public void DuplicateLivery()
         {
