@@ -365,7 +365,7 @@ namespace VRacerStart
             UIPopupController popup = EngineHost.Asset(() =>
             {
                 GameObject go = NewUI("Popup", null);
-                LocalizedText title = Add<LocalizedText>(Text("Title", go.transform).gameObject);
+                LocalizedText title = Add<LocalizedText>(Text("Title", go.transform).gameObject, t => t.key = "exit livery editor");
                 LocalizedText content = Add<LocalizedText>(Text("Content", go.transform).gameObject);
                 Button ok = NewButton("OK", go.transform, "ok");
                 Button cancel = NewButton("Cancel", go.transform, "cancel");
@@ -429,7 +429,7 @@ namespace VRacerStart
             Add<Canvas>(go).sortingOrder = 5;
             Add<GraphicRaycaster>(go);
             // the title is set before the dialog shows
-            LocalizedText title = Add<LocalizedText>(Text("Title", go.transform).gameObject);
+            LocalizedText title = Add<LocalizedText>(Text("Title", go.transform).gameObject, t => t.key = "exit livery editor");
             GameObject dialog = NewUI("Dialog", go.transform);
             dialog.SetActive(false);
             DecalEditorSavePanel panel = Add<DecalEditorSavePanel>(go, p =>
@@ -532,6 +532,7 @@ namespace VRacerStart
                 l.logoTools = logoTools;
             });
             Persistent(NewButton("NewLogo", logoTools.transform, "New logo"), library, "NewLogo");
+            Persistent(NewButton("Edit", logoTools.transform, "Edit"), library, "EditLogo");
             Persistent(NewButton("Duplicate", logoTools.transform, "Duplicate"), library, "DuplicateLogo");
             Persistent(NewButton("Delete", logoTools.transform, "Delete"), library, "DeleteLogo");
             return library;

@@ -244,6 +244,8 @@ namespace UnityEngine
         internal static void DestroyGameObject(GameObject go)
         {
             if (go.m_Destroyed) return;
+            // as in the engine, the whole hierarchy is disabled, parent first, before any of it is destroyed
+            if (go.activeInHierarchy) DisableHierarchy(go);
             foreach (Transform child in go.transform.m_Children.ToList()) DestroyGameObject(child.gameObject);
             bool active = go.activeInHierarchy;
             foreach (Component c in go.m_Components.ToList())
@@ -262,6 +264,12 @@ namespace UnityEngine
             s_GameObjects.Remove(go);
             s_Behaviours.RemoveAll(b => b.m_GameObject == go);
             s_PendingStart.RemoveAll(b => b.m_GameObject == go);
+        }
+
+        private static void DisableHierarchy(GameObject go)
+        {
+            foreach (MonoBehaviour b in go.m_Components.OfType<MonoBehaviour>().ToList()) CallOnDisable(b);
+            foreach (Transform child in go.transform.m_Children.ToList()) DisableHierarchy(child.gameObject);
         }
 
         internal static void DestroyComponent(Component c)

@@ -1,5 +1,9 @@
+using System.Collections.Generic;
+using System.Linq;
 using Livery;
+using Meltetor;
 using UnityEngine;
+using UnityEngine.UI;
 using VRacer.DataModel;
 using Xunit;
 
@@ -73,5 +77,82 @@ public class LiveryTests : GameTest
         Assert.Empty(c.layers[2].decals);
         Assert.Equal(new[] { "Paint", "Decals", "Decals_2" }, c.layers.ConvertAll(l => l.name));
         Assert.Same(c.layers[2], c.GetLayerByIndex(7));
+    }
+
+    [Fact]
+    public void LayersMoveAndDeleteWithUndoAndTheLastLayerIsNeverDeleted()
+    {
+        DecalLibraryList library = ScriptableObject.CreateInstance<DecalLibraryList>();
+        library.list = new List<DecalLibraryItem> { new DecalLibraryItem() };
+        DecalManager m = Make<DecalManager>("decals", d => d.library = library);
+        m.CreateLayer();
+        m.CreateLayer();
+        Assert.Equal("Layer 3", m.SelectedLayer.name);
+
+        m.MoveLayer(m.SelectedLayer, 1);
+        Assert.Equal(new[] { "Paint", "Decals", "Layer 3", "Layer 2" }, m.composition.layers.Select(l => l.name));
+        m.DeleteLayer(m.SelectedLayer);
+        Assert.Equal(new[] { "Paint", "Decals", "Layer 2" }, m.composition.layers.Select(l => l.name));
+        Assert.Equal("Layer 2", m.SelectedLayer.name); // the top layer
+        m.Undo();
+        Assert.Equal(new[] { "Paint", "Decals", "Layer 3", "Layer 2" }, m.composition.layers.Select(l => l.name));
+        Assert.Equal("Layer 2", m.SelectedLayer.name); // kept by id
+
+        foreach (DecalLayer layer in m.composition.layers.ToList()) m.DeleteLayer(layer);
+        Assert.Equal("Layer 2", Assert.Single(m.composition.layers).name);
+    }
+
+    [Fact]
+    public void NewLiveriesAreFreeWhileSlotsLastThenCostMoreEachAndADeletionShiftsTheLaterIds()
+    {
+        MakeGlobals(ServerType.Local);
+        Globals.Profile = new UserProfile();
+        StoreSectionList store = ScriptableObject.CreateInstance<StoreSectionList>();
+        Assert.Equal(0, store.NewLiveryCost(3));
+        Globals.Profile.remainingCustomSkins = 0;
+        Assert.Equal(new[] { 1000, 1500, 2200 }, new[] { 0, 1, 2 }.Select(store.NewLiveryCost));
+
+        LiveryService service = Make<LiveryService>("liveries");
+        int[] ids = { service.AddNewLivery(0, 0), service.AddNewLivery(0, 0), service.AddNewLivery(1, 0) };
+        Assert.Equal(new[] { 2001, 2002, 1002001 }, ids);
+        Assert.Equal(new[] { "Livery", "Livery_2", "Livery_3" }, ids.Select(id => service.GetLivery(id).name));
+
+        service.DeleteLivery(1); // a store livery: not the player's to delete
+        service.DeleteLivery(2001);
+        Assert.Equal("Livery_2", service.GetLivery(2001).name);
+        Assert.False(service.Exists(2002));
+        Assert.Equal(2, Globals.Profile.userLiveries.Count);
+    }
+
+    [Fact]
+    public void BikeStatsFillTheirBarsOverTheirRangesInRowOrder()
+    {
+        UIBikeStats stats = Make<UIBikeStats>("stats", s =>
+        {
+            GameObject row = new GameObject("stat");
+            row.transform.SetParent(s.transform);
+            row.SetActive(false);
+            UIBikeStat stat = row.AddComponent<UIBikeStat>();
+            foreach (string part in new[] { "label", "bar" })
+            {
+                GameObject go = new GameObject(part);
+                go.transform.SetParent(row.transform);
+                EngineHost.Set(stat, part, part == "bar" ? go.AddComponent<Image>() : (Component)go.AddComponent<TMPro.TextMeshProUGUI>());
+            }
+            EngineHost.Set(s, "_template", stat);
+            foreach (string range in new[] { "_engineRange", "_speedRange", "_brakeRange", "_handlingRange", "_shieldRange" })
+                EngineHost.Set(s, range, new Vector2(0.5f, 1.5f));
+        });
+        stats.Init(null);
+        Assert.Equal(1, stats.transform.childCount);
+
+        BikeSettingsData bike = ScriptableObject.CreateInstance<BikeSettingsData>();
+        bike.enginePowerMultiplier = 1.25f;
+        bike.handlingMultiplier = 0.75f;
+        bike.shieldMultiplier = 2f;
+        stats.Init(bike);
+        var rows = Enumerable.Range(0, 5).Select(i => stats.transform.GetChild(i).GetComponent<UIBikeStat>()).ToList();
+        Assert.Equal(new[] { "Engine", "Speed", "Handling", "Brakes", "Shield" }, rows.Select(r => ((TMPro.TextMeshProUGUI)EngineHost.Get(r, "label")).text));
+        Assert.Equal(new[] { 0.75f, 0.5f, 0.25f, 0.5f, 1f }, rows.Select(r => ((Image)EngineHost.Get(r, "bar")).fillAmount));
     }
 }
