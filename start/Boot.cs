@@ -56,9 +56,10 @@ namespace VRacerStart
         public static void Start(string persistentDataPath)
         {
             // the game keeps worker threads busy (JobManager); the player's thread pool has room
-            // for its tasks (web requests, file and service calls) besides them
+            // for its tasks (web requests, file and service calls) besides them, and for those of
+            // each later boot in the same process (the tests), whose workers are never let go
             ThreadPool.GetMinThreads(out int workers, out int io);
-            ThreadPool.SetMinThreads(Math.Max(workers, 32), Math.Max(io, 32));
+            ThreadPool.SetMinThreads(Math.Max(workers + 8, 32), Math.Max(io, 32));
 
             EngineHost.Reset(Path.GetFullPath(persistentDataPath));
             EngineHost.InternetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;

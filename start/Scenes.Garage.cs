@@ -19,7 +19,8 @@ namespace VRacerStart
     /// livery code reads). In the UI scene: the garage page (GarageState) with the variations
     /// (UIVariationSelection), the liveries of a type (LiveryState, UILiveryListController) and the
     /// livery editor (LiveryEditorState and its tools: spray gun, projector, DecalEditorController
-    /// with its paint, decal, text and layer panels), and the popups the garage shows.
+    /// with its paint, decal, text and layer panels), the popups the garage shows, and the main
+    /// menu's Exit, which saves the profile and its liveries.
     /// </summary>
     public static partial class Scenes
     {
@@ -163,6 +164,8 @@ namespace VRacerStart
 
             GameObject garage = New("Garage", parent);
             Add<StateActivated>(garage, s => s.statePattern = new ListeningToStates { states = "garage", searchPattern = StateSearchPattern.StateAndChildren });
+            // where the menu puts the player's view (Globals.PositionView), the models in front
+            garage.transform.localPosition = Globals.UiRootPosition;
             Transform[] roots = new Transform[3];
             for (int i = 0; i < roots.Length; i++)
             {

@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using Livery;
 using Meltetor.StateMachines;
@@ -42,8 +44,12 @@ public class GarageTests : GameTest
             "click " + Editor + "Tabs/Paint", "click " + Editor + "Panels/Paint/MainColor",
             "click " + Editor + "ColorEditor(Clone)/Presets/Preset(Clone)#4", "click " + Editor + "ColorEditor(Clone)/OK",
             "click " + Editor + "Exit", "click SaveDialog/Dialog/Save", "seconds 2",
-            "click UI/States/Garage/Nav/Back", "seconds 2", "click UI/States/Garage/Nav/Back", "seconds 2",
-            "click MenuExit/Exit", "click Popup(Clone)/OK", "seconds 3");
+            "click UI/States/Garage/Nav/Back", "seconds 2", "click UI/States/Garage/Nav/Back", "seconds 2");
+        string cloud = Directory.GetFiles(Path.Combine(DataPath, "cloudsave")).Single();
+        DateTime written = File.GetLastWriteTimeUtc(cloud);
+        Run("click MenuExit/Exit"); // the profile is saved as the exit is asked
+        Assert.True(RunUntil(() => File.GetLastWriteTimeUtc(cloud) > written));
+        Run("click Popup(Clone)/OK", "seconds 3");
         Assert.True(EngineHost.QuitRequested);
         Assert.Empty(EngineHost.Errors);
 
