@@ -30,6 +30,7 @@ namespace VRacerStart
             "  slide PATH V drag the slider at PATH to the value V\n" +
             "  language L   the player's language (the profile's, as the platform sets it), e.g. french\n" +
             "  sound        print what FMOD holds: the buses' volumes, the events playing\n" +
+            "  spray X Y    aim the livery editor's spray gun at screen point X Y (pixels) and pull its trigger\n" +
             "  screen       print what is on screen: the texts and controls of the active canvases\n" +
             "  quit         quit (also at the end of input)";
 
@@ -197,6 +198,27 @@ namespace VRacerStart
                 case "sound":
                     Console.Write("--- sound ---\n" + EngineHost.Sound() + "---\n");
                     return true;
+                case "spray":
+                    {
+                        // outside VR the spray gun's pointer follows the mouse; its trigger is a VR
+                        // controller's, which the host pulls here
+                        string[] xy = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                        float x, y;
+                        if (xy.Length != 2 || !float.TryParse(xy[0], NumberStyles.Float, CultureInfo.InvariantCulture, out x) || !float.TryParse(xy[1], NumberStyles.Float, CultureInfo.InvariantCulture, out y))
+                        {
+                            return Bad(line);
+                        }
+                        EngineHost.SetMousePosition(new Vector2(x, y));
+                        Frames(2);
+                        if (!Livery.DecalEditorController.Exists)
+                        {
+                            Console.WriteLine("no spray gun: the livery editor is not open");
+                            return true;
+                        }
+                        Livery.DecalEditorController.Instance.DoAction();
+                        Frames(2);
+                        return true;
+                    }
                 case "screen":
                     Console.Write(Screen());
                     return true;

@@ -14,7 +14,7 @@ namespace VRacerStart
     {
         private static void BuildMainBike()
         {
-            Bike("MainBike", BikeEngine.BikeType.Player);
+            GameObject bike = Bike("MainBike", BikeEngine.BikeType.Player);
 
             // the race's managers: the opponents (the player among them, the others made from the
             // bike's template), the ride recorder, replays and their films
@@ -30,6 +30,7 @@ namespace VRacerStart
 
             BuildWeapons();
             BuildLivery();
+            BuildGarageBike(bike);
             BuildRace();
         }
 

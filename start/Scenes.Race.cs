@@ -95,7 +95,7 @@ namespace VRacerStart
                 {
                     p.title = PopupText(go.transform, "Title");
                     p.content = PopupText(go.transform, "Text");
-                    p.okButton = PopupButton(go.transform, "Ok");
+                    p.okButton = PopupButton(go.transform, "OK");
                     p.cancelButton = PopupButton(go.transform, "Cancel");
                 }).gameObject;
             }).GetComponent<UIPopupController>();

@@ -53,6 +53,7 @@ namespace VRacerStart
                 g.hudCamera = hudCamera;
                 g.pickupPrefabs = new[] { PickupPrefab("Turbo", PickupTypes("Settings/PickupsTurbo"), Pickup.AutoTurbo), PickupPrefab("Weapon", PickupTypes("Settings/PickupsWeapon"), Pickup.RandomWeapon) };
                 Set(g, "_turnHelper", Prefab<TrackTurnHelper>("TurnHelper"));
+                g.lineMaterialTemplate = new Material(Shader.Find("Unlit/Color"));
             });
             Add<VRRendering>(New("VRRendering"), r => Set(r, "_head", gameCamera.transform));
             Add<PerformanceManager>(New("PerformanceManager"));
