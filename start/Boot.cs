@@ -69,6 +69,8 @@ namespace VRacerStart
             InstallGameData(Application.persistentDataPath);
             Scenes.Register();
             EngineHost.LoadScene(Scenes.BootScene);
+            // the platform's store, which nothing in the game registers: a stand-in that answers unpaid
+            UnityEngine.Object.FindObjectOfType<Meltetor.IAPChecker>().RegisterStore(new UnpaidStore());
         }
 
         /// <summary>

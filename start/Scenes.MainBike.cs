@@ -77,6 +77,7 @@ namespace VRacerStart
             Add<BikePickupController>(bike, p =>
             {
                 p.lowEnergyEngineDamage = AnimationCurve.Linear(0f, 0.5f, 0.5f, 1f);
+                p.pickupTypeData = PickupTypes("Settings/PickupsWeapon");
                 p.smokeEffect = EngineHost.Asset(() => New("Smoke"));
             });
             Add<BikeFloorCollision>(bike);

@@ -79,6 +79,7 @@ namespace VRacerStart
             {
                 Set(c, "_asset", Load<IAPEntryAsset>("Settings/IAPEntries"));
                 Set(c, "_storeSupport", true);
+                Set(c, "_ui", StoreTemplate());
             });
             Add<VRMeltetorHelper>(New("VRMeltetorHelper"), h => h.viewRoot = rig.transform);
             Add<Haptics>(New("Haptics"));
