@@ -195,6 +195,14 @@ namespace VRacerStart
                     Scenes.ChooseLanguage(arg);
                     Seconds(1);
                     return true;
+                case "focus":
+                    if (arg != "on" && arg != "off")
+                    {
+                        return Bad(line);
+                    }
+                    EngineHost.Focused = arg == "on";
+                    Frames(1);
+                    return true;
                 case "sound":
                     Console.Write("--- sound ---\n" + EngineHost.Sound() + "---\n");
                     return true;

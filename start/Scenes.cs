@@ -83,6 +83,10 @@ namespace VRacerStart
             });
             Add<VRMeltetorHelper>(New("VRMeltetorHelper"), h => h.viewRoot = rig.transform);
             Add<Haptics>(New("Haptics"));
+            // the screen shown while the game is out of focus: its art is not in the commit, a blank canvas
+            GameObject focusLost = NewUI("FocusLost", null);
+            Add<Canvas>(focusLost);
+            Add<FocusLostController>(New("FocusLostController"), f => f.screenFocusLost = focusLost);
             Add<OVRManager>(rig);
             Add<Passthrough>(New("Passthrough"));
 

@@ -246,9 +246,15 @@ public class BikeAnimationController : IAnimationData
 
     /// <summary>
     /// Hands the encoded ride to the callback, at once (callers write it right after the call).
+    /// The player's ride is encoded at the finish, before the end of its recording stamps its race
+    /// time: it gets the player's final time.
     /// </summary>
     public void Encode(Action<byte[]> callback)
     {
+        if (raceTime <= 0)
+        {
+            raceTime = JMonoSingleton<TimeManager>.Instance.FinalTime;
+        }
         byte[] data = EncodeToByteArray();
         if (callback != null)
         {

@@ -34,7 +34,7 @@ namespace UnityEngine
         public static string streamingAssetsPath { get { return Path.Combine(dataPath, "StreamingAssets"); } }
         public static bool isEditor { get { return false; } }
         public static bool isPlaying { get { return true; } }
-        public static bool isFocused { get { return true; } }
+        public static bool isFocused { get; internal set; } = true;
         public static int targetFrameRate { get; set; } = -1;
         public static NetworkReachability internetReachability { get; internal set; } = NetworkReachability.NotReachable;
         internal static bool QuitRequested { get; private set; }

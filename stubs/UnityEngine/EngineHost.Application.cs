@@ -20,6 +20,14 @@ namespace UnityEngine
         {
             Application.internetReachability = NetworkReachability.NotReachable;
             Application.dataPath = s_DefaultDataPath;
+            Application.isFocused = true;
+        }
+
+        /// <summary>What Application.isFocused reports: whether the player's window has the focus (true until set, and after Reset).</summary>
+        public static bool Focused
+        {
+            get { return Application.isFocused; }
+            set { Application.isFocused = value; }
         }
 
         /// <summary>What Application.internetReachability reports (NotReachable until set, and after Reset).</summary>
