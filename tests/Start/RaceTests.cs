@@ -15,8 +15,8 @@ using Xunit;
 /// </summary>
 public class RaceTests : GameTest
 {
-    static string UiState => StateManager.Instance.GetStateMachine("ui").CurrentStateFullId;
-    static string GameState => StateManager.Instance.GetStateMachine("game").CurrentStateFullId;
+    internal static string UiState => StateManager.Instance.GetStateMachine("ui").CurrentStateFullId;
+    internal static string GameState => StateManager.Instance.GetStateMachine("game").CurrentStateFullId;
 
     void BootToMenu()
     {
@@ -25,7 +25,7 @@ public class RaceTests : GameTest
     }
 
     /// <summary>Opens a page by the buttons of the menus (1 for the first), plays, and starts at the start line.</summary>
-    static void Play(params int[] buttons)
+    internal static void Play(params int[] buttons)
     {
         foreach (int button in buttons)
         {
@@ -37,7 +37,7 @@ public class RaceTests : GameTest
         Program.Run("click Start");
     }
 
-    static string Dashboard(string part)
+    internal static string Dashboard(string part)
     {
         Match m = Regex.Match(EngineHost.Screen(), "Dashboard/" + part + " \\[Text\\] \"([^\"]*)\"");
         return m.Success ? m.Groups[1].Value : null;
@@ -48,7 +48,7 @@ public class RaceTests : GameTest
     /// middle of the road (the start's tracks are rings of 150 m about the origin, ridden
     /// counter-clockwise), at full throttle, until done; gives what the dashboard showed.
     /// </summary>
-    static List<string> Ride(Func<bool> done)
+    internal static List<string> Ride(Func<bool> done)
     {
         List<string> seen = new List<string>();
         Program.Run("down mouse");
@@ -69,7 +69,7 @@ public class RaceTests : GameTest
     }
 
     /// <summary>Steps through the podium's pages to the replay (the profile is saved on the way).</summary>
-    static void ThroughThePodium()
+    internal static void ThroughThePodium()
     {
         for (int i = 0; i < 8 && UiState != "main.podium.replay"; i++)
         {
