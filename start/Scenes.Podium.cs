@@ -111,7 +111,7 @@ namespace VRacerStart
             });
         }
 
-        /// <summary>The results (a prefab): the player's time or score and best, the medal, and the goals of the challenge.</summary>
+        /// <summary>The results (a prefab): the player's time or score and best, the medal, the goals of the challenge and the race's leaderboard.</summary>
         private static GameObject ResultScreen()
         {
             return EngineHost.Asset(() =>
@@ -143,6 +143,11 @@ namespace VRacerStart
                         c.medalIcons = new Sprite[3];
                     });
                 });
+                // the race's riders by time or score
+                GameObject board = NewUI("Leaderboard", go.transform);
+                Add<Canvas>(board);
+                Board(board, LeaderboardEntryTemplate());
+                Add<UIResultsLeaderBoard>(board);
                 return go;
             });
         }

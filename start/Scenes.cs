@@ -107,7 +107,7 @@ namespace VRacerStart
             });
 
             Add<JobManager>(New("JobManager"));
-            Add<SavePointManager>(New("SavePointManager"));
+            Add<SavePointManager>(New("SavePointManager"), m => Set(m, "_list", SavePointListTemplate()));
             Add<TrackManager>(New("TrackManager"), t =>
             {
                 t.warmup = EngineHost.Asset(() => New("Warmup"));
@@ -135,7 +135,7 @@ namespace VRacerStart
             s.trackDataProduction = Load<VRacer.DataModel.TrackDescData>("Settings/Tracks");
             s.aiSettingsProduction = Load<AISettingsData>("Settings/AISettings");
             s.careerProduction = new List<VRacer.DataModel.CareerGraph> { Load<VRacer.DataModel.CareerGraph>("Settings/Career") };
-            s.achievementsProduction = Load<AchievementList>("Settings/Achievements");
+            s.achievementsProduction = Achievements();
             StoreList store = Load<StoreList>("Settings/Store");
             store.list = new List<StoreSectionList> { Load<StoreSectionList>("Settings/StoreBikes") };
             s.storeProduction = store;

@@ -185,6 +185,28 @@ public class ServerManager : JMonoSingleton<ServerManager>
             loaded = new UserProfile { version = 1 };
             loaded.SetName(_profileManager.NickName);
         }
+        if (loaded.saveDate == 0 && JServices.Exists<ISavePointManager>() && JServices.Get<ISavePointManager>().HasSavePoint)
+        {
+            // A profile never saved, while save points remain: its local and cloud copies were lost,
+            // and the player may restore a save point, which is stored at once in its place.
+            UserProfile restored = null;
+            bool answered = false;
+            JServices.Get<ISavePointManager>().NotifyClearProfile(profile =>
+            {
+                restored = profile;
+                answered = true;
+            });
+            while (!answered)
+            {
+                yield return null;
+            }
+            if (restored != null)
+            {
+                restored.SetName(_profileManager.NickName);
+                restored.Save(true);
+                loaded = restored;
+            }
+        }
         if (string.IsNullOrEmpty(loaded.language))
         {
             loaded.language = _profileManager.GetUILanguage();

@@ -71,7 +71,7 @@ public class RaceTests : GameTest
     /// <summary>Steps through the podium's pages to the replay (the profile is saved on the way).</summary>
     internal static void ThroughThePodium()
     {
-        for (int i = 0; i < 8 && UiState != "main.podium.replay"; i++)
+        for (int i = 0; i < 12 && UiState != "main.podium.replay"; i++)
         {
             Program.Run("click Next");
             Program.Run("seconds 8");

@@ -22,6 +22,9 @@ namespace Meltetor
         [Tooltip("Save points kept; older ones are deleted.")]
         public int maxSavePoints = 10;
 
+        [Tooltip("The list the player picks a save point from.")]
+        [SerializeField] private SavePointList _list;
+
         private string Folder
         {
             get { return Path.Combine(Application.persistentDataPath, "SavePoints"); }
@@ -78,18 +81,18 @@ namespace Meltetor
         }
 
         /// <summary>
-        /// Called once the profile was cleared: the callback receives the profile of the newest
-        /// save point, or null when there is none (or it can't be read).
+        /// Called when the profile is found cleared: with save points, the player picks one from
+        /// the list (or cancels it); the callback receives its profile, or null when there is no
+        /// save point, the player cancels, or the file can't be read.
         /// </summary>
         public void NotifyClearProfile(Action<UserProfile> callback)
         {
-            UserProfile profile = null;
-            List<FileInfo> files = List;
-            if (files.Count > 0)
+            if (!HasSavePoint)
             {
-                UserProfile.LocalLoad(files[0].FullName, out profile);
+                callback?.Invoke(null);
+                return;
             }
-            callback?.Invoke(profile);
+            Instantiate(_list).Init(callback);
         }
     }
 }
