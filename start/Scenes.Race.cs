@@ -233,6 +233,9 @@ namespace VRacerStart
             GameObject modes = New("QuickRaceModes", states);
             Add<StateActivated>(modes, s => s.statePattern = new ListeningToStates { states = "quickrace", searchPattern = StateSearchPattern.OnlyThisState });
             Add<UINavController>(modes, n => n.buttons = JsonUtility.FromJson<MainMenuSettings>(Load<TextAsset>("Settings/QuickRaceMenu").text).buttons);
+            // back to the page above (an open store is closed first)
+            GameObject back = Page("Back", states, "quickrace,timetrial", StateSearchPattern.StateAndChildren);
+            Persistent(NewButton("Back", back.transform, "Back"), core, "BackButton");
 
             GameObject page = NewUI("RaceSetup", states);
             Add<StateActivated>(page, s => s.statePattern = new ListeningToStates { states = RaceSetupStates, searchPattern = StateSearchPattern.OnlyThisState });

@@ -174,6 +174,9 @@ public class RaceTests : GameTest
         Program.Run("seconds 10");
 
         Assert.Equal("main.selectmode.quickrace.combat", UiState);
+        Program.Run("click Back/Back");
+        Program.Run("click Back/Back");
+        Assert.Equal("main.selectmode", UiState);
         Assert.Empty(Globals.Profile.raceHistory.entries);
         Assert.Equal(0, Globals.Profile.raceHistory.xp);
         Assert.Empty(EngineHost.Errors);
