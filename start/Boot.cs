@@ -51,9 +51,10 @@ namespace VRacerStart
 
         /// <summary>
         /// Resets the engine, registers the scenes and loads the boot scene (its objects get Awake
-        /// and OnEnable now, Start in the first frame).
+        /// and OnEnable now, Start in the first frame); vr: with the XR devices present; target: the
+        /// build's server type, instead of the build settings' own.
         /// </summary>
-        public static void Start(string persistentDataPath)
+        public static void Start(string persistentDataPath, bool vr = false, ServerType? target = null)
         {
             // the game keeps worker threads busy (JobManager's, which never end, not even when the
             // engine is reset); each boot gives the player's thread pool room for its tasks (web
@@ -62,11 +63,14 @@ namespace VRacerStart
             ThreadPool.SetMinThreads(Math.Max(workers, 32) + 8, Math.Max(io, 32));
 
             EngineHost.Reset(Path.GetFullPath(persistentDataPath));
+            // in VR a headset and its two controllers are present from the start, as the game expects them
+            EngineHost.XRDevicePresent(vr);
             EngineHost.InternetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
             EngineHost.DataPath = GameFolder;
             EngineHost.ResourceFolders.Clear();
             EngineHost.ResourceFolders.Add(ResourcesFolder);
             InstallGameData(Application.persistentDataPath);
+            Scenes.Target = target;
             Scenes.Register();
             EngineHost.LoadScene(Scenes.BootScene);
             // the platform's store, which nothing in the game registers: a stand-in that answers unpaid

@@ -16,8 +16,10 @@ namespace VRacerStart
     public static class Program
     {
         private const string Usage =
-            "usage: dotnet run --project start [-- --data DIR]\n" +
+            "usage: dotnet run --project start [-- --data DIR] [--vr] [--target T]\n" +
             "  --data DIR   the persistent data folder (default ~/.vracer)\n" +
+            "  --vr         run as in VR: a headset and two controllers are present\n" +
+            "  --target T   the build's server type (e.g. QuestPC: the PC build with its second screen)\n" +
             "input, one event a line:\n" +
             "  frames N     run N frames (1/60 s each)\n" +
             "  seconds S    run S seconds of game time\n" +
@@ -32,16 +34,31 @@ namespace VRacerStart
             "  sound        print what FMOD holds: the buses' volumes, the events playing\n" +
             "  spray X Y    aim the livery editor's spray gun at screen point X Y (pixels) and pull its trigger\n" +
             "  screen       print what is on screen: the texts and controls of the active canvases\n" +
+            "  head X Y Z   (VR) the headset's position: metres from where it was centred, x right, y up, z forward\n" +
+            "  hand L|R X Y Z [ROLL]  (VR) a controller's position, and its roll in degrees\n" +
+            "  stick L|R X Y  (VR) a controller's thumbstick, -1..1\n" +
+            "  axis NAME V  a gamepad axis (Horizontal, Vertical, HorizontalRight, VerticalRight, Axis3), -1..1\n" +
             "  quit         quit (also at the end of input)";
 
         public static int Main(string[] args)
         {
             string data = Boot.DefaultDataPath;
+            bool vr = false;
+            ServerType? target = null;
             for (int i = 0; i < args.Length; i++)
             {
                 if (args[i] == "--data" && i + 1 < args.Length)
                 {
                     data = args[++i];
+                }
+                else if (args[i] == "--vr")
+                {
+                    vr = true;
+                }
+                else if (args[i] == "--target" && i + 1 < args.Length && Enum.TryParse(args[i + 1], true, out ServerType type))
+                {
+                    target = type;
+                    i++;
                 }
                 else if (args[i] == "--help" || args[i] == "-h")
                 {
@@ -57,7 +74,7 @@ namespace VRacerStart
             }
 
             Console.WriteLine("Persistent data: " + Path.GetFullPath(data));
-            Boot.Start(data);
+            Boot.Start(data, vr, target);
 
             string line;
             while ((line = Console.In.ReadLine()) != null && !EngineHost.QuitRequested)
@@ -233,6 +250,11 @@ namespace VRacerStart
                 case "quit":
                     return false;
                 default:
+                    if (Scenes.DeviceEvent(command, arg))
+                    {
+                        Frames(1);
+                        return true;
+                    }
                     return Bad(line);
             }
         }

@@ -32,6 +32,7 @@ namespace VRacerStart
             BuildLivery();
             BuildGarageBike(bike);
             BuildRace();
+            BuildBikeRigs(bike);
         }
 
         /// <summary>

@@ -16,8 +16,7 @@ namespace VRacerStart
     /// <summary>
     /// The options page (ui state "options"): sound, graphics, comfort, controls and display, each
     /// control bound to the local settings by the game's own controllers; the music manager on
-    /// FMOD's buses, the sounds the announcer plays, and the input controller that hands the chosen
-    /// controls to the bike.
+    /// FMOD's buses and the sounds the announcer plays.
     /// </summary>
     public static partial class Scenes
     {
@@ -48,8 +47,6 @@ namespace VRacerStart
             BuildComfortOptions(page.transform);
             BuildControlOptions(page.transform);
             BuildDisplayOptions(page.transform);
-            // the input controller outlives the page, which hands the chosen mode to it as it closes
-            Add<InputController>(New("InputController", parent.parent));
         }
 
         /// <summary>The volumes, each slider bound to its settings field by name.</summary>

@@ -74,6 +74,7 @@ namespace VRacerStart
                 t.trackCurve = curve.GetComponent<MeshFilter>();
                 t.speedData = speed;
             });
+            BuildAds(root);
         }
 
         /// <summary>A ring strip of quads from left to right metres off the centre line (outward positive), u across it (0 left, 1 right), v along it, run counter-clockwise seen from above.</summary>

@@ -105,6 +105,7 @@ namespace VRacerStart
                 h.rightHandAnchor = rightHand;
                 h.view = gameCamera;
             });
+            BuildRigs(rig.transform, gameCamera, leftHand, rightHand);
 
             Add<JobManager>(New("JobManager"));
             Add<SavePointManager>(New("SavePointManager"));
@@ -143,6 +144,7 @@ namespace VRacerStart
             s.gearSettingsProduction = new[] { Load<GearSettingsData>("Settings/GearSettings") };
             s.bikesProduction = BikeModels();
             s.scoreCalculator = Load<VRacer.DataModel.ScoreCalculatorData>("Settings/ScoreCalculator");
+            s.target.type = Target ?? s.target.type;
             return s;
         }
 

@@ -35,6 +35,7 @@ public class Pub : MonoBehaviour
         }
 
         mesh.uv = uv;
+        GetComponent<MeshFilter>().sharedMesh = mesh;
     }
 
     [ContextMenu("RemapNow")]

@@ -1,5 +1,5 @@
 // Stand-in for DigitalSalmon.OpenBroadcastStudio (Digital Salmon's OBS integration), written for this
-// project: plain; nothing is recorded.
+// project: nothing is recorded; a recording's start (its collection and scene) and stop are logged.
 namespace DigitalSalmon
 {
     public static class OpenBroadcastStudio
@@ -19,10 +19,12 @@ namespace DigitalSalmon
 
         public static void StartRecording(ObsConfigInfo config)
         {
+            UnityEngine.Debug.Log("OBS: recording " + config.CollectionName + "/" + config.SceneName);
         }
 
         public static void Stop()
         {
+            UnityEngine.Debug.Log("OBS: recording stopped");
         }
     }
 }

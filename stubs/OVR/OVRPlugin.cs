@@ -11,7 +11,9 @@ public static class OVRPlugin
 
     public enum LayerSharpenType
     {
-        None = 0
+        None = 0,
+        Normal = 1 << 13,
+        Quality = 1 << 16
     }
 
     public enum SystemHeadset

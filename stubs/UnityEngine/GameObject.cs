@@ -252,7 +252,8 @@ namespace UnityEngine
         {
             GameObject go = new GameObject(type.ToString());
             go.AddComponent<MeshFilter>().sharedMesh = PrimitiveMeshes.Create(type);
-            go.AddComponent<MeshRenderer>();
+            // the engine's default material, as a new primitive has
+            go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
             switch (type)
             {
                 case PrimitiveType.Sphere: go.AddComponent<SphereCollider>(); break;

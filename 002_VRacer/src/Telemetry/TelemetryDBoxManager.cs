@@ -6,7 +6,8 @@ namespace Telemetry
 {
     /// <summary>
     /// Turns the bike's telemetry frame into the D-BOX ground vehicle structures each physics step:
-    /// refreshMethod fills the frame, then telemetry and config hold what the motion seat reads.
+    /// refreshMethod fills the frame, then telemetry and config hold what the motion seat reads. The
+    /// D-BOX library that reads them is not in the commit.
     /// </summary>
     public class TelemetryDBoxManager : JMonoSingleton<TelemetryDBoxManager>
     {
@@ -32,7 +33,11 @@ namespace Telemetry
             telemetry.Acceleration = Xyz(dataToSend.localAcceleration);
             telemetry.Velocity = Xyz(new Vector3(0f, 0f, dataToSend.speed));
             telemetry.Surface = dataToSend.onTrack ? 0 : 1;
-            dataToSend.ClearEvents();
+            // the frame is shared with the UDP sender, which clears the events once it sent them
+            if (!TelemetryManager.Exists || !TelemetryManager.Instance.enabled)
+            {
+                dataToSend.ClearEvents();
+            }
         }
 
         private static DboxStructs.XyzFloat Xyz(Vector3 v)

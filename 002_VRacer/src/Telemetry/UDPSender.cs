@@ -1,11 +1,13 @@
 using System;
+using System.Net;
 using System.Net.Sockets;
 using System.Text;
 
 namespace Telemetry
 {
     /// <summary>
-    /// Sends text messages as UDP datagrams to one host and port.
+    /// Sends text messages as UDP datagrams to one host and port; a port outside 1..65535 is refused
+    /// at once. Nothing waits for the receiver: a datagram nobody listens for is lost.
     /// </summary>
     public class UDPSender : IDisposable
     {
@@ -13,6 +15,10 @@ namespace Telemetry
 
         public UDPSender(string ip, int port)
         {
+            if (port <= 0 || port > IPEndPoint.MaxPort)
+            {
+                throw new ArgumentOutOfRangeException(nameof(port), port, "no port to send to");
+            }
             _client = new UdpClient();
             _client.Connect(ip, port);
         }
@@ -24,7 +30,14 @@ namespace Telemetry
                 return;
             }
             byte[] data = Encoding.UTF8.GetBytes(message);
-            _client.Send(data, data.Length);
+            try
+            {
+                _client.Send(data, data.Length);
+            }
+            catch (SocketException)
+            {
+                // the receiver was not listening when an earlier datagram arrived
+            }
         }
 
         public void Dispose()

@@ -19,6 +19,8 @@ namespace UnityEngine.InputSystem
                 m_Magnitude = magnitude;
             }
 
+            public InputAction action { get { return m_Action; } }
+
             public TValue ReadValue<TValue>() where TValue : struct
             {
                 return Convert<TValue>(m_Value, m_Action);

@@ -137,7 +137,8 @@ namespace UnityEngine
         /// order made), one line per active control or non-empty text under it, e.g.
         /// <c>Canvas/Menu/PlayButton [Button] "Play"</c>, <c>Canvas/Menu/Music [Toggle] on "Music"</c>,
         /// <c>Canvas/Menu/Volume [Slider] 0.5</c>, <c>Canvas/Title [Text] "Hello"</c>, and a partly filled
-        /// image as a bar, <c>Canvas/Stat/Bar [Bar] 0.4</c>. A control's label is
+        /// image as a bar, <c>Canvas/Stat/Bar [Bar] 0.4</c>, and a camera's view shown by a raw image
+        /// with its size, <c>Canvas/View [View] 540x1080</c>. A control's label is
         /// the first text inside it; texts inside a control get no line of their own. Controls that a
         /// click would not reach or that are not interactable are marked " (disabled)". Subtrees under
         /// a disabled canvas or faded to alpha 0 by CanvasGroups are not shown.
@@ -187,6 +188,8 @@ namespace UnityEngine
                 if (text != null) sb.Append(PathOf(go)).Append(" [Text] ").Append(Quote(text)).Append('\n');
                 Image bar = go.GetComponent<Image>();
                 if (bar != null && bar.enabled && bar.fillAmount < 1f) sb.Append(PathOf(go)).Append(" [Bar] ").Append(bar.fillAmount.ToString("0.##", CultureInfo.InvariantCulture)).Append('\n');
+                RawImage view = go.GetComponent<RawImage>();
+                if (view != null && view.enabled && view.texture is RenderTexture) sb.Append(PathOf(go)).Append(" [View] ").Append(view.texture.width).Append('x').Append(view.texture.height).Append('\n');
             }
             foreach (Transform child in go.transform.m_Children.ToList()) DumpObject(child.gameObject, insideControl, sb);
         }

@@ -1,5 +1,5 @@
 // Part of the stand-in for the Unity engine's XR module, written for this project: the simulated
-// headset and controllers that the host makes present through EngineHost (at rest, tracked), and
+// headset and controllers that the host makes present and moves through EngineHost (tracked), and
 // the haptic impulses sent to them. Until then there is no device, as with no headset.
 using System.Collections.Generic;
 
