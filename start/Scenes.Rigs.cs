@@ -20,15 +20,16 @@ namespace VRacerStart
     /// (placed from the controllers' calibration files), the Flyser rig, the input controller that
     /// hands the chosen input to the bike with the Input System's buttons and sticks, the head
     /// tracker the chest input reads, the motion seats' telemetry (HSimRacing, the telemetry
-    /// sender and the D-BOX structures, each on only with its config file), and the host's device
-    /// events (head and controller poses, thumbsticks, gamepad axes).
+    /// sender and the D-BOX structures, each on only with its config file), the PC build's second
+    /// screen, the tracks' ad boards, the debug tools, and the host's device events (head and
+    /// controller poses, thumbsticks, gamepad axes).
     /// </summary>
     public static partial class Scenes
     {
         /// <summary>The build's server type when the start picks it (--target), else null: the build settings' own.</summary>
         public static ServerType? Target;
 
-        /// <summary>The boot scene's part: the hands, the controllers, the rigs and the motion seats.</summary>
+        /// <summary>The boot scene's part: the hands, the controllers, the motion seats and the second screen.</summary>
         private static void BuildRigs(Transform rig, Camera gameCamera, Transform leftAnchor, Transform rightAnchor)
         {
             // the headset moves the game camera (the engine's tracked pose driver)
@@ -64,9 +65,6 @@ namespace VRacerStart
                     c.knuckles = New("Knuckles", controller.transform);
                 });
             }
-            // the Flyser rig: on with its flyser.json only
-            Add<FlyserController>(New("FlyserController"), f => f.settings = new FlyserController.FlyserSettings());
-
             // the motion seats: each reads its config file as it wakes, and stays off without one
             Add<HSimRacing>(New("HSimRacing"));
             Add<Telemetry.TelemetryManager>(New("TelemetryManager"));
@@ -175,8 +173,8 @@ namespace VRacerStart
 
         /// <summary>
         /// The MainBike scene's part: the head tracker the chest input reads, the bike's telemetry,
-        /// the race's camera, and the input controller (it hands the input to the bike when it starts, the bike being
-        /// there), with the Input System's buttons and sticks.
+        /// the race's camera, the input controller (it hands the input to the bike when it starts, the
+        /// bike being there) with the Input System's buttons and sticks, and the Flyser rig.
         /// </summary>
         private static void BuildBikeRigs(GameObject bike)
         {
@@ -202,6 +200,8 @@ namespace VRacerStart
             GameObject input = New("InputController");
             Add<InputController>(input);
             Add<PlayerInput>(input, p => p.actions = InputActionAsset.FromJson(Load<TextAsset>("Settings/InputActions").text));
+            // the Flyser rig, which hands its input to the input controller: on with its flyser.json only
+            Add<FlyserController>(New("FlyserController"), f => f.settings = new FlyserController.FlyserSettings());
         }
 
         /// <summary>
