@@ -46,6 +46,7 @@ namespace VRacerStart
             BuildRacePages(states.transform, core);
             BuildGarage(states.transform, panel);
             BuildProfile(states.transform, panel);
+            BuildRigPages(states.transform);
         }
 
         /// <summary>The menu panel, shown in the "main" states: a canvas with the title, the player's name and the lists the pages fill.</summary>
