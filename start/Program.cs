@@ -32,6 +32,7 @@ namespace VRacerStart
             "  sound        print what FMOD holds: the buses' volumes, the events playing\n" +
             "  spray X Y    aim the livery editor's spray gun at screen point X Y (pixels) and pull its trigger\n" +
             "  screen       print what is on screen: the texts and controls of the active canvases\n" +
+            "  gizmos       print the track editor's gizmos: kind, segment, screen position (as mouse takes it)\n" +
             "  quit         quit (also at the end of input)";
 
         public static int Main(string[] args)
@@ -229,6 +230,9 @@ namespace VRacerStart
                     }
                 case "screen":
                     Console.Write(Screen());
+                    return true;
+                case "gizmos":
+                    Console.Write("--- gizmos ---\n" + Scenes.Gizmos() + "---\n");
                     return true;
                 case "quit":
                     return false;

@@ -37,11 +37,7 @@ namespace VRacerStart
             });
             Add<VRacer.Leaderboard.QuickRaceLeaderBoardManager>(leaderboards);
             Add<InputProxy>(New("InputProxy"));
-            Add<CustomTrackManager>(New("CustomTrackManager"), m =>
-            {
-                m.settings = ScriptableObject.CreateInstance<TrackEditorSettings>();
-                m.skins = ScriptableObject.CreateInstance<VRacer.TrackEditor.CustomTrackSkinList>();
-            });
+            Add<CustomTrackManager>(New("CustomTrackManager"), CustomTrackData);
             Add<LobbyManager>(New("LobbyManager"), l => l.popupTemplate = PopupTemplate());
         }
 
@@ -123,7 +119,7 @@ namespace VRacerStart
 
             GameObject states = New("GameStates");
             Add<StateListenerActivator>(states, a => a.stateMachine = "game");
-            Add<LoadingState>(GameState("loading", states.transform), s => s.uiStatesToLeaveBeforeLoading = new List<string>());
+            Add<LoadingState>(GameState("loading", states.transform), s => s.uiStatesToLeaveBeforeLoading = new List<string> { "edittrack" });
             Add<StartLineState>(GameState("startline", states.transform), s =>
             {
                 s.motoFollower = pause;

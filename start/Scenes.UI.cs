@@ -45,6 +45,7 @@ namespace VRacerStart
             UICoreController core = Add<UICoreController>(ui, c => c.mainPanel = panel);
             BuildRacePages(states.transform, core);
             BuildGarage(states.transform, panel);
+            BuildTrackEditor(states.transform);
         }
 
         /// <summary>The menu panel, shown in the "main" states: a canvas with the title, the player's name and the lists the pages fill.</summary>
@@ -65,6 +66,7 @@ namespace VRacerStart
             Transform tabs = NewUI("Tabs", go.transform).transform;
             Transform list = NewUI("List", go.transform).transform;
             Transform listScroll = NewUI("ListScroll", go.transform).transform;
+            Add<ScrollRect>(listScroll.gameObject);
             Transform listScrollContent = NewUI("Content", listScroll).transform;
             Transform nav = NewUI("Nav", go.transform).transform;
             GameObject tabBackground = NewUI("TabBackground", go.transform);

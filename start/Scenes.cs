@@ -28,6 +28,7 @@ namespace VRacerStart
             EngineHost.RegisterScene(BootScene, BuildBoot);
             EngineHost.RegisterScene("MainBike", BuildMainBike);
             EngineHost.RegisterScene("UI", BuildUI);
+            EngineHost.RegisterScene("CustomTrack", BuildCustomTrack);
         }
 
         // ---- the boot scene ----
@@ -44,6 +45,7 @@ namespace VRacerStart
             Add<CameraStacker>(gameCamera.gameObject, c => c.uiCamera = hudCamera);
             Camera uiCamera = NewCamera("UICamera", rig.transform);
             Add<CameraStacker>(uiCamera.gameObject, c => c.uiCamera = hudCamera);
+            BuildGizmoView(rig.transform);
 
             Add<Globals>(New("Globals"), g =>
             {

@@ -217,8 +217,8 @@ public class TrackRaceLine : Ribbon {
         }
 
         // _loop comes from the last compute call. When set, a closing quad joins the last pair to
-        // the first.
-        if ( _loop ) {
+        // the first, if there is one.
+        if ( _loop && count > 0 ) {
             _triangles.Add((count-1)*2);
             _triangles.Add(0);
             _triangles.Add((count-1)*2+1);

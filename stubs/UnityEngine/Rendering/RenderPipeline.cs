@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.Rendering's pipeline types (RenderPipelineAsset, GraphicsSettings,
 // RenderPipelineManager, ScriptableRenderContext) and shader state enums (Unity engine), written for
-// this project: plain. Rendering a camera draws nothing; it raises the manager's camera event, and
-// the frame loop renders the enabled cameras once a frame, after LateUpdate.
+// this project: plain. Rendering a camera draws nothing; it raises the manager's camera event (then
+// the OnPostRender message of the camera's scripts), and the frame loop renders the enabled cameras once a frame, after LateUpdate.
 using System;
 using System.Collections.Generic;
 
@@ -66,14 +66,18 @@ namespace UnityEngine.Rendering
             if (beginCameraRendering != null) Guarded(() => beginCameraRendering(context, camera));
         }
 
-        /// <summary>The frame's render, after LateUpdate: every enabled camera in depth order.</summary>
+        /// <summary>The frame's render, after LateUpdate: every enabled camera in depth order, then the OnPostRender message of its scripts.</summary>
         internal static void RenderFrame()
         {
-            if (beginCameraRendering == null) return;
             List<Camera> cameras = Camera.RenderOrder();
             foreach (Camera c in cameras)
             {
-                if (c != null && c.isActiveAndEnabled) RenderCamera(c);
+                if (c == null || !c.isActiveAndEnabled) continue;
+                RenderCamera(c);
+                foreach (MonoBehaviour b in c.GetComponents<MonoBehaviour>())
+                {
+                    if (b.isActiveAndEnabled) Guarded(() => Messages.Call(b, "OnPostRender"));
+                }
             }
         }
 
