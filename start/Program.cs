@@ -28,6 +28,7 @@ namespace VRacerStart
             "  mouse X Y    put the pointer at X, Y: fractions of the screen from its lower left corner\n" +
             "  click PATH   click the active UI object at PATH (the full path, or its unique end)\n" +
             "  slide PATH V drag the slider at PATH to the value V\n" +
+            "  type TEXT    type TEXT in the selected text field, then the return key\n" +
             "  language L   the player's language (the profile's, as the platform sets it), e.g. french\n" +
             "  sound        print what FMOD holds: the buses' volumes, the events playing\n" +
             "  spray X Y    aim the livery editor's spray gun at screen point X Y (pixels) and pull its trigger\n" +
@@ -187,6 +188,11 @@ namespace VRacerStart
                         Frames(1);
                         return true;
                     }
+                case "type":
+                    // the selected text field takes it, and the return key ends the edit
+                    EngineHost.Type(arg + "\n");
+                    Frames(2);
+                    return true;
                 case "language":
                     if (arg.Length == 0)
                     {

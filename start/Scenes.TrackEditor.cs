@@ -144,7 +144,7 @@ namespace VRacerStart
         }
 
         /// <summary>
-        /// The editor's tablet (a prefab): undo, redo, save, play, clear and exit, the edit mode and
+        /// The editor's tablet (a prefab): undo, redo, save, play and exit, the edit mode and
         /// display switches, and the tabs with their panels: layout (segments, widths, profiles),
         /// pickups, borders, props and publish; borders and props open once the track is closed.
         /// </summary>
@@ -156,7 +156,7 @@ namespace VRacerStart
                 Add<Canvas>(go);
                 Add<GraphicRaycaster>(go);
                 UITrackEditorController controller = Add<UITrackEditorController>(go);
-                foreach (string method in new[] { "Undo", "Redo", "Save", "Clear", "Exit" })
+                foreach (string method in new[] { "Undo", "Redo", "Save", "Exit" })
                 {
                     MenuButton(go.transform, method, controller, method);
                 }

@@ -1,6 +1,6 @@
 // Stand-in for TMPro.TMP_InputField (TextMesh Pro package), written for this project: the text;
-// selecting the field focuses it, deselecting it (or a submit while focused) ends the edit
-// (onEndEdit). Keyboard typing is not read.
+// selecting the field focuses it, deselecting it (or a submit, or the return key, while focused)
+// ends the edit (onEndEdit); while focused it takes the text typed on the keyboard.
 using System;
 using UnityEngine;
 using UnityEngine.Events;
@@ -9,7 +9,7 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    public class TMP_InputField : Selectable, ISubmitHandler
+    public class TMP_InputField : Selectable, ISubmitHandler, IPointerClickHandler
     {
         [Serializable]
         public class SubmitEvent : UnityEvent<string>
@@ -20,6 +20,7 @@ namespace TMPro
         [SerializeField] private SubmitEvent m_OnEndEdit = new SubmitEvent();
 
         private bool m_IsFocused;
+        private bool m_AllSelected;
 
         public string text
         {
@@ -43,6 +44,7 @@ namespace TMPro
         {
             if (m_IsFocused || !IsActive() || !IsInteractable()) return;
             m_IsFocused = true;
+            m_AllSelected = true;
         }
 
         private void DeactivateInputField()
@@ -50,6 +52,38 @@ namespace TMPro
             if (!m_IsFocused) return;
             m_IsFocused = false;
             m_OnEndEdit.Invoke(m_Text);
+        }
+
+        private void Update()
+        {
+            if (!m_IsFocused) return;
+            foreach (char c in Input.inputString)
+            {
+                // focusing selects the whole text: what is typed first replaces it
+                if (m_AllSelected && c != '\n' && c != '\r')
+                {
+                    m_Text = string.Empty;
+                }
+                m_AllSelected = false;
+                if (c == '\b')
+                {
+                    if (m_Text.Length > 0) m_Text = m_Text.Substring(0, m_Text.Length - 1);
+                }
+                else if (c == '\n' || c == '\r')
+                {
+                    DeactivateInputField();
+                    return;
+                }
+                else
+                {
+                    m_Text += c;
+                }
+            }
+        }
+
+        /// <summary>A click on the field is its own: it selects it rather than what lies under it.</summary>
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
         }
 
         public override void OnSelect(BaseEventData eventData)

@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.Input and KeyCode (Unity engine), written for this project: the
-// legacy input manager's keys, mouse buttons, named buttons and axes, fed by the host's input
-// device (EngineHost).
+// legacy input manager's keys, mouse buttons, named buttons and axes, and the text typed in a
+// frame, fed by the host's input device (EngineHost).
 using System.Collections.Generic;
 using System.Linq;
 
@@ -41,7 +41,14 @@ namespace UnityEngine
         private static readonly Dictionary<string, float> s_Axes = new Dictionary<string, float>();
         private static readonly List<(string name, bool down)> s_Queue = new List<(string, bool)>();
 
+        private static string s_Typed = "";
+
         public static Vector3 mousePosition { get; internal set; }
+
+        /// <summary>The text typed this frame ('\b' a backspace, '\n' the return key).</summary>
+        public static string inputString { get; private set; } = "";
+
+        internal static void Type(string text) { s_Typed += text; }
         internal static Vector2 mouseScrollDelta { get; set; }
 
         internal static void Reset()
@@ -49,6 +56,7 @@ namespace UnityEngine
             s_Buttons.Clear();
             s_Axes.Clear();
             s_Queue.Clear();
+            s_Typed = inputString = "";
             mousePosition = Vector3.zero;
         }
 
@@ -63,6 +71,8 @@ namespace UnityEngine
         /// <summary>Applies the queued presses and releases, one change of each control a frame.</summary>
         internal static void BeginFrame()
         {
+            inputString = s_Typed;
+            s_Typed = "";
             HashSet<string> changed = new HashSet<string>();
             foreach (var e in s_Queue.ToList())
             {

@@ -17,6 +17,12 @@ public class CustomTrackTests : GameTest
         Assert.Empty(_manager.GetUserTracksFromDisk()); // the editor's list is read before a track is made
     }
 
+    CustomTrackFormat NewTrack()
+    {
+        int index = _manager.CreateNewUserTrackOnDisk();
+        return _manager.GetUserTracksFromDisk()[index];
+    }
+
     static int[] Types(CustomTrackFormat t) => t.Segments.Select(s => s.Type).ToArray();
 
     [Fact]
@@ -90,5 +96,43 @@ public class CustomTrackTests : GameTest
         Assert.Equal(new[] { 0, -1 }, Types(old)); // an unknown type is built as a straight
         Assert.Equal(SettingsBase.DefaultLength, old.Segments[0].Length);
         Assert.Equal(new Vector3(4.5f, 16, 4.5f), old.Segments[0].WidthInfo);
+    }
+
+    [Fact]
+    public void EachSegmentStartsWhereTheLastEndsAndTheEndConnectorClosesOnlyATrackEndingBehindItsStart()
+    {
+        CustomTrackFormat track = NewTrack();
+        track.PostLoad(new GameObject("editor").transform);
+        track.RefreshSegments();
+        for (int i = 1; i < track.Segments.Count; i++)
+        {
+            Assert.True((track.Segments[i].transform.position - track.Segments[i - 1].WorldPosition(1f)).magnitude < 1e-3f, "segment " + i + " starts elsewhere");
+        }
+        EndConnector end = (EndConnector)track.Segments.Last();
+        Assert.True(end.IsMostlyAligned);
+        Assert.InRange(end.Length, 20f, 21f); // the 170 m straight comes back about 20 m behind the 150 m one
+        Assert.True((end.WorldPosition(1f) - track.Segments[0].WorldPosition(0f)).magnitude < 1e-3f);
+
+        track.Segments.Insert(4, track.Create(track.Segments[0].transform.parent, 0, 4));
+        track.RefreshSegments();
+        Assert.False(end.IsMostlyAligned); // 100 m more: the end is past the start
+        Assert.Equal(0f, end.Length);
+    }
+
+    [Fact]
+    public void ANewTrackTakesTheFirstFreeFileNumberAndADeletedOneLeavesDiskAndList()
+    {
+        CustomTrackFormat first = NewTrack();
+        _manager.CreateNewUserTrackOnDisk();
+        string folder = Path.Combine(DataPath, "CustomTrack");
+        Assert.True(File.Exists(Path.Combine(folder, "customTrack_ann_2.json")));
+
+        _manager.DeleteUserTrackFromDisk(first);
+        Assert.False(File.Exists(Path.Combine(folder, "customTrack_ann_1.json")));
+        Assert.DoesNotContain(_manager.GetUserTracksFromDisk(), t => t.id == first.id);
+        CustomTrackFormat again = NewTrack();
+        Assert.Equal("Track_1", again.name);
+        Assert.NotEqual(first.id, again.id);
+        Assert.Equal(2, Directory.GetFiles(folder).Length);
     }
 }
