@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Meltetor.StateMachines;
 using Meltetor.UI;
@@ -60,7 +61,7 @@ namespace VRacerStart
             skin.startLine = EngineHost.Asset(() => New("StartLine"));
             skin.propsLibrary.Add(new CustomTrackSkin.Prop { id = 0, prefab = EngineHost.Asset(() => GameObject.CreatePrimitive(PrimitiveType.Cube)).transform });
             m.skins = ScriptableObject.CreateInstance<CustomTrackSkinList>();
-            m.skins.list = new System.Collections.Generic.List<CustomTrackSkin> { skin };
+            m.skins.list = new List<CustomTrackSkin> { skin };
         }
 
         private static void BuildTrackEditor(Transform states)
@@ -225,13 +226,7 @@ namespace VRacerStart
             Add<UITrackProfileList>(profiles, l =>
             {
                 l.container = profiles.transform;
-                l.template = EngineHost.Asset(() =>
-                {
-                    GameObject item = NewUI("Profile", null);
-                    Add<Toggle>(item);
-                    Label(item.transform, "Profile");
-                    return Add<UITrackProfileItem>(item).gameObject;
-                }).GetComponent<UITrackProfileItem>();
+                l.template = ToggleItem<UITrackProfileItem>("Profile");
             });
         }
 
@@ -285,13 +280,7 @@ namespace VRacerStart
                 {
                     l.side = s;
                     l.container = list.transform;
-                    l.template = EngineHost.Asset(() =>
-                    {
-                        GameObject item = NewUI("Furniture", null);
-                        Add<Toggle>(item);
-                        Label(item.transform, "Furniture");
-                        return Add<UITrackBorderFurnitureItem>(item).gameObject;
-                    }).GetComponent<UITrackBorderFurnitureItem>();
+                    l.template = ToggleItem<UITrackBorderFurnitureItem>("Furniture");
                 });
             }
             MenuButton(panel.transform, "Split", controller, "SplitFurnitureSegment");
@@ -306,16 +295,22 @@ namespace VRacerStart
             Add<UITrackPropList>(list, l =>
             {
                 l.container = list.transform;
-                l.template = EngineHost.Asset(() =>
-                {
-                    GameObject item = NewUI("Prop", null);
-                    Add<Toggle>(item);
-                    Label(item.transform, "Prop");
-                    return Add<UITrackPropItem>(item).gameObject;
-                }).GetComponent<UITrackPropItem>();
+                l.template = ToggleItem<UITrackPropItem>("Prop");
             });
             MenuButton(panel.transform, "AddProp", props, "Add");
             MenuButton(panel.transform, "RemoveProp", props, "RemoveSelected");
+        }
+
+        /// <summary>An item of a panel's list (a prefab): a toggle with its label.</summary>
+        private static T ToggleItem<T>(string name) where T : Component
+        {
+            return EngineHost.Asset(() =>
+            {
+                GameObject item = NewUI(name, null);
+                Add<Toggle>(item);
+                Label(item.transform, name);
+                return Add<T>(item).gameObject;
+            }).GetComponent<T>();
         }
 
         // ---- the host's view of the gizmos ----
@@ -333,7 +328,7 @@ namespace VRacerStart
             }
             Camera camera = GizmoDisplay.Instance.Camera;
             System.Text.StringBuilder text = new System.Text.StringBuilder();
-            foreach (BaseGizmo g in (System.Collections.Generic.List<BaseGizmo>)EngineHost.Get(GizmoManager.Instance, "gizmos"))
+            foreach (BaseGizmo g in (List<BaseGizmo>)EngineHost.Get(GizmoManager.Instance, "gizmos"))
             {
                 Vector3 p = camera.WorldToScreenPoint(g.Handle.position);
                 text.AppendLine(string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0} {1} {2:F3} {3:F3}", g.GetType().Name, g.parent != null ? g.parent.name : "-", p.x / UnityEngine.Screen.width, p.y / UnityEngine.Screen.height));
