@@ -47,6 +47,7 @@ namespace VRacerStart
             BuildGarage(states.transform, panel);
             BuildProfile(states.transform, panel);
             BuildRigPages(states.transform);
+            BuildTrackEditor(states.transform);
         }
 
         /// <summary>The menu panel, shown in the "main" states: a canvas with the title, the player's name and the lists the pages fill.</summary>
@@ -67,6 +68,7 @@ namespace VRacerStart
             Transform tabs = NewUI("Tabs", go.transform).transform;
             Transform list = NewUI("List", go.transform).transform;
             Transform listScroll = NewUI("ListScroll", go.transform).transform;
+            Add<ScrollRect>(listScroll.gameObject);
             Transform listScrollContent = NewUI("Content", listScroll).transform;
             Transform nav = NewUI("Nav", go.transform).transform;
             GameObject tabBackground = NewUI("TabBackground", go.transform);
