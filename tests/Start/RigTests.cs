@@ -288,7 +288,7 @@ public class RigTests : GameTest, IDisposable
         }
         Program.Run("seconds 12");
         Assert.Contains("[Button] \"Debug\"", EngineHost.Screen());
-        Program.Run("click NavButton(Clone)#7");
+        Program.Run("click NavButton(Clone)#8");
         Program.Run("click Debug/Window");
         Assert.Contains("DebugWindow/Feedback [Text] \"AA=1 DynRes=1 Sharpen=None\"", EngineHost.Screen());
         Program.Run("click DebugWindow/AA");
