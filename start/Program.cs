@@ -165,7 +165,7 @@ namespace VRacerStart
                         return true;
                     }
                 case "click":
-                    if (!EngineHost.Click(arg))
+                    if (!EngineHost.ClickInFrame(arg))
                     {
                         Console.WriteLine("nothing to click at " + arg);
                     }

@@ -18,11 +18,12 @@ namespace VRacerStart
 
             // the race's managers: the opponents (the player among them, the others made from the
             // bike's template), the ride recorder, replays and their films
-            Add<Meltetor.RaceReplayManager>(New("RaceReplayManager"));
+            BikeEngine opponent = EngineHost.Asset(() => Bike("Opponent", BikeEngine.BikeType.AI)).GetComponent<BikeEngine>();
+            Add<Meltetor.RaceReplayManager>(New("RaceReplayManager"), m => ReplaySetup(m, opponent));
             Add<Meltetor.FilmController>(New("FilmController"));
             Add<OpponentManager>(New("OpponentManager"), o =>
             {
-                o.replayTemplate = EngineHost.Asset(() => Bike("Opponent", BikeEngine.BikeType.AI)).GetComponent<BikeEngine>();
+                o.replayTemplate = opponent;
                 o.opponentNames = new[] { "Ava", "Bo", "Cy", "Dee", "Eli", "Fay" };
                 o.opponentSkins = new string[] { null };
             });
@@ -194,7 +195,7 @@ namespace VRacerStart
             {
                 GameObject go = New(name);
                 Add<SphereCollider>(go, c => Set(c, "m_IsTrigger", true));
-                Add<MeshRenderer>(go);
+                Add<MeshRenderer>(go, r => r.sharedMaterial = new Material(Shader.Find("Unlit/Color")));
                 return Add<T>(go).gameObject;
             }).GetComponent<T>();
         }

@@ -33,7 +33,12 @@ namespace VRacerStart
             });
 
             GameObject page = NewUI("Podium", states);
-            Add<StateActivated>(page, s => s.statePattern = new ListeningToStates { states = "podium", searchPattern = StateSearchPattern.StateAndChildren });
+            // on the activator's update: its controller enters a step as it turns on (the replay, for a race without results)
+            Add<StateActivated>(page, s =>
+            {
+                s.statePattern = new ListeningToStates { states = "podium", searchPattern = StateSearchPattern.StateAndChildren };
+                s.activateOnLateUpdate = true;
+            });
             Add<Canvas>(page);
             Add<GraphicRaycaster>(page);
             Transform container = NewUI("Container", page.transform).transform;
@@ -90,7 +95,7 @@ namespace VRacerStart
                 p.neonColors.bike = new[] { Color.cyan, Color.magenta, Color.yellow, Color.green, Color.red, Color.blue };
             });
             GameObject next = NewUI("NextStep", page.transform);
-            Add<StateActivated>(next, s => s.statePattern = new ListeningToStates { states = "replay", searchPattern = StateSearchPattern.AllButThisState });
+            Add<StateActivated>(next, s => s.statePattern = new ListeningToStates { states = "replay,photomode", searchPattern = StateSearchPattern.AllButThisState });
             MenuButton(next.transform, "Next", podium, "Next");
             GameObject back = NewUI("ReplayStep", page.transform);
             Add<StateActivated>(back, s => s.statePattern = new ListeningToStates { states = "replay", searchPattern = StateSearchPattern.OnlyThisState });

@@ -207,10 +207,15 @@ namespace VRacerStart
             GameObject window = NewUI("PauseWindow", anchor);
             Add<Canvas>(window);
             Add<GraphicRaycaster>(window);
-            InGamePauseWindow pauseWindow = Add<InGamePauseWindow>(window, w => w.buttonsToHideInMulti = new GameObject[0]);
+            InGamePauseWindow pauseWindow = Add<InGamePauseWindow>(window, w =>
+            {
+                w.buttonsToHideInMulti = new GameObject[0];
+                w.photoPreview = PhotoCameraTemplate().transform;
+            });
             MenuButton(window.transform, "Resume", pauseWindow, "Resume");
             MenuButton(window.transform, "Restart", pauseWindow, "Abort", true);
             MenuButton(window.transform, "Quit", pauseWindow, "Abort", false);
+            MenuButton(window.transform, "Photo", pauseWindow, "Photo");
             // the in-race windows follow the game states
             Add<StateListenerActivator>(go, a => a.stateMachine = "game");
             BuildDashboard(anchor);

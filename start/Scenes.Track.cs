@@ -62,6 +62,8 @@ namespace VRacerStart
             start.position = new Vector3(RingRadius, 0f, 0f);
             start.rotation = Quaternion.LookRotation(Vector3.forward, Vector3.up);
 
+            BuildTrackViews(root.transform);
+
             TrackSpeedData speed = ScriptableObject.CreateInstance<TrackSpeedData>();
             foreach (int segment in new[] { 20, 60, 100 })
             {

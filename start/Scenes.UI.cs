@@ -45,6 +45,7 @@ namespace VRacerStart
             UICoreController core = Add<UICoreController>(ui, c => c.mainPanel = panel);
             BuildRacePages(states.transform, core);
             BuildGarage(states.transform, panel);
+            BuildReplayPages(states.transform, core);
         }
 
         /// <summary>The menu panel, shown in the "main" states: a canvas with the title, the player's name and the lists the pages fill.</summary>

@@ -41,6 +41,7 @@ namespace VRacerStart
             Camera hudCamera = NewCamera("HUDCamera", rig.transform);
             Camera gameCamera = NewCamera("GameCamera", rig.transform);
             gameCamera.tag = "MainCamera";
+            Add<AudioListener>(gameCamera.gameObject);
             Add<CameraStacker>(gameCamera.gameObject, c => c.uiCamera = hudCamera);
             Camera uiCamera = NewCamera("UICamera", rig.transform);
             Add<CameraStacker>(uiCamera.gameObject, c => c.uiCamera = hudCamera);

@@ -50,6 +50,19 @@ namespace Cinemachine
             return list.ToArray();
         }
 
+        /// <summary>Adds a pipeline stage on the hidden "cm" child, made on first use.</summary>
+        public T AddCinemachineComponent<T>() where T : CinemachineComponentBase
+        {
+            Transform owner = GetComponentOwner();
+            if (owner == null)
+            {
+                owner = new GameObject("cm").transform;
+                owner.SetParent(transform, false);
+                owner.gameObject.AddComponent<CinemachinePipeline>();
+            }
+            return owner.gameObject.AddComponent<T>();
+        }
+
         public T GetCinemachineComponent<T>() where T : CinemachineComponentBase
         {
             Transform owner = GetComponentOwner();

@@ -1,5 +1,5 @@
 // Stand-in for TMPro.TextMeshPro (TextMesh Pro package), written for this project: plain, the
-// TextMesh Pro text drawn in 3D by a MeshRenderer.
+// TextMesh Pro text drawn in 3D by a MeshRenderer, which has the font's material.
 using UnityEngine;
 
 namespace TMPro
@@ -8,5 +8,13 @@ namespace TMPro
     [RequireComponent(typeof(MeshRenderer))]
     public class TextMeshPro : TMP_Text
     {
+        private void Awake()
+        {
+            MeshRenderer r = GetComponent<MeshRenderer>();
+            if (r.sharedMaterial == null)
+            {
+                r.sharedMaterial = new Material(Shader.Find("TextMeshPro/Distance Field"));
+            }
+        }
     }
 }

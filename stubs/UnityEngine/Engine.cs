@@ -387,6 +387,8 @@ namespace UnityEngine
             Coroutines.Resume(Coroutines.Phase.Update);
             MainThread.RunPending();
             if (OnUpdate != null) OnUpdate();
+            // behaviours enabled during Update start before their first LateUpdate, as the engine's do
+            RunStarts();
             Broadcast("LateUpdate");
             if (OnLateUpdate != null) OnLateUpdate();
             Coroutines.Resume(Coroutines.Phase.EndOfFrame);

@@ -54,7 +54,7 @@ namespace Meltetor
 
         private void Delete(string file, GameObject button)
         {
-            JMonoSingleton<LobbyManager>.Instance.DisplayPopup(new PopupContext("delete item", "delete item warning", PopupContext.Mode.Cancel, true,
+            JMonoSingleton<LobbyManager>.Instance.DisplayPopup(new PopupContext("delete item", "delete item warning", PopupContext.Mode.OKCancel, true,
                 null,
                 () =>
                 {
@@ -85,6 +85,7 @@ namespace Meltetor
         public void Load()
         {
             _replayManager.LoadReplay(_selectedFile);
+            if (!_replayManager.IsReplay) return;
             // The state push waits half a second after LoadReplay.
             Globals.Instance.Wait(0.5f,
                 () => { JMonoSingleton<StateManager>.Instance.GetStateMachine("ui").PushState("dirloading"); });

@@ -16,7 +16,7 @@ namespace Meltetor
         {
             get
             {
-                return Application.persistentDataPath + "/screenshots";
+                return Application.persistentDataPath + "/Screenshots";
             }
         }
 

@@ -384,6 +384,7 @@ namespace Meltetor
 
             _lastLoadedPath = path;
             _loaded = ReplayData.Deserialize(System.IO.File.ReadAllBytes(path));
+            if (_loaded == null) return;
             Manager< PickupManager>.Instance.LoadReplay(_loaded);
 
             foreach (var pickup in PickupController.AllPickups)

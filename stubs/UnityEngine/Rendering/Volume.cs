@@ -70,6 +70,13 @@ namespace UnityEngine.Rendering
     {
         [SerializeField] internal List<VolumeComponent> components = new List<VolumeComponent>();
 
+        public T Add<T>(bool overrides = false) where T : VolumeComponent
+        {
+            T component = CreateInstance<T>();
+            components.Add(component);
+            return component;
+        }
+
         public bool TryGet<T>(out T component) where T : VolumeComponent
         {
             foreach (VolumeComponent c in components)

@@ -118,6 +118,26 @@ namespace UnityEngine
         }
 
         /// <summary>
+        /// Runs a frame in whose Update phase, after the behaviours' Update, the pointer clicks the
+        /// object at path (as Click does), where the event system delivers input: what the click
+        /// turns on starts before LateUpdate and updates from the next frame. False if there was
+        /// nothing to click.
+        /// </summary>
+        public static bool ClickInFrame(string path)
+        {
+            bool clicked = false;
+            System.Action click = null;
+            click = () =>
+            {
+                Engine.OnUpdate -= click;
+                clicked = Click(path);
+            };
+            Engine.OnUpdate += click;
+            Frame();
+            return clicked;
+        }
+
+        /// <summary>
         /// The pointer drags the slider at path (as Click finds it) to value: false if there is no
         /// slider there that a click would reach.
         /// </summary>
