@@ -12,10 +12,11 @@ namespace VRacerStart
 {
     /// <summary>
     /// Replays: the race's replay manager (MainBike scene) with its aspect ratios and template bike,
-    /// the track's trackside cameras, and the replay after a race (ui state podium.replay): the
-    /// replay shown by DisplayReplay through the replay cameras (CineMachineReplayManager and its
-    /// stick, pan-orbit and TV cameras), its overlay (the time and mini map, the riders), its
-    /// timeline with the speeds and the save of DirectorConsoleController.
+    /// the track's trackside cameras, the replay after a race (ui state podium.replay): the replay
+    /// shown by DisplayReplay through the replay cameras (CineMachineReplayManager and its stick,
+    /// pan-orbit and TV cameras), its overlay (the time and mini map, the riders), its timeline with
+    /// the speeds and the save of DirectorConsoleController; and director mode (ui states director
+    /// and dirloading), which films a saved replay. Photo mode is in Scenes.Photo.cs.
     /// </summary>
     public static partial class Scenes
     {
@@ -245,9 +246,11 @@ namespace VRacerStart
                 GameObject riders = NewUI("Riders", go.transform);
                 riders.SetActive(false);
                 Add<CinemachinePlayerListContainer>(riders);
+                ToggleGroup group = Add<ToggleGroup>(riders);
                 ReplayOverlayPlayerList list = Add<ReplayOverlayPlayerList>(riders, l =>
                 {
                     l.playerTemplate = ReplayRacer(riders.transform);
+                    l.playerTemplate.toggle.group = group;
                     l.playerName = Text("Followed", riders.transform);
                 });
                 GameObject overlayCanvas = NewUI("MainScreen", go.transform);
