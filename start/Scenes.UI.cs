@@ -48,6 +48,7 @@ namespace VRacerStart
             BuildProfile(states.transform, panel);
             BuildRigPages(states.transform);
             BuildTrackEditor(states.transform);
+            BuildReplayPages(states.transform, core);
         }
 
         /// <summary>The menu panel, shown in the "main" states: a canvas with the title, the player's name and the lists the pages fill.</summary>
