@@ -194,7 +194,8 @@ namespace VRacerStart
             {
                 GameObject go = New(name);
                 Add<SphereCollider>(go, c => Set(c, "m_IsTrigger", true));
-                Add<MeshRenderer>(go);
+                // the hangar's cubemap reads each visible renderer's material
+                Add<MeshRenderer>(go, r => r.sharedMaterial = new Material(Shader.Find("Unlit/Color")));
                 return Add<T>(go).gameObject;
             }).GetComponent<T>();
         }

@@ -65,12 +65,12 @@ namespace VRacerStart
                 p.unlockMode = UnlockScreen<UIResult_Unlock_Mode>("UnlockMode", u => u.button = u.buttonPosition = u.root);
                 p.unlockEngine = UnlockScreen<UIResult_Unlock_Engine>("UnlockEngine", u => u.button = u.buttonPosition = u.root);
                 p.unlockLobby = UnlockScreen<Meltetor.UIResult_Unlock_Lobby>("UnlockLobby", u => u.img = Add<RawImage>(NewUI("Image", u.transform)));
-                p.cupController = EngineHost.Asset(() => Add<UIResult_CareerCup>(NewUI("Cup", null), c =>
+                p.cupController = UnlockScreen<UIResult_CareerCup>("Cup", c =>
                 {
                     c.badge = Add<RawImage>(NewUI("Badge", c.transform));
-                    c.trophies = new[] { NewUI("Trophy1", c.transform), NewUI("Trophy2", c.transform), NewUI("Trophy3", c.transform) };
-                    c.star = NewUI("Star", c.transform);
-                }).gameObject).GetComponent<UIResult_CareerCup>();
+                    c.trophies = new[] { CupPrize("BronzeTrophy"), CupPrize("SilverTrophy"), CupPrize("GoldTrophy") };
+                    c.star = CupPrize("BranchStar");
+                });
                 p.completeAchievement = EngineHost.Asset(() => Add<UIResult_Achievements>(NewUI("Achievement", null), a =>
                 {
                     a.hook = NewUI("Hook", a.transform).transform;
@@ -205,6 +205,12 @@ namespace VRacerStart
                     setup(u);
                 }).gameObject;
             }).GetComponent<T>();
+        }
+
+        /// <summary>A trophy or star the cup shows (a prefab): its name.</summary>
+        private static GameObject CupPrize(string name)
+        {
+            return EngineHost.Asset(() => Add<TextMeshProUGUI>(NewUI(name, null), t => t.text = name).gameObject);
         }
 
         /// <summary>An achievement's line (a prefab): title, description, level, credits, score and progress.</summary>

@@ -42,7 +42,11 @@ namespace VRacerStart
                 m.settings = ScriptableObject.CreateInstance<TrackEditorSettings>();
                 m.skins = ScriptableObject.CreateInstance<VRacer.TrackEditor.CustomTrackSkinList>();
             });
-            Add<LobbyManager>(New("LobbyManager"), l => l.popupTemplate = PopupTemplate());
+            Add<LobbyManager>(New("LobbyManager"), l =>
+            {
+                l.popupTemplate = PopupTemplate();
+                l.tooltipTemplate = TooltipTemplate();
+            });
         }
 
         /// <summary>A pickup of the track (a prefab): its glow, its sphere, its trigger box and its types' data.</summary>

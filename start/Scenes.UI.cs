@@ -44,6 +44,7 @@ namespace VRacerStart
             BuildOptions(states.transform);
             UICoreController core = Add<UICoreController>(ui, c => c.mainPanel = panel);
             BuildRacePages(states.transform, core);
+            BuildCareer(states.transform, core);
             BuildGarage(states.transform, panel);
         }
 

@@ -134,7 +134,7 @@ namespace VRacerStart
             BuildSettingsData s = Load<BuildSettingsData>("Settings/BuildSettingsData");
             s.trackDataProduction = Load<VRacer.DataModel.TrackDescData>("Settings/Tracks");
             s.aiSettingsProduction = Load<AISettingsData>("Settings/AISettings");
-            s.careerProduction = new List<VRacer.DataModel.CareerGraph> { Load<VRacer.DataModel.CareerGraph>("Settings/Career") };
+            s.careerProduction = new List<VRacer.DataModel.CareerGraph> { Career("Settings/Career") };
             s.achievementsProduction = Load<AchievementList>("Settings/Achievements");
             StoreList store = Load<StoreList>("Settings/Store");
             store.list = new List<StoreSectionList> { Load<StoreSectionList>("Settings/StoreBikes") };

@@ -68,12 +68,20 @@ public class LobbyManager : JMonoSingleton<LobbyManager>
     }
 
     /// <summary>
-    /// text is a localization key. The caller destroys the tooltip when it is no longer needed.
+    /// text is a localization key. One tooltip shows at a time: a new one replaces the last. The
+    /// caller destroys the tooltip when it is no longer needed.
     /// </summary>
     public UIPopupController DisplayTooltip(string text)
     {
-        return Display(tooltipTemplate != null ? tooltipTemplate : popupTemplate, new PopupContext(string.Empty, text));
+        if (_tooltip != null)
+        {
+            Destroy(_tooltip.gameObject);
+        }
+        _tooltip = Display(tooltipTemplate != null ? tooltipTemplate : popupTemplate, new PopupContext(string.Empty, text));
+        return _tooltip;
     }
+
+    private UIPopupController _tooltip;
 
     /// <summary>
     /// Tells the player why joining or creating a room failed.

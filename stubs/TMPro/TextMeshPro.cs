@@ -8,5 +8,14 @@ namespace TMPro
     [RequireComponent(typeof(MeshRenderer))]
     public class TextMeshPro : TMP_Text
     {
+        // as in the package, its renderer draws with the font's material (a blank one here)
+        private void Awake()
+        {
+            MeshRenderer r = GetComponent<MeshRenderer>();
+            if (r.sharedMaterial == null)
+            {
+                r.sharedMaterial = new Material(Shader.Find("TextMeshPro/Distance Field"));
+            }
+        }
     }
 }
