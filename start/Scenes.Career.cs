@@ -31,13 +31,22 @@ namespace VRacerStart
             return career;
         }
 
-        private static void BuildCareer(Transform states, UICoreController core)
+        /// <summary>
+        /// The modes' managers, in the boot scene: the weekly challenge's (after the leaderboards,
+        /// which it spawns its own from), and the debug manager, whose switch that unlocks every
+        /// career event (off) the championships read, unless the scene has it.
+        /// </summary>
+        private static void BuildModes()
         {
-            // the championships read its switch that unlocks every event (off), unless the scene has it
             if (Object.FindObjectOfType<DebugManager>() == null)
             {
                 Add<DebugManager>(New("DebugManager"));
             }
+            Add<WeeklyChallengeManager>(New("WeeklyChallengeManager"));
+        }
+
+        private static void BuildCareer(Transform states, UICoreController core)
+        {
             GameObject list = NewUI("Career", states);
             Add<StateActivated>(list, s => s.statePattern = new ListeningToStates { states = "career", searchPattern = StateSearchPattern.OnlyThisState });
             Add<Canvas>(list);
@@ -86,8 +95,10 @@ namespace VRacerStart
             BuildCareerProgress(page.transform);
 
             // after a career race, the podium's last step offers the event it opened
-            GameObject next = NewUI("NextEvent", states.Find("Podium"));
+            GameObject next = NewUI("NextEvent", states);
             Add<StateActivated>(next, s => s.statePattern = new ListeningToStates { states = "replay", searchPattern = StateSearchPattern.OnlyThisState });
+            Add<Canvas>(next);
+            Add<GraphicRaycaster>(next);
             MenuButton(next.transform, "Next event", Add<UICareerNextEventButton>(next), "OnClick");
 
             BuildProfileCareer(states);

@@ -29,7 +29,7 @@ namespace VRacerStart
             Add<LeaderBoardService>(leaderboards, l =>
             {
                 l.timeTrialLocalLeaderboard = Add<VRacer.Leaderboard.LocalLeaderBoardManager>(New("TimeTrialLocal", leaderboards.transform));
-                l.weeklyChallengeLocalLeaderboard = Add<VRacer.Leaderboard.LocalLeaderBoardManager>(New("WeeklyLocal", leaderboards.transform), m => m.path = "$gamedata/leaderboard_weekly_*.json");
+                l.weeklyChallengeLocalLeaderboard = Add<VRacer.Leaderboard.LocalLeaderBoardManager>(New("WeeklyLocal", leaderboards.transform));
                 l.neonLocalLeaderboard = Add<VRacer.Leaderboard.LocalLeaderBoardPointManager>(New("NeonLocal", leaderboards.transform));
                 l.gstimeTrialLeaderboard = Add<VRacer.Leaderboard.NodeServerLeaderBoardManager>(New("TimeTrialOnline", leaderboards.transform));
                 l.gsweeklyChallengeLeaderboard = Add<VRacer.Leaderboard.NodeServerLeaderBoardManager>(New("WeeklyOnline", leaderboards.transform));

@@ -9,7 +9,7 @@ namespace VRacerStart
     /// every track scene the data names with a blank placeholder holding what the game finds in a
     /// track scene: the Track with its start position, its curve mesh (a closed ring road, on the
     /// track layer with its collider, between borders, inside a track limit) and its speed data (the
-    /// rows of pickups).
+    /// rows of pickups), and the reverse Track on the same road.
     /// </summary>
     public static partial class Scenes
     {
@@ -71,6 +71,20 @@ namespace VRacerStart
             Add<Track>(root, t =>
             {
                 t.startPosition = start;
+                t.trackCurve = curve.GetComponent<MeshFilter>();
+                t.speedData = speed;
+            });
+
+            // the reverse layout (the tracks the data marks reverse): the same road ridden the
+            // other way, from the same line
+            GameObject reverse = New("TrackReverse");
+            Transform reverseStart = New("StartPosition", reverse.transform).transform;
+            reverseStart.position = start.position;
+            reverseStart.rotation = Quaternion.LookRotation(-Vector3.forward, Vector3.up);
+            Add<Track>(reverse, t =>
+            {
+                t.reverse = true;
+                t.startPosition = reverseStart;
                 t.trackCurve = curve.GetComponent<MeshFilter>();
                 t.speedData = speed;
             });

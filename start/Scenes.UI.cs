@@ -43,8 +43,10 @@ namespace VRacerStart
             BuildSelectMode(states.transform);
             BuildOptions(states.transform);
             UICoreController core = Add<UICoreController>(ui, c => c.mainPanel = panel);
-            BuildRacePages(states.transform, core);
+            // before the race pages' return to the menu (BackToMenu), which reaches them from its own state
             BuildCareer(states.transform, core);
+            BuildWeekly(states.transform, core);
+            BuildRacePages(states.transform, core);
             BuildGarage(states.transform, panel);
         }
 

@@ -117,6 +117,7 @@ namespace VRacerStart
             Add<PhotonLauncher>(New("PhotonLauncher"));
 
             BuildRaceManagers();
+            BuildModes();
             Add<SceneLoader>(New("SceneLoader"));
         }
 

@@ -46,7 +46,8 @@ public class RaceTests : GameTest
     /// <summary>
     /// Rides as a player watching the road: every quarter second the mouse steers toward the
     /// middle of the road (the start's tracks are rings of 150 m about the origin, ridden
-    /// counter-clockwise), at full throttle, until done; gives what the dashboard showed.
+    /// counter-clockwise, clockwise in reverse), at full throttle, until done; gives what the
+    /// dashboard showed.
     /// </summary>
     internal static List<string> Ride(Func<bool> done)
     {
@@ -56,10 +57,11 @@ public class RaceTests : GameTest
         {
             Transform bike = Globals.MainBike.motoRoot.transform;
             Vector3 p = bike.position;
-            double along = Math.Atan2(p.x, -p.z), heading = Math.Atan2(bike.forward.z, bike.forward.x);
+            int way = Globals.Track.reverse ? -1 : 1;
+            double along = Math.Atan2(way * p.x, -way * p.z), heading = Math.Atan2(bike.forward.z, bike.forward.x);
             double error = (along - heading) * 180 / Math.PI;
             error -= 360 * Math.Round(error / 360);
-            double steer = Math.Clamp(-(0.03 * error + 0.05 * (new Vector2(p.x, p.z).magnitude - 150)), -1, 1);
+            double steer = Math.Clamp(-(0.03 * error + way * 0.05 * (new Vector2(p.x, p.z).magnitude - 150)), -1, 1);
             Program.Run(string.Format(CultureInfo.InvariantCulture, "mouse {0:F3} 1", (steer + 1) / 2));
             Program.Run("seconds 0.25");
             if (i % 4 == 0) seen.Add(Dashboard("Lap") + " " + Dashboard("Position") + " " + Dashboard("Checkpoint"));

@@ -258,9 +258,10 @@ namespace VRacer.Leaderboard
 				Globals.GameContext.InitChallengeGoals(Globals.TrackDescData);
 
 				// Sample opponents start at the track's first challenge goal in milliseconds, each
-				// 1589 ms slower; a goal of 60000 gives 60.000, 61.589, 62.178 and so on.
-				int goal = Globals.TrackDescData.GetTrackById(Globals.GameContext.trackId)
-					.GetChallengeGoals(true)[0];
+				// 1589 ms slower; a goal of 60000 gives 60.000, 61.589, 62.178 and so on. Off a
+				// known track (a board read from the menu), the context's fallback goal.
+				VRacer.DataModel.TrackDesc desc = Globals.TrackDescData.GetTrackById(Globals.GameContext.trackId);
+				int goal = desc != null ? desc.GetChallengeGoals(true)[0] : Globals.GameContext.challengeGoals[0];
 
 				// Needs at least six entries in opponentNames.
 				for (var i = 0; i < 6; i++)

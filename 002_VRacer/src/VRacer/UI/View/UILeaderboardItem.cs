@@ -34,8 +34,9 @@ namespace VRacer.UI.View {
             rank.text = item.rank.ToString()+".";
 
             // This needs a UISimpleLeaderboardController in a parent when deltaTime is set,
-            // because its BestTime is read below.
-            var list = GetComponentInParent<UISimpleLeaderboardController>();
+            // because its BestTime is read below; found even when a reply fills a list already
+            // hidden.
+            var list = GetComponentInParent<UISimpleLeaderboardController>(true);
      
             // The user's own row takes priority over the odd and even colouring.
             Color col = item.id == JServices.Get<INodeServer>().UserId ? cUser : item.rank%2==1?cOdd:cEven;
