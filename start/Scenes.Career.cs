@@ -33,8 +33,9 @@ namespace VRacerStart
 
         /// <summary>
         /// The modes' managers, in the boot scene: the weekly challenge's (after the leaderboards,
-        /// which it spawns its own from), and the debug manager, whose switch that unlocks every
-        /// career event (off) the championships read, unless the scene has it.
+        /// which it spawns its own from), the debug manager, whose switch that unlocks every
+        /// career event (off) the championships read, unless the scene has it, and the buttons'
+        /// input outside VR (mine attack's machine gun reads the fire button).
         /// </summary>
         private static void BuildModes()
         {
@@ -43,6 +44,14 @@ namespace VRacerStart
                 Add<DebugManager>(New("DebugManager"));
             }
             Add<WeeklyChallengeManager>(New("WeeklyChallengeManager"));
+            // the fire, energy and pause buttons outside VR (in VR the input controller sets its
+            // own): the right and left triggers and the menu button
+            Add<NewDummyInput>(New("DummyInput"), d =>
+            {
+                d.fire = new List<Meltetor.VR.VRInput.Button> { Meltetor.VR.VRInput.Button.RIndexTrigger };
+                d.energy = new List<Meltetor.VR.VRInput.Button> { Meltetor.VR.VRInput.Button.LIndexTrigger };
+                d.pause = new List<Meltetor.VR.VRInput.Button> { Meltetor.VR.VRInput.Button.Start };
+            });
         }
 
         private static void BuildCareer(Transform states, UICoreController core)

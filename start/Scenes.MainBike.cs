@@ -32,6 +32,7 @@ namespace VRacerStart
             BuildLivery();
             BuildGarageBike(bike);
             BuildRace();
+            BuildMineAttack();
         }
 
         /// <summary>
@@ -129,13 +130,20 @@ namespace VRacerStart
         {
             Add<PickupManager>(New("PickupManager"), p =>
             {
-                p.nonExclusivePickups = new List<Pickup> { Pickup.AutoTurbo };
+                // mine attack's gates and walls are passed while the machine gun is held
+                p.nonExclusivePickups = new List<Pickup> { Pickup.AutoTurbo, Pickup.Gate, Pickup.Wall };
                 p.explosionData = ScriptableObject.CreateInstance<ExplosionData>();
                 p.mine = Solid<Mine>("Mine");
                 p.neonCoin = Solid<NeonCoin>("NeonCoin");
                 p.missile = Prefab<Missile>("Missile");
                 p.laser = Prefab<Laser>("Laser");
-                p.machineGun = Prefab<MachineGun>("MachineGun");
+                // its bullets fly at 400 km/h beyond the bike's speed and hit what is on the
+                // default layer (bikes, mines) and the track's borders
+                p.machineGun = EngineHost.Asset(() => Add<MachineGun>(New("MachineGun"), m =>
+                {
+                    m.speed = 400f;
+                    m.collisionMask = 1 << LayerMask.NameToLayer("Default") | 1 << LayerMask.NameToLayer("TrackBorder");
+                }).gameObject).GetComponent<MachineGun>();
                 p.homingMissile = Prefab<HomingMissile>("HomingMissile");
                 p.homingMissileTarget = EngineHost.Asset(() =>
                 {

@@ -9,7 +9,7 @@ namespace VRacerStart
     /// every track scene the data names with a blank placeholder holding what the game finds in a
     /// track scene: the Track with its start position, its curve mesh (a closed ring road, on the
     /// track layer with its collider, between borders, inside a track limit) and its speed data (the
-    /// rows of pickups), and the reverse Track on the same road.
+    /// rows of pickups), the reverse Track on the same road, and the switch to the neon look.
     /// </summary>
     public static partial class Scenes
     {
@@ -42,8 +42,16 @@ namespace VRacerStart
             GameObject ground = New("Road", root.transform);
             ground.layer = LayerMask.NameToLayer("Track");
             Add<MeshFilter>(ground, f => f.sharedMesh = road);
-            Add<MeshRenderer>(ground);
+            Material asphalt = new Material(Shader.Find("Unlit/Color")) { name = "Road" };
+            Add<MeshRenderer>(ground, r => r.sharedMaterial = asphalt);
             Add<MeshCollider>(ground, c => c.sharedMesh = road);
+            // the neon look (mine attack, eliminator): the road's material and the sky swapped
+            Add<TrackMaterialSwitch>(root, m =>
+            {
+                m.pairs.Add(new Meltetor.MaterialList.NormalNeonPair { normal = asphalt, neon = new Material(Shader.Find("Unlit/Color")) { name = "RoadNeon" } });
+                m.data = ScriptableObject.CreateInstance<TrackMaterialSwitchData>();
+                m.data.skybox = new Material(Shader.Find("Skybox/Procedural")) { name = "NeonSky" };
+            });
 
             // the borders each side of the road (they slow the bikes down), reaching past the track
             // limit: a bike on a border beyond the limit is put back on the road

@@ -141,7 +141,7 @@ namespace VRacerStart
             store.list = new List<StoreSectionList> { Load<StoreSectionList>("Settings/StoreBikes") };
             s.storeProduction = store;
             s.progressionProduction = Load<Progression>("Settings/Progression");
-            s.gearSettingsProduction = new[] { Load<GearSettingsData>("Settings/GearSettings") };
+            s.gearSettingsProduction = new[] { Load<GearSettingsData>("Settings/GearSettings"), League("Settings/GearSettings450"), League("Settings/GearSettings600") };
             s.bikesProduction = BikeModels();
             s.scoreCalculator = Load<VRacer.DataModel.ScoreCalculatorData>("Settings/ScoreCalculator");
             return s;

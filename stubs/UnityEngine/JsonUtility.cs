@@ -59,7 +59,7 @@ namespace UnityEngine
             return JsonConvert.DeserializeObject(json, type, Settings);
         }
 
-        internal static void FromJsonOverwrite(string json, object objectToOverwrite)
+        public static void FromJsonOverwrite(string json, object objectToOverwrite)
         {
             if (string.IsNullOrEmpty(json)) return;
             JsonConvert.PopulateObject(json, objectToOverwrite, Settings);
