@@ -31,6 +31,8 @@ namespace VRacerStart
             "  language L   the player's language (the profile's, as the platform sets it), e.g. french\n" +
             "  sound        print what FMOD holds: the buses' volumes, the events playing\n" +
             "  spray X Y    aim the livery editor's spray gun at screen point X Y (pixels) and pull its trigger\n" +
+            "  head X Y Z   the headset (put on if it was not: VR on) at X Y Z metres in the tracking space\n" +
+            "  hand H X Y Z the left or right controller (H: left, right) at X Y Z metres in the tracking space\n" +
             "  screen       print what is on screen: the texts and controls of the active canvases\n" +
             "  quit         quit (also at the end of input)";
 
@@ -224,6 +226,29 @@ namespace VRacerStart
                             return true;
                         }
                         Livery.DecalEditorController.Instance.DoAction();
+                        Frames(2);
+                        return true;
+                    }
+                case "head":
+                case "hand":
+                    {
+                        // a player with the headset on, moving the head or a controller
+                        string[] parts = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                        int first = command == "hand" ? 1 : 0;
+                        Vector3 p = default;
+                        bool ok = parts.Length == first + 3 && (command == "head" || parts[0] == "left" || parts[0] == "right");
+                        for (int i = 0; ok && i < 3; i++)
+                        {
+                            float v;
+                            ok = float.TryParse(parts[first + i], NumberStyles.Float, CultureInfo.InvariantCulture, out v);
+                            p[i] = v;
+                        }
+                        if (!ok)
+                        {
+                            return Bad(line);
+                        }
+                        EngineHost.XRDevicePresent(true);
+                        EngineHost.XRPose(command == "head" ? UnityEngine.XR.XRNode.Head : parts[0] == "left" ? UnityEngine.XR.XRNode.LeftHand : UnityEngine.XR.XRNode.RightHand, p, Quaternion.identity);
                         Frames(2);
                         return true;
                     }

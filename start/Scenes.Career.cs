@@ -54,6 +54,21 @@ namespace VRacerStart
             });
         }
 
+        /// <summary>The modes' menu pages: the career, the weekly challenge, training.</summary>
+        private static void BuildModePages(Transform states, UICoreController core)
+        {
+            BuildCareer(states, core);
+            BuildWeekly(states, core);
+            BuildTraining(states, core);
+        }
+
+        /// <summary>The modes' parts in the race, beside the bike: mine attack's and training's.</summary>
+        private static void BuildModeStates()
+        {
+            BuildMineAttack();
+            BuildInGameTraining();
+        }
+
         private static void BuildCareer(Transform states, UICoreController core)
         {
             GameObject list = NewUI("Career", states);

@@ -459,7 +459,10 @@ namespace VRacerStart
                 e.logoEditorTitle = logo;
                 e.keyboard = KeyboardTemplate();
                 e.colorEditor = ColorEditorTemplate();
+                e.video = TrainingVideo();
+                e.trainingVideos = TrainingVideos();
             });
+            Persistent(NewButton("Video", go.transform, "Video"), editor, "ShowVideo");
             Persistent(undo, editor, "Undo");
             Persistent(redo, editor, "Redo");
         }

@@ -32,7 +32,7 @@ namespace VRacerStart
             BuildLivery();
             BuildGarageBike(bike);
             BuildRace();
-            BuildMineAttack();
+            BuildModeStates();
         }
 
         /// <summary>

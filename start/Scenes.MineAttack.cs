@@ -35,6 +35,8 @@ namespace VRacerStart
             {
                 s.stateMachine = "game";
                 s.statePattern = new ListeningToStates { states = "racing,endofrace", searchPattern = StateSearchPattern.OnlyThisState };
+                // on through the race's end: not switched off and on as the game passes from one state to the next
+                s.activateOnLateUpdate = true;
             });
             MineAttackSettings settings = Load<MineAttackSettings>("Settings/MineAttack");
             settings.pickupRow = EngineHost.Asset(() => Add<PickupRow>(New("GateRow"), r => r.data = new PickupNodeData { pickupType = new List<Pickup>() }).gameObject).GetComponent<PickupRow>();

@@ -44,8 +44,7 @@ namespace VRacerStart
             BuildOptions(states.transform);
             UICoreController core = Add<UICoreController>(ui, c => c.mainPanel = panel);
             // before the race pages' return to the menu (BackToMenu), which reaches them from its own state
-            BuildCareer(states.transform, core);
-            BuildWeekly(states.transform, core);
+            BuildModePages(states.transform, core);
             BuildRacePages(states.transform, core);
             BuildGarage(states.transform, panel);
         }

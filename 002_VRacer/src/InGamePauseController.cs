@@ -8,7 +8,8 @@ using UnityEngine;
 /// The pause input (the input proxy's pause when the rider's input sets one, else the menu button
 /// of the controllers, or Escape) toggles the pause while EnablePause is set: time stops, the
 /// pause window shows and OnPause fires. Abort leaves the race through the game state machine's
-/// abort state, then restarts it or goes back to the menu.
+/// abort state, then restarts it or goes back to the menu (a training, not finished, back to its
+/// race or its start).
 /// </summary>
 public class InGamePauseController : JMonoBehaviour
 {
@@ -80,6 +81,13 @@ public class InGamePauseController : JMonoBehaviour
             TogglePause();
         }
         Globals.restart = restart;
+        // a training left this way is not finished: it starts again, from its race (restart) or
+        // from its first lesson (quit)
+        StateMachine training = JMonoSingleton<StateManager>.Instance.GetStateMachine("training");
+        if (training.CurrentStateId != "none")
+        {
+            training.PushState(restart ? "beginrace" : "none");
+        }
         JMonoSingleton<StateManager>.Instance.GetStateMachine("game").PushState(abortState);
     }
 }

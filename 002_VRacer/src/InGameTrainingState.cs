@@ -66,6 +66,8 @@ public class InGameTrainingState : MonoBehaviour, IStateListener {
 
 	public void OnEnterState( SingleState state ) {
 		StopAllCoroutines();
+		// Shown again after the race hid it, for the end of the race's message.
+		_ui.gameObject.SetActive( true );
 		_trainingMessage.gameObject.SetActive( true );
 
 

@@ -1,6 +1,6 @@
 // The host's part of the XR stand-in, written for this project and called only by start/ and the
-// tests: makes a headset with two controllers present, and shows the haptic impulses the game sent
-// them.
+// tests: makes a headset with two controllers present, puts them at a pose, and shows the haptic
+// impulses the game sent them.
 using System.Collections.Generic;
 using UnityEngine.XR;
 
@@ -24,6 +24,15 @@ namespace UnityEngine
         public static void XRDevicePresent(bool present)
         {
             XRState.SetPresent(present);
+        }
+
+        /// <summary>Puts a tracked node (the head, a hand) at a pose in the tracking space, as the
+        /// player moves; InputTracking reports it, the cameras follow the head.</summary>
+        public static void XRPose(XRNode node, Vector3 position, Quaternion rotation)
+        {
+            XRNodePose pose = XRState.Pose(node);
+            pose.position = position;
+            pose.rotation = rotation;
         }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.XR.InputTracking (Unity engine), written for this project: the poses of the
-// tracked nodes of the simulated devices, which stay at rest (zero and identity).
+// tracked nodes of the simulated devices, at rest (zero and identity) until the host moves them.
 using System;
 using System.Collections.Generic;
 
@@ -48,7 +48,7 @@ namespace UnityEngine.XR
             return XRState.Pose(node).rotation;
         }
 
-        /// <summary>The simulated devices stay at rest: nothing to recenter.</summary>
+        /// <summary>The simulated devices are placed by the host: nothing to recenter.</summary>
         public static void Recenter()
         {
         }

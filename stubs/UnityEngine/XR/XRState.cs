@@ -1,6 +1,7 @@
 // Part of the stand-in for the Unity engine's XR module, written for this project: the simulated
-// headset and controllers that the host makes present through EngineHost (at rest, tracked), and
-// the haptic impulses sent to them. Until then there is no device, as with no headset.
+// headset and controllers that the host makes present through EngineHost (tracked, at rest until the
+// host puts them at a pose; the cameras rendering to the headset follow the head), and the haptic
+// impulses sent to them. Until then there is no device, as with no headset.
 using System.Collections.Generic;
 
 namespace UnityEngine.XR
@@ -38,6 +39,23 @@ namespace UnityEngine.XR
         static XRState()
         {
             Engine.OnReset += Reset;
+            Engine.OnUpdate += TrackCameras;
+        }
+
+        /// <summary>As the engine does with a headset on: each camera rendering to it takes the
+        /// head's pose, local to its parent (the rig).</summary>
+        private static void TrackCameras()
+        {
+            if (!Present) return;
+            XRNodePose head = Pose(XRNode.Head);
+            foreach (Camera camera in Object.FindObjectsOfType<Camera>())
+            {
+                if (camera.enabled && camera.targetTexture == null && camera.stereoTargetEye != StereoTargetEyeMask.None)
+                {
+                    camera.transform.localPosition = head.position;
+                    camera.transform.localRotation = head.rotation;
+                }
+            }
         }
 
         /// <summary>Makes sure the reset hook is in place.</summary>
@@ -136,6 +154,8 @@ namespace UnityEngine.XR
 
         internal static XRNodePose Pose(XRNode node)
         {
+            // the head and eye nodes share the headset's pose
+            if (IsHeadNode(node)) node = XRNode.Head;
             XRNodePose pose;
             if (!Poses.TryGetValue(node, out pose))
             {

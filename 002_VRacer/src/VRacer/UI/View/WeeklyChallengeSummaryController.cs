@@ -59,10 +59,10 @@ namespace VRacer.UI.View
             league.text     = JMonoSingleton<WeeklyChallengeManager>.Instance.leagueName[cc];
             JMonoSingleton<WeeklyChallengeManager>.Instance.RequestChallengeScores( _week, cc, OnReceived );
 
-            // For the current week a top-10 time leaderboard read is also requested, only while
-            // visible, and its result is dropped.
+            // For the current week a top-10 time leaderboard read of the weekly board is also
+            // requested, only while visible, and its result is dropped.
             if (gameObject.activeInHierarchy && _week == JMonoSingleton<WeeklyChallengeManager>.Instance.Challenge.Index )
-                JMonoSingleton<LeaderBoardService>.Instance.LeaderBoard.ReadLeaderboard(JMonoSingleton<LeaderBoardService>.Instance.WeeklyChallengeLeaderBoardId(_week, cc), false, LeaderboardMode.Time, 10, x => { }, true);
+                JMonoSingleton<LeaderBoardService>.Instance.GetLeaderBoard(GameMode.TimeTrial, GameType.WeeklyChallenge).ReadLeaderboard(JMonoSingleton<LeaderBoardService>.Instance.WeeklyChallengeLeaderBoardId(_week, cc), false, LeaderboardMode.Time, 10, x => { }, true);
         }
 
         void    OnReceived( System.Collections.Generic.List<Leaderboard.LeaderBoardItem> list )
