@@ -181,8 +181,7 @@ namespace VRacerStart
             list.clips = new List<UnityEngine.Video.VideoClip>();
             foreach (string name in new[] { "livery_paint", "livery_decals" })
             {
-                UnityEngine.Video.VideoClip clip = (UnityEngine.Video.VideoClip)System.Activator.CreateInstance(typeof(UnityEngine.Video.VideoClip), true);
-                clip.name = name;
+                UnityEngine.Video.VideoClip clip = EngineHost.Placeholder<UnityEngine.Video.VideoClip>(name);
                 Set(clip, "m_Length", 20.0);
                 list.clips.Add(clip);
             }
