@@ -29,7 +29,7 @@ namespace VRacerStart
             Add<LeaderBoardService>(leaderboards, l =>
             {
                 l.timeTrialLocalLeaderboard = Add<VRacer.Leaderboard.LocalLeaderBoardManager>(New("TimeTrialLocal", leaderboards.transform));
-                l.weeklyChallengeLocalLeaderboard = Add<VRacer.Leaderboard.LocalLeaderBoardManager>(New("WeeklyLocal", leaderboards.transform), m => m.path = "$gamedata/leaderboard_weekly_*.json");
+                l.weeklyChallengeLocalLeaderboard = Add<VRacer.Leaderboard.LocalLeaderBoardManager>(New("WeeklyLocal", leaderboards.transform));
                 l.neonLocalLeaderboard = Add<VRacer.Leaderboard.LocalLeaderBoardPointManager>(New("NeonLocal", leaderboards.transform));
                 l.gstimeTrialLeaderboard = Add<VRacer.Leaderboard.NodeServerLeaderBoardManager>(New("TimeTrialOnline", leaderboards.transform));
                 l.gsweeklyChallengeLeaderboard = Add<VRacer.Leaderboard.NodeServerLeaderBoardManager>(New("WeeklyOnline", leaderboards.transform));
@@ -38,7 +38,11 @@ namespace VRacerStart
             Add<VRacer.Leaderboard.QuickRaceLeaderBoardManager>(leaderboards);
             Add<InputProxy>(New("InputProxy"));
             Add<CustomTrackManager>(New("CustomTrackManager"), CustomTrackData);
-            Add<LobbyManager>(New("LobbyManager"), l => l.popupTemplate = PopupTemplate());
+            Add<LobbyManager>(New("LobbyManager"), l =>
+            {
+                l.popupTemplate = PopupTemplate();
+                l.tooltipTemplate = TooltipTemplate();
+            });
         }
 
         /// <summary>A pickup of the track (a prefab): its glow, its sphere, its trigger box and its types' data.</summary>

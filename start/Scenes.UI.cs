@@ -43,6 +43,8 @@ namespace VRacerStart
             BuildSelectMode(states.transform);
             BuildOptions(states.transform);
             UICoreController core = Add<UICoreController>(ui, c => c.mainPanel = panel);
+            // before the race pages' return to the menu (BackToMenu), which reaches them from its own state
+            BuildModePages(states.transform, core);
             BuildRacePages(states.transform, core);
             BuildGarage(states.transform, panel);
             BuildProfile(states.transform, panel);

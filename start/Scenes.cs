@@ -121,6 +121,7 @@ namespace VRacerStart
             Add<PhotonLauncher>(New("PhotonLauncher"));
 
             BuildRaceManagers();
+            BuildModes();
             Add<SceneLoader>(New("SceneLoader"));
         }
 
@@ -138,13 +139,13 @@ namespace VRacerStart
             BuildSettingsData s = Load<BuildSettingsData>("Settings/BuildSettingsData");
             s.trackDataProduction = Load<VRacer.DataModel.TrackDescData>("Settings/Tracks");
             s.aiSettingsProduction = Load<AISettingsData>("Settings/AISettings");
-            s.careerProduction = new List<VRacer.DataModel.CareerGraph> { Load<VRacer.DataModel.CareerGraph>("Settings/Career") };
+            s.careerProduction = new List<VRacer.DataModel.CareerGraph> { Career("Settings/Career") };
             s.achievementsProduction = Achievements();
             StoreList store = Load<StoreList>("Settings/Store");
             store.list = new List<StoreSectionList> { Load<StoreSectionList>("Settings/StoreBikes") };
             s.storeProduction = store;
             s.progressionProduction = Load<Progression>("Settings/Progression");
-            s.gearSettingsProduction = new[] { Load<GearSettingsData>("Settings/GearSettings") };
+            s.gearSettingsProduction = new[] { Load<GearSettingsData>("Settings/GearSettings"), League("Settings/GearSettings450"), League("Settings/GearSettings600") };
             s.bikesProduction = BikeModels();
             s.scoreCalculator = Load<VRacer.DataModel.ScoreCalculatorData>("Settings/ScoreCalculator");
             s.target.type = Target ?? s.target.type;

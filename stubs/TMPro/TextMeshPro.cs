@@ -8,6 +8,7 @@ namespace TMPro
     [RequireComponent(typeof(MeshRenderer))]
     public class TextMeshPro : TMP_Text
     {
+        // as in the package, its renderer draws with the font's material (a blank one here)
         private void Awake()
         {
             MeshRenderer r = GetComponent<MeshRenderer>();
