@@ -44,14 +44,6 @@ namespace VRacerStart
                 Add<DebugManager>(New("DebugManager"));
             }
             Add<WeeklyChallengeManager>(New("WeeklyChallengeManager"));
-            // the fire, energy and pause buttons outside VR (in VR the input controller sets its
-            // own): the right and left triggers and the menu button
-            Add<NewDummyInput>(New("DummyInput"), d =>
-            {
-                d.fire = new List<Meltetor.VR.VRInput.Button> { Meltetor.VR.VRInput.Button.RIndexTrigger };
-                d.energy = new List<Meltetor.VR.VRInput.Button> { Meltetor.VR.VRInput.Button.LIndexTrigger };
-                d.pause = new List<Meltetor.VR.VRInput.Button> { Meltetor.VR.VRInput.Button.Start };
-            });
         }
 
         /// <summary>The modes' menu pages: the career, the weekly challenge, training.</summary>

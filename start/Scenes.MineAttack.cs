@@ -40,6 +40,8 @@ namespace VRacerStart
             });
             MineAttackSettings settings = Load<MineAttackSettings>("Settings/MineAttack");
             settings.pickupRow = EngineHost.Asset(() => Add<PickupRow>(New("GateRow"), r => r.data = new PickupNodeData { pickupType = new List<Pickup>() }).gameObject).GetComponent<PickupRow>();
+            // the replays spawn the rows the run recorded from the same template
+            Object.FindObjectOfType<PickupManager>().pickupRow = settings.pickupRow;
             MineAttackRaceState state = Add<MineAttackRaceState>(go, m =>
             {
                 m.settings = settings;

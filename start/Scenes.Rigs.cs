@@ -32,8 +32,9 @@ namespace VRacerStart
         /// <summary>The boot scene's part: the hands, the controllers, the motion seats and the second screen.</summary>
         private static void BuildRigs(Transform rig, Camera gameCamera, Transform leftAnchor, Transform rightAnchor)
         {
-            // the headset moves the game camera (the engine's tracked pose driver)
+            // the headset moves the game and UI cameras (the engine's tracked pose driver)
             Add<TrackedPoseDriver>(gameCamera.gameObject);
+            Add<TrackedPoseDriver>(rig.Find("UICamera").gameObject);
             Transform leftOffset, rightOffset;
             Transform left = Hand(leftAnchor, XRNode.LeftHand, out leftOffset);
             Transform right = Hand(rightAnchor, XRNode.RightHand, out rightOffset);

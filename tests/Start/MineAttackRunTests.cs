@@ -15,8 +15,8 @@ public class MineAttackRunTests : GameTest
 {
     /// <summary>
     /// Rides as RaceTests.Ride does, aiming at the next gate ahead (else the middle of the road),
-    /// firing the machine gun at the mines one second in two, for a minute and a half; then lets
-    /// the countdown run out; gives the HUD's lines seen.
+    /// firing the machine gun at the mines one second in two, easing off the throttle above 180 km/h,
+    /// for a minute and a half; then lets the countdown run out; gives the HUD's lines seen.
     /// </summary>
     static List<string> RideThroughTheGates()
     {
@@ -41,10 +41,10 @@ public class MineAttackRunTests : GameTest
             }
             double r = new Vector2(p.x, p.z).magnitude, error = (Math.Atan2(p.x, -p.z) - Math.Atan2(bike.forward.z, bike.forward.x)) * 180 / Math.PI;
             error -= 360 * Math.Round(error / 360);
-            bias = Math.Clamp(bias + 0.01 * (r - target), -1, 1);
-            double steer = Math.Clamp(-(0.03 * error + 0.1 * (r - target) + bias), -1, 1);
-            Program.Run(string.Format(CultureInfo.InvariantCulture, "mouse {0:F3} 1", (steer + 1) / 2));
-            Program.Run(i % 8 < 4 ? "down RIndexTrigger" : "up RIndexTrigger");
+            bias = Math.Clamp(bias + 0.002 * (r - target), -1, 1);
+            double steer = Math.Clamp(-(0.03 * error + 0.05 * (r - target) + bias), -1, 1);
+            Program.Run(string.Format(CultureInfo.InvariantCulture, "mouse {0:F3} {1}", (steer + 1) / 2, Globals.MainBike.Gears.CurrentSpeed > 180 ? 0.5 : 1));
+            Program.Run(i % 8 < 4 ? "down LIndexTrigger" : "up LIndexTrigger");
             Program.Run("seconds 0.25");
             foreach (Text text in UnityEngine.Object.FindObjectOfType<MineAttackHUD>()?.GetComponentsInChildren<Text>() ?? new Text[0])
             {
@@ -52,7 +52,7 @@ public class MineAttackRunTests : GameTest
             }
         }
         Program.Run("up mouse");
-        Program.Run("up RIndexTrigger");
+        Program.Run("up LIndexTrigger");
         for (int i = 0; i < 30 && !RaceTests.UiState.StartsWith("main.podium"); i++)
         {
             Program.Run("seconds 5");

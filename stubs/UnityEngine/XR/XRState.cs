@@ -38,23 +38,6 @@ namespace UnityEngine.XR
         static XRState()
         {
             Engine.OnReset += Reset;
-            Engine.OnUpdate += TrackCameras;
-        }
-
-        /// <summary>As the engine does with a headset on: each camera rendering to it takes the
-        /// head's pose, local to its parent (the rig).</summary>
-        private static void TrackCameras()
-        {
-            if (!Present) return;
-            XRNodePose head = Pose(XRNode.Head);
-            foreach (Camera camera in Object.FindObjectsOfType<Camera>())
-            {
-                if (camera.enabled && camera.targetTexture == null && camera.stereoTargetEye != StereoTargetEyeMask.None)
-                {
-                    camera.transform.localPosition = head.position;
-                    camera.transform.localRotation = head.rotation;
-                }
-            }
         }
 
         /// <summary>Makes sure the reset hook is in place.</summary>
@@ -153,8 +136,6 @@ namespace UnityEngine.XR
 
         internal static XRNodePose Pose(XRNode node)
         {
-            // the head and eye nodes share the headset's pose
-            if (IsHeadNode(node)) node = XRNode.Head;
             XRNodePose pose;
             if (!Poses.TryGetValue(node, out pose))
             {
