@@ -15,6 +15,20 @@ namespace VRacerStart
     public static class Boot
     {
         /// <summary>
+        /// As a new process starts: the fades' static state as it is first (a fade that an earlier
+        /// boot's reset cut short would otherwise keep the new menu's input off), no fade running,
+        /// no callbacks, no listeners of the old scenes.
+        /// </summary>
+        private static void NewProcessFades()
+        {
+            foreach (FieldInfo field in typeof(Fades).GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+            {
+                bool renewed = !field.FieldType.IsValueType && !typeof(Delegate).IsAssignableFrom(field.FieldType) && !typeof(UnityEngine.Object).IsAssignableFrom(field.FieldType);
+                field.SetValue(null, field.FieldType.IsValueType || renewed ? Activator.CreateInstance(field.FieldType) : null);
+            }
+        }
+
+        /// <summary>
         /// The folder of the game's main code and data (002_VRacer): found from the program's
         /// folder or the current one up, else where the start was built from.
         /// </summary>
@@ -63,6 +77,7 @@ namespace VRacerStart
             ThreadPool.SetMinThreads(Math.Max(workers, 32) + 8, Math.Max(io, 32));
 
             EngineHost.Reset(Path.GetFullPath(persistentDataPath));
+            NewProcessFades();
             // in VR a headset and its two controllers are present from the start, as the game expects them
             EngineHost.XRDevicePresent(vr);
             EngineHost.InternetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;

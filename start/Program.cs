@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using Meltetor.StateMachines;
 using Meltetor.VR;
@@ -280,10 +281,41 @@ namespace VRacerStart
         /// Runs frames; a moment between them lets work on other threads (the game's job workers,
         /// file and network tasks) go on as it would while the engine renders.
         /// </summary>
+        private static readonly FieldInfo JobRequests = typeof(JobManager).GetField("_requests", BindingFlags.NonPublic | BindingFlags.Instance);
+        private static readonly FieldInfo JobsRunning = typeof(JobManager).GetField("_jobsInProgressAsync", BindingFlags.NonPublic | BindingFlags.Instance);
+
+        /// <summary>
+        /// Waits (a second at most) for the jobs the game's job workers hold, so that a job ends on
+        /// the frame after it was asked for, as on an unloaded machine, whatever this one's load.
+        /// </summary>
+        private static void SettleJobs()
+        {
+            JobManager jobs = JobManager.Instance;
+            if (jobs == null)
+            {
+                return;
+            }
+            System.Collections.IList requests = (System.Collections.IList)JobRequests.GetValue(jobs);
+            for (int waited = 0; waited < 1000; waited++)
+            {
+                // the workers' order: the requests, then the count
+                lock (requests)
+                lock (JobManager.lockObject)
+                {
+                    if (requests.Count == 0 && (int)JobsRunning.GetValue(jobs) == 0)
+                    {
+                        return;
+                    }
+                }
+                Thread.Sleep(1);
+            }
+        }
+
         private static void Frames(int count)
         {
             for (int i = 0; i < count && !EngineHost.QuitRequested; i++)
             {
+                SettleJobs();
                 EngineHost.Frame();
                 Thread.Sleep(1);
             }

@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using VRacer.TrackEditor;
 using VRacerStart;
@@ -18,12 +17,6 @@ public class TrackEditorTests : GameTest
 
     void OpenTheEditorList()
     {
-        // a fade an earlier boot of this process left running would keep the menu's input off
-        // (its event system, which selects the text fields), as a new process has none
-        foreach (string fading in new[] { "_fadingIn", "_fadingOut" })
-        {
-            typeof(Fades).GetField(fading, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-        }
         Boot.Start(DataPath);
         Program.Run("seconds 12");
         Program.Run("click NavButton(Clone)#7");

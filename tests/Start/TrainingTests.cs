@@ -31,8 +31,11 @@ public class TrainingTests : GameTest
         for (int i = 0; i < 30 && Step != "calibrate"; i++)
         {
             Program.Run("click Training/Next"); // gone once the race loads
-            Program.Run("seconds 1");
-            if (Step != steps[steps.Count - 1]) steps.Add(Step);
+            for (int f = 0; f < 60; f++) // each step, however briefly the race's loading shows it
+            {
+                Program.Run("frames 1");
+                if (Step != steps[steps.Count - 1]) steps.Add(Step);
+            }
         }
         Program.Run("seconds 12");
         Program.Run("click TrainingWindow(Clone)/Next");
