@@ -52,9 +52,10 @@ namespace VRacerStart
         /// <summary>
         /// Resets the engine, registers the scenes and loads the boot scene (its objects get Awake
         /// and OnEnable now, Start in the first frame); vr: with the XR devices present; target: the
-        /// build's server type, instead of the build settings' own.
+        /// build's server type, instead of the build settings' own; socketIO: an online server type's
+        /// node server is the socket.io one instead of Cloud Code's.
         /// </summary>
-        public static void Start(string persistentDataPath, bool vr = false, ServerType? target = null)
+        public static void Start(string persistentDataPath, bool vr = false, ServerType? target = null, bool socketIO = false)
         {
             // the game keeps worker threads busy (JobManager's, which never end, not even when the
             // engine is reset); each boot gives the player's thread pool room for its tasks (web
@@ -71,6 +72,7 @@ namespace VRacerStart
             EngineHost.ResourceFolders.Add(ResourcesFolder);
             InstallGameData(Application.persistentDataPath);
             Scenes.Target = target;
+            Scenes.SocketIO = socketIO;
             Scenes.Register();
             EngineHost.LoadScene(Scenes.BootScene);
             // the platform's store, which nothing in the game registers: a stand-in that answers unpaid

@@ -16,10 +16,11 @@ namespace VRacerStart
     public static class Program
     {
         private const string Usage =
-            "usage: dotnet run --project start [-- --data DIR] [--vr] [--target T]\n" +
+            "usage: dotnet run --project start [-- --data DIR] [--vr] [--target T] [--node N]\n" +
             "  --data DIR   the persistent data folder (default ~/.vracer)\n" +
             "  --vr         run as in VR: a headset and two controllers are present\n" +
             "  --target T   the build's server type (e.g. QuestPC: the PC build with its second screen)\n" +
+            "  --node N     an online server type's node server: cloudcode (default) or socketio\n" +
             "input, one event a line:\n" +
             "  frames N     run N frames (1/60 s each)\n" +
             "  seconds S    run S seconds of game time\n" +
@@ -47,6 +48,7 @@ namespace VRacerStart
             string data = Boot.DefaultDataPath;
             bool vr = false;
             ServerType? target = null;
+            bool socketIO = false;
             for (int i = 0; i < args.Length; i++)
             {
                 if (args[i] == "--data" && i + 1 < args.Length)
@@ -62,6 +64,10 @@ namespace VRacerStart
                     target = type;
                     i++;
                 }
+                else if (args[i] == "--node" && i + 1 < args.Length && (args[i + 1] == "cloudcode" || args[i + 1] == "socketio"))
+                {
+                    socketIO = args[++i] == "socketio";
+                }
                 else if (args[i] == "--help" || args[i] == "-h")
                 {
                     Console.WriteLine(Usage);
@@ -76,7 +82,7 @@ namespace VRacerStart
             }
 
             Console.WriteLine("Persistent data: " + Path.GetFullPath(data));
-            Boot.Start(data, vr, target);
+            Boot.Start(data, vr, target, socketIO);
 
             string line;
             while ((line = Console.In.ReadLine()) != null && !EngineHost.QuitRequested)

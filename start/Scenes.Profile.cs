@@ -103,18 +103,10 @@ namespace VRacerStart
             });
         }
 
-        /// <summary>A line of the XP leaderboard (a prefab): a leaderboard line with the rider's rank.</summary>
+        /// <summary>A line of the XP leaderboard (a prefab): a leaderboard line, whose rider's rank it shows.</summary>
         private static UILeaderboardItem XPEntryTemplate()
         {
-            return EngineHost.Asset(() =>
-            {
-                UILeaderboardItem item = LeaderboardEntryTemplate();
-                GameObject rank = NewUI("PlayerRank", item.transform);
-                rank.SetActive(false);
-                TextMeshProUGUI label = Text("Rank", rank.transform);
-                item.playerRank = Add<RankDisplay>(label.gameObject, r => r.label = label);
-                return item.gameObject;
-            }).GetComponent<UILeaderboardItem>();
+            return LeaderboardEntryTemplate();
         }
 
         /// <summary>The career's cup, stars and helmets (blank placeholders), bright once won.</summary>

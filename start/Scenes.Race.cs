@@ -363,7 +363,7 @@ namespace VRacerStart
             MenuButton(free.transform, "RaceOptions", options, "ToggleFreeRideOptions");
         }
 
-        /// <summary>A line of a leaderboard (a prefab): the rank, the rider, the time or score and the gap.</summary>
+        /// <summary>A line of a leaderboard (a prefab): the rank, the rider, the time or score and the gap; hidden until an online board or the XP board gives them, the rider's rank and country flag.</summary>
         private static UILeaderboardItem LeaderboardEntryTemplate()
         {
             return EngineHost.Asset(() =>
@@ -376,6 +376,13 @@ namespace VRacerStart
                     e.user = Add<TextMeshProUGUI>(NewUI("Rider", go.transform));
                     e.time = Add<TextMeshProUGUI>(NewUI("Time", go.transform));
                     e.deltaTime = Add<TextMeshProUGUI>(NewUI("Gap", go.transform));
+                    GameObject rank = NewUI("PlayerRank", go.transform);
+                    rank.SetActive(false);
+                    TextMeshProUGUI label = Text("Rank", rank.transform);
+                    e.playerRank = Add<RankDisplay>(label.gameObject, r => r.label = label);
+                    GameObject country = NewUI("Country", go.transform);
+                    country.SetActive(false);
+                    e.country = Add<RawImage>(NewUI("Flag", country.transform));
                 }).gameObject;
             }).GetComponent<UILeaderboardItem>();
         }

@@ -71,6 +71,7 @@ namespace VRacerStart
             Add<AssetLocator>(New("AssetLocator"), a => a.paths = JsonUtility.FromJson<AssetLocatorSettings>(Load<TextAsset>("Settings/AssetLocator").text).paths);
             Add<GameManager>(New("GameManager"));
             Add<ServerManager>(New("ServerManager"));
+            BuildNodeServer(settings);
             Add<CheckUnityServices>(New("CheckUnityServices"));
             Add<LocalSettingsManager>(New("LocalSettingsManager"));
             Add<Meltetor.UI.Interface.UIMainController>(New("UIMainController"));

@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.Resources and TextAsset (Unity engine), written for this project:
 // resources are the files of the folders the host names (text and JSON; a ScriptableObject is
-// read from its JSON).
+// read from its JSON; a .png image is a Texture2D).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -71,6 +71,12 @@ namespace UnityEngine
                 JsonUtility.FromJsonOverwrite(File.ReadAllText(file), so);
                 Cloner.FillNulls(so, 0);
                 result = so;
+            }
+            else if (type.IsAssignableFrom(typeof(Texture2D)) && file.EndsWith(".png"))
+            {
+                Texture2D texture = new Texture2D(2, 2);
+                texture.LoadImage(File.ReadAllBytes(file));
+                result = texture;
             }
             else if (type.IsAssignableFrom(typeof(TextAsset)))
             {

@@ -1,15 +1,13 @@
 // Stand-in for Unity.Services.CloudCode.CloudCodeService (Unity Gaming Services, Cloud Code),
-// written for this project: there is no service to reach from here, so every call fails as it does
-// with no network: the task faults, on the main thread in a later frame, with a CloudCodeException.
-using System.Collections.Generic;
-using System.Threading.Tasks;
+// written for this project: the game's Cloud Code scripts run on a server that can't be had, so
+// LocalCloudCode answers their calls on this machine from what the game posted.
 using Unity.Services.Core;
 
 namespace Unity.Services.CloudCode
 {
     public static class CloudCodeService
     {
-        private static readonly OfflineCloudCode s_Instance = new OfflineCloudCode();
+        private static readonly LocalCloudCode s_Instance = new LocalCloudCode();
 
         public static ICloudCodeService Instance
         {
@@ -17,15 +15,6 @@ namespace Unity.Services.CloudCode
             {
                 UnityServices.EnsureInitialized("Cloud Code");
                 return s_Instance;
-            }
-        }
-
-        private sealed class OfflineCloudCode : ICloudCodeService
-        {
-            public async Task<TResult> CallEndpointAsync<TResult>(string function, Dictionary<string, object> args = null)
-            {
-                await Task.Yield();
-                throw new CloudCodeException("Cloud Code function '" + function + "' could not be called: no internet connection.");
             }
         }
     }
