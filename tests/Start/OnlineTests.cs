@@ -53,4 +53,15 @@ public class OnlineTests : GameTest
         Assert.Equal(2, JMonoSingleton<OpponentManager>.Instance.RaceOpponents.Count); // the player and the ghost
         Assert.Contains("Entry(Clone)/PlayerRank/Rank", page);
     }
+
+    [Fact]
+    public void WithNoSocketIOServerListeningTheGamePlaysOffline()
+    {
+        BootToMenu(socketIO: true);
+        Assert.True(JServices.Get<INodeServer>() is NodeServerManager);
+        Assert.Equal(ServerManager.OnlineState.Offline, JMonoSingleton<ServerManager>.Instance.ConnectionState);
+        Assert.Contains(EngineHost.Errors, e => e.Contains("Server connection failed"));
+        ILeaderBoardManager board = JMonoSingleton<LeaderBoardService>.Instance.GetLeaderBoard(GameMode.TimeTrial, GameType.QuickRace);
+        Assert.False(board.SubmitScore("1_3_0", "test", 50, LeaderboardMode.Time, null));
+    }
 }
