@@ -83,6 +83,8 @@ namespace VRacerStart
 
             Console.WriteLine("Persistent data: " + Path.GetFullPath(data));
             Boot.Start(data, vr, target, socketIO);
+            // the socket.io server's stand-in, on this machine at the build settings' port
+            using SocketIOStandIn server = socketIO ? new SocketIOStandIn(Globals.Settings.socketIOPort, Application.persistentDataPath) : null;
 
             string line;
             while ((line = Console.In.ReadLine()) != null && !EngineHost.QuitRequested)

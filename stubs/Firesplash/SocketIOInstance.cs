@@ -1,14 +1,18 @@
 // Stand-in for Firesplash.UnityAssets.SocketIO.SocketIOInstance (Firesplash "SocketIO for Unity"),
-// written for this project. It does not speak socket.io: Connect opens a plain TCP connection to the
-// configured host and port in the background and, as nothing here answers the socket.io handshake
-// (nothing listens, or the handshake is not made), raises "connect_error" with the reason, as a
-// failed connection does. Handlers run on the main thread, from the communicator's Update. Emit
-// while not connected does nothing.
+// written for this project. Connect opens a TCP connection to the configured host and port in the
+// background and speaks socket.io's packets without the Engine.IO transport: one packet a line,
+// "40" (the server's connect), "42" followed by the event's JSON array ["name", data]. When nothing
+// listens, or the server does not send its connect packet in time, it raises "connect_error" with
+// the reason, as a failed connection does. Handlers run on the main thread, from the communicator's
+// Update. Emit while not connected does nothing.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.IO;
 using System.Net.Sockets;
 using System.Threading.Tasks;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace Firesplash.UnityAssets.SocketIO
 {
@@ -30,6 +34,8 @@ namespace Firesplash.UnityAssets.SocketIO
         private readonly SocketIOCommunicator m_Communicator;
         private string m_TargetAddress;
         private int m_Attempt;
+        private TcpClient m_Client;
+        private StreamWriter m_Writer;
 
         /// <summary>An instance of the communicator, whose socketIOAddress Connect() reads.</summary>
         internal SocketIOInstance(SocketIOCommunicator communicator)
@@ -62,24 +68,65 @@ namespace Firesplash.UnityAssets.SocketIO
             Task.Run(async () =>
             {
                 string error;
+                TcpClient client = new TcpClient();
                 try
                 {
-                    using (TcpClient client = new TcpClient())
+                    Task connect = client.ConnectAsync(host, port);
+                    if (await Task.WhenAny(connect, Task.Delay(ConnectTimeoutMs)) != connect)
+                        error = "Connection timed out";
+                    else if (connect.IsFaulted)
+                        error = connect.Exception.GetBaseException().Message;
+                    else
                     {
-                        Task connect = client.ConnectAsync(host, port);
-                        if (await Task.WhenAny(connect, Task.Delay(ConnectTimeoutMs)) != connect)
-                            error = "Connection timed out";
-                        else if (connect.IsFaulted)
-                            error = connect.Exception.GetBaseException().Message;
-                        else
-                            error = "websocket error: no socket.io handshake from " + host + ":" + port;
+                        StreamReader reader = new StreamReader(client.GetStream());
+                        Task<string> first = reader.ReadLineAsync();
+                        if (await Task.WhenAny(first, Task.Delay(ConnectTimeoutMs)) == first && !first.IsFaulted && first.Result == "40")
+                        {
+                            m_MainThreadQueue.Enqueue(() =>
+                            {
+                                if (attempt != m_Attempt) { client.Dispose(); return; }
+                                m_Client = client;
+                                m_Writer = new StreamWriter(client.GetStream()) { AutoFlush = true, NewLine = "\n" };
+                                Status = SIOStatus.CONNECTED;
+                                Raise("connect", null);
+                            });
+                            await Receive(attempt, reader);
+                            return;
+                        }
+                        error = "websocket error: no socket.io handshake from " + host + ":" + port;
                     }
                 }
                 catch (Exception e)
                 {
                     error = e.Message;
                 }
+                client.Dispose();
                 Fail(attempt, error);
+            });
+        }
+
+        /// <summary>Queues the server's events ("42" packets) for the main thread until the connection ends.</summary>
+        private async Task Receive(int attempt, StreamReader reader)
+        {
+            try
+            {
+                string line;
+                while ((line = await reader.ReadLineAsync()) != null)
+                {
+                    if (!line.StartsWith("42")) continue;
+                    JArray packet = JArray.Parse(line.Substring(2));
+                    string data = packet.Count < 2 ? null : packet[1].Type == JTokenType.String ? (string)packet[1] : packet[1].ToString(Formatting.None);
+                    m_MainThreadQueue.Enqueue(() => { if (attempt == m_Attempt) Raise((string)packet[0], data); });
+                }
+            }
+            catch (Exception)
+            {
+            }
+            m_MainThreadQueue.Enqueue(() =>
+            {
+                if (attempt != m_Attempt) return;
+                Status = SIOStatus.DISCONNECTED;
+                Raise("disconnect", "transport close");
             });
         }
 
@@ -88,12 +135,24 @@ namespace Firesplash.UnityAssets.SocketIO
             m_Attempt++;
             bool wasConnected = Status == SIOStatus.CONNECTED;
             Status = SIOStatus.DISCONNECTED;
+            if (m_Client != null) m_Client.Dispose();
+            m_Client = null;
+            m_Writer = null;
             if (wasConnected) Raise("disconnect", "io client disconnect");
         }
 
         public void Emit(string EventName, string Data)
         {
             if (!IsConnected()) return;
+            JToken data;
+            try { data = JToken.Parse(Data); } catch (JsonException) { data = Data; }
+            try
+            {
+                m_Writer.WriteLine("42" + new JArray(EventName, data).ToString(Formatting.None));
+            }
+            catch (IOException)
+            {
+            }
         }
 
         public void On(string EventName, SocketIOEvent Callback)

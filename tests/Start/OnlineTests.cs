@@ -1,9 +1,12 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Meltetor;
 using UnityEngine;
 using VRacer.Leaderboard;
 using VRacer.Server;
+using VRacer.TrackEditor;
 using VRacerStart;
 using Xunit;
 
@@ -11,11 +14,21 @@ using Xunit;
 /// The start on an online server type: its node server (Cloud Code's, or socket.io's) and the
 /// online services' stand-ins on this machine.
 /// </summary>
-public class OnlineTests : GameTest
+public class OnlineTests : GameTest, IDisposable
 {
-    void BootToMenu(bool socketIO = false)
+    SocketIOStandIn _server;
+
+    void IDisposable.Dispose()
+    {
+        _server?.Dispose();
+        Dispose();
+    }
+
+    /// <summary>Boots on the PC server type and goes to the menu, where the player may ride the time trial; with socketIO, and serve, the socket.io server's stand-in answers.</summary>
+    void BootToMenu(bool socketIO = false, bool serve = false)
     {
         Boot.Start(DataPath, false, ServerType.QuestPC, socketIO);
+        _server = serve ? new SocketIOStandIn(Globals.Settings.socketIOPort, DataPath) : null;
         Program.Run("seconds 12");
         Globals.Profile.raceHistory.xp = Globals.Settings.ProgressionToUse.GetXPForRank(1); // the time trial's rank
         Program.Run("click NavButton(Clone)#6");
@@ -63,5 +76,37 @@ public class OnlineTests : GameTest
         Assert.Contains(EngineHost.Errors, e => e.Contains("Server connection failed"));
         ILeaderBoardManager board = JMonoSingleton<LeaderBoardService>.Instance.GetLeaderBoard(GameMode.TimeTrial, GameType.QuickRace);
         Assert.False(board.SubmitScore("1_3_0", "test", 50, LeaderboardMode.Time, null));
+    }
+
+    /// <summary>The custom tracks the node server lists for a type, as the game asks for them.</summary>
+    static List<CustomTrackDesc> Listed(GetCustomTracks.Type type)
+    {
+        List<CustomTrackDesc> listed = null;
+        JServices.Get<INodeServer>().GetCustomTracks(type, list => listed = list);
+        for (int i = 0; i < 60 && listed == null; i++) Program.Run("frames 1");
+        return listed;
+    }
+
+    [Fact]
+    public void ATrackPublishedOnTheSocketIOServerIsListedUnderMineAndRecentAndRated()
+    {
+        BootToMenu(socketIO: true, serve: true);
+        Assert.True(JServices.Get<INodeServer>().Connected);
+        Program.Run("click NavButton(Clone)#7");
+        Program.Run("seconds 1");
+        Program.Run("click TrackList/New");
+        Program.Run("click TrackList/Edit");
+        Program.Run("seconds 2");
+        Program.Run("click Tabs/Publish");
+        Program.Run("click PublishPanel/Publish");
+        Program.Run("seconds 1");
+        Assert.Contains("Popup(Clone)/Text [Text] \"Your track is published\"", EngineHost.Screen());
+
+        CustomTrackDesc mine = Listed(GetCustomTracks.Type.mine).Single();
+        Assert.True(SequenceEditor.Instance.IsPublished);
+        Assert.Equal(mine._id, Listed(GetCustomTracks.Type.recent).Single()._id);
+        Assert.NotNull(mine.CustomTrackFormat);
+        JServices.Get<INodeServer>().RateCustomTrack(mine._id, 4, true);
+        Assert.Equal(4f, Listed(GetCustomTracks.Type.rating).Single().averageRating);
     }
 }
