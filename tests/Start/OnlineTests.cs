@@ -46,6 +46,7 @@ public class OnlineTests : GameTest, IDisposable
         RaceTests.Ride(() => RaceTests.UiState == "main.podium.results");
         Program.Run("seconds 2");
         float time = JMonoSingleton<TimeManager>.Instance.FinalTime;
+        Assert.Contains("{\"name\":\"race\",\"parameters\":{\"track\":\"1\",\"mode\":\"TimeTrial\"", File.ReadAllText(Path.Combine(DataPath, "analytics.log")));
         RaceTests.ThroughThePodium();
 
         // another player: a new sign-in, no local copy of the profile or save points

@@ -1,5 +1,5 @@
 // Stand-in for Unity.Services.Analytics.Event (Unity Gaming Services, Analytics), written for this
-// project: a custom event and its parameters; plain, nothing is sent.
+// project: a custom event, its name and parameters, which the service stand-in records.
 using System.Collections.Generic;
 
 namespace Unity.Services.Analytics
@@ -10,7 +10,12 @@ namespace Unity.Services.Analytics
 
         protected Event(string name)
         {
+            Name = name;
         }
+
+        internal string Name { get; }
+
+        internal Dictionary<string, object> Parameters { get { return m_Parameters; } }
 
         protected void SetParameter(string name, string value) { m_Parameters[name] = value; }
 
