@@ -84,7 +84,15 @@ namespace VRacerStart
             Console.WriteLine("Persistent data: " + Path.GetFullPath(data));
             Boot.Start(data, vr, target, socketIO);
             // the socket.io server's stand-in, on this machine at the build settings' port
-            using SocketIOStandIn server = socketIO ? new SocketIOStandIn(Globals.Settings.socketIOPort, Application.persistentDataPath) : null;
+            SocketIOStandIn server = null;
+            try
+            {
+                server = socketIO ? new SocketIOStandIn(Globals.Settings.socketIOPort, Application.persistentDataPath) : null;
+            }
+            catch (System.Net.Sockets.SocketException e)
+            {
+                Console.WriteLine("The socket.io stand-in is not running: " + e.Message);
+            }
 
             string line;
             while ((line = Console.In.ReadLine()) != null && !EngineHost.QuitRequested)
@@ -100,6 +108,7 @@ namespace VRacerStart
                 }
             }
             EngineHost.Quit();
+            server?.Dispose();
             Console.WriteLine("Quit (" + EngineHost.Errors.Count + " errors logged)");
             return 0;
         }
