@@ -60,10 +60,18 @@ namespace VRacerStart
                 p.nextRankXp = Score(page.transform, "NextRankXP");
                 p.nextRankDisplay = Add<RankDisplay>(nextRank.gameObject, r => r.label = nextRank);
                 Set(p, "_leaderboardPanel", statBoard);
-                Set(p, "_leaderboard", Board(statBoard, LeaderboardEntryTemplate()));
+                UISimpleLeaderboardController stats = Board(statBoard, LeaderboardEntryTemplate());
+                stats.displayMode = VRacer.Leaderboard.LeaderBoardItemBase.DataType.Score;
+                stats.lockDisplayMode = true;
+                Set(p, "_leaderboard", stats);
                 Set(p, "_leaderboardTitle", Text("Title", statBoard.transform));
             });
             Set(profile, "_nextSkinButton", MenuButton(page.transform, "NextRoom", profile, "SelectNext").gameObject);
+            if (Globals.Settings.target.type != ServerType.Local)
+            {
+                // online, the node server's stat leaderboard of the mileage the stats show (the other stats' art is not in the commit)
+                LabelledButton(overview.transform, "Mileage").onClick.AddListener(() => profile.ShowLeaderboard("mileage"));
+            }
             MenuButton(overview.transform, "Clear", profile, "Clear");
             MenuButton(overview.transform, "ClearNoTutorial", profile, "ClearNoTutorial");
             MenuButton(page.transform, "Back", Add<UIStateController>(page), "PopState");

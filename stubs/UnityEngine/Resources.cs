@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.Resources and TextAsset (Unity engine), written for this project:
 // resources are the files of the folders the host names (text and JSON; a ScriptableObject is
-// read from its JSON; a .png image is a Texture2D).
+// read from its JSON; a .png image is a Texture2D). As the engine's asset paths, a name of another
+// case is found when no file has the exact name.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -54,7 +55,8 @@ namespace UnityEngine
                 string dir = Path.GetDirectoryName(Path.Combine(folder, path));
                 if (!Directory.Exists(dir)) continue;
                 string name = Path.GetFileName(path);
-                string file = Directory.GetFiles(dir).FirstOrDefault(f => Path.GetFileNameWithoutExtension(f) == name);
+                string file = Directory.GetFiles(dir).FirstOrDefault(f => Path.GetFileNameWithoutExtension(f) == name)
+                    ?? Directory.GetFiles(dir).FirstOrDefault(f => string.Equals(Path.GetFileNameWithoutExtension(f), name, StringComparison.OrdinalIgnoreCase));
                 if (file != null) return file;
             }
             return null;

@@ -48,6 +48,14 @@ public class OnlineTests : GameTest, IDisposable
         float time = JMonoSingleton<TimeManager>.Instance.FinalTime;
         Assert.Contains("{\"name\":\"race\",\"parameters\":{\"track\":\"1\",\"mode\":\"TimeTrial\"", File.ReadAllText(Path.Combine(DataPath, "analytics.log")));
         RaceTests.ThroughThePodium();
+        Program.Run("click ReplayStep/Menu");
+        Program.Run("seconds 8");
+        Program.Run("click Back/Back"); // from the time trial page to the menu
+        Program.Run("click NavButton(Clone)#5"); // the profile: the riders by mileage, as posted with the player's data after the race
+        Program.Run("click Overview/Mileage");
+        Program.Run("seconds 1");
+        Assert.Contains("StatLeaderboard/Entries/Entry(Clone)/Rider [Text] \"test\"", EngineHost.Screen());
+        Assert.Contains("StatLeaderboard/Entries/Entry(Clone)/Time [Text] \"" + (int)(Globals.Profile.allTimeAchievements.mileage / 1000) + "\"", EngineHost.Screen());
 
         // another player: a new sign-in, no local copy of the profile or save points
         EngineHost.Reset();
