@@ -1,3 +1,5 @@
+// Stand-in for the game's socket.io server (the host NodeServerManager connects to), written for
+// this project: see SocketIOStandIn below.
 using System;
 using System.Collections.Generic;
 using System.IO;
