@@ -60,10 +60,18 @@ namespace VRacerStart
                 p.nextRankXp = Score(page.transform, "NextRankXP");
                 p.nextRankDisplay = Add<RankDisplay>(nextRank.gameObject, r => r.label = nextRank);
                 Set(p, "_leaderboardPanel", statBoard);
-                Set(p, "_leaderboard", Board(statBoard, LeaderboardEntryTemplate()));
+                UISimpleLeaderboardController stats = Board(statBoard, LeaderboardEntryTemplate());
+                stats.displayMode = VRacer.Leaderboard.LeaderBoardItemBase.DataType.Score;
+                stats.lockDisplayMode = true;
+                Set(p, "_leaderboard", stats);
                 Set(p, "_leaderboardTitle", Text("Title", statBoard.transform));
             });
             Set(profile, "_nextSkinButton", MenuButton(page.transform, "NextRoom", profile, "SelectNext").gameObject);
+            if (Globals.Settings.target.type != ServerType.Local)
+            {
+                // online, the node server's stat leaderboard of the mileage the stats show (the other stats' art is not in the commit)
+                LabelledButton(overview.transform, "Mileage").onClick.AddListener(() => profile.ShowLeaderboard("mileage"));
+            }
             MenuButton(overview.transform, "Clear", profile, "Clear");
             MenuButton(overview.transform, "ClearNoTutorial", profile, "ClearNoTutorial");
             MenuButton(page.transform, "Back", Add<UIStateController>(page), "PopState");
@@ -103,18 +111,10 @@ namespace VRacerStart
             });
         }
 
-        /// <summary>A line of the XP leaderboard (a prefab): a leaderboard line with the rider's rank.</summary>
+        /// <summary>A line of the XP leaderboard (a prefab): a leaderboard line, whose rider's rank it shows.</summary>
         private static UILeaderboardItem XPEntryTemplate()
         {
-            return EngineHost.Asset(() =>
-            {
-                UILeaderboardItem item = LeaderboardEntryTemplate();
-                GameObject rank = NewUI("PlayerRank", item.transform);
-                rank.SetActive(false);
-                TextMeshProUGUI label = Text("Rank", rank.transform);
-                item.playerRank = Add<RankDisplay>(label.gameObject, r => r.label = label);
-                return item.gameObject;
-            }).GetComponent<UILeaderboardItem>();
+            return LeaderboardEntryTemplate();
         }
 
         /// <summary>The career's cup, stars and helmets (blank placeholders), bright once won.</summary>

@@ -1,0 +1,121 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Meltetor;
+using UnityEngine;
+using VRacer.Leaderboard;
+using VRacer.Server;
+using VRacer.TrackEditor;
+using VRacerStart;
+using Xunit;
+
+/// <summary>
+/// The start on an online server type: its node server (Cloud Code's, or socket.io's) and the
+/// online services' stand-ins on this machine.
+/// </summary>
+public class OnlineTests : GameTest, IDisposable
+{
+    SocketIOStandIn _server;
+
+    void IDisposable.Dispose()
+    {
+        _server?.Dispose();
+        Dispose();
+    }
+
+    /// <summary>Boots on the PC server type and goes to the menu, where the player may ride the time trial; with socketIO, and serve, the socket.io server's stand-in answers.</summary>
+    void BootToMenu(bool socketIO = false, bool serve = false)
+    {
+        Boot.Start(DataPath, false, ServerType.QuestPC, socketIO);
+        _server = serve ? new SocketIOStandIn(Globals.Settings.socketIOPort, DataPath) : null;
+        Program.Run("seconds 12");
+        Globals.Profile.raceHistory.xp = Globals.Settings.ProgressionToUse.GetXPForRank(1); // the time trial's rank
+        Program.Run("click NavButton(Clone)#6");
+        Program.Run("click Options/Back");
+        Program.Run("seconds 1");
+    }
+
+    [Fact]
+    public void ATimeTrialPostsItsTimeOnlineAndAnotherPlayerReadsItAndRacesItsGhost()
+    {
+        BootToMenu();
+        string first = JServices.Get<INodeServer>().UserId;
+        Assert.True(JServices.Get<INodeServer>() is NodeServerManager2 && JServices.Get<INodeServer>().Connected);
+        RaceTests.Play(3);
+        RaceTests.Ride(() => RaceTests.UiState == "main.podium.results");
+        Program.Run("seconds 2");
+        float time = JMonoSingleton<TimeManager>.Instance.FinalTime;
+        Assert.Contains("{\"name\":\"race\",\"parameters\":{\"track\":\"1\",\"mode\":\"TimeTrial\"", File.ReadAllText(Path.Combine(DataPath, "analytics.log")));
+        RaceTests.ThroughThePodium();
+        Program.Run("click ReplayStep/Menu");
+        Program.Run("seconds 8");
+        Program.Run("click Back/Back"); // from the time trial page to the menu
+        Program.Run("click NavButton(Clone)#5"); // the profile: the riders by mileage, as posted with the player's data after the race
+        Program.Run("click Overview/Mileage");
+        Program.Run("seconds 1");
+        Assert.Contains("StatLeaderboard/Entries/Entry(Clone)/Rider [Text] \"test\"", EngineHost.Screen());
+        Assert.Contains("StatLeaderboard/Entries/Entry(Clone)/Time [Text] \"" + (int)(Globals.Profile.allTimeAchievements.mileage / 1000) + "\"", EngineHost.Screen());
+
+        // another player: a new sign-in, no local copy of the profile or save points
+        EngineHost.Reset();
+        File.Delete(Path.Combine(DataPath, "unity_services_auth.json"));
+        File.Delete(Path.Combine(DataPath, "tmp.bck"));
+        Directory.Delete(Path.Combine(DataPath, "SavePoints"), true);
+        BootToMenu();
+        Assert.NotEqual(first, JServices.Get<INodeServer>().UserId);
+        Program.Run("click NavButton(Clone)#3");
+        Program.Run("seconds 2");
+        string page = EngineHost.Screen();
+        RaceTests.Play();
+        ILeaderBoardManager board = JMonoSingleton<LeaderBoardService>.Instance.LeaderBoard;
+        LeaderBoardItem posted = board.LastReadHighScore.Single();
+        Assert.Equal(first, posted.id);
+        Assert.Equal(time, posted.Time, 2);
+        Assert.Equal(2, JMonoSingleton<OpponentManager>.Instance.RaceOpponents.Count); // the player and the ghost
+        Assert.Contains("Entry(Clone)/PlayerRank/Rank", page);
+    }
+
+    [Fact]
+    public void WithNoSocketIOServerListeningTheGamePlaysOffline()
+    {
+        BootToMenu(socketIO: true);
+        Assert.True(JServices.Get<INodeServer>() is NodeServerManager);
+        Assert.Equal(ServerManager.OnlineState.Offline, JMonoSingleton<ServerManager>.Instance.ConnectionState);
+        Assert.Contains(EngineHost.Errors, e => e.Contains("Server connection failed"));
+        ILeaderBoardManager board = JMonoSingleton<LeaderBoardService>.Instance.GetLeaderBoard(GameMode.TimeTrial, GameType.QuickRace);
+        Assert.False(board.SubmitScore("1_3_0", "test", 50, LeaderboardMode.Time, null));
+    }
+
+    /// <summary>The custom tracks the node server lists for a type, as the game asks for them.</summary>
+    static List<CustomTrackDesc> Listed(GetCustomTracks.Type type)
+    {
+        List<CustomTrackDesc> listed = null;
+        JServices.Get<INodeServer>().GetCustomTracks(type, list => listed = list);
+        for (int i = 0; i < 60 && listed == null; i++) Program.Run("frames 1");
+        return listed;
+    }
+
+    [Fact]
+    public void ATrackPublishedOnTheSocketIOServerIsListedUnderMineAndRecentAndRated()
+    {
+        BootToMenu(socketIO: true, serve: true);
+        Assert.True(JServices.Get<INodeServer>().Connected);
+        Program.Run("click NavButton(Clone)#7");
+        Program.Run("seconds 1");
+        Program.Run("click TrackList/New");
+        Program.Run("click TrackList/Edit");
+        Program.Run("seconds 2");
+        Program.Run("click Tabs/Publish");
+        Program.Run("click PublishPanel/Publish");
+        Program.Run("seconds 1");
+        Assert.Contains("Popup(Clone)/Text [Text] \"Your track is published\"", EngineHost.Screen());
+
+        CustomTrackDesc mine = Listed(GetCustomTracks.Type.mine).Single();
+        Assert.True(SequenceEditor.Instance.IsPublished);
+        Assert.Equal(mine._id, Listed(GetCustomTracks.Type.recent).Single()._id);
+        Assert.NotNull(mine.CustomTrackFormat);
+        JServices.Get<INodeServer>().RateCustomTrack(mine._id, 4, true);
+        Assert.Equal(4f, Listed(GetCustomTracks.Type.rating).Single().averageRating);
+    }
+}
