@@ -51,6 +51,8 @@ namespace VRacerStart
             BuildRigPages(states.transform);
             BuildTrackEditor(states.transform);
             BuildReplayPages(states.transform, core);
+            BuildMultiplayer(states.transform, core);
+            BuildRoom(states.transform);
         }
 
         /// <summary>The menu panel, shown in the "main" states: a canvas with the title, the player's name and the lists the pages fill.</summary>

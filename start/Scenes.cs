@@ -119,7 +119,7 @@ namespace VRacerStart
                 t.trackHelperMaterial = new Material(Shader.Find("Unlit/Color"));
             });
             Add<UnityAudioSoundManager>(New("SoundManager"), m => m.defaultUIAudioSource = Add<AudioSource>(New("UIAudioSource", rig.transform)));
-            Add<PhotonLauncher>(New("PhotonLauncher"));
+            BuildPhoton();
 
             BuildRaceManagers();
             BuildModes();

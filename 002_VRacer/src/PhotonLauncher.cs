@@ -95,9 +95,9 @@ public class PhotonLauncher : Photon.Pun.MonoBehaviourPunCallbacks, IPhotonVRace
             PhotonNetwork.LocalPlayer.NickName = Globals.Profile.name;
             PhotonNetwork.NickName = profile.name;
         };
-        // The component starts out disabled. Start still runs, and the OnGameTypeSet handler it
-        // registers enables the component only for MultiPlayer games.
-        enabled = false;
+        // The component starts out enabled, so Start runs (the first connection) and the
+        // callbacks arrive; the OnGameTypeSet handler Start registers enables it again for
+        // MultiPlayer games after a disconnect turned it off.
     }
 
     public event Action OnDisconnectedHandler;

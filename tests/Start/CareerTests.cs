@@ -50,7 +50,7 @@ public class CareerTests : GameTest
         Program.Run("click CareerEvents/Back");
         Program.Run("click Career/Back");
         Program.Run("seconds 1");
-        Program.Run("click NavButton(Clone)#5");
+        Program.Run("click NavButton(Clone)#6");
         Assert.Contains("ProfileCareer/Title [Text] \"Star League\"", EngineHost.Screen());
         Assert.Empty(EngineHost.Errors);
     }

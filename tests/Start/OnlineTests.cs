@@ -51,7 +51,7 @@ public class OnlineTests : GameTest, IDisposable
         Program.Run("click ReplayStep/Menu");
         Program.Run("seconds 8");
         Program.Run("click Back/Back"); // from the time trial page to the menu
-        Program.Run("click NavButton(Clone)#5"); // the profile: the riders by mileage, as posted with the player's data after the race
+        Program.Run("click NavButton(Clone)#6"); // the profile: the riders by mileage, as posted with the player's data after the race
         Program.Run("click Overview/Mileage");
         Program.Run("seconds 1");
         Assert.Contains("StatLeaderboard/Entries/Entry(Clone)/Rider [Text] \"test\"", EngineHost.Screen());
@@ -101,7 +101,7 @@ public class OnlineTests : GameTest, IDisposable
     {
         BootToMenu(socketIO: true, serve: true);
         Assert.True(JServices.Get<INodeServer>().Connected);
-        Program.Run("click NavButton(Clone)#7");
+        Program.Run("click NavButton(Clone)#8");
         Program.Run("seconds 1");
         Program.Run("click TrackList/New");
         Program.Run("click TrackList/Edit");

@@ -1,0 +1,60 @@
+using System.Text.RegularExpressions;
+using Meltetor;
+using Photon.Pun;
+using UnityEngine;
+using VRacerStart;
+using Xunit;
+
+/// <summary>
+/// Multiplayer on the in-process Photon stand-in: the multiplayer page's rooms and invite codes,
+/// the room page.
+/// </summary>
+public class MultiplayerTests : GameTest
+{
+    /// <summary>Boots and opens the multiplayer page as a player of the multiplayer's rank (its button shows once Photon is connected).</summary>
+    void BootToMultiplayer()
+    {
+        Boot.Start(DataPath);
+        Program.Run("seconds 12");
+        Globals.Profile.raceHistory.xp = Globals.Settings.ProgressionToUse.GetXPForRank(3); // the multiplayer's rank
+        Program.Run("click NavButton(Clone)#6"); // the options, then back: the menu shows the player's modes
+        Program.Run("click Options/Back");
+        Program.Run("seconds 1");
+        Program.Run("click NavButton(Clone)#4");
+        Program.Run("seconds 1");
+    }
+
+    [Fact]
+    public void APublicRoomIsCreatedAndItsPageShowsThePlayerAndTheRoomsSettings()
+    {
+        BootToMultiplayer();
+        Program.Run("click Multiplayer/Create/Private");
+        string code = Regex.Match(EngineHost.Screen(), "Multiplayer/Create/Code/Value \\[Text\\] \"(\\d{6})\"").Groups[1].Value;
+        Assert.NotEqual("", code); // a private room's invite code
+        Program.Run("click Multiplayer/Create/Private");
+        Program.Run("click Multiplayer/Create/CreateRoom");
+        Program.Run("seconds 2");
+        Assert.Equal("join", JMonoSingleton<Meltetor.StateMachines.StateManager>.Instance.GetStateMachine("ui").CurrentStateId);
+        Assert.True(PhotonNetwork.InRoom && PhotonNetwork.CurrentRoom.IsVisible);
+        Assert.Equal(code, PhotonNetwork.CurrentRoom.Name);
+        string page = EngineHost.Screen();
+        Assert.Contains("Room/Players/List/Player(Clone)/Name [Text] \"Player\"", page);
+        Assert.Contains("Room/Settings/InviteCode [Text] \"Invite code:" + code + "\"", page);
+        Assert.Contains("Room/Settings/Rules/Weapons [Toggle] on", page);
+        Assert.Contains("Room/Settings/Start [Button]", page); // the room's master starts its race
+        Assert.Equal("Lobby", PhotonNetwork.CurrentRoom.CustomProperties["State"]);
+    }
+
+    [Fact]
+    public void JoiningWithAnInviteCodeNoRoomHasIsRefusedWithItsMessage()
+    {
+        BootToMultiplayer();
+        for (int i = 0; i < 6; i++)
+            Program.Run("click Multiplayer/JoinCode/Digits/Digit(Clone)#4");
+        Program.Run("click Multiplayer/JoinCode/Join");
+        Program.Run("seconds 1");
+        Assert.Contains("\"No room has this code\"", EngineHost.Screen());
+        Assert.False(PhotonNetwork.InRoom);
+        Assert.Equal("multiplayer", JMonoSingleton<Meltetor.StateMachines.StateManager>.Instance.GetStateMachine("ui").CurrentStateId);
+    }
+}
