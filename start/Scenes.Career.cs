@@ -71,10 +71,7 @@ namespace VRacerStart
             Add<GameTypeState>(list, s => s.mapping = new[] { new GameTypeState.StateToGameType { state = "career", type = GameType.Career } });
             Add<UICareerSelector>(list, s => s.careerToggle = CareerToggleTemplate());
 
-            GameObject page = NewUI("CareerEvents", states);
-            Add<StateActivated>(page, s => s.statePattern = new ListeningToStates { states = "selectevent", searchPattern = StateSearchPattern.OnlyThisState });
-            Add<Canvas>(page);
-            Add<GraphicRaycaster>(page);
+            GameObject page = Page("CareerEvents", states, "selectevent", StateSearchPattern.OnlyThisState);
             Add<LocalizedSpace>(page, s => s.space = "career");
             GameObject map = NewUI("Map", page.transform);
             Add<ToggleGroup>(map);

@@ -49,10 +49,7 @@ namespace VRacerStart
 
         private static void BuildMultiplayer(Transform states, UICoreController core)
         {
-            GameObject page = NewUI("Multiplayer", states);
-            Add<StateActivated>(page, s => s.statePattern = new ListeningToStates { states = "multiplayer", searchPattern = StateSearchPattern.OnlyThisState });
-            Add<Canvas>(page);
-            Add<GraphicRaycaster>(page);
+            GameObject page = Page("Multiplayer", states, "multiplayer", StateSearchPattern.OnlyThisState);
             Add<GameTypeState>(page, s => s.mapping = new[] { new GameTypeState.StateToGameType { state = "multiplayer", type = GameType.MultiPlayer } });
             MenuButton(page.transform, "Back", core, "BackButton");
 
@@ -84,10 +81,7 @@ namespace VRacerStart
 
         private static void BuildRoom(Transform states)
         {
-            GameObject page = NewUI("Room", states);
-            Add<StateActivated>(page, s => s.statePattern = new ListeningToStates { states = "join", searchPattern = StateSearchPattern.OnlyThisState });
-            Add<Canvas>(page);
-            Add<GraphicRaycaster>(page);
+            GameObject page = Page("Room", states, "join", StateSearchPattern.OnlyThisState);
             page.SetActive(false);
             GameObject players = NewUI("Players", page.transform);
             GameObject scores = NewUI("Scores", page.transform);

@@ -24,10 +24,7 @@ namespace VRacerStart
         {
             BuildSound();
 
-            GameObject page = NewUI("Options", parent);
-            Add<StateActivated>(page, s => s.statePattern = new ListeningToStates { states = "options", searchPattern = StateSearchPattern.OnlyThisState });
-            Add<Canvas>(page);
-            Add<GraphicRaycaster>(page);
+            GameObject page = Page("Options", parent, "options", StateSearchPattern.OnlyThisState);
             Add<LocalizedSpace>(page, s => s.space = "options");
             Add<UIPassthrough>(page);
 

@@ -242,10 +242,7 @@ namespace VRacerStart
             GameObject back = Page("Back", states, "quickrace,timetrial", StateSearchPattern.StateAndChildren);
             Persistent(NewButton("Back", back.transform, "Back"), core, "BackButton");
 
-            GameObject page = NewUI("RaceSetup", states);
-            Add<StateActivated>(page, s => s.statePattern = new ListeningToStates { states = RaceSetupStates, searchPattern = StateSearchPattern.OnlyThisState });
-            Add<Canvas>(page);
-            Add<GraphicRaycaster>(page);
+            GameObject page = Page("RaceSetup", states, RaceSetupStates, StateSearchPattern.OnlyThisState);
             Add<GameTypeState>(page, s => s.mapping = new[]
             {
                 new GameTypeState.StateToGameType { state = "combat", type = GameType.QuickRace },

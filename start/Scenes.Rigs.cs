@@ -116,10 +116,7 @@ namespace VRacerStart
         /// </summary>
         private static void BuildDebug(Transform states)
         {
-            GameObject page = NewUI("Debug", states);
-            Add<StateActivated>(page, s => s.statePattern = new ListeningToStates { states = "debug", searchPattern = StateSearchPattern.OnlyThisState });
-            Add<Canvas>(page);
-            Add<GraphicRaycaster>(page);
+            GameObject page = Page("Debug", states, "debug", StateSearchPattern.OnlyThisState);
             MenuButton(page.transform, "Back", Add<UIStateController>(page, s => s.stateToPush = ""), "PopState");
 
             // the window hides itself as it wakes; its button shows it

@@ -22,10 +22,7 @@ namespace VRacerStart
     {
         private static void BuildTraining(Transform states, UICoreController core)
         {
-            GameObject page = NewUI("Training", states);
-            Add<StateActivated>(page, s => s.statePattern = new ListeningToStates { states = "training", searchPattern = StateSearchPattern.OnlyThisState });
-            Add<Canvas>(page);
-            Add<GraphicRaycaster>(page);
+            GameObject page = Page("Training", states, "training", StateSearchPattern.OnlyThisState);
             Add<GameTypeState>(page, s => s.mapping = new[] { new GameTypeState.StateToGameType { state = "training", type = GameType.Training } });
             Add<GameModeState>(page, s => s.mapping = new[] { new GameModeState.StateToGameMode { state = "training", mode = GameMode.Training } });
             // the race on the training bike: the page is pinned, the game loads the training's track

@@ -24,10 +24,7 @@ namespace VRacerStart
                 Set(track, "_thumbnail", new Texture2D(16, 9));
             }
 
-            GameObject page = NewUI("Weekly", states);
-            Add<StateActivated>(page, s => s.statePattern = new ListeningToStates { states = "weekly", searchPattern = StateSearchPattern.OnlyThisState });
-            Add<Canvas>(page);
-            Add<GraphicRaycaster>(page);
+            GameObject page = Page("Weekly", states, "weekly", StateSearchPattern.OnlyThisState);
             Add<GameTypeState>(page, s => s.mapping = new[] { new GameTypeState.StateToGameType { state = "weekly", type = GameType.WeeklyChallenge } });
             Add<GameModeState>(page, s => s.mapping = new[] { new GameModeState.StateToGameMode { state = "weekly", mode = GameMode.TimeTrial } });
             MenuButton(page.transform, "Back", core, "BackButton");
