@@ -25,7 +25,7 @@ namespace VRacerStart
             {
                 o.replayTemplate = opponent;
                 o.opponentNames = new[] { "Ava", "Bo", "Cy", "Dee", "Eli", "Fay" };
-                o.opponentSkins = new string[] { null };
+                o.opponentSkins = new string[6]; // a room's bots take theirs by index; none given: random skins
             });
             Add<BikeRecorder>(New("BikeRecorder"));
 
@@ -130,10 +130,14 @@ namespace VRacerStart
         /// <summary>The weapons' manager: one template per weapon, pooled at start.</summary>
         private static void BuildWeapons()
         {
-            Add<PickupManager>(New("PickupManager"), p =>
+            GameObject weapons = New("PickupManager");
+            Add<Photon.Pun.PhotonView>(weapons); // the weapons' and energies' messages to a room
+            Add<PickupManager>(weapons, p =>
             {
                 // mine attack's gates and walls are passed while the machine gun is held
                 p.nonExclusivePickups = new List<Pickup> { Pickup.AutoTurbo, Pickup.Gate, Pickup.Wall };
+                // a room's bots are riders as the room's players are
+                p.playerObserverTemplate = Object.FindObjectOfType<PhotonLauncher>().template.GetComponent<PlayerObserver>();
                 p.explosionData = ScriptableObject.CreateInstance<ExplosionData>();
                 p.mine = Solid<Mine>("Mine");
                 p.neonCoin = Solid<NeonCoin>("NeonCoin");

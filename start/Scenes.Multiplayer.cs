@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Meltetor;
 using Meltetor.StateMachines;
 using Photon.Pun;
@@ -14,7 +15,9 @@ namespace VRacerStart
     /// voice recorder and player view template, the room manager, the player's and the game's
     /// multiplayer state), and the multiplayer page (ui state multiplayer): create a public or
     /// private room (its invite code shown) and join a room by its code; and the room page (ui
-    /// state join): the room's players (name, rank, flag), its invite code and settings.
+    /// state join): the room's players (name, rank, flag), its invite code, settings and track; and
+    /// the room's race: its game states beside the single player's ones, each switching itself
+    /// off in the other game type, with the start line's ready window and the end's arrivals.
     /// </summary>
     public static partial class Scenes
     {
@@ -130,12 +133,95 @@ namespace VRacerStart
                 o.turbo = LabelledToggle("Turbo", rules.transform, "multiplayer.turbo").transform;
                 o.neon = LabelledToggle("Neon", rules.transform, "multiplayer.neon").transform;
                 o.lockRoom = LabelledToggle("Lock", rules.transform, "multiplayer.lock").transform;
-                o.trackSelectorDisplay = Add<UICustomTrackToggle>(NewUI("Tracks", settings.transform));
+                o.trackSelectorDisplay = Add<UICustomTrackToggle>(NewUI("Tracks", settings.transform), t => t.trackSelector = Add<UITrackSelector>(t.gameObject, s =>
+                {
+                    s.trackToggle = TrackToggleTemplate();
+                    s.playButton = NewUI("Play", t.transform);
+                    s.medalCounter = MedalCounter(t.transform);
+                }));
                 o.menuPartsToHideForOptions = new GameObject[0];
             });
             room.optionsButton = MenuButton(settings.transform, "Options", room, "ToggleOptions").gameObject;
             room.optionsBackButton = MenuButton(options.transform, "OptionsBack", room, "ToggleOptions").gameObject;
             page.SetActive(true);
+        }
+    
+        /// <summary>The room's race: loading, start line (the ready window), end of race (the arrivals) and the cancel before the start.</summary>
+        private static void BuildMultiplayerRace(Transform states, InGamePauseController pause)
+        {
+            Add<MultiplayerLoadingState>(GameState("loading", states), s => s.uiStatesToLeaveBeforeLoading = new List<string>());
+            Add<MultiplayerStartLineState>(GameState("startline", states), s =>
+            {
+                s.multiplayer = true;
+                s.motoFollower = pause;
+                s.startLineUi = StartWindow();
+            });
+            Add<MultiplayerEndOfRaceState>(GameState("endofrace", states), s =>
+            {
+                s.motoFollower = pause;
+                s.endLineUi = EndWindow();
+            });
+            Add<CancelRaceState>(GameState("cancelrace", states));
+        }
+
+        /// <summary>The start line's window in a room (a prefab): the tip, the riders with their ready ticks, Ready, Start and ForceReady, and Abort (the game state cancelrace).</summary>
+        private static Transform StartWindow()
+        {
+            return EngineHost.Asset(() =>
+            {
+                GameObject go = NewUI("StartWindow", null);
+                Add<Canvas>(go);
+                Add<GraphicRaycaster>(go);
+                GameObject players = NewUI("Players", go.transform);
+                InGameStartWindow window = Add<InGameStartWindow>(go, w =>
+                {
+                    w.tip = PopupText(go.transform, "Tip");
+                    w.playerListContainer = NewUI("List", players.transform).transform;
+                    w.playerDisplay = EngineHost.Asset(() =>
+                    {
+                        GameObject row = NewUI("Rider", null);
+                        Text("Name", row.transform);
+                        Add<Image>(NewUI("Ready", row.transform));
+                        return row;
+                    }).transform;
+                });
+                window.readyButton = MenuButton(go.transform, "Ready", window, "Ready").gameObject;
+                window.startButton = MenuButton(go.transform, "Start", window, "StartMultiplayer").gameObject;
+                window.forceReady = MenuButton(go.transform, "ForceReady", window, "ForceOtherPlayersReady").gameObject;
+                UIStateController cancel = Add<UIStateController>(go, s =>
+                {
+                    s.stateMachine = "game";
+                    s.stateToPush = "cancelrace";
+                });
+                window.abortButton = MenuButton(go.transform, "Abort", cancel, "PushState").gameObject;
+                return go;
+            }).transform;
+        }
+
+        /// <summary>The end of a room's race (a prefab): the time left, the arrived riders with their times, and Continue back to the room.</summary>
+        private static Transform EndWindow()
+        {
+            return EngineHost.Asset(() =>
+            {
+                GameObject go = NewUI("EndWindow", null);
+                Add<Canvas>(go);
+                Add<GraphicRaycaster>(go);
+                GameObject arrivals = NewUI("Arrivals", go.transform);
+                InGameEndMultiPlayerWindow window = Add<InGameEndMultiPlayerWindow>(go, w =>
+                {
+                    w.raceEnds = Text("RaceEnds", go.transform);
+                    w.playerListContainer = NewUI("List", arrivals.transform).transform;
+                    w.playerDisplay = EngineHost.Asset(() =>
+                    {
+                        GameObject row = NewUI("Rider", null);
+                        Text("Name", NewUI("Name", row.transform).transform);
+                        Text("Time", NewUI("Time", row.transform).transform);
+                        return row;
+                    }).transform;
+                });
+                window.continueButton = MenuButton(go.transform, "Continue", window, "LeaveMultiplayerRace").gameObject;
+                return go;
+            }).transform;
         }
     }
 }

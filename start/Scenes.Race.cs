@@ -145,6 +145,7 @@ namespace VRacerStart
             }).GetComponent<VictoryFireworks>());
             Add<AbortRaceState>(GameState("abortrace", states.transform));
             Add<ExitGameState>(GameState("exit", states.transform));
+            BuildMultiplayerRace(states.transform, pause);
         }
 
         /// <summary>The start line's window (a prefab): the start button pushes the countdown (the game state startrace).</summary>

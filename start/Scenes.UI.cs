@@ -59,7 +59,8 @@ namespace VRacerStart
         private static UIMainPanelController BuildMainPanel(Transform parent)
         {
             GameObject go = NewUI("MainPanel", parent);
-            Add<StateActivated>(go, s => s.statePattern = new ListeningToStates { states = "main", searchPattern = StateSearchPattern.StateAndChildren });
+            // the room's page (join) shows its track list on it too
+            Add<StateActivated>(go, s => s.statePattern = new ListeningToStates { states = "main,join", searchPattern = StateSearchPattern.StateAndChildren });
             Add<Canvas>(go);
             Add<GraphicRaycaster>(go);
             Add<CanvasGroup>(go);

@@ -7,7 +7,7 @@ using Xunit;
 
 /// <summary>
 /// Multiplayer on the in-process Photon stand-in: the multiplayer page's rooms and invite codes,
-/// the room page.
+/// the room page, the room's race.
 /// </summary>
 public class MultiplayerTests : GameTest
 {
@@ -56,5 +56,36 @@ public class MultiplayerTests : GameTest
         Assert.Contains("\"No room has this code\"", EngineHost.Screen());
         Assert.False(PhotonNetwork.InRoom);
         Assert.Equal("multiplayer", JMonoSingleton<Meltetor.StateMachines.StateManager>.Instance.GetStateMachine("ui").CurrentStateId);
+    }
+
+    [Fact]
+    public void ARoomsRaceWithBotsIsReadiedStartedRiddenAndEndsBackInTheRoomWithThePoints()
+    {
+        BootToMultiplayer();
+        Program.Run("click Multiplayer/Create/CreateRoom");
+        Program.Run("seconds 2");
+        Program.Run("click Room/Settings/Options");
+        Program.Run("click Room/Settings/Rules/Bots"); // bots fill the room to six riders
+        Program.Run("click Room/Settings/Start");
+        Program.Run("seconds 8");
+        Assert.Equal("startline", RaceTests.GameState);
+        Assert.Contains("StartWindow(Clone)/Players/List/Rider(Clone)#6/Name", EngineHost.Screen());
+        Assert.DoesNotContain("StartWindow(Clone)/Start [Button]", EngineHost.Screen()); // not before the player is ready
+        Program.Run("click StartWindow(Clone)/Ready");
+        Program.Run("click StartWindow(Clone)/Start");
+        Program.Run("seconds 6");
+        Assert.Equal("racing", RaceTests.GameState);
+        Assert.Equal("Race", PhotonNetwork.CurrentRoom.CustomProperties["State"]);
+        bool arrived = false;
+        RaceTests.Ride(() => arrived |= RaceTests.GameState == "endofrace");
+        Assert.True(arrived);
+        Assert.Matches("EndWindow\\(Clone\\)/Arrivals/List/Rider\\(Clone\\)(#1)?/Name/Name \\[Text\\] \"Player\"", EngineHost.Screen());
+        Program.Run("click EndWindow(Clone)/Continue");
+        Program.Run("seconds 3");
+        Assert.Equal("join", RaceTests.UiState);
+        Assert.Equal("ui", RaceTests.GameState);
+        Assert.Equal("Lobby", PhotonNetwork.CurrentRoom.CustomProperties["State"]);
+        Assert.Equal(PhotonRoomManager.MAXPLAYERCOUNT, JMonoSingleton<MultiGameStateController>.Instance.GetScoreForUser(Globals.photon.Players[0].AuthId)); // the first's points
+        Assert.Empty(EngineHost.Errors);
     }
 }
