@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using UnityEngine;
@@ -27,6 +29,30 @@ namespace VRacerStart
                 field.SetValue(null, field.FieldType.IsValueType || renewed ? Activator.CreateInstance(field.FieldType) : null);
             }
         }
+
+        /// <summary>
+        /// As a new process starts: the statics that the game sets as it runs and that decide what
+        /// a later boot sees, at the values the first boot found: the editor's handle sizes (a boot
+        /// in VR sets them for the controllers' pointers, 1 cm, which a mouse outside VR could not
+        /// then aim at) and the view's neck angle (the host's).
+        /// </summary>
+        private static void NewProcessStatics()
+        {
+            if (_firstStatics == null)
+            {
+                _firstStatics = new Dictionary<FieldInfo, object>();
+                foreach (FieldInfo field in typeof(Handle).GetFields(BindingFlags.Static | BindingFlags.Public).Append(typeof(Globals).GetField(nameof(Globals.cameraRotationOffset))))
+                {
+                    _firstStatics[field] = field.GetValue(null);
+                }
+            }
+            foreach (KeyValuePair<FieldInfo, object> first in _firstStatics)
+            {
+                first.Key.SetValue(null, first.Value);
+            }
+        }
+
+        private static Dictionary<FieldInfo, object> _firstStatics;
 
         /// <summary>
         /// The folder of the game's main code and data (002_VRacer): found from the program's
@@ -79,6 +105,7 @@ namespace VRacerStart
 
             EngineHost.Reset(Path.GetFullPath(persistentDataPath));
             NewProcessFades();
+            NewProcessStatics();
             // in VR a headset and its two controllers are present from the start, as the game expects them
             EngineHost.XRDevicePresent(vr);
             EngineHost.InternetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
