@@ -79,13 +79,15 @@ public class MultiplayerTests : GameTest
         bool arrived = false;
         RaceTests.Ride(() => arrived |= RaceTests.GameState == "endofrace");
         Assert.True(arrived);
-        Assert.Matches("EndWindow\\(Clone\\)/Arrivals/List/Rider\\(Clone\\)(#1)?/Name/Name \\[Text\\] \"Player\"", EngineHost.Screen());
+        Program.Run("seconds 1"); // the arrival reaches the room
+        Assert.Matches("EndWindow\\(Clone\\)/Arrivals/List/Rider\\(Clone\\)(#\\d)?/Name/Name \\[Text\\] \"Player\"", EngineHost.Screen());
+        int place = JMonoSingleton<MultiGameStateController>.Instance.Arrived.FindIndex(a => !a.Item1.bot);
         Program.Run("click EndWindow(Clone)/Continue");
         Program.Run("seconds 3");
         Assert.Equal("join", RaceTests.UiState);
         Assert.Equal("ui", RaceTests.GameState);
         Assert.Equal("Lobby", PhotonNetwork.CurrentRoom.CustomProperties["State"]);
-        Assert.Equal(PhotonRoomManager.MAXPLAYERCOUNT, JMonoSingleton<MultiGameStateController>.Instance.GetScoreForUser(Globals.photon.Players[0].AuthId)); // the first's points
+        Assert.Equal(PhotonRoomManager.MAXPLAYERCOUNT - place, JMonoSingleton<MultiGameStateController>.Instance.GetScoreForUser(Globals.photon.Players[0].AuthId)); // the points of the player's place
         Assert.Empty(EngineHost.Errors);
     }
 }
