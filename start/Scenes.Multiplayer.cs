@@ -214,8 +214,8 @@ namespace VRacerStart
                     w.playerDisplay = EngineHost.Asset(() =>
                     {
                         GameObject row = NewUI("Rider", null);
-                        Text("Name", NewUI("Name", row.transform).transform);
-                        Text("Time", NewUI("Time", row.transform).transform);
+                        Text("Name", row.transform);
+                        Text("Time", row.transform);
                         return row;
                     }).transform;
                 });

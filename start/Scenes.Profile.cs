@@ -95,7 +95,7 @@ namespace VRacerStart
             });
 
             // the riders by XP, each with the rank it makes
-            UISimpleLeaderboardController xp = Board(leaderboards, XPEntryTemplate());
+            UISimpleLeaderboardController xp = Board(leaderboards, LeaderboardEntryTemplate());
             xp.displayMode = VRacer.Leaderboard.LeaderBoardItemBase.DataType.Score;
             xp.lockDisplayMode = true;
             Add<UIXPLeaderBoardConnector>(leaderboards);
@@ -109,12 +109,6 @@ namespace VRacerStart
                 b.container = NewUI("Entries", go.transform).transform;
                 b.template = template;
             });
-        }
-
-        /// <summary>A line of the XP leaderboard (a prefab): a leaderboard line, whose rider's rank it shows.</summary>
-        private static UILeaderboardItem XPEntryTemplate()
-        {
-            return LeaderboardEntryTemplate();
         }
 
         /// <summary>The career's cup, stars and helmets (blank placeholders), bright once won.</summary>

@@ -80,7 +80,7 @@ public class MultiplayerTests : GameTest
         RaceTests.Ride(() => arrived |= RaceTests.GameState == "endofrace");
         Assert.True(arrived);
         Program.Run("seconds 1"); // the arrival reaches the room
-        Assert.Matches("EndWindow\\(Clone\\)/Arrivals/List/Rider\\(Clone\\)(#\\d)?/Name/Name \\[Text\\] \"Player\"", EngineHost.Screen());
+        Assert.Matches("EndWindow\\(Clone\\)/Arrivals/List/Rider\\(Clone\\)(#\\d)?/Name \\[Text\\] \"Player\"", EngineHost.Screen());
         int place = JMonoSingleton<MultiGameStateController>.Instance.Arrived.FindIndex(a => !a.Item1.bot);
         Program.Run("click EndWindow(Clone)/Continue");
         Program.Run("seconds 3");
