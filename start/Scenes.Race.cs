@@ -83,7 +83,7 @@ namespace VRacerStart
             return types;
         }
 
-        /// <summary>A popup (a prefab): its title, its text, and the ok and cancel buttons, each with its label.</summary>
+        /// <summary>A popup (a prefab): its title, its text, and the ok and cancel buttons, each with its label (the table's ok and cancel).</summary>
         private static UIPopupController PopupTemplate()
         {
             return EngineHost.Asset(() =>
@@ -112,7 +112,7 @@ namespace VRacerStart
         {
             GameObject go = NewUI(name, parent);
             Add<Image>(go);
-            PopupText(go.transform, "Label");
+            PopupText(go.transform, "Label").key = name.ToLowerInvariant();
             return Add<Button>(go);
         }
 

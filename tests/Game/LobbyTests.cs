@@ -100,6 +100,19 @@ public class LobbyTests : GameTest
     }
 
     [Fact]
+    public void EachOtherNameOfAModeShowsThatModesButtons()
+    {
+        var modes = new[] { (PopupContext.Mode.Ok, false), (PopupContext.Mode.Okay, false), (PopupContext.Mode.okOnly, false), (PopupContext.Mode.AutoClose, false), (PopupContext.Mode.OkCancel, true), (PopupContext.Mode.Warning, true) };
+        foreach ((PopupContext.Mode mode, bool cancel) in modes)
+        {
+            UIPopupController popup = _lobby.DisplayPopup(new PopupContext("title", "text", mode));
+            Assert.Equal("ok", Text(popup, "Ok/Label"));
+            Assert.Equal(cancel, popup.cancelButton.gameObject.activeSelf);
+            Assert.Equal(cancel ? "cancel" : "", Text(popup, "Cancel/Label"));
+        }
+    }
+
+    [Fact]
     public void MessagesToSelfAreQueuedOnceWhenDuplicatesAreRefused()
     {
         int heard = 0;

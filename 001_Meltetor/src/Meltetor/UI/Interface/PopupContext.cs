@@ -13,11 +13,7 @@ namespace Meltetor.UI.Interface
         {
             Normal,
             OK,
-            Ok,
-            Okay,
-            okOnly,
             OKCancel,
-            OkCancel,
             OkOrNot,
             YesNo,
             Accept,
@@ -27,12 +23,17 @@ namespace Meltetor.UI.Interface
             Cancel,
             CloseOnly,
             TwoButtons,
-            Warning,
             WarningAutoClose,
-            AutoClose,
             BUSY,
             ProgressOnButton,
-            PopupMode_Options_NoTimeOut
+            PopupMode_Options_NoTimeOut,
+            // Other names of the modes UIPopupController shows: one OK button, or OK and Cancel.
+            Ok = OK,
+            Okay = OK,
+            okOnly = OK,
+            AutoClose = OK,
+            OkCancel = OKCancel,
+            Warning = OKCancel
         }
 
         public string title;
