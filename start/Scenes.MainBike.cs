@@ -156,8 +156,8 @@ namespace VRacerStart
                     GameObject go = New("HomingMissileLock");
                     Add<HomingMissileLock>(go, l =>
                     {
-                        l.canvasTryLock = Add<TargetHUDController>(New("TryLock", go.transform));
-                        l.canvasLocked = Add<TargetHUDController>(New("Locked", go.transform));
+                        l.canvasTryLock = Add<TargetHUDController>(Add<Canvas>(New("TryLock", go.transform)).gameObject);
+                        l.canvasLocked = Add<TargetHUDController>(Add<Canvas>(New("Locked", go.transform)).gameObject);
                         l.lockingFill = Add<UnityEngine.UI.Image>(New("Fill", go.transform));
                     });
                     return go;
