@@ -179,7 +179,7 @@ namespace VRacerStart
             });
 
             GameObject nav = Page("Nav", garage.transform, "garage", StateSearchPattern.StateAndChildren);
-            Persistent(NewButton("Back", nav.transform, "Back"), core, "BackButton");
+            Persistent(Localized(NewButton("Back", nav.transform, "Back"), "options", "back"), core, "BackButton");
 
             GameObject selection = Page("Selection", garage.transform, "garage", StateSearchPattern.OnlyThisState);
             UIVariationSelection variations = Add<UIVariationSelection>(selection, v => v.liveryButton = LiveryItemTemplate(true));
@@ -281,7 +281,7 @@ namespace VRacerStart
             return EngineHost.Asset(() =>
             {
                 GameObject go = NewUI("NewLivery", null);
-                Add<TextMeshProUGUI>(NewUI("Title", go.transform)).text = "New livery";
+                Add<LocalizedText>(Text("Title", go.transform).gameObject, t => t.key = "new livery");
                 RawImage image = Thumbnail(go.transform);
                 BuyTemplate(go.transform);
                 Add<UINewLivery>(go, n => n.img = image);
@@ -415,7 +415,7 @@ namespace VRacerStart
         private static void BuildDecalEditor(Transform parent, DecalEditorSavePanel save)
         {
             GameObject go = NewUI("DecalEditor", parent);
-            GameObject livery = Text("LiveryTitle", go.transform, "Livery editor").gameObject;
+            GameObject livery = Add<LocalizedText>(Text("LiveryTitle", go.transform).gameObject, t => t.key = "menutitle.editor").gameObject;
             GameObject logo = Text("LogoTitle", go.transform, "Logo editor").gameObject;
             Transform tabs = NewUI("Tabs", go.transform).transform;
             Add<ToggleGroup>(tabs.gameObject);

@@ -54,7 +54,7 @@ namespace VRacerStart
         {
             GameObject page = Page("Multiplayer", states, "multiplayer", StateSearchPattern.OnlyThisState);
             Add<GameTypeState>(page, s => s.mapping = new[] { new GameTypeState.StateToGameType { state = "multiplayer", type = GameType.MultiPlayer } });
-            MenuButton(page.transform, "Back", core, "BackButton");
+            Localized(MenuButton(page.transform, "Back", core, "BackButton"), "options", "back");
 
             GameObject create = NewUI("Create", page.transform);
             create.SetActive(false);

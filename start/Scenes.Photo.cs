@@ -39,7 +39,7 @@ namespace VRacerStart
                 p.frame = frame.GetComponent<RectTransform>();
                 p.img = Add<RawImage>(NewUI("Photo", frame.transform));
                 Add<AspectRatioFitter>(p.img.gameObject);
-                p.tip = Text("Tip", frame.transform, "No photo yet: take some in photo mode").gameObject;
+                p.tip = Add<LocalizedText>(Text("Tip", frame.transform).gameObject, t => t.key = "slideshow.tip").gameObject;
             });
         }
 

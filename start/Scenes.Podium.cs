@@ -66,8 +66,13 @@ namespace VRacerStart
                 p.container = container;
                 p.resultScreen = ResultScreen();
                 p.xpController = XpScreen();
-                p.unlockTrack = UnlockScreen<UIResult_Unlock_Track>("UnlockTrack", u => u.toggle = TrackToggleTemplate());
-                p.unlockMode = UnlockScreen<UIResult_Unlock_Mode>("UnlockMode", u => u.button = u.buttonPosition = u.root);
+                p.unlockTrack = UnlockScreen<UIResult_Unlock_Track>("UnlockTrack", u => u.toggle = TrackToggleTemplate(u.root));
+                p.unlockMode = UnlockScreen<UIResult_Unlock_Mode>("UnlockMode", u =>
+                {
+                    u.button = NavButtonTemplate();
+                    u.buttonPosition = u.root;
+                    Add<LocalizedText>(u.label.gameObject, t => t.key = "messages.new unlock Mode");
+                });
                 p.unlockEngine = UnlockScreen<UIResult_Unlock_Engine>("UnlockEngine", u => u.button = u.buttonPosition = u.root);
                 p.unlockLobby = UnlockScreen<Meltetor.UIResult_Unlock_Lobby>("UnlockLobby", u => u.img = Add<RawImage>(NewUI("Image", u.transform)));
                 p.cupController = UnlockScreen<UIResult_CareerCup>("Cup", c =>
@@ -139,14 +144,8 @@ namespace VRacerStart
                     }).gameObject).GetComponent<Medal>();
                     r.hideDuringResults = new GameObject[0];
                     GameObject recap = NewUI("Goals", go.transform);
-                    r.challengeRecap = Add<UIChallengeRecap>(recap, c =>
-                    {
-                        c.challenges = new[] { Score(recap.transform, "Gold"), Score(recap.transform, "Silver"), Score(recap.transform, "Bronze") };
-                        c.playerScore = Score(recap.transform, "You");
-                        c.playerScoreContainer = c.playerScore.gameObject;
-                        c.reward = Add<TextMeshProUGUI>(NewUI("Reward", recap.transform));
-                        c.medalIcons = new Sprite[3];
-                    });
+                    // the goals alone: the results controller shows them (Init), not the player's line
+                    r.challengeRecap = Add<UIChallengeRecap>(recap, c => c.challenges = new[] { Score(recap.transform, "Gold"), Score(recap.transform, "Silver"), Score(recap.transform, "Bronze") });
                 });
                 // the race's riders by time or score
                 GameObject board = NewUI("Leaderboard", go.transform);

@@ -74,7 +74,7 @@ namespace VRacerStart
             }
             MenuButton(overview.transform, "Clear", profile, "Clear");
             MenuButton(overview.transform, "ClearNoTutorial", profile, "ClearNoTutorial");
-            MenuButton(page.transform, "Back", Add<UIStateController>(page), "PopState");
+            Localized(MenuButton(page.transform, "Back", Add<UIStateController>(page), "PopState"), "options", "back");
             CareerDisplay(overview.transform);
 
             // the achievements not finished yet, with the player's level

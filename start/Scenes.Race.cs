@@ -241,7 +241,7 @@ namespace VRacerStart
             Add<UINavController>(modes, n => n.buttons = JsonUtility.FromJson<MainMenuSettings>(Load<TextAsset>("Settings/QuickRaceMenu").text).buttons);
             // back to the page above (an open store is closed first)
             GameObject back = Page("Back", states, "quickrace,timetrial", StateSearchPattern.StateAndChildren);
-            Persistent(NewButton("Back", back.transform, "Back"), core, "BackButton");
+            Persistent(Localized(NewButton("Back", back.transform, "Back"), "options", "back"), core, "BackButton");
 
             GameObject page = Page("RaceSetup", states, RaceSetupStates, StateSearchPattern.OnlyThisState);
             Add<GameTypeState>(page, s => s.mapping = new[]
@@ -277,12 +277,12 @@ namespace VRacerStart
 
         private const string RaceSetupStates = "combat,eliminator,freeride,neon,timetrial";
 
-        /// <summary>A track of the list (a prefab): a toggle with the track's name, thumbnail, medal and locks.</summary>
-        private static UITrackToggle TrackToggleTemplate()
+        /// <summary>A track of the list (a prefab; under parent, a part of one): a toggle with the track's name, thumbnail, medal and locks.</summary>
+        private static UITrackToggle TrackToggleTemplate(Transform parent = null)
         {
             return EngineHost.Asset(() =>
             {
-                GameObject go = NewUI("Track", null);
+                GameObject go = NewUI("Track", parent);
                 Add<Image>(go);
                 Add<Toggle>(go);
                 GameObject locker = NewUI("Locked", go.transform);
@@ -488,6 +488,17 @@ namespace VRacerStart
             Add<Image>(go);
             Button button = Add<Button>(go);
             Add<TextMeshProUGUI>(NewUI("Label", go.transform), t => t.text = label);
+            return button;
+        }
+
+        /// <summary>Gives a button's label the table's key (in space, when given), so it follows the player's language.</summary>
+        private static Button Localized(Button button, string space, string key)
+        {
+            Add<LocalizedText>(button.transform.GetChild(0).gameObject, t =>
+            {
+                t.space = space;
+                t.key = key;
+            });
             return button;
         }
     }

@@ -91,7 +91,7 @@ namespace VRacerStart
                 Set(l, "_listContainer", replays.transform);
             });
             Set(loader, "_loadButton", MenuButton(list.transform, "Load", loader, "Load").gameObject);
-            MenuButton(list.transform, "Back", core, "BackButton");
+            Localized(MenuButton(list.transform, "Back", core, "BackButton"), "options", "back");
 
             GameObject loading = New("DirectorLoading", states);
             Add<StateActivated>(loading, s => s.statePattern = new ListeningToStates { states = "dirloading", searchPattern = StateSearchPattern.OnlyThisState });
@@ -99,7 +99,7 @@ namespace VRacerStart
             GameObject panel = NewUI("Director", loading.transform);
             Add<Canvas>(panel, c => c.renderMode = RenderMode.WorldSpace);
             Add<GraphicRaycaster>(panel);
-            MenuButton(panel.transform, "Back", core, "BackButton");
+            Localized(MenuButton(panel.transform, "Back", core, "BackButton"), "options", "back");
             Add<ReplayPanelController>(panel, p =>
             {
                 p.container = panel.transform;

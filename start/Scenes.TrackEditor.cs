@@ -80,7 +80,7 @@ namespace VRacerStart
             });
 
             GameObject list = Page("TrackList", states, "trackeditor", StateSearchPattern.OnlyThisState);
-            Button back = LabelledButton(list.transform, "Back");
+            Button back = Localized(LabelledButton(list.transform, "Back"), "options", "back");
             Persistent(back, Add<UIStateController>(back.gameObject, s => s.stateToPush = ""), "PopState");
             Add<UITrackEditorListController>(list, l =>
             {

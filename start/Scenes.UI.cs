@@ -172,7 +172,7 @@ namespace VRacerStart
             GameObject exit = NewUI("ExitGame", page.transform);
             Add<Canvas>(exit);
             Add<GraphicRaycaster>(exit);
-            MenuButton(exit.transform, "Exit", Add<UIExitGameButton>(exit), "ExitGame");
+            Localized(MenuButton(exit.transform, "Exit", Add<UIExitGameButton>(exit), "ExitGame"), null, "EXIT GAME");
         }
 
         [System.Serializable]

@@ -1,4 +1,5 @@
 using Meltetor.StateMachines;
+using Meltetor.UI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -27,7 +28,7 @@ namespace VRacerStart
             GameObject page = Page("Weekly", states, "weekly", StateSearchPattern.OnlyThisState);
             Add<GameTypeState>(page, s => s.mapping = new[] { new GameTypeState.StateToGameType { state = "weekly", type = GameType.WeeklyChallenge } });
             Add<GameModeState>(page, s => s.mapping = new[] { new GameModeState.StateToGameMode { state = "weekly", mode = GameMode.TimeTrial } });
-            MenuButton(page.transform, "Back", core, "BackButton");
+            Localized(MenuButton(page.transform, "Back", core, "BackButton"), "options", "back");
             MenuButton(page.transform, "Play", core, "TryPlay");
             Add<UIWeeklyChallengeController>(page, w =>
             {
@@ -60,7 +61,8 @@ namespace VRacerStart
             GameObject board = NewUI("Leaderboard", go.transform);
             return Add<WeeklyChallengeSummaryController>(go, s =>
             {
-                s.title = Add<TextMeshProUGUI>(NewUI("Title", go.transform), t => t.text = "This week");
+                s.title = Add<TextMeshProUGUI>(NewUI("Title", go.transform));
+                Add<LocalizedText>(s.title.gameObject, t => t.key = "this week");
                 s.trackName = Add<TextMeshProUGUI>(NewUI("Track", go.transform));
                 s.lapCount = Add<TextMeshProUGUI>(NewUI("Laps", go.transform));
                 s.league = Add<TextMeshProUGUI>(NewUI("League", go.transform));

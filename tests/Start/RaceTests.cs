@@ -114,6 +114,22 @@ public class RaceTests : GameTest
     }
 
     [Fact]
+    public void TheRaceThatReachesRankOneShowsTheModeItUnlocks()
+    {
+        BootToMenu();
+        Play(2, 1);
+        Ride(() => UiState == "main.podium.results");
+        for (int i = 0; i < 4 && UiState != "main.podium.unlock"; i++)
+        {
+            Program.Run("click Next");
+            Program.Run("seconds 8"); // the XP counted up
+        }
+        string screen = EngineHost.Screen();
+        Assert.Contains("UnlockMode(Clone)/Label [Text] \"Rank 1: Time trial unlocked\"", screen);
+        Assert.Contains("UnlockMode(Clone)/Rotater/Root/NavButton(Clone) [Button] \"Time trial\" (disabled)", screen);
+    }
+
+    [Fact]
     public void ATimeTrialRacesAnotherRidersGhostShowingTheSplitsAndKeepsOnlyABetterTime()
     {
         BootToMenu();
