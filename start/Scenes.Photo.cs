@@ -61,7 +61,7 @@ namespace VRacerStart
                 Add<Canvas>(screen, c => c.renderMode = RenderMode.WorldSpace);
                 Add<GraphicRaycaster>(screen);
                 RawImage frame = Add<RawImage>(NewUI("Frame", screen.transform));
-                Add<AspectRatioFitter>(frame.gameObject);
+                Add<AspectRatioFitter>(frame.gameObject, f => f.aspectMode = AspectRatioFitter.AspectMode.FitInParent); // the aspect chosen, within the screen
                 PhotoCamera camera = Add<PhotoCamera>(go, c =>
                 {
                     c.tablet = tablet;
