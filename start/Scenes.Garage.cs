@@ -229,6 +229,7 @@ namespace VRacerStart
                 TextMeshProUGUI title = Add<TextMeshProUGUI>(NewUI("Title", go.transform));
                 RawImage image = Thumbnail(go.transform);
                 Toggle select = Add<Toggle>(NewUI("Select", go.transform));
+                Add<RadioToggle>(select.gameObject);
                 Label(select.transform, "Select");
                 GameObject edit = null;
                 TMP_InputField name = null;

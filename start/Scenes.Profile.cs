@@ -49,6 +49,7 @@ namespace VRacerStart
             ProfileState profile = Add<ProfileState>(page, p =>
             {
                 p.tabs = NewUI("Tabs", page.transform).transform;
+                Add<ToggleGroup>(p.tabs.gameObject);
                 p.tabTemplate = TabTemplate();
                 p.detail = detail;
                 p.profileName = new[] { Text("Name", page.transform) };

@@ -285,6 +285,7 @@ namespace VRacerStart
                 GameObject go = NewUI("Track", null);
                 Add<Image>(go);
                 Add<Toggle>(go);
+                Add<RadioToggle>(go);
                 GameObject locker = NewUI("Locked", go.transform);
                 GameObject iapLock = NewUI("NotBought", go.transform);
                 return Add<UITrackToggle>(go, t =>
@@ -294,6 +295,7 @@ namespace VRacerStart
                     t.medal = Add<Image>(NewUI("Medal", go.transform));
                     t.medals = new Sprite[3];
                     t.locker = locker;
+                    Persistent(Add<Button>(locker), t, "OnClickLocked");
                     t.lockerTip = Add<TextMeshProUGUI>(NewUI("Tip", locker.transform));
                     t.iapLock = iapLock;
                     t.iapLockerTip = Add<TextMeshProUGUI>(NewUI("Tip", iapLock.transform));

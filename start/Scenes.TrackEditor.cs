@@ -129,6 +129,7 @@ namespace VRacerStart
                 GameObject go = NewUI("CustomTrack", null);
                 Add<Image>(go);
                 Add<Toggle>(go);
+                Add<RadioToggle>(go);
                 TMP_InputField name = Add<TMP_InputField>(NewUI("Name", go.transform));
                 Add<Image>(name.gameObject);
                 GameObject rating = NewUI("Rating", go.transform);
@@ -223,6 +224,7 @@ namespace VRacerStart
                 p.rightWidthSlider = FloatSlider(panel.transform, "RightBorder");
             });
             GameObject profiles = NewUI("Profiles", panel.transform);
+            Add<ToggleGroup>(profiles);
             Add<UITrackProfileList>(profiles, l =>
             {
                 l.container = profiles.transform;
@@ -308,6 +310,7 @@ namespace VRacerStart
             {
                 GameObject item = NewUI(name, null);
                 Add<Toggle>(item);
+                Add<RadioToggle>(item);
                 Label(item.transform, name);
                 return Add<T>(item).gameObject;
             }).GetComponent<T>();

@@ -72,10 +72,13 @@ namespace VRacerStart
             TextMeshProUGUI nickname = Add<TextMeshProUGUI>(NewUI("Nickname", go.transform));
             TextMeshProUGUI warning = Add<TextMeshProUGUI>(NewUI("Warning", go.transform));
             Transform tabs = NewUI("Tabs", go.transform).transform;
+            Add<ToggleGroup>(tabs.gameObject);
             Transform list = NewUI("List", go.transform).transform;
+            Add<ToggleGroup>(list.gameObject);
             Transform listScroll = NewUI("ListScroll", go.transform).transform;
             Add<ScrollRect>(listScroll.gameObject);
             Transform listScrollContent = NewUI("Content", listScroll).transform;
+            Add<ToggleGroup>(listScrollContent.gameObject);
             Transform nav = NewUI("Nav", go.transform).transform;
             GameObject tabBackground = NewUI("TabBackground", go.transform);
 
@@ -124,7 +127,7 @@ namespace VRacerStart
 
                 // the rank lock: it greys the button out below the rank its state unlocks at
                 GameObject lockByRank = NewUI("Lock", go.transform);
-                Add<LockByRank>(lockByRank);
+                Persistent(Add<Button>(lockByRank), Add<LockByRank>(lockByRank), "OnClick");
                 GameObject rank = NewUI("Rank", lockByRank.transform);
                 TextMeshProUGUI rankLabel = Add<TextMeshProUGUI>(rank);
                 Add<RankDisplay>(rank, r => r.label = rankLabel);
@@ -140,6 +143,7 @@ namespace VRacerStart
                 GameObject go = NewUI("Tab", null);
                 Add<Image>(go);
                 Add<Toggle>(go);
+                Add<RadioToggle>(go);
                 GameObject label = NewUI("Label", go.transform);
                 Add<TextMeshProUGUI>(label);
                 Add<LocalizedText>(label, t => t.space = "tab");

@@ -239,6 +239,8 @@ namespace UnityEngine
             {
                 List<Object> list = s_PendingDestroy.ToList();
                 s_PendingDestroy.Clear();
+                // what the frame destroys is all disabled before any of it is destroyed
+                foreach (GameObject go in list.OfType<GameObject>()) if (!go.m_Destroyed && go.activeInHierarchy) DisableHierarchy(go);
                 foreach (Object o in list)
                 {
                     if (!o.m_Destroyed) o.DestroyNow();

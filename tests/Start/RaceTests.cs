@@ -219,9 +219,29 @@ public class RaceTests : GameTest
     }
 
     [Fact]
+    public void EachClickOnTheTrackListOrItsTabsLeavesOneOnAndANewTabRacesOneOfItsTracks()
+    {
+        BootToMenu();
+        Globals.Profile.raceHistory.entries.Add(new RaceEntry { type = GameType.QuickRace, track = 1, rank = 1 }); // Moon Base won: Red Canyon opens
+        Program.Run("click NavButton(Clone)#2");
+        Program.Run("click NavButton(Clone)#1");
+        Program.Run("seconds 1");
+        foreach (int track in new[] { 2, 1, 1 })
+            Program.Run("click Track(Clone)#" + track);
+        Assert.Single(Regex.Matches(EngineHost.Screen(), "Track\\(Clone\\)#\\d+ \\[Toggle\\] on"));
+        Assert.Contains("Track(Clone)#1 [Toggle] on", EngineHost.Screen()); // the chosen one's click keeps it
+        Program.Run("click Tab(Clone)#2"); // more tracks
+        Assert.Single(Regex.Matches(EngineHost.Screen(), "Tab\\(Clone\\)#\\d+ \\[Toggle\\] on"));
+        Assert.Single(Regex.Matches(EngineHost.Screen(), "Track\\(Clone\\)#\\d+ \\[Toggle\\] on"));
+        Program.Run("click Play");
+        Assert.Equal("3", Globals.GameContext.trackId); // the tab's first track
+    }
+
+    [Fact]
     public void ATrackNotBoughtOpensTheStoreAndAnUnpaidPurchaseStartsNoRace()
     {
         BootToMenu();
+        Globals.Profile.raceHistory.entries.Add(new RaceEntry { type = GameType.QuickRace, track = 1, rank = 1 }); // Moon Base won: Red Canyon opens
         Program.Run("click NavButton(Clone)#2");
         Program.Run("click NavButton(Clone)#1");
         Program.Run("seconds 1");

@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.UI.Toggle (Unity UI package), written for this project: isOn, changed by
 // a click or a submit when interactable, fires onValueChanged on a change (not when its group turns
 // it off quietly); in a ToggleGroup, turning one on turns the others off, and the last one on stays
-// on unless the group allows switching off.
+// on unless the group allows switching off (also when a toggle of the group is destroyed).
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -45,6 +45,12 @@ namespace UnityEngine.UI
         {
             SetToggleGroup(null, false);
             base.OnDisable();
+        }
+
+        protected override void OnDestroy()
+        {
+            if (m_Group) m_Group.EnsureValidState();
+            base.OnDestroy();
         }
 
         private void SetToggleGroup(ToggleGroup newGroup, bool setMemberValue)

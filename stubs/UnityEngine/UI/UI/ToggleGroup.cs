@@ -61,7 +61,7 @@ namespace UnityEngine.UI
         }
 
         /// <summary>Turns the first toggle on if none is and switching off is not allowed; leaves only the first of several on.</summary>
-        private void EnsureValidState()
+        internal void EnsureValidState()
         {
             if (!allowSwitchOff && !AnyTogglesOn() && m_Toggles.Count != 0)
             {
