@@ -79,7 +79,13 @@ namespace VRacerStart
                 j.digit = LabelledButton(digits.transform, "Digit").gameObject;
             });
             pad.join = MenuButton(join.transform, "Join", pad, "Join");
-            join.SetActive(true);
+            // one panel at a time, as the page's buttons choose (the new room's form first)
+            foreach (GameObject shown in new[] { create, join })
+            {
+                Button choose = LabelledButton(page.transform, shown == create ? "NewRoom" : "EnterCode");
+                EngineHost.AddPersistentListener(choose.onClick, create, "SetActive", shown == create);
+                EngineHost.AddPersistentListener(choose.onClick, join, "SetActive", shown == join);
+            }
         }
 
         private static void BuildRoom(Transform states)

@@ -49,6 +49,7 @@ public class MultiplayerTests : GameTest
     public void JoiningWithAnInviteCodeNoRoomHasIsRefusedWithItsMessage()
     {
         BootToMultiplayer();
+        Program.Run("click Multiplayer/EnterCode");
         for (int i = 0; i < 6; i++)
             Program.Run("click Multiplayer/JoinCode/Digits/Digit(Clone)#4");
         Program.Run("click Multiplayer/JoinCode/Join");
