@@ -17,6 +17,7 @@ public class BinderTests : GameTest
     public BinderTests()
     {
         _canvas = new GameObject("canvas", typeof(Canvas), typeof(GraphicRaycaster)).transform;
+        Make<UnityEngine.EventSystems.EventSystem>("events"); // it delivers the clicks
     }
 
     public static T Ui<T>(string name, Transform parent) where T : Component

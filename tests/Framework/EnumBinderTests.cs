@@ -14,6 +14,7 @@ public class EnumBinderTests : GameTest
     public EnumBinderTests()
     {
         _picker = BinderTests.Ui<RectTransform>("picker", new GameObject("canvas", typeof(Canvas), typeof(GraphicRaycaster)).transform);
+        Make<UnityEngine.EventSystems.EventSystem>("events"); // it delivers the clicks
         BinderTests.Ui<Button>("previous", _picker);
         BinderTests.Ui<Button>("next", _picker);
         _label = BinderTests.Ui<TextMeshProUGUI>("value", _picker);

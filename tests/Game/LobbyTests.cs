@@ -17,6 +17,7 @@ public class LobbyTests : GameTest
     public LobbyTests()
     {
         Make<UIMainController>("ui").RegisterLocalizeDelegate((key, requester) => "<" + key + ">");
+        Make<UnityEngine.EventSystems.EventSystem>("events"); // it delivers the clicks
         _menu = Make<GraphicRaycaster>("menu", r => r.gameObject.AddComponent<Canvas>());
         _faded = _menu.gameObject.AddComponent<CanvasGroup>();
         Make<UIMessageAnchor>("anchor", a =>

@@ -99,6 +99,7 @@ public class RaceTests : GameTest
         int xp = progression.GetXP(place, Globals.GameContext.difficulty);
         int credits = progression.GetCredits(place, Globals.GameContext.difficulty);
         Assert.True(progression.GetXP(1, 1) > progression.GetXP(2, 1) && progression.GetXP(1, 2) > progression.GetXP(1, 1));
+        Program.Run("seconds 1"); // the results fade in
         Program.Run("click Next");
         Program.Run("seconds 8");
         Assert.Equal("main.podium.rank", UiState);

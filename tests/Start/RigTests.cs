@@ -131,12 +131,15 @@ public class RigTests : GameTest, IDisposable
         Program.Run("seconds 1");
         Program.Run("click Options/Controls/Buttons/brakeButton");
         Assert.Contains("brakeButton [Button] \"Press a button\"", EngineHost.Screen());
+        Program.Run("click Options/Controls/Buttons/fireButton"); // no click is delivered while it waits
         Program.Run("down LHandTrigger");
         Program.Run("up LHandTrigger");
         Program.Run("frames 2");
 
         Assert.Contains("brakeButton [Button] \"Left grip\"", EngineHost.Screen());
+        Assert.Contains("fireButton [Button] \"Left trigger\"", EngineHost.Screen());
         Assert.Equal("VR Left Grip", VRInput.GetTrigger(InputController.Instance.DefaultInput.brakeButton).axisName);
+        Assert.Empty(EngineHost.Errors);
     }
 
     [Fact]

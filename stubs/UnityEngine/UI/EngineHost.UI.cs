@@ -60,7 +60,8 @@ namespace UnityEngine
         /// exactly one): pointer enter (moving the hover from the last clicked object), down, up and
         /// click, each to the first handler up the parent chain, with the selection changed as a press
         /// changes it. False if there is no such object, it is not under enabled canvases, or a
-        /// CanvasGroup above it stops raycasts or interaction, or its canvas's raycaster is off.
+        /// CanvasGroup above it stops raycasts or interaction, or its canvas's raycaster is off, or
+        /// no event system is current (none is enabled) to deliver it.
         /// </summary>
         public static bool Click(string path)
         {
@@ -72,6 +73,7 @@ namespace UnityEngine
             if (!UISystem.RaycasterEnabled(go)) return false;
 
             EventSystem es = EventSystem.current;
+            if (es == null) return false;
             if (s_HostPointer == null || s_HostPointerSystem != es)
             {
                 if (s_HostPointer != null) PointerEvents.ExitAndEnter(s_HostPointer, null);
