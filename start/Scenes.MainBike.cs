@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Livery;
 using UnityEngine;
+using UnityEngine.UI;
 using VRacer.Bike;
 
 namespace VRacerStart
@@ -35,6 +36,7 @@ namespace VRacerStart
             BuildRace();
             BuildBikeRigs(bike);
             BuildModeStates();
+            BuildHUD(bike);
         }
 
         /// <summary>
@@ -59,7 +61,12 @@ namespace VRacerStart
             Add<Rigidbody>(motoRoot.gameObject, r => r.isKinematic = true);
             CapsuleCollider capsule = Add<CapsuleCollider>(motoRoot.gameObject);
 
-            Gears gearBox = Add<Gears>(bike, g => g.gearSettings = Load<GearSettingsData>("Settings/GearSettings"));
+            // off until the engine starts (BikeEngine turns it on, and its sound with it)
+            Gears gearBox = Add<Gears>(bike, g =>
+            {
+                g.gearSettings = Load<GearSettingsData>("Settings/GearSettings");
+                g.enabled = false;
+            });
             Add<BikeMoverController>(bike, m =>
             {
                 m.root = motoRoot;
@@ -104,7 +111,68 @@ namespace VRacerStart
                 f.model3D = model3D;
                 f.useFade = type != BikeEngine.BikeType.Player;
             });
+            // an opponent's name tag, with its energy, shown while the rider names option is on
+            if (type != BikeEngine.BikeType.Player)
+            {
+                GameObject tag = NewUI("PilotName", bike.transform);
+                Add<Canvas>(tag);
+                Add<PilotName>(tag, p =>
+                {
+                    p.label = Add<TMPro.TextMeshProUGUI>(NewUI("Name", tag.transform));
+                    p.energy = Add<DashBoardEnergyTimeBar>(NewUI("Energy", tag.transform), e => e.energyBar = Add<Image>(e.gameObject));
+                });
+            }
             return bike;
+        }
+
+        /// <summary>
+        /// What the display options show and hide in a race: the dashboard follows the HUD option
+        /// (HeadHUD) and shows the frame rate (FPSCounter) and the speed's unit (KmhMph); the
+        /// minimap's HUD, on from the start line to the end of the race (MiniMapHUD: the energy,
+        /// mine attack's HUD, the training's assistance and the track's minimap, MiniMap); the
+        /// player's helmet, with the weapon's HUD, the shield and the fade (HUDObjects, HUDFader).
+        /// </summary>
+        private static void BuildHUD(GameObject bike)
+        {
+            Transform anchor = Object.FindObjectOfType<InGamePauseController>().uiAnchor;
+            Transform dashboard = anchor.Find("Dashboard");
+            Add<HeadHUD>(dashboard.gameObject);
+            Add<FPSCounter>(Add<Text>(NewUI("FPS", dashboard)).gameObject, f => f.checkForLocalSettings = true);
+            Add<Meltetor.KmhMph>(NewUI("Unit", dashboard), k => k.label = Add<TMPro.TextMeshProUGUI>(k.gameObject));
+
+            GameObject hud = NewUI("MiniMapHUD", anchor);
+            Add<Canvas>(hud);
+            GameObject map = NewUI("MiniMap", hud.transform);
+            map.transform.localScale = 0.001f * Vector3.one; // the track's 300 m, 30 cm
+            Add<MiniMap>(map, m =>
+            {
+                m.trackMaterial = new Material(Shader.Find("Unlit/Color"));
+                m.center = map.transform;
+                m.playerSpot = New("Player", map.transform).transform;
+                m.opponentSpot = New("Opponent", map.transform).transform;
+            });
+            Add<MiniMapHUD>(hud, h =>
+            {
+                h.energyContainer = dashboard.Find("Energy");
+                h.mineAttackHud = anchor.Find("MineAttack/HUD").gameObject;
+                h.trainingMessage = Add<Text>(NewUI("Training", hud.transform));
+            });
+
+            GameObject helmet = New("HUD", bike.GetComponent<BikeEngine>().idealHeadPosition);
+            GameObject canvas = NewUI("Canvas", helmet.transform);
+            Add<Canvas>(canvas);
+            Add<HUDObjects>(helmet, h =>
+            {
+                h.shield = New("Shield", helmet.transform);
+                h.canvas = canvas;
+                h.helmet = New("Helmet", helmet.transform);
+                h.hudWeaponIcon = Add<Image>(NewUI("Weapon", canvas.transform));
+                h.hudAmmoCounter = Add<Text>(NewUI("Ammo", canvas.transform));
+                h.hudLaserTarget = NewUI("LaserTarget", canvas.transform);
+            });
+            GameObject fader = New("Fader", helmet.transform);
+            Add<MeshRenderer>(fader, r => r.sharedMaterial = new Material(Shader.Find("Unlit/Color")));
+            Add<HUDFader>(fader, f => f.fade = AnimationCurve.Linear(0f, 0f, 1f, 1f));
         }
 
         /// <summary>The engine sound (a prefab): FMOD emitters for the engine, the borders and the curbs.</summary>

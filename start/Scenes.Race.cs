@@ -424,7 +424,7 @@ namespace VRacerStart
             });
             Add<Canvas>(go);
             Add<DashBoardController>(go);
-            DashString(go.transform, "Speed", DashBoardController.DashBoardStringType.Speed, "* km/h");
+            DashString(go.transform, "Speed", DashBoardController.DashBoardStringType.Speed, "");
             DashString(go.transform, "Gear", DashBoardController.DashBoardStringType.Gear, "gear *");
             DashString(go.transform, "Time", DashBoardController.DashBoardStringType.Timer, "");
             DashString(go.transform, "Position", DashBoardController.DashBoardStringType.Rank, "position *");

@@ -48,6 +48,9 @@ namespace VRacerStart
                 p.referencePosition = new[] { New("Quest", rig).transform, New("PCVR", rig).transform, New("PSVR", rig).transform };
             });
 
+            // the hands' grips grab what is in reach: the calibration box, while the rider waits at the start line
+            Add<VRObjectGrabber>(rig.gameObject, g => g.gameState = new List<string> { "startline" });
+
             Add<VRControllerInput>(New("VRControllerInput"), c =>
             {
                 c.mappings = new List<VRControllerInput.Mapping>();

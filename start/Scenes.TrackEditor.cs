@@ -71,7 +71,7 @@ namespace VRacerStart
             GameObject editor = New("TrackEditor", states);
             Add<StateActivated>(editor, s => s.statePattern = new ListeningToStates { states = "trackeditor", searchPattern = StateSearchPattern.StateAndChildren });
             editor.transform.localPosition = Globals.UiRootPosition;
-            Add<TrackReplayRibbon>(editor);
+            Add<TrackReplayRibbon>(editor, r => r.material = Blank("ReplayRibbon"));
             Add<SequenceEditor>(editor, s =>
             {
                 Set(s, "_editedTrack", new CustomTrackFormat());
@@ -80,8 +80,8 @@ namespace VRacerStart
             });
 
             GameObject list = Page("TrackList", states, "trackeditor", StateSearchPattern.OnlyThisState);
-            Button back = LabelledButton(list.transform, "Back");
-            Persistent(back, Add<UIStateController>(back.gameObject, s => s.stateToPush = ""), "PopState");
+            // back to the menu, also after Edit then the editor's Exit
+            MenuButton(list.transform, "Back", Add<UIStateController>(list, s => s.stateToPush = "selectmode"), "PushState");
             Add<UITrackEditorListController>(list, l =>
             {
                 l.trackButton = CustomTrackItemTemplate();
@@ -105,8 +105,10 @@ namespace VRacerStart
         private static void BuildGizmoView(Transform rig)
         {
             GameObject view = New("TrackEditorView", rig);
-            view.transform.localPosition = new Vector3(-200f, 800f, 100f);
-            view.transform.localRotation = Quaternion.Euler(90f, 0f, 0f);
+            // looking down at 60° across the track's lines, so that the height, bank and slope
+            // gizmos' drag planes face it; it sees the ground about (-200, 0, 100) in its middle
+            view.transform.localPosition = new Vector3(-527f, 800f, -227f);
+            view.transform.localRotation = Quaternion.Euler(60f, 45f, 0f);
             Camera camera = Add<Camera>(view);
             camera.orthographic = true;
             camera.orthographicSize = 450f;

@@ -43,6 +43,7 @@ namespace VRacerStart
             Camera gameCamera = NewCamera("GameCamera", rig.transform);
             gameCamera.tag = "MainCamera";
             Add<AudioListener>(gameCamera.gameObject);
+            Add<VRMainCamera>(gameCamera.gameObject); // the camera under the rig a hand's grab moves
             Add<CameraStacker>(gameCamera.gameObject, c => c.uiCamera = hudCamera);
             Camera uiCamera = NewCamera("UICamera", rig.transform);
             Add<CameraStacker>(uiCamera.gameObject, c => c.uiCamera = hudCamera);

@@ -79,18 +79,35 @@ public class OptionsTests : GameTest
     public void TheEngineSoundFollowsTheBikesSpeed()
     {
         BootToMenu();
-        Gears gears = Globals.MainBike.Gears;
-        gears.gearSettings.GearSettings = new[] { new GearData { ratio = 3f }, new GearData { ratio = 1f } };
-        gears.enabled = false;
-        gears.enabled = true; // the engine starts
-        gears.CurrentSpeed = 100f;
-
-        Program.Run("seconds 1");
-
+        RaceTests.Play(2, 1); // a quick race: the engine starts at the start line
+        Program.Run("mouse 0.5 1");
+        Program.Run("down mouse");
+        Program.Run("seconds 5"); // the countdown
         FMODUnity.StudioEventEmitter engine = Globals.MainBike.EngineSound.engine;
-        Assert.True(engine.IsPlaying());
-        engine.EventInstance.getParameterByName("Speed", out float speed);
-        Assert.Equal(gears.NormalizedSpeed * 100f, speed, 3);
+        float[] speeds = new float[2];
+        for (int i = 0; i < 2; i++)
+        {
+            Program.Run("seconds 1");
+            Assert.True(engine.IsPlaying());
+            engine.EventInstance.getParameterByName("Speed", out speeds[i]);
+            Assert.Equal(Globals.MainBike.Gears.NormalizedSpeed * 100f, speeds[i], 3);
+        }
+        Assert.True(speeds[1] > speeds[0] && speeds[0] > 0);
+    }
+
+    [Fact]
+    public void WithTheHUDOffARaceShowsNoDashboard()
+    {
+        BootToMenu();
+        OpenOptions();
+        Program.Run("click Options/Display/Toggles/hud");
+        Program.Run("click Options/Back");
+        Program.Run("seconds 1");
+        RaceTests.Play(2, 1);
+        Program.Run("seconds 6");
+
+        Assert.Equal("racing", RaceTests.GameState);
+        Assert.DoesNotContain("Dashboard", EngineHost.Screen());
     }
 
     [Fact]

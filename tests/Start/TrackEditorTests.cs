@@ -37,6 +37,18 @@ public class TrackEditorTests : GameTest
         return string.Format(CultureInfo.InvariantCulture, "mouse {0:F4} {1:F4}", p.x / UnityEngine.Screen.width, p.y / UnityEngine.Screen.height);
     }
 
+    /// <summary>Drags the handle of the first gizmo of a kind that `gizmos` prints by dx, dy pixels.</summary>
+    static void Drag(string gizmo, int dx, int dy)
+    {
+        string[] at = Scenes.Gizmos().Split('\n').First(l => l.StartsWith(gizmo)).Split(' ');
+        double x = double.Parse(at[2], CultureInfo.InvariantCulture), y = double.Parse(at[3], CultureInfo.InvariantCulture);
+        Program.Run(FormattableString.Invariant($"mouse {x} {y}"));
+        Program.Run("down mouse");
+        Program.Run(FormattableString.Invariant($"mouse {x + (double)dx / UnityEngine.Screen.width} {y + (double)dy / UnityEngine.Screen.height}"));
+        Program.Run("frames 2");
+        Program.Run("up mouse");
+    }
+
     /// <summary>
     /// Rides as a player watching the road: every quarter second the mouse steers toward the
     /// middle of the road 20 m ahead, braking before the bends when fast, until done.
@@ -118,6 +130,26 @@ public class TrackEditorTests : GameTest
         Assert.Equal(3, Globals.RaceResults.lapCount);
         Assert.True(Globals.RaceResults.time > 0);
         Assert.Empty(EngineHost.Errors);
+    }
+
+    [Fact]
+    public void TheHeightAndBankGizmosDraggedALittleChangeTheTrackALittle()
+    {
+        OpenTheEditorList();
+        Program.Run("click TrackList/New");
+        Program.Run("seconds 1");
+        Edit();
+        for (int i = 0; i < 3; i++)
+        {
+            Program.Run("click EditMode/Previous"); // the height handles only
+        }
+        Drag("AxisMoveGizmo S_0", 0, 2);
+        Program.Run("click EditMode/Next"); // the bank handles
+        Drag("RotateGizmo S_0", 4, 0);
+        Program.Run("click Save");
+
+        Assert.InRange(SequenceEditor.Instance.Segments[0].data.height, 0.5f, 10f);
+        Assert.InRange(Math.Abs(SequenceEditor.Instance.Segments[0].data.outRoll), 2f, 20f);
     }
 
     static CustomTrackRoot FindCustomTrack() => UnityEngine.Object.FindObjectsOfType<CustomTrackRoot>().Single(r => r.name == "CustomTrack");

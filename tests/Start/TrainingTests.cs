@@ -105,6 +105,31 @@ public class TrainingTests : GameTest
     }
 
     [Fact]
+    public void WithTheHeadsetOnTheCalibrationIsDoneByGrabbingTheBoxWhichMovesTheView()
+    {
+        BootToTraining(vr: true);
+        foreach (string e in new[] { "head 0 0 0", "click Training/Next", "head -0.3 0 0", "head 0.3 0 0", "head 0 0 0" })
+        {
+            Program.Run(e);
+        }
+        for (int i = 0; i < 10 && Step != "calibrate"; i++)
+        {
+            Program.Run("click Training/Next");
+            Program.Run("seconds 3");
+        }
+        Assert.True(RunUntil(() => RaceTests.GameState == "startline"));
+        Vector3 view = Globals.Camera.transform.position;
+        Program.Run("hand R 0 0 0.2"); // at the box
+        Program.Run("down RHandTrigger");
+        Program.Run("hand R 0 -0.1 0.2"); // pulls the world down: the view rises
+        Program.Run("frames 1");
+        Assert.Equal(0.1f, Globals.Camera.transform.position.y - view.y, 3);
+        Program.Run("up RHandTrigger");
+        Assert.Equal("race", Step);
+        Assert.Empty(EngineHost.Errors);
+    }
+
+    [Fact]
     public void TheLiveryEditorsTrainingVideosShowTheirSubtitlesInThePlayersLanguageAndHoldTheMusic()
     {
         Boot.Start(DataPath);
