@@ -24,29 +24,44 @@ public class CareerTests : GameTest
 
     static CareerGraph Career => JMonoSingleton<UICoreController>.Instance.CurrentCareer;
 
-    [Fact]
-    public void AFirstEventsMedalOpensTheNextEventAndBothStayAfterARestart()
+    /// <summary>Races the selected event from its map, through the podium; gives the place.</summary>
+    static int RaceTheEvent()
     {
-        BootToEvents();
-        Assert.Contains("CareerEvent_1 [Toggle] off (disabled)", EngineHost.Screen());
-        Program.Run("click CareerEvent_1"); // locked: it stays unselected
-        Assert.Equal(0, JMonoSingleton<UICoreController>.Instance.challengeId.Value);
         Program.Run("click Play");
         Program.Run("seconds 8");
         Program.Run("click Start");
         RaceTests.Ride(() => RaceTests.UiState == "main.podium.results");
         int place = Globals.RaceResults.rank;
         RaceTests.ThroughThePodium();
-        Assert.Equal(3 - place, Career.nodes[0].AchievedMedal(Career));
         Program.Run("click Next event");
         Program.Run("seconds 2");
+        return place;
+    }
+
+    [Fact]
+    public void EachEventsMedalOpensTheNextOneUpToTheEventOnAPaidTrackAndTheyStayAfterARestart()
+    {
+        BootToEvents();
+        Assert.Contains("CareerEvent_1 [Toggle] off (disabled)", EngineHost.Screen());
+        Program.Run("click CareerEvent_1"); // locked: it stays unselected
+        Assert.Equal(0, JMonoSingleton<UICoreController>.Instance.challengeId.Value);
+        int place = RaceTheEvent();
+        Assert.Equal(3 - place, Career.nodes[0].AchievedMedal(Career));
         Assert.Equal("main.selectmode.career.selectevent", RaceTests.UiState);
         Assert.Contains("CareerEvent_1 [Toggle] on", EngineHost.Screen());
+        Assert.False(GameObject.Find("CareerEvent_1").transform.Find("NotBought").gameObject.activeSelf); // a track that needs no purchase
+
+        int second = RaceTheEvent();
+        Assert.Equal(3 - second, Career.nodes[1].AchievedMedal(Career));
+        Assert.Contains("CareerEvent_2 [Toggle] on", EngineHost.Screen());
+        Assert.True(GameObject.Find("CareerEvent_2").transform.Find("NotBought").gameObject.activeSelf); // Red Canyon: the pass's lock and warning, no Play
+        Assert.Contains("CareerEvents/Desc [Text] \"Part of Star League\"", EngineHost.Screen());
+        Assert.DoesNotContain("CareerEvents/Play", EngineHost.Screen());
 
         EngineHost.Reset();
         BootToEvents();
-        Assert.Equal(place, Globals.Profile.careerHistory.Single().rank);
-        Assert.Contains("CareerEvent_1 [Toggle] on", EngineHost.Screen());
+        Assert.Equal(new[] { place, second }, Globals.Profile.careerHistory.Select(h => h.rank));
+        Assert.Contains("CareerEvent_2 [Toggle] on", EngineHost.Screen());
         Program.Run("click CareerEvents/Back");
         Program.Run("click Career/Back");
         Program.Run("seconds 1");
