@@ -458,7 +458,7 @@ public class LocalSettings
 
     /// <summary>
     /// Writes the public PropertyController fields (also in arrays), the plain values of the input
-    /// settings and the graphics settings, keyed by field name.
+    /// settings (and its steer inputs' ranges) and the graphics settings, keyed by field name.
     /// </summary>
     private static void WriteFields(object owner, string prefix, Dictionary<string, string> values)
     {
@@ -484,6 +484,10 @@ public class LocalSettings
             else if (IsPlain(field.FieldType))
             {
                 values[key] = Format(value);
+            }
+            else if (value is ISteerInput steer)
+            {
+                values[key] = Format(steer.CurrentValue);
             }
             else if (value is DefaultInput || value is GraphicSettings)
             {
@@ -525,6 +529,13 @@ public class LocalSettings
                 if (values.TryGetValue(key, out string text) && TryParse(field.FieldType, text, out object v))
                 {
                     field.SetValue(owner, v);
+                }
+            }
+            else if (value is ISteerInput steer)
+            {
+                if (values.TryGetValue(key, out string text) && TryParse(typeof(float), text, out object v))
+                {
+                    steer.CurrentValue = (float)v;
                 }
             }
             else if (value is DefaultInput || value is GraphicSettings)

@@ -21,6 +21,8 @@ public class LocalSettingsTests : GameTest
         s.inputSettings.mode = 2;
         s.inputSettings.fireButton = VRInput.Button.RHandTrigger;
         s.inputSettings.twistSensitivity = 1.25f;
+        s.inputSettings.ChestInput.CurrentValue = 0.3f; // the lean and handlebar ranges
+        s.inputSettings.ControllerInput.CurrentValue = 0.2f;
         s.bikeSelectionProp[1].Value = 2;
         s.SetSelectedLivery(1, 1020042);
         Assert.True(EngineHost.Quit()); // the manager writes the settings back as the game quits
@@ -35,6 +37,7 @@ public class LocalSettingsTests : GameTest
         Assert.True(read.IsGamePad);
         Assert.Equal(VRInput.Button.RHandTrigger, read.inputSettings.fireButton);
         Assert.Equal(1.25f, read.inputSettings.twistSensitivity);
+        Assert.Equal((0.3f, 0.2f), (read.inputSettings.ChestInput.CurrentValue, read.inputSettings.ControllerInput.CurrentValue));
         Assert.Equal(2, read.GetSelectedVariation(1));
         Assert.Equal(1020042, read.GetSelectedLivery(1));
         Assert.Equal(-1, read.GetSelectedLivery(1, 0));
