@@ -124,33 +124,38 @@ public class ProfileMenuTests : GameTest
     }
 
     [Fact]
-    public void AProfileFoundEmptyIsRestoredFromTheSavePointThePlayerPicks()
+    public void AProfileFoundEmptyIsRestoredFromTheSavePointThePlayerPicksAndCancelLeavesThemAsTheyWere()
     {
         BootToMenu();
         Globals.Profile.EarnCredits(40);
         Globals.Profile.raceHistory.xp = 300;
         string savePoints = Path.Combine(DataPath, "SavePoints");
-        string today = Directory.GetFiles(savePoints).Single();
-        System.DateTime written = File.GetLastWriteTimeUtc(today);
+        Assert.False(Directory.Exists(savePoints)); // the new profile, never played, was saved without one
         Run("click ExitGame/Exit"); // the profile is saved as the exit is asked
-        Assert.True(RunUntil(() => File.GetLastWriteTimeUtc(today) > written));
-        // the day's save point becomes an earlier day's, and the profile's own copies are lost
-        File.Move(today, Path.Combine(savePoints, "2025-01-01.sav"));
-        File.Delete(Path.Combine(DataPath, "tmp.bck"));
-        Directory.Delete(Path.Combine(DataPath, "cloudsave"), true);
+        Assert.True(RunUntil(() => Directory.Exists(savePoints) && Directory.GetFiles(savePoints).Length == 1));
+        string today = Directory.GetFiles(savePoints).Single();
+        string saved = File.ReadAllText(today);
+        void Reboot() // the profile's own copies are lost
+        {
+            File.Delete(Path.Combine(DataPath, "tmp.bck"));
+            Directory.Delete(Path.Combine(DataPath, "cloudsave"), true);
+            EngineHost.Reset();
+            Boot.Start(DataPath);
+            Run("seconds 3");
+        }
 
-        EngineHost.Reset();
-        Boot.Start(DataPath);
-        Run("seconds 3");
+        Reboot();
+        Run("click SavePoints(Clone)/Cancel", "click Popup(Clone)/OK", "seconds 10");
+        Assert.Equal("main.selectmode", RaceTests.UiState);
+        Assert.Equal(0, Globals.Profile.raceHistory.xp); // a new profile, saved without touching today's save point
+        Assert.Equal(saved, File.ReadAllText(today));
+
+        File.Move(today, Path.Combine(savePoints, "2025-01-01.sav")); // the day's save point becomes an earlier day's
+        Reboot();
         Assert.Contains("SavePoints(Clone)/List/SavePoint(Clone) [Toggle] on \"2025-01-01\"", Screen);
         Run("click SavePoint(Clone)", "click SavePoints(Clone)/Load", "seconds 10");
         Assert.Equal("main.selectmode", RaceTests.UiState);
         Assert.Equal((40, 300), (Globals.Profile.raceHistory.credits, Globals.Profile.raceHistory.xp));
-
-        UserProfile cancelled = Globals.Profile;
-        JServices.Get<ISavePointManager>().NotifyClearProfile(p => cancelled = p);
-        Run("frames 2", "click SavePoints(Clone)/Cancel", "click Popup(Clone)/OK", "frames 2");
-        Assert.Null(cancelled);
         Assert.Empty(EngineHost.Errors);
     }
 }

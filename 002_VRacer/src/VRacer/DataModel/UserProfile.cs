@@ -406,7 +406,7 @@ namespace VRacer.DataModel
             try
             {
                 File.WriteAllText(LocalProfile, data);
-                JServices.Get<ISavePointManager>().Save(data);
+                if (raceHistory.xp > 0) JServices.Get<ISavePointManager>().Save(data);
                 return true;
             }
             catch (Exception e)
