@@ -67,6 +67,8 @@ public class MineAttackRunTests : GameTest
         Program.Run("seconds 12");
         RaceTests.Play(2, 4); // quick race, neon
         Assert.Equal("RoadNeon", GameObject.Find("Road").GetComponent<MeshRenderer>().sharedMaterial.name);
+        // the checkpoints' spacing fits the ring: one further would wrap round to just ahead
+        Assert.InRange(Resources.Load<MineAttackSettings>("Settings/MineAttack").spacingBetweenCheckpoints, 100, Globals.Track.TrackInfo.Length);
         List<string> seen = RideThroughTheGates();
         int score = Globals.RaceResults.score;
 
