@@ -161,8 +161,8 @@ public class BikeAnimationController : IAnimationData
     /// Works out, for every track segment counted over the laps (as
     /// ProgressTracker.CurrentSegmentIncludingLap counts them), the race time at which the ride
     /// first reached it. Laps are counted as the progress tracker does: the ride starts before the
-    /// start line, on lap -1, and a lap goes by when it moves from the last tenth of the track to
-    /// the first tenth.
+    /// start line, on lap -1 (its frames there belong to no lap), and a lap goes by when it moves
+    /// from the last tenth of the track to the first tenth.
     /// </summary>
     public void ComputeTimeSplits(TrackInfo track)
     {
@@ -188,8 +188,12 @@ public class BikeAnimationController : IAnimationData
                 lap--;
             }
             last = segment;
+            if (lap < 0)
+            {
+                continue;
+            }
 
-            int including = Mathf.Max(0, lap) * count + segment;
+            int including = lap * count + segment;
             float time = i / ForwardTimerManualUpdate.fixedFramePerSecond;
             while (_splits.Count <= including)
             {

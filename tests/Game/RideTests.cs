@@ -95,16 +95,17 @@ public class RideTests : GameTest
     {
         TrackInfo track = Ring();
         BikeAnimationController ghost = new BikeAnimationController(new BikeSkin()) { raceTime = 4 };
-        for (int f = 0; f <= 360; f++) // two laps of 2 s at 90 frames a second
+        for (int f = 0; f <= 378; f++) // from a tenth of a lap before the line, two laps of 2 s at 90 frames a second
         {
-            float a = f / 180f * Mathf.PI * 2;
+            float a = (f - 18) / 180f * Mathf.PI * 2;
             ghost.Record(f, Sample(100, new Vector3(Mathf.Cos(a), 0, Mathf.Sin(a)) * 100, 0));
         }
         ghost.ComputeTimeSplits(track);
 
-        Assert.Equal(0.5f, ghost.GetTimeSplit(1.5f, 20), 1); // half a lap reached at 1 s: 0.5 s behind
-        Assert.Equal(-0.5f, ghost.GetTimeSplit(2.5f, 60), 1); // lap 2, 3 s into the ride: 0.5 s ahead
-        Assert.Equal(2f, ghost.GetTimeFromProgress(100, 39), 1);
+        Assert.Equal(0.5f, ghost.GetTimeSplit(0.8f, 2), 1); // just past the line at 0.3 s: the ride before it is in no lap
+        Assert.Equal(0.5f, ghost.GetTimeSplit(1.7f, 20), 1); // half a lap reached at 1.2 s: 0.5 s behind
+        Assert.Equal(-0.5f, ghost.GetTimeSplit(2.7f, 60), 1); // lap 2, 3.2 s into the ride: 0.5 s ahead
+        Assert.Equal(2.2f, ghost.GetTimeFromProgress(100, 39), 1);
         Assert.Equal(1f, ghost.GetTimeSplit(5f, 500)); // past the ride's end: against its race time
         Assert.Equal(0f, ghost.GetTimeSplit(5f, -1));
     }
