@@ -55,7 +55,7 @@ public class LocalSettings
     // Race setup
     public PropertyController<int> quickRaceLength = new PropertyController<int>(3);
     public PropertyController<int> quickRaceAiDifficulty = new PropertyController<int>(1);
-    public PropertyController<int> timeTrialRaceLength = new PropertyController<int>(3);
+    public PropertyController<int> timeTrialRaceLength = new PropertyController<int>(2);
     public PropertyController<int> freeRaceLength = new PropertyController<int>(3);
     public PropertyController<int> freeRaceAiCount = new PropertyController<int>(3);
     public PropertyController<int> freeRaceAiDifficulty = new PropertyController<int>(1);

@@ -42,10 +42,16 @@ public class OnlineTests : GameTest, IDisposable
         BootToMenu();
         string first = JServices.Get<INodeServer>().UserId;
         Assert.True(JServices.Get<INodeServer>() is NodeServerManager2 && JServices.Get<INodeServer>().Connected);
-        RaceTests.Play(3);
+        foreach (string e in new[] { "click NavButton(Clone)#2", "seconds 1", "click NavButton(Clone)#1", "seconds 1", "click Back/Back", "click Back/Back", "click NavButton(Clone)#3", "seconds 1" })
+        {
+            Program.Run(e); // the time trial's page, after another mode's
+        }
+        string key = JMonoSingleton<LeaderBoardService>.Instance.LeaderBoardTrackId;
+        RaceTests.Play();
         RaceTests.Ride(() => RaceTests.UiState == "main.podium.results");
         Program.Run("seconds 2");
         float time = JMonoSingleton<TimeManager>.Instance.FinalTime;
+        Assert.Equal(key, JMonoSingleton<LeaderBoardService>.Instance.LeaderBoardTrackId); // the board the page read is the one posted to
         Assert.Contains("{\"name\":\"race\",\"parameters\":{\"track\":\"1\",\"mode\":\"TimeTrial\"", File.ReadAllText(Path.Combine(DataPath, "analytics.log")));
         RaceTests.ThroughThePodium();
         Program.Run("click ReplayStep/Menu");

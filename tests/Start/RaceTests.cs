@@ -46,10 +46,10 @@ public class RaceTests : GameTest
     /// <summary>
     /// Rides as a player watching the road: every quarter second the mouse steers toward the
     /// middle of the road (the start's tracks are rings of 150 m about the origin, ridden
-    /// counter-clockwise, clockwise in reverse), at full throttle, until done; gives what the
-    /// dashboard showed.
+    /// counter-clockwise, clockwise in reverse), at full throttle (or the pointer's height given),
+    /// until done; gives what the dashboard showed.
     /// </summary>
-    internal static List<string> Ride(Func<bool> done)
+    internal static List<string> Ride(Func<bool> done, double throttle = 1)
     {
         List<string> seen = new List<string>();
         Program.Run("down mouse");
@@ -62,7 +62,7 @@ public class RaceTests : GameTest
             double error = (along - heading) * 180 / Math.PI;
             error -= 360 * Math.Round(error / 360);
             double steer = Math.Clamp(-(0.03 * error + way * 0.05 * (new Vector2(p.x, p.z).magnitude - 150)), -1, 1);
-            Program.Run(string.Format(CultureInfo.InvariantCulture, "mouse {0:F3} 1", (steer + 1) / 2));
+            Program.Run(string.Format(CultureInfo.InvariantCulture, "mouse {0:F3} {1}", (steer + 1) / 2, throttle));
             Program.Run("seconds 0.25");
             if (i % 4 == 0) seen.Add(Dashboard("Lap") + " " + Dashboard("Position") + " " + Dashboard("Checkpoint"));
         }
@@ -114,7 +114,7 @@ public class RaceTests : GameTest
     }
 
     [Fact]
-    public void ATimeTrialRacesAnotherRidersGhostShowingTheSplitsAndKeepsOnlyABetterTime()
+    public void ATimeTrialRacesAnotherRidersGhostShowingTheSplitsAndKeepsOnlyABetterTimeRankedByItsTime()
     {
         BootToMenu();
         Globals.Profile.raceHistory.xp = Globals.Settings.ProgressionToUse.GetXPForRank(1); // the time trial's rank
@@ -123,6 +123,7 @@ public class RaceTests : GameTest
         Program.Run("seconds 1");
         Play(3);
         Ride(() => UiState == "main.podium.results");
+        Assert.Equal(1, Globals.RaceResults.rank); // within the gold goal
         ThroughThePodium();
         string gamedata = Path.Combine(DataPath, "gamedata");
         string track = JMonoSingleton<LeaderBoardService>.Instance.LeaderBoardTrackId;
@@ -135,8 +136,10 @@ public class RaceTests : GameTest
         BootToMenu();
         Play(3);
         Assert.Contains("Rival", JMonoSingleton<OpponentManager>.Instance.RaceOpponents.Select(o => o.name));
-        List<string> seen = Ride(() => UiState == "main.podium.results");
+        List<string> seen = Ride(() => UiState == "main.podium.results", 0.6); // slowly
         Assert.Contains(seen, s => s.Contains("Rival: "));
+        Assert.True(Globals.RaceResults.time > Globals.GameContext.challengeGoals[2]);
+        Assert.Equal(4, Globals.RaceResults.rank); // slower than the bronze goal: no medal
 
         ILeaderBoardManager leaderboard = JMonoSingleton<LeaderBoardService>.Instance.LeaderBoard;
         float best = leaderboard.TimeInLeaderboard;

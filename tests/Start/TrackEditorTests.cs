@@ -115,7 +115,7 @@ public class TrackEditorTests : GameTest
         Ride(() => (finished |= RaceTests.GameState == "endofrace") && RaceTests.UiState == "main.trackeditor.edittrack");
         Assert.True(finished);
         Assert.Equal("main.trackeditor.edittrack", RaceTests.UiState); // back in the editor, not on the podium
-        Assert.Equal(3, Globals.RaceResults.lapCount);
+        Assert.Equal(2, Globals.RaceResults.lapCount); // a time trial's two laps
         Assert.True(Globals.RaceResults.time > 0);
         Assert.Empty(EngineHost.Errors);
     }

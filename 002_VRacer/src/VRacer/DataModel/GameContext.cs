@@ -12,7 +12,7 @@ namespace VRacer.DataModel
     {
         #region vars
         public string trackId;
-        public int lapCount = 3;
+        public int lapCount = 2;
         public bool turbo;
         public bool weapons;
         public bool energyBar = false;

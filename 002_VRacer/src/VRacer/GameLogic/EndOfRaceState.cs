@@ -156,7 +156,7 @@ namespace VRacer.GameLogic
 
                 // The rank must be computed before the announcement, the rewards and the podium
                 // effect, since all three read it.
-                Globals.RaceResults.rank = Globals.GameContext.RefreshRank(Globals.RaceResults.score, JMonoSingleton<OpponentManager>.Instance.Player.rankInRace);
+                Globals.RaceResults.rank = Globals.GameContext.RefreshRank(Globals.GameContext.IsTimeScore ? Globals.RaceResults.time : Globals.RaceResults.score, JMonoSingleton<OpponentManager>.Instance.Player.rankInRace);
 
                 // A fresh career entry is made on every valid race; ComputeXPCredits fills it only
                 // in career mode.
