@@ -50,6 +50,7 @@ namespace VRacerStart
             BuildProfile(states.transform, panel);
             BuildRigPages(states.transform);
             BuildTrackEditor(states.transform);
+            BuildCustomTracks(states.transform, core);
             BuildReplayPages(states.transform, core);
             BuildMultiplayer(states.transform, core);
             BuildRoom(states.transform);
@@ -116,10 +117,14 @@ namespace VRacerStart
                 Add<TextMeshProUGUI>(desc);
                 LocalizedText descText = Add<LocalizedText>(desc, t => t.space = "menu");
 
+                // shown on a button not playable yet (coming soon)
+                GameObject soon = NewUI("ComingSoon", go.transform);
+                soon.SetActive(false);
                 Add<UIButtonPlaceHolders>(go, p =>
                 {
                     p.title = titleText;
                     p.desc = descText;
+                    p.comingSoon = soon;
                 });
 
                 // the rank lock: it greys the button out below the rank its state unlocks at

@@ -1,12 +1,11 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Meltetor;
 using UnityEngine;
 using VRacer.Leaderboard;
 using VRacer.Server;
-using VRacer.TrackEditor;
+using VRacer.UI.View;
 using VRacerStart;
 using Xunit;
 
@@ -24,11 +23,13 @@ public class OnlineTests : GameTest, IDisposable
         Dispose();
     }
 
-    /// <summary>Boots on the PC server type and goes to the menu, where the player may ride the time trial; with socketIO, and serve, the socket.io server's stand-in answers.</summary>
-    void BootToMenu(bool socketIO = false, bool serve = false)
+    /// <summary>Boots on the PC server type and goes to the menu, where the player may ride the time trial; with socketIO, and serve, the socket.io server's stand-in answers; with debugKeys, D, E and B are held.</summary>
+    void BootToMenu(bool socketIO = false, bool serve = false, bool debugKeys = false)
     {
         Boot.Start(DataPath, false, ServerType.QuestPC, socketIO);
         _server = serve ? new SocketIOStandIn(Globals.Settings.socketIOPort, DataPath) : null;
+        foreach (string key in debugKeys ? new[] { "D", "E", "B" } : new string[0])
+            Program.Run("down " + key);
         Program.Run("seconds 12");
         Globals.Profile.raceHistory.xp = Globals.Settings.ProgressionToUse.GetXPForRank(1); // the time trial's rank
         Program.Run("click NavButton(Clone)#6");
@@ -87,20 +88,11 @@ public class OnlineTests : GameTest, IDisposable
         Assert.False(board.SubmitScore("1_3_0", "test", 50, LeaderboardMode.Time, null));
     }
 
-    /// <summary>The custom tracks the node server lists for a type, as the game asks for them.</summary>
-    static List<CustomTrackDesc> Listed(GetCustomTracks.Type type)
-    {
-        List<CustomTrackDesc> listed = null;
-        JServices.Get<INodeServer>().GetCustomTracks(type, list => listed = list);
-        for (int i = 0; i < 60 && listed == null; i++) Program.Run("frames 1");
-        return listed;
-    }
-
     [Fact]
-    public void ATrackPublishedOnTheSocketIOServerIsListedUnderMineAndRecentAndRated()
+    public void ATrackPublishedOnTheSocketIOServerIsListedOnTheCustomTracksPageAndRated()
     {
         BootToMenu(socketIO: true, serve: true);
-        Assert.True(JServices.Get<INodeServer>().Connected);
+        Assert.Contains("NavButton(Clone)#10 [Button] \"Custom tracks\" (disabled)", EngineHost.Screen()); // coming soon
         Program.Run("click NavButton(Clone)#8");
         Program.Run("seconds 1");
         Program.Run("click TrackList/New");
@@ -111,11 +103,25 @@ public class OnlineTests : GameTest, IDisposable
         Program.Run("seconds 1");
         Assert.Contains("Popup(Clone)/Text [Text] \"Your track is published\"", EngineHost.Screen());
 
-        CustomTrackDesc mine = Listed(GetCustomTracks.Type.mine).Single();
-        Assert.True(SequenceEditor.Instance.IsPublished);
-        Assert.Equal(mine._id, Listed(GetCustomTracks.Type.recent).Single()._id);
-        Assert.NotNull(mine.CustomTrackFormat);
-        JServices.Get<INodeServer>().RateCustomTrack(mine._id, 4, true);
-        Assert.Equal(4f, Listed(GetCustomTracks.Type.rating).Single().averageRating);
+        // a new boot, with the debug keys held: the custom tracks' page opens
+        EngineHost.Reset();
+        _server.Dispose();
+        BootToMenu(socketIO: true, serve: true, debugKeys: true);
+        Program.Run("click NavButton(Clone)#10"); // the custom tracks
+        foreach (string tab in new[] { "#4", "#2" }) // My Tracks, New Tracks
+        {
+            Program.Run("click Tabs/Tab(Clone)" + tab);
+            Program.Run("seconds 1");
+            Assert.Contains("CustomTrack(Clone)/Name [InputField] \"Track_1\"", EngineHost.Screen());
+        }
+        UICustomTrackSelector page = UnityEngine.Object.FindObjectOfType<UICustomTrackSelector>();
+        Assert.Equal("CustomTrackPreview", page.trackRoot.GetChild(0).name); // the list's track is chosen and previewed
+        Program.Run("click RateThisTrack/Stars/Star3");
+        Program.Run("click CustomTracks/Back"); // the rating is posted as the page closes
+        Program.Run("seconds 1");
+        Program.Run("click NavButton(Clone)#10");
+        Program.Run("click Tabs/Tab(Clone)#3"); // By Rating
+        Program.Run("seconds 1");
+        Assert.Contains("CustomTrack(Clone)/Rating/Stars [Bar] 0.6", EngineHost.Screen());
     }
 }

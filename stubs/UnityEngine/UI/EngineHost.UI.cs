@@ -159,7 +159,7 @@ namespace UnityEngine
         /// <c>Canvas/Menu/Volume [Slider] 0.5</c>, <c>Canvas/Title [Text] "Hello"</c>, and a partly filled
         /// image as a bar, <c>Canvas/Stat/Bar [Bar] 0.4</c>, and a camera's view shown by a raw image
         /// with its size, <c>Canvas/View [View] 540x1080</c>. A control's label is
-        /// the first text inside it; texts inside a control get no line of their own. Controls that a
+        /// the first text inside it; texts inside a control get no line of their own (its bars and views do). Controls that a
         /// click would not reach or that are not interactable are marked " (disabled)". Subtrees under
         /// a disabled canvas or faded to alpha 0 by CanvasGroups are not shown.
         /// </summary>
@@ -202,9 +202,9 @@ namespace UnityEngine
                 sb.Append('\n');
                 insideControl = true;
             }
-            else if (!insideControl)
+            else
             {
-                string text = TextOf(go);
+                string text = insideControl ? null : TextOf(go);
                 if (text != null) sb.Append(PathOf(go)).Append(" [Text] ").Append(Quote(text)).Append('\n');
                 Image bar = go.GetComponent<Image>();
                 if (bar != null && bar.enabled && bar.fillAmount < 1f) sb.Append(PathOf(go)).Append(" [Bar] ").Append(bar.fillAmount.ToString("0.##", CultureInfo.InvariantCulture)).Append('\n');
