@@ -34,6 +34,7 @@ namespace VRacerStart
             "  slide PATH V drag the slider at PATH to the value V\n" +
             "  type TEXT    type TEXT in the selected text field, then the return key\n" +
             "  language L   the player's language (the profile's, as the platform sets it), e.g. french\n" +
+            "  focus off|on the game's window loses / gets back the focus\n" +
             "  sound        print what FMOD holds: the buses' volumes, the events playing\n" +
             "  spray X Y    aim the livery editor's spray gun at screen point X Y (pixels) and pull its trigger\n" +
             "  screen       print what is on screen: the texts and controls of the active canvases\n" +
