@@ -286,7 +286,7 @@ namespace VRacerStart
                 Add<Image>(go);
                 Add<Toggle>(go);
                 Add<RadioToggle>(go);
-                GameObject locker = NewUI("Locked", go.transform);
+                GameObject locker = Overlay("Locked", go.transform);
                 GameObject iapLock = NewUI("NotBought", go.transform);
                 return Add<UITrackToggle>(go, t =>
                 {

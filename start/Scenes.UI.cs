@@ -131,7 +131,7 @@ namespace VRacerStart
                 });
 
                 // the rank lock: it greys the button out below the rank its state unlocks at
-                GameObject lockByRank = NewUI("Lock", go.transform);
+                GameObject lockByRank = Overlay("Lock", go.transform);
                 Persistent(Add<Button>(lockByRank), Add<LockByRank>(lockByRank), "OnClick");
                 GameObject rank = NewUI("Rank", lockByRank.transform);
                 TextMeshProUGUI rankLabel = Add<TextMeshProUGUI>(rank);
@@ -194,6 +194,18 @@ namespace VRacerStart
         {
             GameObject go = New(name, parent);
             Add<RectTransform>(go);
+            return go;
+        }
+
+        /// <summary>An image stretched over its parent, drawn over it: it takes the clicks on it (a lock).</summary>
+        private static GameObject Overlay(string name, Transform parent)
+        {
+            GameObject go = NewUI(name, parent);
+            RectTransform rect = (RectTransform)go.transform;
+            rect.anchorMin = Vector2.zero;
+            rect.anchorMax = Vector2.one;
+            rect.sizeDelta = Vector2.zero;
+            Add<Image>(go);
             return go;
         }
     }

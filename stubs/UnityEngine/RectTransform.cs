@@ -10,8 +10,8 @@ namespace UnityEngine
             Vertical
         }
 
-        internal Vector2 anchorMin = new Vector2(0.5f, 0.5f);
-        internal Vector2 anchorMax = new Vector2(0.5f, 0.5f);
+        public Vector2 anchorMin = new Vector2(0.5f, 0.5f);
+        public Vector2 anchorMax = new Vector2(0.5f, 0.5f);
         internal Vector2 pivot = new Vector2(0.5f, 0.5f);
         public Vector2 sizeDelta = new Vector2(100f, 100f);
 

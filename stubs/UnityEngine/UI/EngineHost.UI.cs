@@ -58,7 +58,9 @@ namespace UnityEngine
         /// <summary>
         /// A left click of the pointer on the active UI object at path (a full path, or the end of
         /// exactly one): pointer enter (moving the hover from the last clicked object), down, up and
-        /// click, each to the first handler up the parent chain, with the selection changed as a press
+        /// click, each to the first handler up the parent chain from the object hit (the last child
+        /// stretched over it that is a raycast target, such as a lock's overlay, else the object
+        /// itself), with the selection changed as a press
         /// changes it. False if there is no such object, it is not under enabled canvases, or a
         /// CanvasGroup above it stops raycasts or interaction, or its canvas's raycaster is off, or
         /// no event system is current (none is enabled) to deliver it.
@@ -98,6 +100,12 @@ namespace UnityEngine
             data.position = position;
             data.scrollDelta = Vector2.zero;
 
+            foreach (Transform child in go.transform.m_Children)
+            {
+                RectTransform over = child as RectTransform;
+                Graphic cover = child.GetComponent<Graphic>();
+                if (over != null && over.anchorMin == Vector2.zero && over.anchorMax == Vector2.one && cover != null && cover.IsActive() && cover.raycastTarget) go = child.gameObject;
+            }
             Graphic graphic = go.GetComponent<Graphic>();
             Canvas canvas = UISystem.NearestCanvas(go);
             data.pointerCurrentRaycast = new RaycastResult
