@@ -131,7 +131,7 @@ namespace VRacerStart
         /// <summary>A point of the ring at a point index, side metres to the right of the centre line (outward).</summary>
         private static Vector3 RingPoint(int index, float side)
         {
-            float a = index * Mathf.PI * 2f / RingPoints;
+            float a = index % RingPoints * Mathf.PI * 2f / RingPoints;
             return new Vector3(Mathf.Cos(a), 0f, Mathf.Sin(a)) * (RingRadius + side);
         }
     }
