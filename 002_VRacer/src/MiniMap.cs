@@ -21,7 +21,7 @@ public class MiniMap : MonoBehaviour
 
         JMonoSingleton<LocalSettingsManager>.Instance.Settings.minimap.OnValueChanged += x =>
         {
-            if (x) Show();
+            if (x && _inRace) Show();
             else Cleanup();
         };
 
