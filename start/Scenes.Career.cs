@@ -67,7 +67,7 @@ namespace VRacerStart
             Add<StateActivated>(list, s => s.statePattern = new ListeningToStates { states = "career", searchPattern = StateSearchPattern.OnlyThisState });
             Add<Canvas>(list);
             Add<GraphicRaycaster>(list);
-            Localized(MenuButton(list.transform, "Back", core, "BackButton"), "options", "back");
+            BackButton(list.transform, core, "BackButton");
             Add<GameTypeState>(list, s => s.mapping = new[] { new GameTypeState.StateToGameType { state = "career", type = GameType.Career } });
             Add<UICareerSelector>(list, s => s.careerToggle = CareerToggleTemplate());
 
@@ -75,7 +75,7 @@ namespace VRacerStart
             Add<LocalizedSpace>(page, s => s.space = "career");
             GameObject map = NewUI("Map", page.transform);
             Add<ToggleGroup>(map);
-            Localized(MenuButton(page.transform, "Back", core, "BackButton"), "options", "back");
+            BackButton(page.transform, core, "BackButton");
             Button play = MenuButton(page.transform, "Play", core, "TryPlay");
             GameObject goals = NewUI("Goals", page.transform);
             Add<UICareerTrackSelector>(page, s =>

@@ -23,7 +23,7 @@ namespace VRacerStart
                 s.rateThisTrack = RateThisTrack(page.transform);
             });
             MenuButton(page.transform, "Play", core, "TryPlay");
-            MenuButton(page.transform, "Back", core, "BackButton");
+            BackButton(page.transform, core, "BackButton");
         }
 
         /// <summary>The rating of the chosen track: five star buttons over the stars' image, hidden until a track is chosen.</summary>

@@ -179,7 +179,7 @@ namespace VRacerStart
             });
 
             GameObject nav = Page("Nav", garage.transform, "garage", StateSearchPattern.StateAndChildren);
-            Persistent(Localized(NewButton("Back", nav.transform, "Back"), "options", "back"), core, "BackButton");
+            BackButton(nav.transform, core, "BackButton");
 
             GameObject selection = Page("Selection", garage.transform, "garage", StateSearchPattern.OnlyThisState);
             UIVariationSelection variations = Add<UIVariationSelection>(selection, v => v.liveryButton = LiveryItemTemplate(true));

@@ -54,7 +54,7 @@ namespace VRacerStart
         {
             GameObject page = Page("Multiplayer", states, "multiplayer", StateSearchPattern.OnlyThisState);
             Add<GameTypeState>(page, s => s.mapping = new[] { new GameTypeState.StateToGameType { state = "multiplayer", type = GameType.MultiPlayer } });
-            Localized(MenuButton(page.transform, "Back", core, "BackButton"), "options", "back");
+            BackButton(page.transform, core, "BackButton");
 
             GameObject create = NewUI("Create", page.transform);
             create.SetActive(false);

@@ -75,7 +75,7 @@ namespace VRacerStart
             }
             MenuButton(overview.transform, "Clear", profile, "Clear");
             MenuButton(overview.transform, "ClearNoTutorial", profile, "ClearNoTutorial");
-            Localized(MenuButton(page.transform, "Back", Add<UIStateController>(page), "PopState"), "options", "back");
+            BackButton(page.transform, Add<UIStateController>(page), "PopState");
             CareerDisplay(overview.transform);
 
             // the achievements not finished yet, with the player's level

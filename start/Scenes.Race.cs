@@ -241,7 +241,7 @@ namespace VRacerStart
             Add<UINavController>(modes, n => n.buttons = JsonUtility.FromJson<MainMenuSettings>(Load<TextAsset>("Settings/QuickRaceMenu").text).buttons);
             // back to the page above (an open store is closed first)
             GameObject back = Page("Back", states, "quickrace,timetrial", StateSearchPattern.StateAndChildren);
-            Persistent(Localized(NewButton("Back", back.transform, "Back"), "options", "back"), core, "BackButton");
+            BackButton(back.transform, core, "BackButton");
 
             GameObject page = Page("RaceSetup", states, RaceSetupStates, StateSearchPattern.OnlyThisState);
             Add<GameTypeState>(page, s => s.mapping = new[]
@@ -502,6 +502,12 @@ namespace VRacerStart
                 t.key = key;
             });
             return button;
+        }
+
+        /// <summary>A page's Back, labelled by the table's key so that it follows the player's language.</summary>
+        private static Button BackButton(Transform parent, Object target, string method)
+        {
+            return Localized(MenuButton(parent, "Back", target, method), "options", "back");
         }
     }
 }

@@ -91,7 +91,7 @@ namespace VRacerStart
                 Set(l, "_listContainer", replays.transform);
             });
             Set(loader, "_loadButton", MenuButton(list.transform, "Load", loader, "Load").gameObject);
-            Localized(MenuButton(list.transform, "Back", core, "BackButton"), "options", "back");
+            BackButton(list.transform, core, "BackButton");
 
             GameObject loading = New("DirectorLoading", states);
             Add<StateActivated>(loading, s => s.statePattern = new ListeningToStates { states = "dirloading", searchPattern = StateSearchPattern.OnlyThisState });
@@ -99,7 +99,7 @@ namespace VRacerStart
             GameObject panel = NewUI("Director", loading.transform);
             Add<Canvas>(panel, c => c.renderMode = RenderMode.WorldSpace);
             Add<GraphicRaycaster>(panel);
-            Localized(MenuButton(panel.transform, "Back", core, "BackButton"), "options", "back");
+            BackButton(panel.transform, core, "BackButton");
             Add<ReplayPanelController>(panel, p =>
             {
                 p.container = panel.transform;

@@ -120,7 +120,7 @@ namespace VRacerStart
         private static void BuildDebug(Transform states)
         {
             GameObject page = Page("Debug", states, "debug", StateSearchPattern.OnlyThisState);
-            Localized(MenuButton(page.transform, "Back", Add<UIStateController>(page, s => s.stateToPush = ""), "PopState"), "options", "back");
+            BackButton(page.transform, Add<UIStateController>(page, s => s.stateToPush = ""), "PopState");
 
             // the window hides itself as it wakes; its button shows it
             GameObject window = NewUI("DebugWindow", page.transform);

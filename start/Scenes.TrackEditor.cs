@@ -81,7 +81,7 @@ namespace VRacerStart
 
             GameObject list = Page("TrackList", states, "trackeditor", StateSearchPattern.OnlyThisState);
             // back to the menu, also after Edit then the editor's Exit
-            Localized(MenuButton(list.transform, "Back", Add<UIStateController>(list, s => s.stateToPush = "selectmode"), "PushState"), "options", "back");
+            BackButton(list.transform, Add<UIStateController>(list, s => s.stateToPush = "selectmode"), "PushState");
             Add<UITrackEditorListController>(list, l =>
             {
                 l.trackButton = CustomTrackItemTemplate();

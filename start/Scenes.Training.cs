@@ -35,7 +35,7 @@ namespace VRacerStart
             GameObject warning = NewUI("LookStraight", page.transform);
             Add<TextMeshProUGUI>(warning, t => t.text = "Look straight ahead");
             Transform biker = New("BikerPosition", page.transform).transform;
-            Localized(MenuButton(page.transform, "Back", core, "BackButton"), "options", "back");
+            BackButton(page.transform, core, "BackButton");
             Add<TrainingState>(page, t =>
             {
                 t.trainingMessage = TrainingMessage(page.transform);

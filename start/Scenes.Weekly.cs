@@ -28,7 +28,7 @@ namespace VRacerStart
             GameObject page = Page("Weekly", states, "weekly", StateSearchPattern.OnlyThisState);
             Add<GameTypeState>(page, s => s.mapping = new[] { new GameTypeState.StateToGameType { state = "weekly", type = GameType.WeeklyChallenge } });
             Add<GameModeState>(page, s => s.mapping = new[] { new GameModeState.StateToGameMode { state = "weekly", mode = GameMode.TimeTrial } });
-            Localized(MenuButton(page.transform, "Back", core, "BackButton"), "options", "back");
+            BackButton(page.transform, core, "BackButton");
             MenuButton(page.transform, "Play", core, "TryPlay");
             Add<UIWeeklyChallengeController>(page, w =>
             {

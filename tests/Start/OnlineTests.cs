@@ -29,7 +29,9 @@ public class OnlineTests : GameTest, IDisposable
         Boot.Start(DataPath, false, ServerType.QuestPC, socketIO);
         _server = serve ? new SocketIOStandIn(Globals.Settings.socketIOPort, DataPath) : null;
         foreach (string key in debugKeys ? new[] { "D", "E", "B" } : new string[0])
+        {
             Program.Run("down " + key);
+        }
         Program.Run("seconds 12");
         Globals.Profile.raceHistory.xp = Globals.Settings.ProgressionToUse.GetXPForRank(1); // the time trial's rank
         Program.Run("click NavButton(Clone)#6");
