@@ -115,7 +115,7 @@ namespace VRacerStart
             if (type != BikeEngine.BikeType.Player)
             {
                 GameObject tag = NewUI("PilotName", bike.transform);
-                Add<Canvas>(tag);
+                Add<Canvas>(tag, c => c.renderMode = RenderMode.WorldSpace);
                 Add<PilotName>(tag, p =>
                 {
                     p.label = Add<TMPro.TextMeshProUGUI>(NewUI("Name", tag.transform));

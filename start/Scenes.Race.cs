@@ -291,6 +291,7 @@ namespace VRacerStart
                 return Add<UITrackToggle>(go, t =>
                 {
                     t.label = Add<TextMeshProUGUI>(NewUI("Name", go.transform));
+                    Add<LocalizedText>(t.label.gameObject); // the name is written "|" + name, a literal for the table
                     t.img = Add<RawImage>(NewUI("Thumbnail", go.transform));
                     t.medal = Add<Image>(NewUI("Medal", go.transform));
                     t.medals = new Sprite[3];

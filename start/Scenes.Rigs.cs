@@ -49,7 +49,7 @@ namespace VRacerStart
             });
 
             // the hands' grips grab what is in reach: the calibration box, while the rider waits at the start line
-            Add<VRObjectGrabber>(rig.gameObject, g => g.gameState = new List<string> { "startline" });
+            Add<VRObjectGrabber>(New("VRObjectGrabber"), g => g.gameState = new List<string> { "startline" });
 
             Add<VRControllerInput>(New("VRControllerInput"), c =>
             {

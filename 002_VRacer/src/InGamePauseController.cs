@@ -6,10 +6,10 @@ using UnityEngine;
 /// <summary>
 /// Follows the bike during a race and holds the in-race windows (uiAnchor) and the pause window.
 /// The pause input (the input proxy's pause when the rider's input sets one, else the menu button
-/// of the controllers, or Escape) toggles the pause while EnablePause is set: time stops, the
-/// pause window shows and OnPause fires. Abort leaves the race through the game state machine's
-/// abort state, then restarts it or goes back to the menu (a training, not finished, back to its
-/// race or its start).
+/// of the controllers, or Escape) toggles the pause while EnablePause is set, in a race (the game
+/// states from the start line to the finish): time stops, the pause window shows and OnPause
+/// fires. Abort leaves the race through the game state machine's abort state, then restarts it or
+/// goes back to the menu (a training, not finished, back to its race or its start).
 /// </summary>
 public class InGamePauseController : JMonoBehaviour
 {
@@ -21,6 +21,8 @@ public class InGamePauseController : JMonoBehaviour
     public bool Paused { get; private set; }
 
     public event Action OnPause;
+
+    private static readonly string[] RaceStates = { "startline", "startrace", "racing" };
 
     private bool _pauseHeld;
 
@@ -44,7 +46,8 @@ public class InGamePauseController : JMonoBehaviour
     {
         bool held = InputProxy.Exists && InputProxy.Instance.PressPause != null ? InputProxy.Instance.PressPause() : VRInput.GetTrigger(VRInput.Button.Start)?.IsDown() == true;
         held |= Input.GetKey(KeyCode.Escape);
-        if (EnablePause && held && !_pauseHeld)
+        bool inRace = Array.IndexOf(RaceStates, JMonoSingleton<StateManager>.Instance.GetStateMachine("game").CurrentStateId) >= 0;
+        if (EnablePause && inRace && held && !_pauseHeld)
         {
             TogglePause();
         }

@@ -1,6 +1,6 @@
 // Part of the stand-in for the Unity engine, written for this project: the object registry, the
 // engine messages in the engine's order, and the frame loop (FixedUpdate, Start, Update, coroutines,
-// main-thread continuations, LateUpdate, end of frame, deferred Destroy).
+// main-thread continuations, LateUpdate, deferred Destroy, end of frame).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -393,8 +393,8 @@ namespace UnityEngine
             RunStarts();
             Broadcast("LateUpdate");
             if (OnLateUpdate != null) OnLateUpdate();
-            Coroutines.Resume(Coroutines.Phase.EndOfFrame);
             FlushDestroy();
+            Coroutines.Resume(Coroutines.Phase.EndOfFrame);
             SceneManager.FlushSceneLoads();
         }
     }

@@ -103,13 +103,19 @@ public class OnlineTests : GameTest, IDisposable
         Assert.Contains("NavButton(Clone)#10 [Button] \"Custom tracks\" (disabled)", EngineHost.Screen()); // coming soon
         Program.Run("click NavButton(Clone)#8");
         Program.Run("seconds 1");
-        Program.Run("click TrackList/New");
-        Program.Run("click TrackList/Edit");
-        Program.Run("seconds 2");
-        Program.Run("click Tabs/Publish");
-        Program.Run("click PublishPanel/Publish");
-        Program.Run("seconds 1");
-        Assert.Contains("Popup(Clone)/Text [Text] \"Your track is published\"", EngineHost.Screen());
+        for (int i = 0; i < 2; i++) // two tracks
+        {
+            Program.Run("click TrackList/New");
+            Program.Run("click TrackList/Edit");
+            Program.Run("seconds 2");
+            Program.Run("click Tabs/Publish");
+            Program.Run("click PublishPanel/Publish");
+            Program.Run("seconds 1");
+            Assert.Contains("Popup(Clone)/Text [Text] \"Your track is published\"", EngineHost.Screen());
+            Program.Run("click Popup(Clone)/OK");
+            Program.Run("click Exit");
+            Program.Run("seconds 1");
+        }
 
         // a new boot, with the debug keys held: the custom tracks' page opens
         EngineHost.Reset();
@@ -120,16 +126,22 @@ public class OnlineTests : GameTest, IDisposable
         {
             Program.Run("click Tabs/Tab(Clone)" + tab);
             Program.Run("seconds 1");
-            Assert.Contains("CustomTrack(Clone)/Name [InputField] \"Track_1\"", EngineHost.Screen());
+            Assert.Contains("/Name [InputField] \"Track_1\"", EngineHost.Screen());
         }
         UICustomTrackSelector page = UnityEngine.Object.FindObjectOfType<UICustomTrackSelector>();
         Assert.Equal("CustomTrackPreview", page.trackRoot.GetChild(0).name); // the list's track is chosen and previewed
+        // the second track chosen, then another tab: the track shown on is the one chosen, which the stars rate
+        Program.Run("click CustomTrack(Clone)#2");
+        Program.Run("click Tabs/Tab(Clone)#4");
+        Program.Run("seconds 1");
+        string shown = UnityEngine.Object.FindObjectsOfType<UICustomTrackItem>().Single(t => t.VRButton.isOn).nameInput.text;
         Program.Run("click RateThisTrack/Stars/Star3");
         Program.Run("click CustomTracks/Back"); // the rating is posted as the page closes
         Program.Run("seconds 1");
         Program.Run("click NavButton(Clone)#10");
         Program.Run("click Tabs/Tab(Clone)#3"); // By Rating
         Program.Run("seconds 1");
-        Assert.Contains("CustomTrack(Clone)/Rating/Stars [Bar] 0.6", EngineHost.Screen());
+        // the rated track's line, then its stars
+        Assert.Matches("(CustomTrack\\(Clone\\)#\\d)/Name \\[InputField\\] \"" + shown + "\".*\n.*\\1/Rating/Stars \\[Bar\\] 0.6", EngineHost.Screen());
     }
 }

@@ -85,6 +85,8 @@ public class RaceTests : GameTest
     {
         BootToMenu();
         Play(2, 1); // quick race, combat: five AI riders, three laps, weapons
+        Transform bike = Globals.MainBike.motoRoot.transform;
+        Vector3 along = bike.forward;
         List<string> seen = Ride(() => UiState == "main.podium.results");
 
         Assert.Contains(seen, s => s.StartsWith("Lap 1/3 position"));
@@ -105,6 +107,11 @@ public class RaceTests : GameTest
         Assert.Equal("main.podium.rank", UiState);
         Assert.Contains("XPWon/Value [Text] \"" + xp + "\"", EngineHost.Screen());
         ThroughThePodium();
+        Program.Run("click ReplayStep/Menu"); // the next race of the run starts facing as the first did, not the way it ended
+        Program.Run("seconds 8");
+        Play();
+        Assert.Equal("startrace", GameState);
+        Assert.True(Vector3.Angle(along, bike.forward) < 1);
 
         EngineHost.Reset();
         BootToMenu();
@@ -172,6 +179,9 @@ public class RaceTests : GameTest
     public void PauseStopsTheRaceRestartRunsItAgainAndQuitLeavesNoResult()
     {
         BootToMenu();
+        Program.Run("key Escape"); // outside a race: no pause
+        Program.Run("frames 2");
+        Assert.DoesNotContain("PauseWindow", EngineHost.Screen());
         Play(2, 1);
         Program.Run("down mouse");
         Program.Run("seconds 10");

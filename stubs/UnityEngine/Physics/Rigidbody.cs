@@ -128,6 +128,10 @@ namespace UnityEngine
             {
                 m_Velocity = Vector3.zero;
             }
+            if (m_HasTargetRotation && t.rotation != m_RotationWhenMoved)
+            {
+                m_HasTargetRotation = false;
+            }
             if (m_HasTargetRotation)
             {
                 t.rotation = m_TargetRotation;
