@@ -46,8 +46,7 @@ public class InGamePauseController : JMonoBehaviour
     {
         bool held = InputProxy.Exists && InputProxy.Instance.PressPause != null ? InputProxy.Instance.PressPause() : VRInput.GetTrigger(VRInput.Button.Start)?.IsDown() == true;
         held |= Input.GetKey(KeyCode.Escape);
-        bool inRace = Array.IndexOf(RaceStates, JMonoSingleton<StateManager>.Instance.GetStateMachine("game").CurrentStateId) >= 0;
-        if (EnablePause && inRace && held && !_pauseHeld)
+        if (EnablePause && held && !_pauseHeld && Array.IndexOf(RaceStates, JMonoSingleton<StateManager>.Instance.GetStateMachine("game").CurrentStateId) >= 0)
         {
             TogglePause();
         }
