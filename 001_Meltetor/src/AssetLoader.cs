@@ -71,7 +71,7 @@ public class AssetLoader : JMonoSingleton<AssetLoader> {
 				request.AddCallback(callback);
 			}
 			
-			return request.Id;
+			return request != null ? request.Id : -1;
 		}
 		
 		JLog("loading image at path: " + path);
@@ -116,7 +116,7 @@ public class AssetLoader : JMonoSingleton<AssetLoader> {
 				request.AddCallback(callback);
 			}
 				
-			return request.Id;
+			return request != null ? request.Id : -1;
 		}
 		
 		JLog("loading asset at path: " + path);
@@ -309,7 +309,9 @@ public class AssetLoader : JMonoSingleton<AssetLoader> {
 				if (_www.error != null) {
 					Debug.LogError("Error: " + _www.error);
 					_error = _www.error;
+					_www.Dispose();
 					_www = null;
+					_aborted = true;
 				}
 				else {
 					ProcessLoadedWWW();
