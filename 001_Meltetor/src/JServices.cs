@@ -27,8 +27,9 @@ public class JServices : JMonoBehaviour
         if (_serviceMap.ContainsKey(type))
         {
             result = _serviceMap[type] as T;
-            if (result == null)
+            if (result == null || (result is UnityEngine.Object && (UnityEngine.Object)(object)result == null))
             {
+                result = null;
                 // the service has been implemented by MonoBehaviour destroyed in the middle, consider it removed
                 _serviceMap.Remove(type);
             }
@@ -175,11 +176,12 @@ public class JServices : JMonoBehaviour
     public static void LookUpServices()
     {
         // Reading Instance creates the locator, and when it builds a new object it already runs
-        // this scan, so the method returns here.
+        // this scan, so in that case the method returns here.
         if (_onlyInstance == null)
         {
+            bool created = UnityEngine.Object.FindObjectOfType<JServices>() == null;
             var dummy = Instance;
-            return;
+            if (created) return;
         }
         JLogBase.Log("Look up services", typeof(JServices));
         DateTime start = DateTime.Now;
