@@ -97,8 +97,8 @@ namespace VRacerStart
         /// </summary>
         public static void Start(string persistentDataPath, bool vr = false, ServerType? target = null, bool socketIO = false)
         {
-            // the game keeps worker threads busy (JobManager's, which never end, not even when the
-            // engine is reset); each boot gives the player's thread pool room for its tasks (web
+            // the game keeps worker threads busy (JobManager's, which end once the engine is reset
+            // and destroys it); each boot gives the player's thread pool room for its tasks (web
             // requests, file and service calls) besides them
             ThreadPool.GetMinThreads(out int workers, out int io);
             ThreadPool.SetMinThreads(Math.Max(workers, 32) + 8, Math.Max(io, 32));

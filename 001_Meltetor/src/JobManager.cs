@@ -52,6 +52,8 @@ public class JobManager : JMonoSingleton<JobManager>
 
     int _jobsInProgressAsync;
 
+    volatile bool _destroyed;
+
     JobManagerWatch _watch;
     List<BackgroundWorker> _workers = new List<BackgroundWorker>();
     [SerializeField] int _finalizeCount;
@@ -265,6 +267,11 @@ public class JobManager : JMonoSingleton<JobManager>
         _watch.frameTime = _watch.CurrentFrameTimeMilliSeconds;
     }
 
+    void OnDestroy()
+    {
+        _destroyed = true;
+    }
+
     void _worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
     {
         Debug.Log("Worker done");
@@ -273,8 +280,8 @@ public class JobManager : JMonoSingleton<JobManager>
     void _worker_DoWork(object sender, DoWorkEventArgs e)
     {
         IJob workerJob = null;
-        // Never exits; sleeps 5 ms when the request list is empty.
-        while (true)
+        // Exits once the manager is destroyed; sleeps 5 ms when the request list is empty.
+        while (!_destroyed)
         {
             lock (_requests)
             {
