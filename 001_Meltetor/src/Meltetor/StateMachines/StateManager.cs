@@ -58,11 +58,14 @@ namespace Meltetor.StateMachines
 
         public void RemoveListener(string stateMachine, IStateListener listener)
         {
-            // Before ready this does nothing. A queued AddListener for the same listener still
-            // runs later.
+            // Before ready the removal is queued, so it runs after any earlier queued AddListener.
             if(_ready)
             {
                 GetStateMachine(stateMachine).RemoveListener(listener);
+            }
+            else
+            {
+                _onReadyCallback.Enqueue(() => GetStateMachine(stateMachine).RemoveListener(listener));
             }
         }
 
