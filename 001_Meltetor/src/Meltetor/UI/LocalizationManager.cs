@@ -99,7 +99,7 @@ namespace Meltetor.UI
 				else
 				{
 					JLog("reading internal localization from resources");
-					_data = new LocalizationData(res.text.Split(new string[] { Environment.NewLine }, StringSplitOptions.None));
+					_data = new LocalizationData(res.text.Split(new string[] { "\r\n", "\n", "\r" }, StringSplitOptions.None));
 				}
 			}
 
