@@ -20,8 +20,8 @@ namespace Meltetor.VR
         HandAnimationController _hand;
 
         /// <summary>
-        /// The overlap fills only the first slot that is checked; with several colliders, which one
-        /// lands first is left to the physics query.
+        /// Every slot the overlap fills is checked; the first acceptable handle is moved to the first
+        /// slot, and with several handles which one lands first is left to the physics query.
         /// </summary>
         Collider[] hoveredObject = new Collider[2];
 
@@ -101,28 +101,36 @@ namespace Meltetor.VR
         {
             // Cleared first because OverlapSphereNonAlloc leaves old entries when nothing is hit.
             hoveredObject[0] = null;
-            Physics.OverlapSphereNonAlloc(transform.TransformPoint(colliderPosition),collisionRadius*transform.lossyScale.magnitude,hoveredObject,interactingLayers);
-            if (hoveredObject[0])
+            int hitCount = Physics.OverlapSphereNonAlloc(transform.TransformPoint(colliderPosition),collisionRadius*transform.lossyScale.magnitude,hoveredObject,interactingLayers);
+            for (int i = 0; i < hitCount; i++)
             {
-                HandHandle handHandle = hoveredObject[0].GetComponent<HandHandle>();
-                if (handHandle == null)
+                hoveredObject[0] = hoveredObject[i];
+                if (hoveredObject[0])
                 {
-                    hoveredObject[0] = null;
-                }
-                else
-                {
-                    switch (handHandle.handType)
+                    HandHandle handHandle = hoveredObject[0].GetComponent<HandHandle>();
+                    if (handHandle == null)
                     {
-                        case HandType.both: break;
-                        default:
-                            // A handle for one side only rejects the other hand; "both" accepts
-                            // either.
-                            if (handHandle.handType != _hand.handType)
-                            {
-                                hoveredObject[0] = null;
-                            }
-                            break;
+                        hoveredObject[0] = null;
                     }
+                    else
+                    {
+                        switch (handHandle.handType)
+                        {
+                            case HandType.both: break;
+                            default:
+                                // A handle for one side only rejects the other hand; "both" accepts
+                                // either.
+                                if (handHandle.handType != _hand.handType)
+                                {
+                                    hoveredObject[0] = null;
+                                }
+                                break;
+                        }
+                    }
+                }
+                if (hoveredObject[0])
+                {
+                    break;
                 }
             }
             return hoveredObject[0];
