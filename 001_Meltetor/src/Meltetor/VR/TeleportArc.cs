@@ -155,9 +155,9 @@ namespace Meltetor.VR
 
             destination.transform.position = positions[index-1];
             destination.transform.rotation = Quaternion.identity;
-            // The scale uses the Z of a point transformed from camera space, not the true
+            // The scale uses the Z of the point in camera space (its depth), not the true
             // distance.
-            destination.transform.localScale = VRMainCamera.Main.transform.TransformPoint(destination.transform.position).z * targetScale * Vector3.one;
+            destination.transform.localScale = VRMainCamera.Main.transform.InverseTransformPoint(destination.transform.position).z * targetScale * Vector3.one;
 
             currentCount = positions.Count;
 
