@@ -79,7 +79,8 @@ namespace Meltetor.VR
             // Flattens forward onto the rig's horizontal plane before it is rebuilt against the
             // surface normal.
             forward = forward - Vector3.Dot(forward, source.up) * source.up;
-            var dot = Vector3.Cross(forward, adaptToTargetOrientation ? normal : source.up).normalized;
+            normal = adaptToTargetOrientation ? normal : source.up;
+            var dot = Vector3.Cross(forward, normal).normalized;
             // Forward is remade perpendicular to the normal, so the rig stands on sloped targets
             // when adaptToTargetOrientation is set.
             forward = Vector3.Cross(normal, dot);
