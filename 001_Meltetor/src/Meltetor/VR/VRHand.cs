@@ -42,7 +42,7 @@ namespace Meltetor.VR
         public Vector3 TransformRightHandPosition(Vector3 pos)
         {
             // Mirrors X for the left hand so a single right-hand offset works for both hands.
-            return transform.TransformPoint(Vector3.Scale(pos, new Vector3(Hand == HandType.left ? 1 : -1, 1, 1)));
+            return transform.TransformPoint(Vector3.Scale(pos, new Vector3(Hand == HandType.left ? -1 : 1, 1, 1)));
         }
 
         private void Start()
