@@ -261,6 +261,7 @@ namespace Meltetor.VR
                     // Leaving gaze mode releases any held press so the module is not left pressed.
                     _anyButton.Dispose();
                     _anyButton = null;
+                    SetActiveController();
                 }
 
 
@@ -365,7 +366,7 @@ namespace Meltetor.VR
 
 
             // Retargets the validation trigger to the axis of the current click button.
-            if (m_InputModule.joyPadClickButton != VRInput.Button.None)
+            if (validationTrigger != null && m_InputModule.joyPadClickButton != VRInput.Button.None)
                 validationTrigger.axisName = VRInput.GetTrigger(m_InputModule.joyPadClickButton).axisName;
         }
 
