@@ -188,7 +188,14 @@ namespace Meltetor.VR
         {
             // Restores the text held when Init ran, undoing any live updates.
             _text.Value = _originalText;
-            Destroy(gameObject);
+            if (destroyOnValidate)
+            {
+                Destroy(gameObject);
+            }
+            else
+            {
+                gameObject.SetActive(false);
+            }
 
             if (_onCancel != null)
             {
