@@ -1,5 +1,6 @@
 // Stand-in for DG.Tweening.ShortcutExtensions (DOTween, by Demigiant), written for this project: the
-// Transform shortcuts (local move, local rotate, scale). Each tween has the transform as its target.
+// Transform shortcuts (local move, local rotate, scale) and the kill by target. Each tween has the
+// transform as its target.
 using DG.Tweening.Core;
 using UnityEngine;
 
@@ -13,6 +14,12 @@ namespace DG.Tweening
             t.target = target;
             t.snapping = snapping;
             return t;
+        }
+
+        /// <summary>Kills the tweens that have target as their target, where they are.</summary>
+        public static int DOKill(this Component target)
+        {
+            return TweenManager.Kill(target);
         }
 
         // ---- move ----

@@ -55,6 +55,19 @@ namespace DG.Tweening
             s_Tweens.RemoveAll(x => !x.active);
         }
 
+        /// <summary>Kills the live tweens whose target is target, without their callbacks; gives how many.</summary>
+        internal static int Kill(object target)
+        {
+            int killed = 0;
+            foreach (Tween t in s_Tweens)
+            {
+                if (!t.active || t.sequenceParent != null || !ReferenceEquals(t.target, target)) continue;
+                t.KillSilently();
+                killed++;
+            }
+            return killed;
+        }
+
         private static void Reset()
         {
             foreach (Tween t in s_Tweens) t.KillSilently();

@@ -45,6 +45,7 @@ namespace Meltetor.VR
         private void Show(bool state)
         {
             _visible = state;
+            scaleRoot.DOKill();
             if (_visible)
             {            
                 scaleRoot.gameObject.SetActive(true);
