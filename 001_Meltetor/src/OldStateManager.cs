@@ -255,7 +255,7 @@ public class OldStateManager : JMonoSingleton<OldStateManager>
     {
         // Walks or creates each dot-separated level under the root; "a.b" creates "a" if needed,
         // then "b" under it.
-        string[] tokens = fullId.Split('.');
+        string[] tokens = fullId.ToLower().Split('.');
         int current = 0;
         AppState parent = _root;
         bool newState = false;
@@ -289,6 +289,7 @@ public class OldStateManager : JMonoSingleton<OldStateManager>
 
     public void RegisterChildStateIfAbsent(string state)
     {
+        state = state.ToLower();
         if (CurrentState.GetChildState(state) == null)
         {
             // Creates the child without entering it or notifying listeners.
