@@ -131,6 +131,7 @@ public class BikeFloorCollision : MonoBehaviour
         {
             distanceFromTrack = 0;
             onCurbs = false;
+            _lastMovingOnBorderTime = System.DateTime.Now;
         }
 
         OnBorders = borders;
