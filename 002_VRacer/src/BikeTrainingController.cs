@@ -20,7 +20,7 @@ public class BikeTrainingController : MonoBehaviour
 			_grid = FindObjectOfType<LeaningRangeGrid>();
 		}
 
-		side = _grid.HeadLeaning;
+		if ( _grid != null ) side = _grid.HeadLeaning;
 
 		var q = bike.localRotation;
 		// Eases toward the lean angle by the dampening fraction each physics step.
