@@ -63,6 +63,8 @@ public class CineMachineReplayManager : CineMachineReplayManagerBase
             _timer = followViewrefreshTimer;
             // Steps to the next follow camera in order.
             SelectNextFollowView();
+            if (_currenViewIsFollowView || _trackDirectorView == null)
+                ActualCamera = _currentVirtualCamera;
         }
     }
     
