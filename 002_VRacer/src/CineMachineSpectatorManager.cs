@@ -178,7 +178,7 @@ public class CineMachineSpectatorManager : CineMachineReplayManagerBase
         bool b = false;
         for (int i = 0; i < _previews.Count; i++)
         {
-            b = b || _previews[i].RefreshShow();
+            b = _previews[i].RefreshShow() || b;
         }
 
         return b;
