@@ -25,6 +25,17 @@ public class ComfortWarningController : MonoBehaviour
 		ShowComfortSlider(JMonoSingleton<LocalSettingsManager>.Instance.Settings.comfort.Value);
 	}
 
+	private void OnEnable()
+	{
+		if (_label != null)
+		{
+			JMonoSingleton<LocalSettingsManager>.Instance.Settings.comfortLeaning.OnValueChanged += ComfortWarning;
+			ComfortWarning(JMonoSingleton<LocalSettingsManager>.Instance.Settings.comfortLeaning.Value);
+			JMonoSingleton<LocalSettingsManager>.Instance.Settings.comfort.OnValueChanged += ShowComfortSlider;
+			ShowComfortSlider(JMonoSingleton<LocalSettingsManager>.Instance.Settings.comfort.Value);
+		}
+	}
+
 	private void OnDisable()
 	{
 		JMonoSingleton<LocalSettingsManager>.Instance.Settings.comfort.OnValueChanged -= ShowComfortSlider;

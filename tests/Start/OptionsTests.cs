@@ -44,6 +44,11 @@ public class OptionsTests : GameTest
         Assert.Contains("Options/Comfort/LeaningAmount [Slider] 0.8", screen);
         Assert.Contains("Options/Comfort/Warning/Label [Text] \"Low comfort\"", screen);
         Assert.Equal(1, InputController.Instance.DefaultInput.mode);
+        // left and opened again, the page's warning still follows the amount
+        Program.Run("click Options/Back");
+        OpenOptions();
+        Program.Run("slide Options/Comfort/LeaningAmount 0.3");
+        Assert.Contains("Options/Comfort/Warning/Label [Text] \"Medium comfort\"", EngineHost.Screen());
         Assert.Empty(EngineHost.Errors);
     }
 
