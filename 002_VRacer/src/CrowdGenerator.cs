@@ -172,6 +172,10 @@ public class CrowdGenerator : MonoBehaviour
             }
             center = (v1 + v2 + v3 + v4) / 4f;
             right = Vector3.Cross(up, Vector3.up).normalized;
+            if (right == Vector3.zero)
+            {
+                right = Vector3.right;
+            }
             forward = Vector3.Cross(right, up);
             Vector3[] all = { v1, v2, v3, v4 };
             foreach (var v in all)
