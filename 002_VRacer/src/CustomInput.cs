@@ -84,7 +84,7 @@ public class CustomInput : IExternalHardwareInput
         return customMapping.Pause.Value > 0;
     }
 
-    private bool PressUI() => PressFire() || PressEnergy();
+    private bool PressUI() => PressFire() || (customMapping.RefillEnergy != null && PressEnergy());
 
     /// <summary>
     /// Reports a latched press once and then clears it.
