@@ -41,15 +41,19 @@ public class ExplosionData : ScriptableObject {
             // setting falls back to a lower-detail effect.
             for (int i = 2; i >= (int)item.detailLevel; i--) {
                 foreach (var weapon in item.weapons) {
-                    exp[Code(weapon, false, false, i, item.neon)] = item.walls;
-                    exp[Code(weapon, true, false, i, item.neon)] = item.bike != null ? item.bike : item.walls;
+                    if (item.walls != null)
+                        exp[Code(weapon, false, false, i, item.neon)] = item.walls;
+                    if (item.bike != null || item.walls != null)
+                        exp[Code(weapon, true, false, i, item.neon)] = item.bike != null ? item.bike : item.walls;
                     if (item.player != null)
                         exp[Code(weapon, true, true, i, item.neon)] = item.player;
                     // Non-neon effects also fill the neon keys, so neon play still has an effect;
                     // neon types sort later and replace them.
                     if (!item.neon) {
-                        exp[Code(weapon, false, false, i, true)] = item.walls;
-                        exp[Code(weapon, true, false, i, true)] = item.bike != null ? item.bike : item.walls;
+                        if (item.walls != null)
+                            exp[Code(weapon, false, false, i, true)] = item.walls;
+                        if (item.bike != null || item.walls != null)
+                            exp[Code(weapon, true, false, i, true)] = item.bike != null ? item.bike : item.walls;
                         if (item.player != null)
                             exp[Code(weapon, true, true, i, true)] = item.player;
                     }
