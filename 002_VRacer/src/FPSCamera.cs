@@ -192,9 +192,9 @@ public class FPSCamera : MonoBehaviour
 		Quaternion newOriginalRotation = Quaternion.LookRotation(flattenedForward);
 
 		originalRotation = newOriginalRotation;
-		// Quaternion.Angle is never negative, so rotationY starts at zero or below whichever way
-		// the view is tilted, and it also counts any roll.
-		rotationY = - Quaternion.Angle(transform.rotation, newOriginalRotation);
+		// rotationY starts at the signed pitch of the view: above zero when looking up, below
+		// zero when looking down, and roll is not counted.
+		rotationY = Mathf.Sign(transform.forward.y) * Vector3.Angle(flattenedForward, transform.forward);
 		rotationX = 0;
 	}
 
