@@ -48,6 +48,7 @@ public class HUDFader : MonoBehaviour
 
 	private void OnDestroy()
 	{
+		Fades.CrossFadeOpacity.OnValueChanged -= OnFadeChanged;
 		UnityEngine.Object.Destroy(_mat);
 	}
 
