@@ -47,11 +47,21 @@ public class HUDObjects : MonoBehaviour
 		helmet.SetActive(value: true);
 		_ready = true;
 		// The setting is subscribed only once the HUD is ready.
-		JMonoSingleton<LocalSettingsManager>.Instance.Settings.helmet.OnValueChanged += delegate
-		{
-			ShowHelmet();
-		};
+		JMonoSingleton<LocalSettingsManager>.Instance.Settings.helmet.OnValueChanged += OnHelmetChanged;
 		ShowHelmet();
+	}
+
+	private void OnHelmetChanged(bool value)
+	{
+		ShowHelmet();
+	}
+
+	private void OnDestroy()
+	{
+		if (_ready && JMonoSingleton<LocalSettingsManager>.Exists)
+		{
+			JMonoSingleton<LocalSettingsManager>.Instance.Settings.helmet.OnValueChanged -= OnHelmetChanged;
+		}
 	}
 
 	private void ShowHelmet()
