@@ -139,7 +139,14 @@ public class HandThrottleAnimator : MonoBehaviour
 		resultTexture = new Texture2D(_rt.width, _rt.height);
 		resultTexture.ReadPixels(new UnityEngine.Rect(0f, 0f, width, height), 0, 0);
 		resultTexture.Apply();
-		System.IO.File.WriteAllBytes("d:/handThrottle.png", resultTexture.EncodeToPNG());
+		try
+		{
+			System.IO.File.WriteAllBytes("d:/handThrottle.png", resultTexture.EncodeToPNG());
+		}
+		catch (Exception ex)
+		{
+			Debug.LogWarning(ex.Message);
+		}
 		yield return new WaitForSeconds(0.5f);
 		while (true)
 		{
