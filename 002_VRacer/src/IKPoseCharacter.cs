@@ -135,10 +135,10 @@ public class IKPoseCharacter : RefreshWhenInView
     }
     public override void Refresh()
     {
-        // The cache stores headDirection as 0, so a nonzero head direction never matches and the
-        // method always runs.
-        if (new Vector3(forwardPosition, sidePosition, headDirection) == _last ) return;
-        _last = new Vector3(forwardPosition, sidePosition);
+        // The cache stores all three slider values; the method also runs while the blend weights
+        // are still easing toward their targets.
+        if (new Vector3(forwardPosition, sidePosition, headDirection) == _last && (!_readyToBlend || (_blendBody == blendBody && _blendArms == blendArms))) return;
+        _last = new Vector3(forwardPosition, sidePosition, headDirection);
         
        
         // sidePosition in [-1,1]: negative values mirror the right-side pose onto the left.
