@@ -39,10 +39,10 @@ public class IKReplayConnector : MonoBehaviour {
                 _blender.headDirection = _blender.sidePosition;
             }
             else {
-                // The head direction uses +BankAmount while the side position uses -BankAmount.
+                // The head direction and the side position both use -BankAmount.
                 _blender.sidePosition = Mathf.Lerp(_idleAnimation.x, -_bike.BankAmount, _idleToRunning);
                 _blender.forwardPosition = Mathf.Lerp(_idleAnimation.y, _bike.Acceleration, _idleToRunning);
-                _blender.headDirection = Mathf.Lerp(_idleAnimation.z, _bike.BankAmount, _idleToRunning);
+                _blender.headDirection = Mathf.Lerp(_idleAnimation.z, -_bike.BankAmount, _idleToRunning);
                 RandomIdle();
             }
         }
