@@ -342,9 +342,9 @@ public class InGamePhotoPreview : MonoBehaviour
 		{
 			_logoCanvas.gameObject.SetActive(true);
 			var mask = renderView.cullingMask;
-			// The second pass draws only layer 4 (UI) and clears depth alone, so the logo is laid
+			// The second pass draws only layer 5 (UI) and clears depth alone, so the logo is laid
 			// over the finished image.
-			renderView.cullingMask = 1 << 4; // UI
+			renderView.cullingMask = 1 << 5; // UI
 			renderView.clearFlags = CameraClearFlags.Depth;
 			renderView.Render();
 			renderView.clearFlags = CameraClearFlags.Skybox;

@@ -119,9 +119,9 @@ public class PhotoRenderer
             }
 
             var originalCullingMask = renderView.cullingMask;
-            // The second pass culls everything but layer 4 and draws the canvas, which shows rt
+            // The second pass culls everything but layer 5 (UI) and draws the canvas, which shows rt
             // through its RawImage, back into rt.
-            renderView.cullingMask = 1 << 4;
+            renderView.cullingMask = 1 << 5;
             renderView.Render();
             renderView.clearFlags = CameraClearFlags.Skybox;
             renderView.cullingMask = originalCullingMask;
