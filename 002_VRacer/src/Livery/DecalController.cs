@@ -123,10 +123,14 @@ namespace Livery
         void Update() 
         {
             // External changes such as undo or redo are pulled into the toggles every frame; the
-            // backface toggle is not resynced here.
+            // backface toggle is resynced with its inversion.
             if (visibility.isOn != decal.visible)
             {
                 visibility.isOn = decal.visible;
+            }
+            if (backface.isOn == decal.backface)
+            {
+                backface.isOn = !decal.backface;
             }
             if (mirror.isOn != decal.mirror)
             {
