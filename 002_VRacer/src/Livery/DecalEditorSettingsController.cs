@@ -103,6 +103,7 @@ namespace Livery
                 if (_releasedScaleX < 0)
                 {
                     _releasedScaleX = _projector.scaleX;
+                    _scaleRatio = _projector.scaleY / _projector.scaleX;
                 }
                 // Slider value 0.5 is neutral (factor 1). Above it the curve grows the scale,
                 // below it the reciprocal shrinks it, so 0.5±d give inverse factors if the curve
