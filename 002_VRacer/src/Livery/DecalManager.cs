@@ -249,6 +249,8 @@ namespace Livery
                     i--;
                 }
             }
+            if (!composition.layers.Contains(_selectedLayer))
+                SelectedLayer = null;
             RefreshDecalList();
             TriggerCompositionChanged();
         }
