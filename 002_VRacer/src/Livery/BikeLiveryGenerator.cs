@@ -34,7 +34,10 @@ namespace Livery
                 for (int i = 0; i < 3; i++)
                 {
                     // make a copy of the livery, because the method needs to modify it (to insert the player's name).
-                    var copyLivery = JServices.Get<ILiveryService>().GetLivery(skin.selectedLiveries[i]).Clone();
+                    var selected = JServices.Get<ILiveryService>().GetLivery(skin.selectedLiveries[i]);
+                    if (selected == null)
+                        continue;
+                    var copyLivery = selected.Clone();
                     copyLivery.SetPlayerName(name.ToUpper());
                     liverys.list.Add(copyLivery);
                 }

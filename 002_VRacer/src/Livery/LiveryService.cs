@@ -103,9 +103,8 @@ namespace Livery
                 }
                 return list;
             }
-            // Non-custom types go through the backing field, which stays null until Library has
-            // been read at least once.
-            return _library.GetFilteredLiveries(type, variation, liveryType);
+            // Non-custom types go through Library, which resolves the backing field on first use.
+            return Library.GetFilteredLiveries(type, variation, liveryType);
         }
 
         /// <summary>
@@ -268,11 +267,12 @@ namespace Livery
                     
                     JLog("insert "+livery.id+" "+livery.name);
                     Globals.Profile.cloudGrantedSkins.Add(livery);
+                    modified = true;
                     
                 }
             }
 
-            // Nothing sets this flag in the loop, so the profile is not saved here.
+            // The profile is saved only when a new grant was added.
             if (modified)
                 Globals.Profile.Save();
             
@@ -350,7 +350,10 @@ namespace Livery
                 // A negative index means the slot is empty.
                 if (index >= 0)
                 {
-                    DecalComposition comp = GetLivery(index).Clone();
+                    DecalComposition selected = GetLivery(index);
+                    if (selected == null)
+                        continue;
+                    DecalComposition comp = selected.Clone();
                     // The player name is written upper-cased into a clone so the stored livery is
                     // left unchanged.
                     comp.SetPlayerName(name.ToUpper());
