@@ -146,6 +146,7 @@ namespace Livery
                 Show(true);
                 _handController.AutoGrab = false;
                 _handController = null;
+                _gunInHand = false;
                 _inside = false;    
             }
             
