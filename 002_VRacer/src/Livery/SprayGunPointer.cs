@@ -184,7 +184,7 @@ public class SprayGunPointer : MonoBehaviour, ISmoothPointer
             // can rise above 1 and carry the blend past the fast factor.
             smoothDegree = Mathf.Clamp01((transform.position-_pointerOrigin).magnitude - positionSmoothingRadius.x) / (positionSmoothingRadius.y - positionSmoothingRadius.x);
             _pointerOrigin = Vector3.Lerp(_pointerOrigin,transform.position, Mathf.Lerp(smoothing.x,smoothing.y,smoothDegree*smoothDegree));
-            smoothDegree = Mathf.Clamp01(Vector3.Angle(_pointerDirection*Vector3.forward,transform.forward) - rotationSmoothingAngle.x) / (rotationSmoothingAngle.y - rotationSmoothingAngle.x);
+            smoothDegree = Mathf.Clamp01((Vector3.Angle(_pointerDirection*Vector3.forward,transform.forward) - rotationSmoothingAngle.x) / (rotationSmoothingAngle.y - rotationSmoothingAngle.x));
             _pointerDirection = Quaternion.Slerp(_pointerDirection,transform.rotation, Mathf.Lerp(smoothing.x,smoothing.y,smoothDegree*smoothDegree));
         }
     }
