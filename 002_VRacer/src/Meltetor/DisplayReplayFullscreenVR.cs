@@ -77,8 +77,11 @@ public class DisplayReplayFullscreenVR : JMonoBehaviour
 		{
 			r.RestoreNormalSize();
 		}
-		// Unlike Start, this does not check that Globals exists first.
-		Globals.UICamera.enabled = true;
+		// Like Start, this checks that Globals exists first.
+		if (JMonoSingleton<Globals>.Exists)
+		{
+			Globals.UICamera.enabled = true;
+		}
 		JMonoSingleton<InputController>.Instance.OnAnyButton -= OnAnyButton;
 		JServices.Get<IRaceReplayManager>().OnRatioChanged -= OnRatioChanged;
 	}
