@@ -591,6 +591,7 @@ namespace Meltetor
         public void SetShotType(IKeyFramed controlled)
         {
             if (SelectedShot.type == controlled.Type) return;
+            SelectedShot.type = controlled.Type;
             SelectedShot.keyframes[0].value = controlled.CurrentValue;
             // if this was the last key, reset the last to see the new value
             if (SelectedShot.keyframes.Count > 1)
