@@ -297,9 +297,10 @@ namespace Meltetor
 
         public void Save()
         {
-             // The unsaved flag is cleared even when saving fails.
+             // The unsaved flag is cleared only when saving succeeds.
              _replayManager.SaveReplay(success => {
-                 _filmChanged = false;
+                 if (success)
+                     _filmChanged = false;
                 LobbyManager.Instance.DisplayPopup(new PopupContext("save",
                     success ? "edited replay saved" : "replay error", PopupContext.Mode.AutoClose));
                 });
