@@ -43,6 +43,7 @@ namespace Meltetor
         public event Action<Texture2D> OnPhotoReady;
         private Texture2D _photoTexture;
         private Texture2D _photoRollTexture;
+        private Coroutine _slideshow;
 
         private string[] _list = new string[0];
 
@@ -197,10 +198,13 @@ namespace Meltetor
             {
             }
 
-            // Keeps a single slideshow timer. This also stops any pending Save callback on this
-            // component.
-            StopAllCoroutines();
-            StartCoroutine(Delayed());
+            // Keeps a single slideshow timer. Pending Save callbacks on this component keep
+            // running.
+            if (_slideshow != null)
+            {
+                StopCoroutine(_slideshow);
+            }
+            _slideshow = StartCoroutine(Delayed());
         }
 
         private IEnumerator Delayed()
