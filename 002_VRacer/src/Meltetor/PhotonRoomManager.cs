@@ -254,6 +254,10 @@ namespace Meltetor
                 Log("Couldn't find room with code: " + InviteCode + ", try private rooms");
                 PhotonNetwork.JoinRoom(InviteCode);
             }
+            else
+            {
+                _onJoinedFailed(Photon.Realtime.ErrorCode.JoinFailedFoundExcludedUserId);
+            }
         }
 
         public void CreateRoom(int reserveSlots, bool isPrivate, Action success, Action<short> error)
