@@ -38,11 +38,7 @@ namespace Meltetor
 
         private void Start()
         {
-            ServerManager.Instance.OnProfileLoaded += delegate (UserProfile profile)
-            {
-                _currentIndex = profile.profileLobbyIndex;
-                Refresh();
-            };
+            ServerManager.Instance.OnProfileLoaded += HandleProfileLoaded;
             _currentIndex = Globals.Profile.profileLobbyIndex;
             Refresh();
         }
@@ -52,8 +48,16 @@ namespace Meltetor
             JServices.Register<IProfileRoom>(this);
         }
 
+        private void HandleProfileLoaded(UserProfile profile)
+        {
+            _currentIndex = profile.profileLobbyIndex;
+            Refresh();
+        }
+
         private void OnDestroy()
         {
+            if (ServerManager.Exists)
+                ServerManager.Instance.OnProfileLoaded -= HandleProfileLoaded;
             JServices.Unregister<IProfileRoom>(this);
         }
 
