@@ -499,6 +499,7 @@ namespace Meltetor
                 {
                     System.IO.MemoryStream stream = new System.IO.MemoryStream(array);
                     System.Runtime.Serialization.Formatters.Binary.BinaryFormatter serializer = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+                    serializer.Binder = new ReplayBinder();
                     var t1 = serializer.Deserialize(stream);
                     stream.Close();
                     return t1 as ReplayData;
@@ -509,6 +510,36 @@ namespace Meltetor
                 }
 
                 return null;
+            }
+
+            private sealed class ReplayBinder : System.Runtime.Serialization.SerializationBinder
+            {
+                public override Type BindToType(string assemblyName, string typeName)
+                {
+                    var type = Type.GetType($"{typeName}, {assemblyName}");
+                    if (type == null || !IsAllowed(type))
+                    {
+                        throw new System.Runtime.Serialization.SerializationException("Unexpected type in replay data: " + typeName);
+                    }
+                    return type;
+                }
+
+                private static bool IsAllowed(Type type)
+                {
+                    if (type.IsArray) return IsAllowed(type.GetElementType());
+                    if (type.IsGenericType && !type.IsGenericTypeDefinition)
+                        return IsAllowed(type.GetGenericTypeDefinition()) && type.GetGenericArguments().All(IsAllowed);
+                    var asm = type.Assembly;
+                    if (asm == typeof(ReplayData).Assembly || asm == typeof(GameContext).Assembly
+                        || asm == typeof(ReplayPickupItem).Assembly || asm == typeof(Vector3).Assembly)
+                        return true;
+                    if (type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal)
+                        || type == typeof(DateTime) || type == typeof(TimeSpan) || type == typeof(Guid))
+                        return true;
+                    return type == typeof(List<>) || type == typeof(Dictionary<,>) || type == typeof(KeyValuePair<,>)
+                        || type == typeof(HashSet<>) || type == typeof(Nullable<>)
+                        || (type.Namespace == "System.Collections.Generic" && type.Name.Contains("EqualityComparer"));
+                }
             }
         }
 
