@@ -23,6 +23,7 @@ namespace Meltetor
         private bool _rendered;
         private IPerformanceManager _perf;
         private Dictionary<Renderer, Material[]> _map = new Dictionary<Renderer, Material[]>();
+        private readonly List<Renderer> _pending = new List<Renderer>();
 
         private void OnDestroy()
         {
@@ -43,6 +44,14 @@ namespace Meltetor
                 return; 
             }
           
+            foreach (var r in _pending)
+            {
+                if (r != null)
+                {
+                    r.enabled = true;
+                }
+            }
+            _pending.Clear();
             StopAllCoroutines(); 
             StartCoroutine(DoRender(callback));
         }
@@ -126,6 +135,8 @@ namespace Meltetor
             material.SetVector ("_ProjectionPos", renderCamera.transform.position);
 
             material.SetTexture(texProp, cubemap);
+            _pending.AddRange(renderersToDiscard);
+            _pending.AddRange(renderers);
 
             yield return new WaitForEndOfFrame();
             foreach (var i in renderersToDiscard)
@@ -181,6 +192,7 @@ namespace Meltetor
                 }
             }
 
+            _pending.Clear();
             _rendered = true;
 
             callback?.Invoke();
