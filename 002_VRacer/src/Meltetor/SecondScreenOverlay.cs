@@ -21,7 +21,7 @@ namespace Meltetor
             /// <summary>
             /// Field initializers act as defaults for keys missing from the JSON.
             /// </summary>
-            public MainScreenDisplay mainScreen;
+            public MainScreenDisplay mainScreen = new MainScreenDisplay();
         }
 
         [Serializable]
