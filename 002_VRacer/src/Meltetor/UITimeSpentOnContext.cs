@@ -9,8 +9,17 @@ public class UITimeSpentOnContext : JMonoBehaviour {
 	void Start () {
 		// The handler is attached even though the object is deactivated just below, so it still
 		// runs on context changes and can show the label again.
-		Globals.OnGameContextChanged += () =>
-		{
+		Globals.OnGameContextChanged += OnContextChanged;
+
+		gameObject.SetActive(false);
+		label.text = "";
+	}
+
+	void OnDestroy () {
+		Globals.OnGameContextChanged -= OnContextChanged;
+	}
+
+	void OnContextChanged () {
 			if (Globals.Profile == null) {
 				return;
 			}
@@ -31,10 +40,6 @@ public class UITimeSpentOnContext : JMonoBehaviour {
 			if (count > 1) {
 				label.text = template.Replace ("$count", count.ToString ()).Replace ("$time", Timer.Display (time));
 			}
-		};
-
-		gameObject.SetActive(false);
-		label.text = "";
 	}
 }
 
