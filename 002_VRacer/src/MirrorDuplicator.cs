@@ -37,7 +37,7 @@ public class MirrorDuplicator : MonoBehaviour
     }
 
     /// <summary>
-    /// Copies every child except the last, which is the mirror root just added, then flips the copy
+    /// Copies every child except the mirror roots, including the last one just added, then flips the copy
     /// with a negative scale.
     /// </summary>
     private Transform CreateCopy(Vector3 scale)
@@ -49,6 +49,8 @@ public class MirrorDuplicator : MonoBehaviour
         root.localScale = Vector3.one;
         for (int i = 0; i < transform.childCount - 1; i++)
         {
+            if (roots.Contains(transform.GetChild(i).gameObject))
+                continue;
             Instantiate(transform.GetChild(i), transform).SetParent(root);
         }
 
