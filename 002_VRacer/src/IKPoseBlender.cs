@@ -78,6 +78,7 @@ public class IKPoseBlender : JMonoBehaviour {
     public float armStretchFactor = 1;
 
     private void OnEnable() {
+        CancelInvoke("SetRandomTargetPosition");
         _gameState = StateManager.Instance.GetStateMachine("game");
         if (_bike == null) {
             _bike = GetComponentInParent<BikeEngine>();

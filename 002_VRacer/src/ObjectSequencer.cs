@@ -12,9 +12,13 @@ public class ObjectSequencer : MonoBehaviour
 
     void OnEnable()
     {
+        CancelInvoke("Next");
         foreach (var entry in list)
         {
-            entry.gameObject.SetActive(false);
+            if (entry.gameObject != null)
+            {
+                entry.gameObject.SetActive(false);
+            }
         }
         // Starting at the last index makes the first Next wrap to entry 0.
         _index = list.Count - 1;

@@ -307,6 +307,11 @@ namespace UnityEngine
             s_Invokes.Add(new InvokeEntry { target = target, method = method, at = Time.time + time });
         }
 
+        internal static void CancelInvoke(MonoBehaviour target, string method)
+        {
+            s_Invokes.RemoveAll(i => ReferenceEquals(i.target, target) && i.method == method);
+        }
+
         private static void RunTimers()
         {
             foreach (var timer in s_Timers.Where(t => t.at <= Time.time).ToList())
@@ -321,7 +326,7 @@ namespace UnityEngine
                     s_Invokes.Remove(i);
                     continue;
                 }
-                s_Invokes.Remove(i);
+                if (!s_Invokes.Remove(i)) continue;
                 Messages.Call(i.target, i.method);
             }
         }
