@@ -440,7 +440,7 @@ public class OpponentManager : JMonoSingleton<OpponentManager>
 
 	public Opponent GetOpponentBehind(int rank)
 	{
-		if (rank == _raceOpponents.Count)
+		if (rank == _raceOpponents.Count || rank >= _ranking.Count)
 		{
 			return null;
 		}
