@@ -35,6 +35,10 @@ public class OptionsControlModeController : MonoBehaviour {
             if (_grid == null) {
                 _grid = Instantiate(grid);
                 _grid.gameObject.SetActive(false);
+                if(StateManager.Instance.GetStateMachine("ui").CurrentStateId == "none") {
+                    var h = FindObjectOfType<BikeHeadTracker>();
+                    _grid.transform.SetPositionAndRotation(h.trackingReference.TransformPoint(leaningRangeGridPosition), h.trackingReference.rotation);
+                }
             }
             return _grid;
         }
