@@ -38,8 +38,10 @@ public class PhotoDOFPicker : MonoBehaviour, IPointerEnterHandler, IPointerExitH
     private void Refresh(PointerEventData eventData)
     {
         position = eventData.position;
-        // localPos is never set from eventData, so only the stored value is divided and shifted
+        // localPos is set from the pointer relative to the rect centre, then divided and shifted
         // here. Adding 0.5 moves the centre-origin range -0.5..0.5 into viewport 0..1.
+        RectTransformUtility.ScreenPointToLocalPointInRectangle(_rt, position, eventData.pressEventCamera, out var lp);
+        localPos = lp - _rt.rect.center;
         localPos.x /= _rt.rect.width;
         localPos.y /= _rt.rect.height;
         

@@ -46,6 +46,8 @@ namespace UnityEngine.EventSystems
 
         public RaycastResult pointerPressRaycast { get; set; }
 
+        public Camera pressEventCamera { get { return pointerPressRaycast.module != null ? pointerPressRaycast.module.eventCamera : null; } }
+
         public bool eligibleForClick { get; set; }
 
         public int pointerId { get; set; }
