@@ -352,8 +352,12 @@ public class InGamePhotoPreview : MonoBehaviour
 			_logoCanvas.gameObject.SetActive(false);
 		}
 		
-		// This final pass runs after the logo so the whole image gets its alpha through fillAlpha.
-		Graphics.Blit(rt, rt, fillAlpha);
+		// This final pass runs after the logo so the whole image gets its alpha through fillAlpha,
+		// by way of a temporary buffer.
+		var fillRt = RenderTexture.GetTemporary(rt.width, rt.height, 0, rt.format);
+		Graphics.Blit(rt, fillRt, fillAlpha);
+		Graphics.Blit(fillRt, rt);
+		RenderTexture.ReleaseTemporary(fillRt);
 	}
 
 	public Material fillAlpha;

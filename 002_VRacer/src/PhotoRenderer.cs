@@ -131,10 +131,14 @@ public class PhotoRenderer
         
         renderView.targetTexture = originalRt;
         
-        // Runs after the target is restored; it blits rt onto itself with the fill-alpha material.
+        // Runs after the target is restored; it blits rt through the fill-alpha material into a
+        // temporary buffer and copies the result back into rt.
         if (_fillAlpha)
         {
-            Graphics.Blit(rt, rt, _fillAlpha);
+            var fillRt = RenderTexture.GetTemporary(rt.width, rt.height, 0, rt.format);
+            Graphics.Blit(rt, fillRt, _fillAlpha);
+            Graphics.Blit(fillRt, rt);
+            RenderTexture.ReleaseTemporary(fillRt);
         }
     }
 
