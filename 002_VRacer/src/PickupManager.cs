@@ -1094,7 +1094,7 @@ public class PickupManager : JMonoSingleton<PickupManager>
             // A straight missile fires early if the player is in the lane ahead and not protected.
             if (bike.PickupController.CurrentWeapon == Pickup.Missile
                 && (!OpponentManager.Instance.aiSettings.IsPlayerProtectedAgainstEnemyAttacks())
-                && MissileTargettingPlayer())
+                && MissileTargettingPlayer(bike))
             {
                 TriggerMissile(bike);
                 yield break;
@@ -1108,7 +1108,7 @@ public class PickupManager : JMonoSingleton<PickupManager>
         }
         // When the delay ends, a protected player in the line of fire postpones the shot, checked
         // once per second.
-        while (OpponentManager.Instance.aiSettings.IsPlayerProtectedAgainstEnemyAttacks() && MissileTargettingPlayer())
+        while (OpponentManager.Instance.aiSettings.IsPlayerProtectedAgainstEnemyAttacks() && MissileTargettingPlayer(bike))
         {
             yield return new WaitForSeconds(1);
         }
@@ -1121,6 +1121,13 @@ public class PickupManager : JMonoSingleton<PickupManager>
         var local = transform.InverseTransformPoint(OpponentManager.Instance.Player.bike.transform.position);
         return local.z > 0 && local.x * local.x < JMonoSingleton<PickupManager>.Instance.missile.SpaceBetweenMissiles *
             JMonoSingleton<PickupManager>.Instance.missile.SpaceBetweenMissiles;
+    }
+
+    private bool MissileTargettingPlayer(BikeEngine bike)
+    {
+        var local = bike.transform.InverseTransformPoint(OpponentManager.Instance.Player.bike.transform.position);
+        var space = missile.SpaceBetweenMissiles;
+        return local.z > 0 && local.x * local.x < space * space;
     }
 
     [PunRPC]
