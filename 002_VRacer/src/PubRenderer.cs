@@ -368,12 +368,14 @@ public class PubRenderer : MonoBehaviour
             if (meshFilters == null || meshFilters.Length == 0) return null;
             int sharedLightmapIndex = -1;
             Vector4 sharedLightmapScaleOffset = Vector4.one;
+            ShadowCastingMode sharedCastShadows = ShadowCastingMode.On;
             foreach (var meshFilter in meshFilters)
             {
                 var renderer = meshFilter.GetComponent<Renderer>();
                 sharedLightmapIndex = renderer.lightmapIndex;
                 sharedLightmapScaleOffset = renderer.lightmapScaleOffset;
                 ShadowCastingMode castShadows = renderer.shadowCastingMode;
+                sharedCastShadows = castShadows;
                 for (int i = 0; i < renderer.sharedMaterials.Length; i++)
                 {
                     // Material i is paired with submesh i, and a separate combined mesh is built
@@ -418,7 +420,7 @@ public class PubRenderer : MonoBehaviour
                 t.gameObject.AddComponent<MeshFilter>().sharedMesh = mesh;
                 var renderer1 = t.gameObject.AddComponent<MeshRenderer>();
                 renderer1.sharedMaterial = combine.Key;
-                renderer1.shadowCastingMode = ShadowCastingMode.TwoSided;
+                renderer1.shadowCastingMode = sharedCastShadows;
                 renderer1.lightmapIndex = sharedLightmapIndex;
                 renderer1.lightmapScaleOffset = sharedLightmapScaleOffset;
                 t.SetParent(combinedRoot);
