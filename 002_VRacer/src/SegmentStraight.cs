@@ -45,7 +45,7 @@ public class SegmentStraight:SegmentBase, ITrackSegment
 
 	public Vector3 Up(float t)
 	{
-		return Quaternion.AngleAxis(Mathf.Lerp(-InRoll, -OutRoll, CurveUtils.EaseInOut(t)), Forward(t)) * Vector3.Cross(Forward(t), Vector3.right);
+		return Quaternion.AngleAxis(CombinedRoll(t), Forward(t)) * Vector3.Cross(Forward(t), Vector3.right);
 	}
 
 	public Vector3 Right(float t)
