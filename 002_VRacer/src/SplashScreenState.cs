@@ -61,8 +61,11 @@ public class SplashScreenState : MonoBehaviour
             }
             else
             {
-                JMonoSingleton<StateManager>.Instance.GetStateMachine("ui").PushState(nextState);
-                _nextStateTriggered = true;                
+                if (!_nextStateTriggered)
+                {
+                    JMonoSingleton<StateManager>.Instance.GetStateMachine("ui").PushState(nextState);
+                    _nextStateTriggered = true;
+                }
             }
         };
     }
