@@ -9,6 +9,8 @@ public class TrackDirectorView : IDirectorView
 {
     private List<CineMachineSceneView> _raceTrackViews;
     private Transform _previousTarget;
+    private readonly Dictionary<CineMachineSceneView, Transform> _previousFollows = new Dictionary<CineMachineSceneView, Transform>();
+    private readonly Dictionary<CineMachineSceneView, Transform> _previousLookAts = new Dictionary<CineMachineSceneView, Transform>();
     private VCamPostFx _vcamPost;
     private CineMachineSceneView _currentTrackView;
     private bool _enablePostFx;
@@ -21,9 +23,10 @@ public class TrackDirectorView : IDirectorView
             // Each trackside camera's own targets are hidden and swapped for the bike root rig.
             if (sceneView.VirtualCamera.Follow != null && sceneView.VirtualCamera.Follow != bikeRootRig)
             {
-                // Only the last replaced target is remembered, and Dispose gives it back to every
+                // Each camera's replaced targets are remembered, and Dispose gives them back to that
                 // camera.
                 _previousTarget = sceneView.VirtualCamera.Follow;
+                _previousFollows[sceneView] = _previousTarget;
                 _previousTarget.gameObject.SetActive(false);
                 sceneView.VirtualCamera.Follow = bikeRootRig;
             }
@@ -31,6 +34,7 @@ public class TrackDirectorView : IDirectorView
             if (sceneView.VirtualCamera.LookAt != null && sceneView.VirtualCamera.LookAt != bikeRootRig)
             {
                 _previousTarget = sceneView.VirtualCamera.LookAt;
+                _previousLookAts[sceneView] = _previousTarget;
                 _previousTarget.gameObject.SetActive(false);
                 sceneView.VirtualCamera.LookAt = bikeRootRig;
             }
@@ -88,14 +92,17 @@ public class TrackDirectorView : IDirectorView
     {
         foreach (var sceneView in _raceTrackViews)
         {
-            if (sceneView.VirtualCamera.Follow != null)
+            Transform target;
+            if (_previousFollows.TryGetValue(sceneView, out target))
             {
-                sceneView.VirtualCamera.Follow = _previousTarget;
+                sceneView.VirtualCamera.Follow = target;
+                target.gameObject.SetActive(true);
             }
 
-            if (sceneView.VirtualCamera.LookAt != null)
+            if (_previousLookAts.TryGetValue(sceneView, out target))
             {
-                sceneView.VirtualCamera.LookAt = _previousTarget;
+                sceneView.VirtualCamera.LookAt = target;
+                target.gameObject.SetActive(true);
             }
         }
     }
