@@ -147,10 +147,9 @@ public class TrackEditorProfile : ScriptableObject {
 		{
 			var t = mesh.GetTriangles( sub );
 			List<int> segments = new List<int>();
-			// The tile factors start at -1 and are only worked out when equal to 0, so as written
-			// they stay -1.
-			float vv = -1;
-			float vv2 = -1;
+			// The tile factors start at 0 and are worked out from the first recorded edge.
+			float vv = 0;
+			float vv2 = 0;
 			for( int i = 0; i < t.Length; i+=3 )
 			{
 				float zzLast = vertices[t[i]].z;
