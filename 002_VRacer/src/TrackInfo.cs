@@ -595,13 +595,13 @@ public class TrackInfo
 		while (trackSegmentCount < 0) trackSegmentCount += Count;
 		for (int i = 0; i < trackSegmentCount; ++i)
 		{
-			// Sums from point 0 rather than startSegment. Speed is scaled by 3.6, which treats it
+			// Sums from startSegment onwards. Speed is scaled by 3.6, which treats it
 			// as km/h.
-			float lengthDiff = _aiData[(i + 1) % Count].lengthFromStartLine - _aiData[i % Count].lengthFromStartLine;
+			float lengthDiff = _aiData[(startSegment + i + 1) % Count].lengthFromStartLine - _aiData[(startSegment + i) % Count].lengthFromStartLine;
 			//lengthDiff is negative for the length between : track end => track start
 			if (lengthDiff > 0)
 			{
-				ret += lengthDiff / (_aiData[i % Count].speed) * 3.6f;
+				ret += lengthDiff / (_aiData[(startSegment + i) % Count].speed) * 3.6f;
 			}
 		}
 
