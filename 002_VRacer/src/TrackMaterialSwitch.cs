@@ -107,7 +107,7 @@ public class TrackMaterialSwitch : MonoBehaviour
     {
         // Mapping is cleared on every switch back to normal, so each switch to neon rebuilds it.
         // Prepare resets _switched to false just before the toggle below.
-        if ( mapping == null || mapping.Count == 0 )
+        if ( !_switched && ( mapping == null || mapping.Count == 0 ) )
         {
             Prepare();
         }
