@@ -214,6 +214,7 @@ public class TrackVisibility : JMonoBehaviour, IStateListener
             }
         }        
 
+        if (_visibilityRenderers != null)
         foreach (var vr in _visibilityRenderers)
         {
             if (!shadersWithoutLightmaps.Contains(vr.sharedMaterial.shader))
