@@ -37,6 +37,10 @@ public class TurboFx : MonoBehaviour
 
 	private void Update()
 	{
+		if (_trackLength <= 0f)
+		{
+			return;
+		}
 		// Moves back toward the rider and wraps past the start line.
 		_lengthFromStartLine -= speedMetersPerSecond * Time.deltaTime;
 		if (_lengthFromStartLine < 0f)
