@@ -258,8 +258,8 @@ namespace VRacer.Bike
                 // Angle of the direction toward the other bike, measured from forward and signed
                 // negative on the left. It is shifted by 90 and wrapped into [0, 360). For
                 // example, a contact straight ahead gives 90.
-                float angle = Vector3.Angle(-lastNormal, _future.forward);
-                if (Vector3.Dot(-lastNormal, _future.right) < 0) angle = -angle;
+                float angle = Vector3.Angle(-lastNormal, Vector3.forward);
+                if (Vector3.Dot(-lastNormal, Vector3.right) < 0) angle = -angle;
                 angle += 90;
                 if (angle < 0) angle = 360 + angle;
                 if (angle >= 360) angle -= 360;
