@@ -50,7 +50,7 @@ namespace VRacer.Bike
         public void SetState(object state)
         {
            // Any object that is not a State leaves _state null.
-           _state = state as State;
+           _state = (state as State)?.Clone();
         }
 
         public float VerticalSpeed => _state.verticalSpeed;
