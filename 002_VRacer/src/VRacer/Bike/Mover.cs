@@ -59,7 +59,7 @@ namespace VRacer.Bike
         public void SetState(object state)
         {
             // A state of the wrong type becomes null.
-            _state = state as State;
+            _state = (state as State)?.Clone();
         }
 
         public void Init(Transform rb, Transform helper, CapsuleCollider capsuleCollider, LayerMask environment, LayerMask bikes)
