@@ -55,10 +55,10 @@ namespace VRacer.DataModel
             filter.type.Add(gameType);
             filter.track = -1;
             int trackIdInt;
-            // TryParse leaves trackIdInt at 0 when parsing fails, so a non-numeric id overwrites
-            // the -1 set above and the filter ends up with track 0.
-            int.TryParse(trackId, out trackIdInt);
-            filter.track = trackIdInt;
+            // TryParse leaves trackIdInt at 0 when parsing fails, so only a numeric id replaces
+            // the -1 set above.
+            if (int.TryParse(trackId, out trackIdInt))
+                filter.track = trackIdInt;
             filter.lapCount = lapCount;
             filter.engine = gearSettingsIndex;
             return filter;
@@ -399,8 +399,9 @@ namespace VRacer.DataModel
         }
         public string TrackName(TrackDescData data)
         {
-            // Throws if the track id is not in the data, because the null result is dereferenced.
-            return data.GetTrackById(trackId).name;
+            // Falls back to the track id if the track is not in the data.
+            TrackDesc desc = data.GetTrackById(trackId);
+            return desc != null ? desc.name : trackId;
         }
 
         // custom serialization is used to ensure that GameContext has no external dependencies
