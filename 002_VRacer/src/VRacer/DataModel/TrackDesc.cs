@@ -156,8 +156,7 @@ namespace VRacer.DataModel
         }
         
         /// <summary>
-        /// Medal targets, neon scores and cached thumbnails are not copied; the clone keeps their
-        /// defaults.
+        /// Cached thumbnails are not copied; the clone loads its own when first asked.
         /// </summary>
         public TrackDesc Clone()
         {
@@ -173,6 +172,13 @@ namespace VRacer.DataModel
                 state = state,
                 unlockCost = unlockCost,
                 threeStarsTime = threeStarsTime,
+                _medalTimeMultiplier = _medalTimeMultiplier,
+                _medalNeonMultiplier = _medalNeonMultiplier,
+                silverTime = silverTime,
+                bronzeTime = bronzeTime,
+                neonGoldScore = neonGoldScore,
+                neonSilverScore = neonSilverScore,
+                neonBronzeScore = neonBronzeScore,
                 thumbnail = thumbnail,
                 minimap = minimap,
                 latitude = latitude,
