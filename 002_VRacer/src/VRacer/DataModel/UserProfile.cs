@@ -302,21 +302,34 @@ namespace VRacer.DataModel
             }
             bool success = false;
             var playerData = CloudSaveService.Instance.Data.Player;
-            // This await is not inside a try, so a Cloud Save failure escapes the async void
-            // method and the callback never runs.
-            var result = await playerData.LoadAsync(new HashSet<string> { KEY_PROFILE });
-            if (result.TryGetValue(KEY_PROFILE, out var user))
+            // A Cloud Save failure falls back to the local file, as when offline.
+            try
             {
-                profile = Decrypted(user.Value.GetAsString());
+                var result = await playerData.LoadAsync(new HashSet<string> { KEY_PROFILE });
+                if (result.TryGetValue(KEY_PROFILE, out var user))
+                {
+                    profile = Decrypted(user.Value.GetAsString());
+                    if (profile != null)
+                    {
+                        JLogBase.Log("Profile loaded from server", typeof(UserProfile));
+                        success = true;
+                    }
+                    else
+                    {
+                        JLogBase.LogError("Error decrypting server profile", typeof(UserProfile));
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                JLogBase.LogError("Couldn't load server profile: " + e.Message, typeof(UserProfile));
+                LocalLoad(LocalProfile, out profile);
                 if (profile != null)
                 {
-                    JLogBase.Log("Profile loaded from server", typeof(UserProfile));
-                    success = true;
+                    profile.SetName(mgr.NickName);
                 }
-                else
-                {
-                    JLogBase.LogError("Error decrypting server profile", typeof(UserProfile));
-                }
+                callback?.Invoke(profile);
+                return;
             }
             if (!success)
             {
