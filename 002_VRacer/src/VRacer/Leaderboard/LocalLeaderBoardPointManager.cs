@@ -134,7 +134,7 @@ namespace VRacer.Leaderboard
 				_lastReadHighScore.Add(item);
 			}
 
-			// Sorts with the ascending comparer, so the lowest points get rank 1.
+			// Sorts with the descending comparer, so the highest points get rank 1.
 			Sort();
 			JLog("SubmitScore: " + user + " " + time);
 
@@ -193,7 +193,7 @@ namespace VRacer.Leaderboard
 
 		private void Sort()
 		{
-			_lastReadHighScore.Sort(new LeaderBoardItem.Comparer());
+			_lastReadHighScore.Sort(new LeaderBoardItem.Comparer(false));
 			for (var i = 0; i < _lastReadHighScore.Count; i++)
 			{
 				_lastReadHighScore[i].rank = i + 1;
