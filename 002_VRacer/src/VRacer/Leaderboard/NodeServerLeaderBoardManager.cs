@@ -471,7 +471,7 @@ namespace VRacer.Leaderboard
                     }
                 }
 
-                if (weekly && finalList.Count < maxGhostCount)
+                if (weekly && userIndex > 0 && finalList.Count < maxGhostCount && !finalList.Contains(list[0].id))
                 {
                     finalList.Add(list[0].id);
                 }
