@@ -91,9 +91,8 @@ namespace VRacer.Server
 
             sioCom.Instance.On("response", (data) =>
             {
-                // Removes every backslash so the escaped inner response text can be sliced as
-                // plain JSON.
-                string fixJson = data.Replace("\\", "");
+                // The escaped inner response text is unescaped after slicing.
+                string fixJson = data;
                 HandleResponse(fixJson);
             });
 
@@ -144,8 +143,8 @@ namespace VRacer.Server
                 response = data.Substring(pos, end - pos);
                 if (response.StartsWith("\""))
                 {
-                    // Strips the surrounding quotes of a string response.
-                    response = response.Substring(1, response.Length - 2);
+                    // Unescapes a string response and strips its surrounding quotes.
+                    response = JsonConvert.DeserializeObject<string>(response);
                 }
             }
             if (_requests.ContainsKey(reqId))
