@@ -212,7 +212,17 @@ namespace VRacer.Server
         
         private async void WhoAmI(Action<string> callback)
         {
-            var result = await CloudCodeService.Instance.CallEndpointAsync<string>("whoAmI", null);
+            string result;
+            try
+            {
+                result = await CloudCodeService.Instance.CallEndpointAsync<string>("whoAmI", null);
+            }
+            catch (Exception e)
+            {
+                Debug.LogError("NODE whoAmI failed: " + e.Message);
+                OnConnectionFailed?.Invoke();
+                return;
+            }
             callback.Invoke(result);
         }
         
