@@ -79,7 +79,7 @@ namespace VRacer.TrackEditor.Furniture
         //-----------------------------------------------------
         {
             // The sideDeformations list is shared with the clone, not copied. heightMode and
-            // absoluteHeight are not carried over, so the clone gets their default values.
+            // absoluteHeight are carried over as well.
             return new DuplicateCenterObject { 
                 mesh = this.mesh,
                 material = this.material,            
@@ -88,7 +88,9 @@ namespace VRacer.TrackEditor.Furniture
                 lengthOnTrack = this.lengthOnTrack,
                 objectLength = this.objectLength,
                 invertWinding = this.invertWinding,
-                collider = this.collider
+                collider = this.collider,
+                heightMode = this.heightMode,
+                absoluteHeight = this.absoluteHeight
             };
         }
     }
