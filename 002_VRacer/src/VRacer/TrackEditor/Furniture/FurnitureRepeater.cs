@@ -63,7 +63,7 @@ namespace VRacer.TrackEditor.Furniture
             }
             
             foreach(int _i in indices) {
-                list.Add(perPosition + _i * Root.Length / (surfaceSplits - 1) * Vector3.forward);
+                list.Add(perPosition + _i * Root.Length / Mathf.Max(1, surfaceSplits - 1) * Vector3.forward);
             }
             
             return list;
