@@ -630,7 +630,7 @@ namespace VRacer.TrackEditor
 			editor.RecordUndo();
 			next.data.CopyFromPreviousSegment(editor.Selected.data);
 			editor.NotifyRefresh(next);
-			editor.Selected = editor.Selected.next;
+			editor.Selected = next;
 		}
 
 		public void TrackLoopedWarningMessage()
