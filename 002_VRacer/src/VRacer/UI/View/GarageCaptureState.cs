@@ -47,7 +47,7 @@ namespace VRacer.UI.View
 		void Update()
 		{
 			// Leaves the state once the photo camera object is gone.
-			if (_photoCamera == null)
+			if (_ready && _photoCamera == null)
 			{
 				JMonoSingleton<StateManager>.Instance.GetStateMachine("ui").PopState();
 			}
