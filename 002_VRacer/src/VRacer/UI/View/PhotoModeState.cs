@@ -75,7 +75,7 @@ namespace VRacer.UI.View
 		}
 		void Update()
 		{
-			if (_photoCamera == null)
+			if (_ready && _photoCamera == null)
 			{
 				JMonoSingleton<StateManager>.Instance.GetStateMachine("ui").PopState();
 			}
@@ -86,7 +86,10 @@ namespace VRacer.UI.View
 			// everything as it was.
 			if (_ready)
 			{
-				Destroy(_photoCamera.gameObject);
+				if (_photoCamera)
+				{
+					Destroy(_photoCamera.gameObject);
+				}
 				Globals.EnableCamera(Globals.Camera, false);
 				Globals.EnableCamera(Globals.UICamera, true);
 				_storedRoot.Restore();
