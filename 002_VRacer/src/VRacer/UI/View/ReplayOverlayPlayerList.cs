@@ -71,7 +71,7 @@ namespace VRacer.UI.View
                 {
                     playerName.text = bike.Data.name;
                 }
-                if (portrait)
+                if (portrait && bike.Data != null)
                 {
                     // Hides an image with no texture until the portrait render callback supplies
                     // one.
