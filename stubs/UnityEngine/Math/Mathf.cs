@@ -21,6 +21,7 @@ namespace UnityEngine
         public static float Asin(float f) { return MathF.Asin(f); }
         public static float Acos(float f) { return MathF.Acos(f); }
         public static float Atan(float f) { return MathF.Atan(f); }
+        public static float Atan2(float y, float x) { return MathF.Atan2(y, x); }
         public static float Sqrt(float f) { return MathF.Sqrt(f); }
         public static float Pow(float f, float p) { return MathF.Pow(f, p); }
 

@@ -90,10 +90,10 @@ namespace VRacer.UI.View
 					            l.transform.localPosition = g.transform.localPosition;
 					            var v = g2.transform.localPosition - l.transform.localPosition;
 					            l.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, v.magnitude);
-					            // Atan(y/x) returns an angle between -90 and 90 degrees, and the
+					            // Atan2(y, x) returns an angle over the full circle, and the
 					            // line is anchored at the source node, so a link pointing leftward
-					            // is drawn rotated toward the source's right-hand side.
-					            l.transform.localRotation = Quaternion.Euler(0, 0, Mathf.Atan(v.y/v.x) * Mathf.Rad2Deg);
+					            // is drawn rotated toward its target.
+					            l.transform.localRotation = Quaternion.Euler(0, 0, Mathf.Atan2(v.y, v.x) * Mathf.Rad2Deg);
 					            // Sibling index 1 places links behind the buttons instantiated
 					            // earlier in the container.
 					            l.transform.SetSiblingIndex(1);
