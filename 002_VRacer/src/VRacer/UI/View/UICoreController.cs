@@ -294,11 +294,10 @@ namespace VRacer.UI.View
         {
             if (!state)
             {
-                _deactivated.Clear();
                 var all = FindObjectsOfType<GraphicRaycaster>();
                 foreach (var c in all)
                 {
-                    if (c.enabled) _deactivated.Add(c);
+                    if (c.enabled && !_deactivated.Contains(c)) _deactivated.Add(c);
                 }
             }
 
@@ -307,6 +306,9 @@ namespace VRacer.UI.View
                 if (c != null)
                     c.enabled = state;
             }
+
+            if (state)
+                _deactivated.Clear();
         }
     }
 }
