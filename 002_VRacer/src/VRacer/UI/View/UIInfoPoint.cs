@@ -30,7 +30,7 @@ namespace VRacer.UI.View
         void PrepareMesh(GameObject t)
         {
             t.GetComponent<MeshRenderer>().sharedMaterial = material;
-            Mesh        m = t.GetComponent<MeshFilter>().sharedMesh;
+            Mesh        m = t.GetComponent<MeshFilter>().mesh;
             Color[]     c = new Color[m.vertexCount];
 
             for (int i = 0; i < c.Length; i++) 
