@@ -306,6 +306,7 @@ namespace VRacer.UI.View
             }
             else
             {
+                _group.DOKill();
                 foreach (var r in _raycasters)
                 {
                     r.enabled = false;
