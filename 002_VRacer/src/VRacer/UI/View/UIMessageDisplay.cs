@@ -44,6 +44,10 @@ namespace VRacer.UI.View
                 {
                     yield return Globals.waitForEndOfFrame;
                 }
+                if (_ui == null)
+                {
+                    _ui = Instantiate(template);
+                }
                 var ui = _ui;
                 ui.gameObject.SetActive(true);
                 // The panel is moved under the current anchor for each message, because the anchor
@@ -55,7 +59,10 @@ namespace VRacer.UI.View
                 ui.localScale = Vector3.one;
                 ui.gameObject.GetComponentInChildren<TextMeshProUGUI>().text = msg.content;
                 yield return new WaitForSeconds(displayTime);
-                ui.gameObject.SetActive(false);
+                if (ui != null)
+                {
+                    ui.gameObject.SetActive(false);
+                }
             }
             // Messages that arrive during the last wait are handled: the loop checks the queue
             // again before it ends.
