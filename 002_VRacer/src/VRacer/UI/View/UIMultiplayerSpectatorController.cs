@@ -74,7 +74,7 @@ namespace VRacer.UI.View
                                            && JMonoSingleton<MultiPlayerStateController>.Instance.AllPlayersReady
                                            && Globals.photon.VirtualPlayers.Count >0);
 
-            if (Globals.photon.IsMaster) Abort();
+            if (Globals.photon.IsMaster && _aborting) abortRace.gameObject.SetActive(false);
         }
 
         public void StartMultiplayer() => JMonoSingleton<MultiGameStateController>.Instance.TriggerRPCStartCommand();
