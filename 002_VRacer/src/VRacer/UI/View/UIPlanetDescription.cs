@@ -39,9 +39,14 @@ namespace VRacer.UI.View
 
         void Start()
         {
-            // Later game mode changes update the instructions while shown; the handler is never
-            // removed.
+            // Later game mode changes update the instructions while shown; the handler is removed
+            // on destroy.
             Globals.OnGameModeSet += ShowInstructions;
+        }
+
+        void OnDestroy()
+        {
+            Globals.OnGameModeSet -= ShowInstructions;
         }
 
         public void Init(string planetName)
