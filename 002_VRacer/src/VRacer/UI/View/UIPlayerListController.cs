@@ -48,7 +48,9 @@ namespace VRacer.UI.View
             {
                 if (!_inPosition.Contains(player))
                 {
-                    int playerCurrentPosition = int.Parse(PhotonLauncher.GetCustomPlayerProp(player.playerId, "lobbyPos"));
+                    string playerLobbyPos = PhotonLauncher.GetCustomPlayerProp(player.playerId, "lobbyPos");
+                    if (string.IsNullOrEmpty(playerLobbyPos)) continue;
+                    int playerCurrentPosition = int.Parse(playerLobbyPos);
                     if (playerCurrentPosition < 0) continue;
                     if (player.BikeForMenuHolder == null) continue;
 
