@@ -578,9 +578,14 @@ namespace VRacer.UI.View
 			RefreshMedal();
 		}
 
+		private void OnDestroy()
+		{
+			Globals.OnGameContextChanged -= RefreshMedal;
+		}
+
 		private void RefreshMedal()
 		{
-			// Start subscribes to the context change for good, so this guard skips work while the
+			// Start subscribes to the context change until destroy, so this guard skips work while the
 			// counter is hidden. OnEnable refreshes again when it is shown.
 			if (base.gameObject.activeInHierarchy)
 			{
