@@ -23,6 +23,12 @@ namespace VRacer.UI.View
 			RefreshMinimap(JMonoSingleton<UICoreController>.Instance.selectedTrack.Value);
 		}
 
+		private void OnDestroy()
+		{
+			if (JMonoSingleton<UICoreController>.Exists)
+				JMonoSingleton<UICoreController>.Instance.selectedTrack.OnValueChanged -= RefreshMinimap;
+		}
+
 		private void OnEnable()
 		{
 			// Reparenting on every enable picks the multiplayer or main anchor; the local
