@@ -51,6 +51,13 @@ namespace VRacer.UI.View
 			OnSelectedTrackChanged(JMonoSingleton<UICoreController>.Instance.selectedTrack.Value as string);
 		}
 
+		private void OnDestroy()
+		{
+			if (!JMonoSingleton<UICoreController>.Exists) return;
+			JMonoSingleton<UICoreController>.Instance.selectedTrack.OnValueChanged -= OnSelectedTrackChanged;
+			JMonoSingleton<UICoreController>.Instance.selectedPlanet.OnValueChanged -= OnPlanetChanged;
+		}
+
 		private void OnSelectedTrackChanged(object x)
 		{
 			string text = x as string;
