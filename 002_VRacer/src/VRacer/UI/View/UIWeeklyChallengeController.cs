@@ -21,11 +21,22 @@ namespace VRacer.UI.View
                 summary[i].Setup(JMonoSingleton<WeeklyChallengeManager>.Instance.Challenge.Index - i);
             }
 
-            // Every league change rebuilds the panel through Refresh.
-            JMonoSingleton<LocalSettingsManager>.Instance.Settings.weeklyChallengeLeague.OnValueChanged += (x) =>
+            // Every league change while enabled rebuilds the panel through Refresh.
+            JMonoSingleton<LocalSettingsManager>.Instance.Settings.weeklyChallengeLeague.OnValueChanged += OnLeagueChanged;
+        }
+
+        private void OnLeagueChanged(int x)
+        {
+            if (isActiveAndEnabled)
             {
                 StartCoroutine(Refresh());
-            };
+            }
+        }
+
+        private void OnDestroy()
+        {
+            if (JMonoSingleton<LocalSettingsManager>.Exists)
+                JMonoSingleton<LocalSettingsManager>.Instance.Settings.weeklyChallengeLeague.OnValueChanged -= OnLeagueChanged;
         }
 
         private void OnEnable()
