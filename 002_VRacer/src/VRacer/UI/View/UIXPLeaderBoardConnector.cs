@@ -22,6 +22,12 @@ namespace VRacer.UI.View {
             _leaderBoardManager.ReadXPLeaderboard(false, _controller.entryDisplayCount);
         }
 
+        private void OnDestroy() {
+            if (_leaderBoardManager != null) {
+                _leaderBoardManager.onXPUpdated -= Refresh;
+            }
+        }
+
         private void OnEnable() {
             // In arcade mode the board is hidden. OnEnable can run before Start, so the other
             // fields may still be unset here.
