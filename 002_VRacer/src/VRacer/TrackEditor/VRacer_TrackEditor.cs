@@ -45,23 +45,23 @@ namespace VRacer.TrackEditor
 
 		public override Vector3 LocalPosition(float t, float offset = 0.5f)
 		{
-			float num = RightOffset(t, offset);
-			float num2 = RollRad(t);
+			float lateralOffset = RightOffset(t, offset);
+			float rollRad = RollRad(t);
 			if (extraData.angle == 0f)
 			{
 				// The straight case runs along local z, so its z is length * t. Here lateral
 				// offset and roll only affect x and y.
-				return new Vector3(num * Mathf.Cos(num2), num * Mathf.Sin(0f - num2) + RollVerticalOffset(t, num2) + heightController.Value(t), data.length * t);
+				return new Vector3(lateralOffset * Mathf.Cos(rollRad), lateralOffset * Mathf.Sin(0f - rollRad) + RollVerticalOffset(t, rollRad) + heightController.Value(t), data.length * t);
 			}
 			// Radius of the arc, from arc length divided by the turn angle in radians. For
 			// example, length 100 and angle 90 give a radius of 100 / 1.5708 ≈ 63.7.
-			float num3 = data.length / (0.017453292f * Mathf.Abs(extraData.angle));
-			float num4 = Mathf.Sign(extraData.angle);
-			Vector3 vector = Quaternion.Euler(0f, extraData.angle * t, 0f) * Vector3.right;
+			float radius = data.length / (Mathf.Deg2Rad * Mathf.Abs(extraData.angle));
+			float turnSign = Mathf.Sign(extraData.angle);
+			Vector3 rotatedRight = Quaternion.Euler(0f, extraData.angle * t, 0f) * Vector3.right;
 			// The arc centre lies on the local x axis, on the side given by the angle's sign. The
-			// term (right - vector) traces the centreline from the origin, and the lateral offset
+			// term (right - rotatedRight) traces the centreline from the origin, and the lateral offset
 			// and roll height are then applied along the rotated right vector and world up.
-			return num4 * num3 * (Vector3.right - vector) + num * Mathf.Cos(num2) * vector + (num * Mathf.Sin(0f - num2) + RollVerticalOffset(t, num2) + heightController.Value(t)) * Vector3.up;
+			return turnSign * radius * (Vector3.right - rotatedRight) + lateralOffset * Mathf.Cos(rollRad) * rotatedRight + (lateralOffset * Mathf.Sin(0f - rollRad) + RollVerticalOffset(t, rollRad) + heightController.Value(t)) * Vector3.up;
 		}
 
 		public override void CreateGizmo(int mode, Action<CustomSegmentBase> OnDrag)
@@ -167,7 +167,7 @@ namespace VRacer.TrackEditor
 
 		private float AngleToOutTangent(float angle)
 		{
-			return 0f - Mathf.Tan(angle * 0.017453292f);
+			return 0f - Mathf.Tan(angle * Mathf.Deg2Rad);
 		}
 
 		private Vector3 EndPositionForGizmo()
@@ -178,10 +178,10 @@ namespace VRacer.TrackEditor
 			}
 			// This is the same radius as in LocalPosition. 2π * |angle| / 360 equals the angle in
 			// radians, and t is fixed at 1 to give the end point.
-			float num = data.length / (6.2831855f * Mathf.Abs(extraData.angle / 360f));
-			float num2 = Mathf.Sign(extraData.angle);
-			Vector3 vector = Quaternion.Euler(0f, extraData.angle * 1f, 0f) * Vector3.right;
-			return num2 * num * (Vector3.right - vector) + heightController.Value(1f) * Vector3.up;
+			float radius = data.length / ((Mathf.PI * 2f) * Mathf.Abs(extraData.angle / 360f));
+			float turnSign = Mathf.Sign(extraData.angle);
+			Vector3 rotatedRight = Quaternion.Euler(0f, extraData.angle * 1f, 0f) * Vector3.right;
+			return turnSign * radius * (Vector3.right - rotatedRight) + heightController.Value(1f) * Vector3.up;
 		}
 
 		private Vector3 EndPositionForHeightGizmo()
@@ -190,10 +190,10 @@ namespace VRacer.TrackEditor
 			{
 				return new Vector3(0f, 0f, data.length);
 			}
-			float num = data.length / (6.2831855f * Mathf.Abs(extraData.angle / 360f));
-			float num2 = Mathf.Sign(extraData.angle);
-			Vector3 vector = Quaternion.Euler(0f, extraData.angle * 1f, 0f) * Vector3.right;
-			return num2 * num * (Vector3.right - vector);
+			float radius = data.length / ((Mathf.PI * 2f) * Mathf.Abs(extraData.angle / 360f));
+			float turnSign = Mathf.Sign(extraData.angle);
+			Vector3 rotatedRight = Quaternion.Euler(0f, extraData.angle * 1f, 0f) * Vector3.right;
+			return turnSign * radius * (Vector3.right - rotatedRight);
 		}
 
 		private void OnRollGizmoDrag(BaseGizmo g, Vector3 position)
@@ -233,60 +233,60 @@ namespace VRacer.TrackEditor
 			}
 			else
 			{
-				float num = 0f;
-				float num2 = position.x;
-				float num3 = position.z;
+				float radius = 0f;
+				float x = position.x;
+				float z = position.z;
 				// If the point is level with or behind the start, no forward arc can reach it, so
 				// a half turn is used. The radius is half the sideways distance, with MinRadius as
 				// the floor. For example, x = 60 gives r = 30 and a length of about 94.2.
-				if (num3 <= 0f)
+				if (z <= 0f)
 				{
-					if (num2 > 0f)
+					if (x > 0f)
 					{
-						num = Mathf.Max(MinRadius, num2 / 2f);
-						data.length = num * 3.1415927f;
+						radius = Mathf.Max(MinRadius, x / 2f);
+						data.length = radius * Mathf.PI;
 						extraData.angle = 180f;
 					}
 					else
 					{
-						num = Mathf.Max(MinRadius, (0f - num2) / 2f);
-						data.length = num * 3.1415927f;
+						radius = Mathf.Max(MinRadius, (0f - x) / 2f);
+						data.length = radius * Mathf.PI;
 						extraData.angle = -180f;
 					}
 				}
 				else
 				{
-					if (num2 > 0f)
+					if (x > 0f)
 					{
 						// This radius gives a circle through the origin, tangent to +z, with its
 						// centre on the x axis, that passes through the point. For example, x = 20
 						// and z = 40 give (400 + 1600) / 40 = 50.
-						num = (num2 * num2 + num3 * num3) / (2f * num2);
+						radius = (x * x + z * z) / (2f * x);
 						// The turn angle is the angle at the centre between the start point and
 						// the drag point.
-						extraData.angle = Vector3.Angle(-Vector3.right, position - num * Vector3.right);
+						extraData.angle = Vector3.Angle(-Vector3.right, position - radius * Vector3.right);
 						// The angle comes from the unclamped radius. Only the length below uses
 						// the clamped value, so with a small radius the end no longer sits on the
 						// drag point.
-						if (num < MinRadius)
+						if (radius < MinRadius)
 						{
-							num = MinRadius;
+							radius = MinRadius;
 						}
 					}
 					else
 					{
 						// Mirror of the right turn. Since x is negative here, the negation keeps
 						// the radius positive.
-						num = (0f - (num2 * num2 + num3 * num3)) / (2f * num2);
-						extraData.angle = 0f - Vector3.Angle(Vector3.right, position + num * Vector3.right);
-						if (num < MinRadius)
+						radius = (0f - (x * x + z * z)) / (2f * x);
+						extraData.angle = 0f - Vector3.Angle(Vector3.right, position + radius * Vector3.right);
+						if (radius < MinRadius)
 						{
-							num = MinRadius;
+							radius = MinRadius;
 						}
 					}
 					// Arc length is the radius times the angle in radians. For example, r = 50 and
 					// 90 degrees give about 78.5.
-					data.length = num * (6.2831855f * Mathf.Abs(extraData.angle / 360f));
+					data.length = radius * ((Mathf.PI * 2f) * Mathf.Abs(extraData.angle / 360f));
 				}
 			}
 			Debug.Log("OnEndGizmoDrag " + data.length);
@@ -297,8 +297,8 @@ namespace VRacer.TrackEditor
 		{
 			ToSave toSave = new ToSave(data, extraData);
 			// extraData travels with the base settings, so Load can restore the curve angle too.
-			string data2 = Newtonsoft.Json.JsonConvert.SerializeObject((object)toSave);
-			return new SaveSegment(Type, data2);
+			string json = Newtonsoft.Json.JsonConvert.SerializeObject(toSave);
+			return new SaveSegment(Type, json);
 		}
 
 		public override void Load(SaveSegment d)
@@ -356,17 +356,17 @@ namespace VRacer.TrackEditor.Furniture
 
 		public void Transform(Vector3 vertex, out Vector3 offset, out Vector3 worldUpOffset, out float zOffsetOnTrack, out float side)
 		{
-			Vector3 rhs = localToWorldMatrix.MultiplyPoint3x4(vertex);
+			Vector3 transformedVertex = localToWorldMatrix.MultiplyPoint3x4(vertex);
 			// Maps the vertex's local z across objectLength onto the track span given by
 			// lengthOnTrack. A zero or negative length puts every vertex at the span start, which
 			// also avoids dividing by zero.
-			zOffsetOnTrack = ((objectLength > 0f) ? Mathf.Lerp(lengthOnTrack.x, lengthOnTrack.y, rhs.z / objectLength) : lengthOnTrack.x);
+			zOffsetOnTrack = ((objectLength > 0f) ? Mathf.Lerp(lengthOnTrack.x, lengthOnTrack.y, transformedVertex.z / objectLength) : lengthOnTrack.x);
 			// z has already become track distance, so it is cleared from the lateral displacement.
-			rhs.z = 0f;
+			transformedVertex.z = 0f;
 			// In WorldUpAxis mode the whole displacement goes to worldUpOffset and offset stays
 			// zero. Otherwise it follows the track frame.
-			offset = ((HeightMode == TrackHeightMode.WorldUpAxis) ? Vector3.zero : rhs);
-			worldUpOffset = ((HeightMode == TrackHeightMode.WorldUpAxis) ? rhs : Vector3.zero);
+			offset = ((HeightMode == TrackHeightMode.WorldUpAxis) ? Vector3.zero : transformedVertex);
+			worldUpOffset = ((HeightMode == TrackHeightMode.WorldUpAxis) ? transformedVertex : Vector3.zero);
 			if (sideDeformation != null)
 			{
 				offset.x += sideDeformation.Distance(zOffsetOnTrack);
@@ -380,11 +380,11 @@ namespace VRacer.TrackEditor.Furniture
 			{
 				foreach (Matrix4x4 position in duplicateObject.positions)
 				{
-					Transform obj = UnityEngine.Object.Instantiate(duplicateObject.template.gameObject).transform;
-					obj.parent = root;
-					obj.position = position.GetPosition();
-					obj.rotation = position.rotation;
-					obj.localScale = position.lossyScale;
+					Transform instance = UnityEngine.Object.Instantiate(duplicateObject.template.gameObject).transform;
+					instance.parent = root;
+					instance.position = position.GetPosition();
+					instance.rotation = position.rotation;
+					instance.localScale = position.lossyScale;
 				}
 			}
 		}
@@ -430,13 +430,13 @@ namespace VRacer.TrackEditor
 			switch (selected.config[Index])
 			{
 			case 0:
-				((TMP_Text)label).text = "";
+				label.text = "";
 				break;
 			case 1:
-				((TMP_Text)label).text = "TURBO";
+				label.text = "TURBO";
 				break;
 			case 2:
-				((TMP_Text)label).text = "WEAPON";
+				label.text = "WEAPON";
 				break;
 			}
 		}
@@ -525,14 +525,13 @@ namespace VRacer.TrackEditor
 
 		private void RefreshTrackLooped()
 		{
-			Selectable[] array = togglesActiveWhenTrackLooped;
-			foreach (Selectable obj in array)
+			foreach (Selectable selectable in togglesActiveWhenTrackLooped)
 			{
-				obj.interactable = editor.TrackLooped;
+				selectable.interactable = editor.TrackLooped;
 				// On toggles, child 0 is shown only while the track is not looped.
-				if (obj is Toggle)
+				if (selectable is Toggle)
 				{
-					((Component)((Component)obj).transform.GetChild(0)).gameObject.SetActive(!editor.TrackLooped);
+					selectable.transform.GetChild(0).gameObject.SetActive(!editor.TrackLooped);
 				}
 			}
 		}
@@ -787,7 +786,7 @@ namespace VRacer.TrackEditor
 		{
 			// A click on empty space selects the segment nearest the click, if one is found.
 			JMonoSingleton<SequenceEditor>.Instance.FindNearestPickupPosition(position, out var segment, out var _, out var _, out var _);
-			if ((bool)segment)
+			if (segment)
 			{
 				JMonoSingleton<SequenceEditor>.Instance.Selected = segment;
 			}
@@ -889,23 +888,23 @@ namespace VRacer.TrackEditor
 		{
 			// Destroy only takes effect at the end of the frame. Unparenting first makes
 			// childCount drop at once, so the loop ends.
-			while (((Component)pickupButton).transform.parent.childCount > _selectedPickup.config.Count)
+			while (pickupButton.transform.parent.childCount > _selectedPickup.config.Count)
 			{
 				// The excess child removed is always the first one past config.Count, so the
 				// remaining buttons keep their indices.
-				Transform child = ((Component)pickupButton).transform.parent.GetChild(_selectedPickup.config.Count);
+				Transform child = pickupButton.transform.parent.GetChild(_selectedPickup.config.Count);
 				child.SetParent(null);
-				UnityEngine.Object.Destroy(((Component)child).gameObject);
+				UnityEngine.Object.Destroy(child.gameObject);
 			}
-			while (((Component)pickupButton).transform.parent.childCount < _selectedPickup.config.Count)
+			while (pickupButton.transform.parent.childCount < _selectedPickup.config.Count)
 			{
-				UnityEngine.Object.Instantiate(pickupButton, ((Component)pickupButton).transform.parent);
+				UnityEngine.Object.Instantiate(pickupButton, pickupButton.transform.parent);
 			}
-			for (int i = 0; i < ((Component)pickupButton).transform.parent.childCount; i++)
+			for (int i = 0; i < pickupButton.transform.parent.childCount; i++)
 			{
-				UIPickupButton component = ((Component)((Component)pickupButton).transform.parent.GetChild(i)).GetComponent<UIPickupButton>();
-				component.selected = _selectedPickup;
-				component.Refresh();
+				UIPickupButton button = pickupButton.transform.parent.GetChild(i).GetComponent<UIPickupButton>();
+				button.selected = _selectedPickup;
+				button.Refresh();
 			}
 		}
 
@@ -913,17 +912,16 @@ namespace VRacer.TrackEditor
 		{
 			if (_selectedPickup != null)
 			{
-				List<CustomSegmentBase> segments = JMonoSingleton<SequenceEditor>.Instance.Segments;
-				foreach (CustomSegmentBase customSegmentBase in segments)
+				foreach (CustomSegmentBase segment in JMonoSingleton<SequenceEditor>.Instance.Segments)
 				{
-					if (customSegmentBase.data.pickups != null && customSegmentBase.data.pickups.Contains(_selectedPickup))
+					if (segment.data.pickups != null && segment.data.pickups.Contains(_selectedPickup))
 					{
-						customSegmentBase.data.pickups.Remove(_selectedPickup);
-						if (customSegmentBase.data.pickups.Count == 0)
+						segment.data.pickups.Remove(_selectedPickup);
+						if (segment.data.pickups.Count == 0)
 						{
 							// An emptied pickup list goes back to null, matching segments that
 							// never had pickups.
-							customSegmentBase.data.pickups = null;
+							segment.data.pickups = null;
 						}
 					}
 				}
@@ -935,7 +933,7 @@ namespace VRacer.TrackEditor
 		private void OnTriggerNoSelectedPickup(Vector3 position)
 		{
 			JMonoSingleton<SequenceEditor>.Instance.FindNearestPickupPosition(position, out var segment, out var idx, out var _, out var _);
-			if ((bool)segment)
+			if (segment)
 			{
 				// Undo is recorded before the segment's pickup list changes.
 				JMonoSingleton<SequenceEditor>.Instance.RecordUndo();
@@ -961,7 +959,7 @@ namespace VRacer.TrackEditor
 
 		private void OnEnable()
 		{
-			((TMP_Text)tip).text = UIMainController.Instance.Localize("trackeditor.*publishTip".Replace("*", JMonoSingleton<SequenceEditor>.Instance.IsPublished ? "re" : ""), base.gameObject);
+			tip.text = UIMainController.Instance.Localize("trackeditor.*publishTip".Replace("*", JMonoSingleton<SequenceEditor>.Instance.IsPublished ? "re" : ""), base.gameObject);
 		}
 
 		public void Publish()
