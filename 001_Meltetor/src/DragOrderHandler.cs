@@ -70,22 +70,22 @@ public class DragOrderHandler : MonoBehaviour, IPointerDownHandler, IBeginDragHa
         {
             return;
         }
-        float num = _thisItem.transform.parent.InverseTransformPoint(worldPosition).y - pressPosition.y;
-        float num2 = _initialPosition.y + num;
+        float offset = _thisItem.transform.parent.InverseTransformPoint(worldPosition).y - pressPosition.y;
+        float targetY = _initialPosition.y + offset;
         // Keeps the row between the top (0) and the bottom (-viewportHeight) of the viewport.
-        if (num2 > 0f)
+        if (targetY > 0f)
         {
-            num -= num2;
+            offset -= targetY;
         }
-        if (num2 < 0f - _viewportHeight)
+        if (targetY < 0f - _viewportHeight)
         {
-            num += (0f - _viewportHeight) - num2;
+            offset += (0f - _viewportHeight) - targetY;
         }
-        _thisItem.localPosition = _initialPosition + num * Vector3.up;
+        _thisItem.localPosition = _initialPosition + offset * Vector3.up;
         // Dragging up lowers the index. For example, index 3, pitch 50 and an offset of +120 give
         // 3 - 2.4, which rounds to 1. The limits leave endListDiscard slots at the end and
         // startListDiscard at the start.
-        _ghost.transform.SetSiblingIndex(Mathf.Clamp(Mathf.RoundToInt((float)_originalIndex - num / _verticalSize), startListDiscard, _ghost.transform.parent.childCount - 1 - endListDiscard));
+        _ghost.transform.SetSiblingIndex(Mathf.Clamp(Mathf.RoundToInt(_originalIndex - offset / _verticalSize), startListDiscard, _ghost.transform.parent.childCount - 1 - endListDiscard));
     }
 
     public void OnEndDrag(PointerEventData eventData)
