@@ -81,17 +81,17 @@ public class VRController : JMonoBehaviour
 		{
 			// Untracked or missing nodes count as inactive; if a node appears more than once, the
 			// last entry wins.
-			bool result = false;
-			List<XRNodeState> list = new List<XRNodeState>();
-			InputTracking.GetNodeStates(list);
-			foreach (XRNodeState item in list)
+			bool isTracked = false;
+			List<XRNodeState> nodeStates = new List<XRNodeState>();
+			InputTracking.GetNodeStates(nodeStates);
+			foreach (XRNodeState nodeState in nodeStates)
 			{
-				if (item.nodeType == node)
+				if (nodeState.nodeType == node)
 				{
-					result = item.tracked;
+					isTracked = nodeState.tracked;
 				}
 			}
-			return result;
+			return isTracked;
 		}
 	}
 
@@ -107,9 +107,9 @@ public class VRController : JMonoBehaviour
 			// right.
 			if (_controllers.Length == 2 && _controllers[0].node == XRNode.RightHand)
 			{
-				VRController vRController = _controllers[0];
+				VRController rightHandController = _controllers[0];
 				_controllers[0] = _controllers[1];
-				_controllers[1] = vRController;
+				_controllers[1] = rightHandController;
 			}
 			ShowControllers = false;
 			JMonoSingleton<VRControllerInput>.Instance.CanChangeController = true;
@@ -187,12 +187,12 @@ public class VRController : JMonoBehaviour
 	{
 		// A file in persistent data wins over one in the data folder; only the file existing
 		// matters, not its content.
-		string text = Application.persistentDataPath + "/" + file + ".txt";
-		if (!File.Exists(text))
+		string path = Application.persistentDataPath + "/" + file + ".txt";
+		if (!File.Exists(path))
 		{
-			text = AssetLocator.ResolvePath("$data/" + file + ".txt");
+			path = AssetLocator.ResolvePath("$data/" + file + ".txt");
 		}
-		if (File.Exists(text))
+		if (File.Exists(path))
 		{
 			Debug.Log("Forcing controller mode to: " + mode.ToString());
 			CurrentMode = mode;
@@ -230,21 +230,19 @@ public class VRController : JMonoBehaviour
 			}
 			if (_controllers != null)
 			{
-				VRController[] controllers = _controllers;
-				foreach (VRController vRController in controllers)
+				foreach (VRController controller in _controllers)
 				{
-					if (vRController.Model != null)
+					if (controller.Model != null)
 					{
 						// Models never show when VR is off, whatever the value.
-						vRController.Model.SetActive(value && JMonoSingleton<VRMeltetorHelper>.Instance.IsVREnabled);
+						controller.Model.SetActive(value && JMonoSingleton<VRMeltetorHelper>.Instance.IsVREnabled);
 						// neverShowControllers keeps the models active but turns their mesh
 						// renderers off.
 						if (!neverShowControllers)
 						{
 							continue;
 						}
-						MeshRenderer[] componentsInChildren = vRController.Model.GetComponentsInChildren<MeshRenderer>();
-						foreach (MeshRenderer meshRenderer in componentsInChildren)
+						foreach (MeshRenderer meshRenderer in controller.Model.GetComponentsInChildren<MeshRenderer>())
 						{
 							meshRenderer.enabled = false;
 						}
@@ -281,7 +279,7 @@ public class VRController : JMonoBehaviour
 	{
 		get
 		{
-			int num = 0;
+			int count = 0;
 			if (_controllers == null)
 			{
 				return 0;
@@ -290,10 +288,10 @@ public class VRController : JMonoBehaviour
 			{
 				if (_controllers[i].IsActive)
 				{
-					num++;
+					count++;
 				}
 			}
-			return num;
+			return count;
 		}
 	}
 
@@ -303,10 +301,9 @@ public class VRController : JMonoBehaviour
 	/// </summary>
 	public static void HidePermanently()
 	{
-		VRController[] controllers = Controllers;
-		foreach (VRController vRController in controllers)
+		foreach (VRController controller in Controllers)
 		{
-			SetTransparentLayer(vRController.transform);
+			SetTransparentLayer(controller.transform);
 		}
 	}
 
