@@ -24,11 +24,11 @@ namespace Meltetor
                 var n = Instantiate(digit, digit.transform.parent);
                 // Copied per iteration so each listener keeps its own digit rather than the shared
                 // loop index.
-                int num = numbers[i];
-                n.GetComponentInChildren<TextMeshProUGUI>().text = num >= 0 ? num.ToString() : "<";
+                int keyValue = numbers[i];
+                n.GetComponentInChildren<TextMeshProUGUI>().text = keyValue >= 0 ? keyValue.ToString() : "<";
                 n.GetComponent<Button>().onClick.AddListener(() =>
                 {
-                    this.SetCode(num);
+                    this.SetCode(keyValue);
                 });
             }
 
