@@ -19,9 +19,9 @@ public class UnitTestSuperSampling : MonoBehaviour
 		scale = XRSettings.eyeTextureResolutionScale;
 		res = XRSettings.eyeTextureHeight;
 		// Example: factor 1 targets 1600; factor 2 targets round(2262.7) = 2263.
-		float num = Mathf.RoundToInt(1600f * Mathf.Sqrt(factor));
+		float targetHeight = Mathf.RoundToInt(1600f * Mathf.Sqrt(factor));
 		// Rescales relative to the current height, so the height converges on the target; a zero
 		// eye height would divide by zero.
-		XRSettings.eyeTextureResolutionScale = XRSettings.eyeTextureResolutionScale * num / (float)XRSettings.eyeTextureHeight;
+		XRSettings.eyeTextureResolutionScale = XRSettings.eyeTextureResolutionScale * targetHeight / XRSettings.eyeTextureHeight;
 	}
 }
