@@ -36,12 +36,12 @@ public class GlowShape : MonoBehaviour
 				_points.Clear();
 			}
 			_points.AddRange(points);
-			Vector2 vector = new Vector2(-1f, 1f);
+			Vector2 mirror = new Vector2(-1f, 1f);
 			// Mirrored copies are added in reverse so the ring stays closed. Example: (1,0),(1,1)
 			// gives (1,0),(1,1),(-1,1),(-1,0).
-			for (int num = points.Count - 1; num >= 0; num--)
+			for (int i = points.Count - 1; i >= 0; i--)
 			{
-				_points.Add(Vector2.Scale(vector, points[num]));
+				_points.Add(Vector2.Scale(mirror, points[i]));
 			}
 			return _points;
 		}
@@ -58,7 +58,7 @@ public class GlowShape : MonoBehaviour
 			center += points[i];
 			Gizmos.DrawLine(points[i], points[(i + 1) % points.Count]);
 		}
-		center /= (float)points.Count;
+		center /= points.Count;
 		if (points.Count >= 3)
 		{
 			Vector3 normal = Vector3.Cross(points[1] - points[0], points[2] - points[1]).normalized;
