@@ -18,9 +18,9 @@ public class UnitTestLineDrawer : JMonoSingleton<UnitTestLineDrawer>
 
 		public Line(List<Vector3> p, Color c)
 		{
-			foreach (Vector3 item in p)
+			foreach (Vector3 point in p)
 			{
-				points.Add(item);
+				points.Add(point);
 			}
 			color = c;
 		}
@@ -37,15 +37,15 @@ public class UnitTestLineDrawer : JMonoSingleton<UnitTestLineDrawer>
 
 		public float Length()
 		{
-			float num = 0f;
+			float length = 0f;
 			// Reads points[0], so a line with no points throws here.
-			Vector3 b = points[0];
+			Vector3 previous = points[0];
 			for (int i = 1; i < points.Count; i++)
 			{
-				num += (b - points[i]).magnitude;
-				b = points[i];
+				length += (previous - points[i]).magnitude;
+				previous = points[i];
 			}
-			return num;
+			return length;
 		}
 	}
 
@@ -66,18 +66,18 @@ public class UnitTestLineDrawer : JMonoSingleton<UnitTestLineDrawer>
 
 	private void OnDrawGizmos()
 	{
-		foreach (Line item in linesToDraw)
+		foreach (Line line in linesToDraw)
 		{
-			item.Draw();
+			line.Draw();
 		}
 	}
 
 	[ContextMenu("Dump Length")]
 	public void DumpLength()
 	{
-		foreach (Line item in linesToDraw)
+		foreach (Line line in linesToDraw)
 		{
-			Debug.Log(item.Length());
+			Debug.Log(line.Length());
 		}
 	}
 }
