@@ -163,11 +163,11 @@ public class PhotoFxColorGrading : PhotoFxBase
 				// centre, divided by half the box size, is below 1 on every axis. A local volume
 				// must have a BoxCollider.
 				var box = v.GetComponent<BoxCollider>();
-				var vector3 = box.transform.InverseTransformPoint(Globals.Camera.transform.position) - box.center;
-				vector3.x = 2 * Mathf.Abs(vector3.x / box.size.x);
-				vector3.y = 2 * Mathf.Abs(vector3.y / box.size.y);
-				vector3.z = 2 * Mathf.Abs(vector3.z / box.size.z);
-				if (!(Mathf.Max(vector3.x, vector3.y, vector3.z) < 1))
+				var relative = box.transform.InverseTransformPoint(Globals.Camera.transform.position) - box.center;
+				relative.x = 2 * Mathf.Abs(relative.x / box.size.x);
+				relative.y = 2 * Mathf.Abs(relative.y / box.size.y);
+				relative.z = 2 * Mathf.Abs(relative.z / box.size.z);
+				if (!(Mathf.Max(relative.x, relative.y, relative.z) < 1))
 				{
 					continue;
 				}		
