@@ -220,14 +220,14 @@ public class OpponentManager : JMonoSingleton<OpponentManager>
 		}
 		// Sorts descending by full progress, so index 0 is the leader.
 		_ranking.Sort((Opponent x, Opponent y) => y.bike.progress.Full.CompareTo(x.bike.progress.Full));
-		int num = 1;
+		int nextRank = 1;
 		for (int j = 0; j < _ranking.Count; j++)
 		{
 			if (_ranking[j].bike.Visible)
 			{
 				// Ranks are counted over visible bikes only, so hidden entries leave no gaps;
 				// hidden multiplayer bikes get 1000.
-				_ranking[j].rankInRace = num++;
+				_ranking[j].rankInRace = nextRank++;
 			}
 			else if (Globals.GameType == GameType.MultiPlayer)
 			{
@@ -289,16 +289,16 @@ public class OpponentManager : JMonoSingleton<OpponentManager>
 		}
 		if (_raceStarted)
 		{
-			foreach (BikeEngine activeBike2 in _activeBikes)
+			foreach (BikeEngine activeBike in _activeBikes)
 			{
-				activeBike2.WallCollision();
+				activeBike.WallCollision();
 			}
 			// Walls are resolved first, then the capsules push each other apart, then moves are
 			// applied; this order keeps bikes from being moved into overlaps.
 			VRacer.Bike.CapsuleMover.Depenetrate(_collisionCandidates);
-			foreach (BikeEngine activeBike3 in _activeBikes)
+			foreach (BikeEngine activeBike in _activeBikes)
 			{
-				activeBike3.DoMove();
+				activeBike.DoMove();
 			}
 		}
 		else
@@ -315,10 +315,10 @@ public class OpponentManager : JMonoSingleton<OpponentManager>
 		{
 			for (int j = 0; j < _raceOpponents.Count; j++)
 			{
-				BikeEngine bike2 = _raceOpponents[j].bike;
-				if (!(bike2 == null) && bike2.gameObject.activeInHierarchy && bike2.currentType == BikeEngine.BikeType.Replay && _raceOpponents[j].EndOfAnimation)
+				BikeEngine bike = _raceOpponents[j].bike;
+				if (!(bike == null) && bike.gameObject.activeInHierarchy && bike.currentType == BikeEngine.BikeType.Replay && _raceOpponents[j].EndOfAnimation)
 				{
-					bike2.GetComponent<BikeFade>().EndOfRaceFade(null);
+					bike.GetComponent<BikeFade>().EndOfRaceFade(null);
 				}
 			}
 		}
@@ -361,31 +361,31 @@ public class OpponentManager : JMonoSingleton<OpponentManager>
 			{
 				continue;
 			}
-			float num = Mathf.Abs(opponent.bike.BankAmount) * (difficulty.bankSpeedUp + Globals.Track.bankSpeedUp);
+			float bankBoost = Mathf.Abs(opponent.bike.BankAmount) * (difficulty.bankSpeedUp + Globals.Track.bankSpeedUp);
 			// Spreads opponents by index: with disparity 0.2 and five entries, opponent 3 is
 			// slowed by (2*0.2*5)/4 = 0.5.
 			float t = (j - 1) * difficulty.disparity * 5f / (RaceOpponents.Count - 1);
-			float num2 = Track.currentTrack.TrackInfo.EvaluateDistance(opponent, _leader);
+			float distanceToLeader = Track.currentTrack.TrackInfo.EvaluateDistance(opponent, _leader);
 			float globalSpeed = difficulty.globalSpeed;
-			if (num2 < difficulty.rangeAroundPlayer.z && num2 > difficulty.rangeAroundPlayer.y)
+			if (distanceToLeader < difficulty.rangeAroundPlayer.z && distanceToLeader > difficulty.rangeAroundPlayer.y)
 			{
 				opponent.bike.AI._aiSpeedFactor = globalSpeed;
 				// Inside the band the target speed blends in between 5 and 10 seconds of race
 				// time, so the start is at factor 1.
 				opponent.bike.AI._aiSpeedFactor = Mathf.Lerp(1f, opponent.bike.AI._aiSpeedFactor, Mathf.Clamp01((JMonoSingleton<TimeManager>.Instance.CurrentRaceTime - 5f) / 5f));
 			}
-			else if (num2 >= difficulty.rangeAroundPlayer.z)
+			else if (distanceToLeader >= difficulty.rangeAroundPlayer.z)
 			{
 				// Ahead past z, speed rises by up to adaptation.y as the gap approaches w.
-				opponent.bike.AI._aiSpeedFactor = Mathf.Lerp(globalSpeed, globalSpeed + difficulty.adaptation.y, Mathf.Clamp01((num2 - difficulty.rangeAroundPlayer.z) / (difficulty.rangeAroundPlayer.w - difficulty.rangeAroundPlayer.z)));
+				opponent.bike.AI._aiSpeedFactor = Mathf.Lerp(globalSpeed, globalSpeed + difficulty.adaptation.y, Mathf.Clamp01((distanceToLeader - difficulty.rangeAroundPlayer.z) / (difficulty.rangeAroundPlayer.w - difficulty.rangeAroundPlayer.z)));
 			}
 			else
 			{
 				// Behind y, speed moves toward globalSpeed plus adaptation.x as the gap nears x.
-				opponent.bike.AI._aiSpeedFactor = Mathf.Lerp(globalSpeed + difficulty.adaptation.x, globalSpeed, Mathf.Clamp01((num2 - difficulty.rangeAroundPlayer.x) / (difficulty.rangeAroundPlayer.y - difficulty.rangeAroundPlayer.x)));
+				opponent.bike.AI._aiSpeedFactor = Mathf.Lerp(globalSpeed + difficulty.adaptation.x, globalSpeed, Mathf.Clamp01((distanceToLeader - difficulty.rangeAroundPlayer.x) / (difficulty.rangeAroundPlayer.y - difficulty.rangeAroundPlayer.x)));
 			}
 			// Banking adds speed, and the index spread subtracts it.
-			opponent.bike.AI._aiSpeedFactor += num - t;
+			opponent.bike.AI._aiSpeedFactor += bankBoost - t;
 		}
 	}
 
@@ -417,12 +417,12 @@ public class OpponentManager : JMonoSingleton<OpponentManager>
 	{
 		if (Globals.GameType == GameType.MultiPlayer)
 		{
-			int num = 1;
+			int nextRank = 1;
 			foreach (Opponent raceOpponent in _raceOpponents)
 			{
 				if (raceOpponent.bike.Visible)
 				{
-					raceOpponent.rankInRace = num++;
+					raceOpponent.rankInRace = nextRank++;
 				}
 			}
 		}
@@ -450,24 +450,24 @@ public class OpponentManager : JMonoSingleton<OpponentManager>
 
 	public Opponent GetNearest(Vector3 position, float radius)
 	{
-		float num = radius * radius;
-		List<Opponent> list = ((_replayManager.ReplayOpponents.Count > 0) ? _replayManager.ReplayOpponents : _raceOpponents);
-		Opponent result = null;
-		for (int i = 0; i < list.Count; i++)
+		float bestSqrDistance = radius * radius;
+		List<Opponent> opponents = ((_replayManager.ReplayOpponents.Count > 0) ? _replayManager.ReplayOpponents : _raceOpponents);
+		Opponent nearest = null;
+		for (int i = 0; i < opponents.Count; i++)
 		{
-			if (!(list[i].bike == null))
+			if (!(opponents[i].bike == null))
 			{
 				// Local X counts fully while Y and Z count at half weight, so the search favours
 				// points along those axes.
-				float sqrMagnitude = Vector3.Scale(new Vector3(1f, 0.5f, 0.5f), list[i].bike.transform.InverseTransformPoint(position)).sqrMagnitude;
-				if (sqrMagnitude < num)
+				float sqrMagnitude = Vector3.Scale(new Vector3(1f, 0.5f, 0.5f), opponents[i].bike.transform.InverseTransformPoint(position)).sqrMagnitude;
+				if (sqrMagnitude < bestSqrDistance)
 				{
-					num = sqrMagnitude;
-					result = list[i];
+					bestSqrDistance = sqrMagnitude;
+					nearest = opponents[i];
 				}
 			}
 		}
-		return result;
+		return nearest;
 	}
 
 	public void MultiplayerStopRace()
@@ -501,13 +501,13 @@ public class OpponentManager : JMonoSingleton<OpponentManager>
 
 	public Opponent AddRaceOpponent(string user, BikeSkin skin, BikeAnimationController data, Vector3 position, Quaternion rotation, BikeEngine.BikeType type)
 	{
-		string text = user;
+		string opponentName = user;
 		if (Globals.OpponentsAreAI)
 		{
 			// AI names and skins cycle by opponent index, skipping the player slot.
-			text = opponentNames[Mathf.Max(0, _raceOpponents.Count - 1) % opponentNames.Length];
+			opponentName = opponentNames[Mathf.Max(0, _raceOpponents.Count - 1) % opponentNames.Length];
 		}
-		Opponent opponent = new Opponent(text, useLocalMark: false, data, position, rotation);
+		Opponent opponent = new Opponent(opponentName, useLocalMark: false, data, position, rotation);
 		opponent.type = type;
 		if (skin != null)
 		{
@@ -556,19 +556,19 @@ public class OpponentManager : JMonoSingleton<OpponentManager>
 			_ranking.Add(raceOpponent);
 		}
 		_raceStarted = true;
-		foreach (Opponent raceOpponent2 in _raceOpponents)
+		foreach (Opponent raceOpponent in _raceOpponents)
 		{
-			if (raceOpponent2.bike.Visible)
+			if (raceOpponent.bike.Visible)
 			{
 				if (Globals.GameType == GameType.MultiPlayer)
 				{
-					raceOpponent2.bike.progress.Init(Globals.Track.TrackInfo.Count, Globals.GameContext.lapCount, new List<float>());
+					raceOpponent.bike.progress.Init(Globals.Track.TrackInfo.Count, Globals.GameContext.lapCount, new List<float>());
 				}
 				else
 				{
-					raceOpponent2.bike.progress.Reset();
+					raceOpponent.bike.progress.Reset();
 				}
-				raceOpponent2.bike.CurrentMode = SpeedMode.Running;
+				raceOpponent.bike.CurrentMode = SpeedMode.Running;
 			}
 		}
 	}
