@@ -74,19 +74,19 @@ public class NeonDrone : ReplayItem
 		_currentSine += BikeAnimationController.ScaledfixedDeltaTime;
 		// The cosine term runs 0..1, so the drone swings between progressAheadOfBike.x and .y
 		// segments ahead, with a period of 2π·forwardSineTime.
-		float num = Mathf.Lerp(progressAheadOfBike.x, progressAheadOfBike.y, 0.5f + 0.5f * Mathf.Cos(_currentSine / forwardSineTime));
+		float segmentsAhead = Mathf.Lerp(progressAheadOfBike.x, progressAheadOfBike.y, 0.5f + 0.5f * Mathf.Cos(_currentSine / forwardSineTime));
 		// Normalised to lap fraction and wrapped. With 100 segments, progress 95 and 10 ahead
 		// gives 105/100 % 1 = 0.05, just past the lap line.
-		float num2 = (_bike.progress.ProgressOnLapInSegments + num) / (float)Track.currentTrack.TrackInfo.Count % 1f;
+		float lapFraction = (_bike.progress.ProgressOnLapInSegments + segmentsAhead) / Track.currentTrack.TrackInfo.Count % 1f;
 		// The lateral parameter stays within 0.1..0.9 of the track width.
-		Track.currentTrack.TrackInfo.Position(num2, out var point, out var forward, 0.5f + 0.4f * Mathf.Cos((_currentSine + sineOffset) / sideSineTime));
-		Vector3 vector = point + height * Track.currentTrack.TrackInfo.GetUp(num2);
+		Track.currentTrack.TrackInfo.Position(lapFraction, out var point, out var forward, 0.5f + 0.4f * Mathf.Cos((_currentSine + sineOffset) / sideSineTime));
+		Vector3 targetPosition = point + height * Track.currentTrack.TrackInfo.GetUp(lapFraction);
 		// LookAt on a near-zero move would give an unstable facing, so rotation is kept until the
 		// drone moves.
-		if ((vector - base.transform.position).sqrMagnitude > 1E-05f)
+		if ((targetPosition - base.transform.position).sqrMagnitude > 1E-05f)
 		{
-			base.transform.LookAt(vector);
+			base.transform.LookAt(targetPosition);
 		}
-		base.transform.position = vector;
+		base.transform.position = targetPosition;
 	}
 }
