@@ -36,7 +36,7 @@ namespace VRacer.UI.View {
             // This needs a UISimpleLeaderboardController in a parent when deltaTime is set,
             // because its BestTime is read below; found even when a reply fills a list already
             // hidden.
-            var list = GetComponentInParent<UISimpleLeaderboardController>(true);
+            var leaderboard = GetComponentInParent<UISimpleLeaderboardController>(true);
      
             // The user's own row takes priority over the odd and even colouring.
             Color col = item.id == JServices.Get<INodeServer>().UserId ? cUser : item.rank%2==1?cOdd:cEven;
@@ -45,7 +45,7 @@ namespace VRacer.UI.View {
 
             if (deltaTime) {
                 // The delta is measured against the first displayed entry.
-                deltaTime.text = Timer.DisplayDeltaTime(item.Time - list.BestTime);
+                deltaTime.text = Timer.DisplayDeltaTime(item.Time - leaderboard.BestTime);
             }
         }
 
