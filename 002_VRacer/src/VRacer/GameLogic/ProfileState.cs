@@ -68,8 +68,8 @@ namespace VRacer.GameLogic
 
             for (int i = 0; i < detail.childCount; i++)
             {
-                TextMeshProUGUI text = detail.GetChild(i).GetComponent<TextMeshProUGUI>();
-                text.text = Globals.Profile.AchievementsToDisplay.Display(i);
+                TextMeshProUGUI label = detail.GetChild(i).GetComponent<TextMeshProUGUI>();
+                label.text = Globals.Profile.AchievementsToDisplay.Display(i);
             }
 
             foreach (var n in profileName)
@@ -107,8 +107,8 @@ namespace VRacer.GameLogic
             // same index.
             var i = tabs.childCount;
             var t = Instantiate(tabTemplate, tabs);
-            Meltetor.UI.LocalizedText text = t.GetComponentInChildren<Meltetor.UI.LocalizedText>();
-            text.key = label;
+            Meltetor.UI.LocalizedText localizedText = t.GetComponentInChildren<Meltetor.UI.LocalizedText>();
+            localizedText.key = label;
             // Only the toggle being switched on fires, so a panel switch happens once per
             // selection.
             t.onValueChanged.AddListener(x => { if (x) callback(i); });
