@@ -39,29 +39,29 @@ namespace VRacer.UI.View
                 LocalizedText.SetTextKey(content.gameObject, ctx.text);
 
             // Both buttons need a TextMeshPro label child, even in modes that hide one of them.
-            TMPro.TextMeshProUGUI t0 = okButton.GetComponentInChildren<TMPro.TextMeshProUGUI>();
-            TMPro.TextMeshProUGUI t1 = cancelButton.GetComponentInChildren<TMPro.TextMeshProUGUI>();
+            TMPro.TextMeshProUGUI okLabel = okButton.GetComponentInChildren<TMPro.TextMeshProUGUI>();
+            TMPro.TextMeshProUGUI cancelLabel = cancelButton.GetComponentInChildren<TMPro.TextMeshProUGUI>();
 
             switch (ctx.mode)
             {
                 case PopupContext.Mode.OK:
                     cancelButton.gameObject.SetActive(false);
-                    LocalizedText.SetTextKey(t0.gameObject, "ok");
+                    LocalizedText.SetTextKey(okLabel.gameObject, "ok");
                     break;
 
                 case PopupContext.Mode.OKCancel:
-                    LocalizedText.SetTextKey(t0.gameObject, "ok");
-                    LocalizedText.SetTextKey(t1.gameObject, "cancel");
+                    LocalizedText.SetTextKey(okLabel.gameObject, "ok");
+                    LocalizedText.SetTextKey(cancelLabel.gameObject, "cancel");
                     break;
 
                 case PopupContext.Mode.YesNo:
-                    LocalizedText.SetTextKey(t0.gameObject, "yes");
-                    LocalizedText.SetTextKey(t1.gameObject, "no");
+                    LocalizedText.SetTextKey(okLabel.gameObject, "yes");
+                    LocalizedText.SetTextKey(cancelLabel.gameObject, "no");
                     break;
 
                 case PopupContext.Mode.Cancel:
                     okButton.gameObject.SetActive(false);
-                    LocalizedText.SetTextKey(t1.gameObject, "cancel");
+                    LocalizedText.SetTextKey(cancelLabel.gameObject, "cancel");
                     break;
             }
 
