@@ -82,13 +82,13 @@ namespace VRacer.UI.View
 		            // Self-links are skipped because a zero-length line has no direction.
 		            if (level != g.Node.uid)
 		            {
-			            foreach (var g2 in _garbage)
+			            foreach (var target in _garbage)
 			            {
-				            if (g2.Node.uid == level)
+				            if (target.Node.uid == level)
 				            {
 					            var l = Instantiate(link, container);
 					            l.transform.localPosition = g.transform.localPosition;
-					            var v = g2.transform.localPosition - l.transform.localPosition;
+					            var v = target.transform.localPosition - l.transform.localPosition;
 					            l.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, v.magnitude);
 					            // Atan2(y, x) returns an angle over the full circle, and the
 					            // line is anchored at the source node, so a link pointing leftward
@@ -100,7 +100,7 @@ namespace VRacer.UI.View
 					            _garbageLinks.Add(l.gameObject);
 					            // A link takes the unlocked color when its target event is
 					            // unlocked.
-					            if (g2.Node.Unlocked) l.GetComponent<Image>().color = unlockedLinkColor;
+					            if (target.Node.Unlocked) l.GetComponent<Image>().color = unlockedLinkColor;
 				            }
 			            }
 		            }
