@@ -78,13 +78,13 @@ namespace VRacer.UI.View
 
             if (_hideInEditor)
             {
-                Transform tmp = transform;
-                while (tmp.parent != null)
+                Transform ancestor = transform;
+                while (ancestor.parent != null)
                 {
-                    tmp = tmp.parent;
-                    if (tmp.parent.GetComponent<Canvas>() != null)
+                    ancestor = ancestor.parent;
+                    if (ancestor.parent.GetComponent<Canvas>() != null)
                     {
-                        tmp.gameObject.SetActive(false);
+                        ancestor.gameObject.SetActive(false);
                         return;
                     }
                 }
@@ -186,17 +186,17 @@ namespace VRacer.UI.View
 
             // The camera only provides its matrices; the mesh is drawn by a command buffer
             // straight into the texture, and the camera is destroyed afterwards.
-            CommandBuffer cd = new CommandBuffer();
-            cd.SetRenderTarget(renderTexture);
-            cd.SetViewProjectionMatrices(camera.worldToCameraMatrix, camera.projectionMatrix);
+            CommandBuffer commandBuffer = new CommandBuffer();
+            commandBuffer.SetRenderTarget(renderTexture);
+            commandBuffer.SetViewProjectionMatrices(camera.worldToCameraMatrix, camera.projectionMatrix);
 
             camera.targetTexture = null;
 
-            cd.DrawMesh(model.GetComponent<MeshFilter>().sharedMesh, model.transform.localToWorldMatrix,
+            commandBuffer.DrawMesh(model.GetComponent<MeshFilter>().sharedMesh, model.transform.localToWorldMatrix,
                 minimapMaterial,
                 0, 0);
 
-            Graphics.ExecuteCommandBuffer(cd);
+            Graphics.ExecuteCommandBuffer(commandBuffer);
             DestroyImmediate(camera.gameObject);
 
             return renderTexture;
