@@ -86,7 +86,7 @@ namespace VRacer.GameLogic
                 Globals.RaceResults = new RaceEntry(Globals.GameContext);
                 // The final time is in milliseconds; it is divided by 1000 further down to get
                 // seconds in race.
-                Globals.RaceResults.time = (int)JMonoSingleton<TimeManager>.Instance.FinalTimeInt;
+                Globals.RaceResults.time = JMonoSingleton<TimeManager>.Instance.FinalTimeInt;
 
                 if(debugEndRace)
                 {
