@@ -595,13 +595,13 @@ namespace VRacer.DataModel
 
         public void Log()
         {
-            string list = "Profile for " + name + ":\n";
-            list += raceHistory.entries.Count + " entries, credits=" + raceHistory.credits + " xp=" + raceHistory.xp + "\npurchased=";
+            string summary = "Profile for " + name + ":\n";
+            summary += raceHistory.entries.Count + " entries, credits=" + raceHistory.credits + " xp=" + raceHistory.xp + "\npurchased=";
             foreach (int p in purchased)
             {
-                list += p + ",";
+                summary += p + ",";
             }
-            Debug.Log(list);
+            Debug.Log(summary);
         }
     }
 }
