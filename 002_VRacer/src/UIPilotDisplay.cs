@@ -141,7 +141,7 @@ public class UIPilotDisplay : JMonoBehaviour
         var inst = _bikeFade.InstantiateModel(transform);
         var biker = inst.GetComponentInChildren<FullBodyBipedIK>();
 
-        if ((bool)biker)
+        if (biker)
         {
             Destroy(biker.gameObject);
         }
@@ -166,14 +166,14 @@ public class UIPilotDisplay : JMonoBehaviour
         }
 
         var biker = inst.GetComponentInChildren<FullBodyBipedIK>();
-        if ((bool)biker)
+        if (biker)
         {
             // IK is switched off so the pose comes from the animation alone.
             biker.enabled = false;
         }
 
         var controller = inst.GetComponent<BikerController>();
-        if ((bool)controller && controller.neck != null)
+        if (controller && controller.neck != null)
         {
             // The neck is reset to unit scale so the head shows in the menu.
             controller.neck.transform.localScale = Vector3.one;
