@@ -33,11 +33,11 @@ public class HUDObjects : MonoBehaviour
 	private IEnumerator Start()
 	{
 		shield.SetActive(value: false);
-		BikePickupController component = Globals.MainBike.GetComponent<BikePickupController>();
-		component.shieldActive = shield;
-		component.hudWeaponIcon = hudWeaponIcon;
-		component.hudAmmoCounter = hudAmmoCounter;
-		component.hudLaserTarget = hudLaserTarget;
+		BikePickupController pickupController = Globals.MainBike.GetComponent<BikePickupController>();
+		pickupController.shieldActive = shield;
+		pickupController.hudWeaponIcon = hudWeaponIcon;
+		pickupController.hudAmmoCounter = hudAmmoCounter;
+		pickupController.hudLaserTarget = hudLaserTarget;
 		// Polls once per frame until this object is parented under the main bike.
 		while (!base.transform.IsChildOf(Globals.MainBike.transform))
 		{
