@@ -91,10 +91,10 @@ namespace VRacer.UI.View
 			{
 				return;
 			}
-			string text = JMonoSingleton<UICoreController>.Instance.selectedPlanet.Value as string;
+			string selectedId = JMonoSingleton<UICoreController>.Instance.selectedPlanet.Value as string;
 			for (int i = 0; i < _planets.Count; i++)
 			{
-				if (!(text != _planets[i]))
+				if (!(selectedId != _planets[i]))
 				{
 					if (!_planetToggles[i].isOn)
 					{
@@ -111,10 +111,10 @@ namespace VRacer.UI.View
 			{
 				return;
 			}
-			text = JMonoSingleton<UICoreController>.Instance.selectedTrack.Value as string;
+			selectedId = JMonoSingleton<UICoreController>.Instance.selectedTrack.Value as string;
 			for (int j = 0; j < _trackToggles.Count; j++)
 			{
-				if (!(text != _tracks[j].id))
+				if (!(selectedId != _tracks[j].id))
 				{
 					if (!_trackToggles[j].isOn)
 					{
