@@ -29,10 +29,10 @@ namespace VRacer.UI.View
 		{
 			// The nav button is shown only for display: its rank lock is removed and it is made
 			// non-interactive.
-			Transform transform = JMonoSingleton<UICoreController>.Instance.mainPanel.AddNavButton((unlockable as UnlockedMode).def, button);
-			transform.SetParent(buttonPosition);
-			Object.Destroy(transform.GetComponentInChildren<LockByRank>().gameObject);
-			transform.GetComponent<Selectable>().interactable = false;
+			Transform navButton = JMonoSingleton<UICoreController>.Instance.mainPanel.AddNavButton((unlockable as UnlockedMode).def, button);
+			navButton.SetParent(buttonPosition);
+			Object.Destroy(navButton.GetComponentInChildren<LockByRank>().gameObject);
+			navButton.GetComponent<Selectable>().interactable = false;
 			label.GetComponent<LocalizedText>().Process();
 			// In the localized label, "#" becomes the player's rank and "$" becomes the localized
 			// mode name.
@@ -48,10 +48,10 @@ namespace VRacer.UI.View
 
 		private void Start()
 		{
-			Transform transform = JMonoSingleton<UICoreController>.Instance.mainPanel.AddNavButton((unlockable as UnlockedMode).def, button);
-			transform.SetParent(buttonPosition);
-			Object.Destroy(transform.GetComponentInChildren<LockByRank>().gameObject);
-			transform.GetComponent<Selectable>().interactable = false;
+			Transform navButton = JMonoSingleton<UICoreController>.Instance.mainPanel.AddNavButton((unlockable as UnlockedMode).def, button);
+			navButton.SetParent(buttonPosition);
+			Object.Destroy(navButton.GetComponentInChildren<LockByRank>().gameObject);
+			navButton.GetComponent<Selectable>().interactable = false;
 			label.GetComponent<LocalizedText>().Process();
 			label.text = label.text.Replace("#", Ranking.GetPlayerRank().ToString()).Replace("$", JMonoSingleton<LocalizationManager>.Instance.Get("menu." + (unlockable as UnlockedMode).def.label));
 		}
@@ -81,9 +81,9 @@ namespace VRacer.UI.View
 			foreach (System.Tuple<string, int, bool, int> item in itemsToDisplay)
 			{
 				yield return new WaitForSeconds(delayBetweenItems);
-				UIScoreItem uIScoreItem = Instantiate(template, container);
-				uIScoreItem.Init(item.Item1, item.Item2, item.Item3, item.Item4);
-				_garbage.Enqueue(uIScoreItem.gameObject);
+				UIScoreItem scoreRow = Instantiate(template, container);
+				scoreRow.Init(item.Item1, item.Item2, item.Item3, item.Item4);
+				_garbage.Enqueue(scoreRow.gameObject);
 				// Only positive scores add to the total. If the total stays at 0, no TOTAL row is
 				// added.
 				if (item.Item4 > 0)
@@ -94,9 +94,9 @@ namespace VRacer.UI.View
 			if (total > 0)
 			{
 				yield return new WaitForSeconds(delayBetweenItems);
-				UIScoreItem uIScoreItem2 = Instantiate(totalTemplate, container);
-				uIScoreItem2.Init("TOTAL", -1, isTime: false, total);
-				_garbage.Enqueue(uIScoreItem2.gameObject);
+				UIScoreItem totalRow = Instantiate(totalTemplate, container);
+				totalRow.Init("TOTAL", -1, isTime: false, total);
+				_garbage.Enqueue(totalRow.gameObject);
 			}
 		}
 
@@ -178,24 +178,24 @@ namespace VRacer.UI.View
 			}
 			_nodes.Clear();
 			TrackSpeedData data = (reverse ? speedDataReverse : speedData);
-			foreach (SpeedNode node2 in data.nodes)
+			foreach (SpeedNode node in data.nodes)
 			{
-				if (node2.type == SpeedNode.Type.Start)
+				if (node.type == SpeedNode.Type.Start)
 				{
-					SetupIndicator(node2, Object.Instantiate(settings.startIndicator, track.transform));
+					SetupIndicator(node, Object.Instantiate(settings.startIndicator, track.transform));
 				}
 			}
-			List<SpeedNode> list = new List<SpeedNode>();
-			foreach (SpeedNode node3 in data.nodes)
+			List<SpeedNode> checkpoints = new List<SpeedNode>();
+			foreach (SpeedNode node in data.nodes)
 			{
-				if (node3.type == SpeedNode.Type.CheckPoint)
+				if (node.type == SpeedNode.Type.CheckPoint)
 				{
-					list.Add(node3);
+					checkpoints.Add(node);
 				}
 			}
 			// Checkpoints appear one by one in order along the track.
-			list.Sort((SpeedNode x, SpeedNode y) => x.nearestTrackSegment.CompareTo(y.nearestTrackSegment));
-			foreach (SpeedNode check in list)
+			checkpoints.Sort((SpeedNode x, SpeedNode y) => x.nearestTrackSegment.CompareTo(y.nearestTrackSegment));
+			foreach (SpeedNode check in checkpoints)
 			{
 				yield return new WaitForSeconds(settings.indicatorTime);
 				SetupIndicator(check, Object.Instantiate(settings.checkpointIndicator, track.transform));
@@ -243,12 +243,11 @@ namespace VRacer.UI.View
 			base.transform.localScale = 0.001f * _originalScale * Vector3.one;
 			if (base.transform.parent != null)
 			{
-				Transform[] componentsInChildren = GetComponentsInChildren<Transform>();
-				foreach (Transform transform in componentsInChildren)
+				foreach (Transform child in GetComponentsInChildren<Transform>())
 				{
 					// Children take the parent's layer so the minimap renders with the camera that
 					// draws the parent.
-					transform.gameObject.layer = base.transform.parent.gameObject.layer;
+					child.gameObject.layer = base.transform.parent.gameObject.layer;
 				}
 			}
 			_trackMaterial.SetFloat("_Forward", reverse ? 0f : 1f);
@@ -489,20 +488,20 @@ namespace VRacer.UI.View
 			int index = 0;
 			foreach (CustomTrackDesc track in _trackList)
 			{
-				UICustomTrackItem component = JMonoSingleton<UICoreController>.Instance.mainPanel.AddScrollListItem(trackButton.transform).GetComponent<UICustomTrackItem>();
-				component.SetUp(track, index++);
-				component.VRButton.onValueChanged.AddListener(delegate(bool x)
+				UICustomTrackItem trackItem = JMonoSingleton<UICoreController>.Instance.mainPanel.AddScrollListItem(trackButton.transform).GetComponent<UICustomTrackItem>();
+				trackItem.SetUp(track, index++);
+				trackItem.VRButton.onValueChanged.AddListener(delegate(bool x)
 				{
 					if (x)
 					{
-						OnSelected(component.index);
+						OnSelected(trackItem.index);
 					}
 				});
 				// Only the item whose position equals the kept selection starts switched on.
 				// _queue.Count equals the item's position here because the item is enqueued right
 				// after.
-				component.VRButton.isOn = _selectedIndex == _queue.Count;
-				_queue.Enqueue(component);
+				trackItem.VRButton.isOn = _selectedIndex == _queue.Count;
+				_queue.Enqueue(trackItem);
 				yield return new WaitForEndOfFrame();
 			}
 			// Thumbnails are rendered only after every item has been added, one per frame, so list
@@ -538,11 +537,11 @@ namespace VRacer.UI.View
 			}
 			if (_selectedIndex >= 0)
 			{
-				string text = _trackList[_selectedIndex]._id;
-				JLog("UI Select custom track " + text);
-				JMonoSingleton<UICoreController>.Instance.selectedTrack.Value = text;
+				string trackId = _trackList[_selectedIndex]._id;
+				JLog("UI Select custom track " + trackId);
+				JMonoSingleton<UICoreController>.Instance.selectedTrack.Value = trackId;
 				JMonoSingleton<CustomTrackManager>.Instance.AddToAvailableCustomTrack(_trackList[_selectedIndex]);
-				JMonoSingleton<CustomTrackManager>.Instance.PreviewTrack(text, trackRoot);
+				JMonoSingleton<CustomTrackManager>.Instance.PreviewTrack(trackId, trackRoot);
 				if (rateThisTrack != null)
 				{
 					rateThisTrack.gameObject.SetActive(value: true);
@@ -593,23 +592,23 @@ namespace VRacer.UI.View
 				// A track of -1 widens the context filter so the medals of every track are
 				// counted.
 				raceEntryFilter.track = -1;
-				int medals = Globals.Profile.Stats.GetMedals(raceEntryFilter, 1);
-				int medals2 = Globals.Profile.Stats.GetMedals(raceEntryFilter, 2);
-				int medals3 = Globals.Profile.Stats.GetMedals(raceEntryFilter, 3);
-				goldLabel.text = medals.ToString();
-				silverLabel.text = medals2.ToString();
-				bronzeLabel.text = medals3.ToString();
-				bool active = medals > 0;
-				bool active2 = medals2 > 0;
+				int goldCount = Globals.Profile.Stats.GetMedals(raceEntryFilter, 1);
+				int silverCount = Globals.Profile.Stats.GetMedals(raceEntryFilter, 2);
+				int bronzeCount = Globals.Profile.Stats.GetMedals(raceEntryFilter, 3);
+				goldLabel.text = goldCount.ToString();
+				silverLabel.text = silverCount.ToString();
+				bronzeLabel.text = bronzeCount.ToString();
+				bool showGold = goldCount > 0;
+				bool showSilver = silverCount > 0;
 				// Bronze is also shown when there is no gold and no silver, so at least one medal
 				// row is always visible, with 0 when nothing is earned.
-				bool active3 = medals3 > 0 || (medals == 0 && medals2 == 0);
-				goldLabel.gameObject.SetActive(active);
-				goldImage.gameObject.SetActive(active);
-				silverLabel.gameObject.SetActive(active2);
-				silverImage.gameObject.SetActive(active2);
-				bronzeLabel.gameObject.SetActive(active3);
-				bronzeImage.gameObject.SetActive(active3);
+				bool showBronze = bronzeCount > 0 || (goldCount == 0 && silverCount == 0);
+				goldLabel.gameObject.SetActive(showGold);
+				goldImage.gameObject.SetActive(showGold);
+				silverLabel.gameObject.SetActive(showSilver);
+				silverImage.gameObject.SetActive(showSilver);
+				bronzeLabel.gameObject.SetActive(showBronze);
+				bronzeImage.gameObject.SetActive(showBronze);
 				// The total is the number of production tracks, so the labels read as medals out
 				// of tracks.
 				total.text = "/" + Globals.Settings.trackDataProduction.tracks.Count;
@@ -644,19 +643,19 @@ namespace VRacer.UI.View
 			{
 				if (Globals.photon.Spectator && Globals.photon.IsInGameRoom)
 				{
-					foreach (GameObject item 
+					foreach (GameObject hiddenObject 
 						in objectsToHideWhenSpectating)
 					{
-						item.SetActive(value: false);
+						hiddenObject.SetActive(value: false);
 					}
 				}
 			};
 			photonRoomManager.OnDisconnectedFromRoom += delegate
 			{
 				JMonoSingleton<MultiGameStateController>.Instance.Cleanup();
-				foreach (GameObject item2 in objectsToHideWhenSpectating)
+				foreach (GameObject hiddenObject in objectsToHideWhenSpectating)
 				{
-					item2.SetActive(value: true);
+					hiddenObject.SetActive(value: true);
 				}
 			};
 		}
