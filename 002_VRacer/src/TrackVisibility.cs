@@ -116,14 +116,14 @@ public class TrackVisibility : JMonoBehaviour, IStateListener
         {
             if (transform.childCount > 0)
             {
-                var a = transform.GetChild(0);
-                for (int i = 0; i < a.childCount; i++)
+                var section = transform.GetChild(0);
+                for (int i = 0; i < section.childCount; i++)
                 {
-                    a.GetChild(i).GetComponent<Renderer>().shadowCastingMode = ShadowCastingMode.TwoSided;
+                    section.GetChild(i).GetComponent<Renderer>().shadowCastingMode = ShadowCastingMode.TwoSided;
                 }
 
-                a = transform.GetChild(1);
-                var shadow = a.GetChild(a.childCount - 1);
+                section = transform.GetChild(1);
+                var shadow = section.GetChild(section.childCount - 1);
                 if (shadow.name == "_Shadows")
                 {
                     Destroy(shadow.gameObject);
@@ -143,27 +143,27 @@ public class TrackVisibility : JMonoBehaviour, IStateListener
         // moment are left out, so later toggling never touches them.
         if (_visibilityRenderers == null)
         {
-            List<Renderer> list = new List<Renderer>();
+            List<Renderer> renderers = new List<Renderer>();
             for (int i = 0; i <= splitCount; i++)
             {
                 if (transform.childCount > i)
                 {
                     Transform child = transform.GetChild(i);
-                    list.AddRange(child.GetComponentsInChildren<Renderer>(true));
+                    renderers.AddRange(child.GetComponentsInChildren<Renderer>(true));
                 }
             }
-            _visibilityRenderers = list.ToArray();
+            _visibilityRenderers = renderers.ToArray();
 
-            list.Clear();
+            renderers.Clear();
             _sceneRenderers = scene.GetComponentsInChildren<Renderer>();
             foreach (var sceneRenderer in _sceneRenderers)
             {
                 if (sceneRenderer.enabled)
                 {
-                    list.Add(sceneRenderer);
+                    renderers.Add(sceneRenderer);
                 }
             }
-            _sceneRenderers = list.ToArray();
+            _sceneRenderers = renderers.ToArray();
         }
 
         foreach (var visibilityRenderer in _visibilityRenderers)
@@ -324,14 +324,14 @@ public class TrackVisibility : JMonoBehaviour, IStateListener
             return null;
         }
 
-        GameObject gameObject = null;
+        GameObject section = null;
 
         _index = index;
         for (int i = 0; i <= splitCount; i++)
         {
             if (i == index)
             {
-                gameObject = transform.GetChild(i).gameObject;
+                section = transform.GetChild(i).gameObject;
             }
             transform.GetChild(i).gameObject.SetActive(i == index);
 
@@ -339,18 +339,18 @@ public class TrackVisibility : JMonoBehaviour, IStateListener
             // identity offset and forced visible.
             if (i == index && !Application.isPlaying)
             {
-                Transform transform = this.transform.GetChild(i);
-                for (int j = 0; j < transform.childCount; j++)
+                Transform sectionTransform = this.transform.GetChild(i);
+                for (int j = 0; j < sectionTransform.childCount; j++)
                 {
-                    MeshRenderer component = transform.GetChild(j).GetComponent<MeshRenderer>();
-                    component.lightmapIndex = 0;
-                    component.lightmapScaleOffset = new Vector4(1f, 1f, 0f, 0f);
-                    component.gameObject.SetActive(value: true);
+                    MeshRenderer meshRenderer = sectionTransform.GetChild(j).GetComponent<MeshRenderer>();
+                    meshRenderer.lightmapIndex = 0;
+                    meshRenderer.lightmapScaleOffset = new Vector4(1f, 1f, 0f, 0f);
+                    meshRenderer.gameObject.SetActive(value: true);
                 }
             }
         }
         
-        return gameObject;
+        return section;
     }
 
     void LateUpdate()
