@@ -1115,19 +1115,12 @@ public class PickupManager : JMonoSingleton<PickupManager>
         TriggerMissile(bike);
     }
 
-    private bool MissileTargettingPlayer()
-    {
-        // The test is measured from this manager's transform, not from the firing bike.
-        var local = transform.InverseTransformPoint(OpponentManager.Instance.Player.bike.transform.position);
-        return local.z > 0 && local.x * local.x < JMonoSingleton<PickupManager>.Instance.missile.SpaceBetweenMissiles *
-            JMonoSingleton<PickupManager>.Instance.missile.SpaceBetweenMissiles;
-    }
-
     private bool MissileTargettingPlayer(BikeEngine bike)
     {
+        // The test is measured from the firing bike.
         var local = bike.transform.InverseTransformPoint(OpponentManager.Instance.Player.bike.transform.position);
-        var space = missile.SpaceBetweenMissiles;
-        return local.z > 0 && local.x * local.x < space * space;
+        return local.z > 0 && local.x * local.x < JMonoSingleton<PickupManager>.Instance.missile.SpaceBetweenMissiles *
+            JMonoSingleton<PickupManager>.Instance.missile.SpaceBetweenMissiles;
     }
 
     [PunRPC]
