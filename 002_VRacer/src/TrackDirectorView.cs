@@ -8,7 +8,6 @@ using UnityEngine;
 public class TrackDirectorView : IDirectorView
 {
     private List<CineMachineSceneView> _raceTrackViews;
-    private Transform _previousTarget;
     private readonly Dictionary<CineMachineSceneView, Transform> _previousFollows = new Dictionary<CineMachineSceneView, Transform>();
     private readonly Dictionary<CineMachineSceneView, Transform> _previousLookAts = new Dictionary<CineMachineSceneView, Transform>();
     private VCamPostFx _vcamPost;
@@ -25,17 +24,15 @@ public class TrackDirectorView : IDirectorView
             {
                 // Each camera's replaced targets are remembered, and Dispose gives them back to that
                 // camera.
-                _previousTarget = sceneView.VirtualCamera.Follow;
-                _previousFollows[sceneView] = _previousTarget;
-                _previousTarget.gameObject.SetActive(false);
+                _previousFollows[sceneView] = sceneView.VirtualCamera.Follow;
+                sceneView.VirtualCamera.Follow.gameObject.SetActive(false);
                 sceneView.VirtualCamera.Follow = bikeRootRig;
             }
 
             if (sceneView.VirtualCamera.LookAt != null && sceneView.VirtualCamera.LookAt != bikeRootRig)
             {
-                _previousTarget = sceneView.VirtualCamera.LookAt;
-                _previousLookAts[sceneView] = _previousTarget;
-                _previousTarget.gameObject.SetActive(false);
+                _previousLookAts[sceneView] = sceneView.VirtualCamera.LookAt;
+                sceneView.VirtualCamera.LookAt.gameObject.SetActive(false);
                 sceneView.VirtualCamera.LookAt = bikeRootRig;
             }
         }
