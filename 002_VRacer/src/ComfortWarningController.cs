@@ -12,19 +12,16 @@ public class ComfortWarningController : MonoBehaviour
 
 	public GameObject slider;
 
-	/// <summary>
-	/// Subscribes and then applies the current values at once, so the UI is correct before any
-	/// change.
-	/// </summary>
 	private void Start()
 	{
 		_label = GetComponentInChildren<Text>();
-		JMonoSingleton<LocalSettingsManager>.Instance.Settings.comfortLeaning.OnValueChanged += ComfortWarning;
-		ComfortWarning(JMonoSingleton<LocalSettingsManager>.Instance.Settings.comfortLeaning.Value);
-		JMonoSingleton<LocalSettingsManager>.Instance.Settings.comfort.OnValueChanged += ShowComfortSlider;
-		ShowComfortSlider(JMonoSingleton<LocalSettingsManager>.Instance.Settings.comfort.Value);
+		OnEnable();
 	}
 
+	/// <summary>
+	/// From Start on, subscribes and then applies the current values at once, so the UI is correct
+	/// before any change.
+	/// </summary>
 	private void OnEnable()
 	{
 		if (_label != null)
