@@ -31,6 +31,7 @@ public class ExplosionData : ScriptableObject {
         // lower one under the same key.
         list.Sort((x, y) => x.Priority.CompareTo(y.Priority));
         foreach (ExplosionType item in list) {
+            GameObject bikeFx = item.bike != null ? item.bike : item.walls;
             if (item.walls != null && !pools.ContainsKey(item.walls))
                 pools[item.walls] = new Pool(10, item.walls);
             if (item.bike != null && !pools.ContainsKey(item.bike))
@@ -43,8 +44,8 @@ public class ExplosionData : ScriptableObject {
                 foreach (var weapon in item.weapons) {
                     if (item.walls != null)
                         exp[Code(weapon, false, false, i, item.neon)] = item.walls;
-                    if (item.bike != null || item.walls != null)
-                        exp[Code(weapon, true, false, i, item.neon)] = item.bike != null ? item.bike : item.walls;
+                    if (bikeFx != null)
+                        exp[Code(weapon, true, false, i, item.neon)] = bikeFx;
                     if (item.player != null)
                         exp[Code(weapon, true, true, i, item.neon)] = item.player;
                     // Non-neon effects also fill the neon keys, so neon play still has an effect;
@@ -52,8 +53,8 @@ public class ExplosionData : ScriptableObject {
                     if (!item.neon) {
                         if (item.walls != null)
                             exp[Code(weapon, false, false, i, true)] = item.walls;
-                        if (item.bike != null || item.walls != null)
-                            exp[Code(weapon, true, false, i, true)] = item.bike != null ? item.bike : item.walls;
+                        if (bikeFx != null)
+                            exp[Code(weapon, true, false, i, true)] = bikeFx;
                         if (item.player != null)
                             exp[Code(weapon, true, true, i, true)] = item.player;
                     }
