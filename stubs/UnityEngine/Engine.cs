@@ -321,12 +321,8 @@ namespace UnityEngine
             }
             foreach (InvokeEntry i in s_Invokes.Where(x => x.at <= Time.time).ToList())
             {
-                if (Object.IsNull(i.target))
-                {
-                    s_Invokes.Remove(i);
-                    continue;
-                }
-                if (!s_Invokes.Remove(i)) continue;
+                // one cancelled earlier in this frame is no longer listed
+                if (!s_Invokes.Remove(i) || Object.IsNull(i.target)) continue;
                 Messages.Call(i.target, i.method);
             }
         }
