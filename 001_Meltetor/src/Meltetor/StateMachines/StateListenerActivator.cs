@@ -60,10 +60,9 @@ namespace Meltetor.StateMachines
                 {
                     Debug.LogError(name + " monitors no states at all. Consider removing it.");
                 }
+
+                _isReady = true;
             });
-            
-            // Set immediately, before the WhenReady callback may have run.
-            _isReady = true;
         }
 
         public void OnEnable()
