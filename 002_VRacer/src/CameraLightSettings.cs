@@ -23,12 +23,9 @@ public class CameraLightSettings : MonoBehaviour
             // replacing.
             if (RenderSettings.skybox != _ui.skybox)
             {
-                // The scene settings are captured only once, before the first swap, so later
-                // frames restore the same values.
-                if (_previous == null)
-                {
-                    _previous = new RecordRenderSettings();
-                }
+                // The scene settings are captured before each swap, so the scene's latest values are
+                // restored.
+                _previous = new RecordRenderSettings();
                 _ui.Apply();
             }
         }
@@ -36,17 +33,16 @@ public class CameraLightSettings : MonoBehaviour
 
     private void OnPostRender()
     {
-        // Restores after every render once a capture exists, even on frames where no swap took
-        // place.
+        // Restores only after a render that swapped.
         if (_previous != null)
         {
             _previous.Apply();
+            _previous = null;
         }
     }
 
     private void OnDisable()
     {
-        // Dropping the capture makes the next enable record the scene settings again.
         _previous = null;
     }
 
