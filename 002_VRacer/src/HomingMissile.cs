@@ -49,6 +49,9 @@ public class HomingMissile : MissileBase {
     protected override void OnEnable() {
         base.OnEnable();
         _target = null;
+        if (PickupManager.Instance.CurrentState == PickupManager.State.Replay) {
+            (_record as HomingMissileReplayPickupItem).PrepareForReplay(this);
+        }
         // A negative id means no target, and the early return also skips lag compensation and
         // recording.
         if (target < 0) {
@@ -72,9 +75,6 @@ public class HomingMissile : MissileBase {
 
         if (PickupManager.Instance.CurrentState == PickupManager.State.Recording) {
             Record();
-        }
-        if (PickupManager.Instance.CurrentState == PickupManager.State.Replay) {
-            (_record as HomingMissileReplayPickupItem).PrepareForReplay(this);
         }
     }
 
