@@ -75,18 +75,26 @@ public class KillerDrone : ReplayItem
     }
     void OnEnable()
     {
+        if (PickupManager.Instance.CurrentState == PickupManager.State.Replay)
+        {
+            (_record as KillerDroneReplayPickupItem).PrepareForReplay(this);
+        }
         state = 0;
         _speed = launcherSpeed;
         _nearest = -1;
         _nearestTarget = -1;
         _timer = timer;
         _bike = OpponentManager.Instance.GetReplayOrRaceOpponentById(playerID);
+        Opponent tmp = OpponentManager.Instance.GetReplayOrRaceOpponentById(target);
+        if (tmp != null)
+        {
+            _target = tmp.bike;
+        }
 
         if (IsNetworkRemote)
         {
             // On remote clients, Move is replayed once for each fixed step since the network spawn
-            // time. For example, a 0.1 s delay at a 0.02 s step gives 5 steps. These run before
-            // _target is set below, so a drone with no target yet explodes during catch-up.
+            // time. For example, a 0.1 s delay at a 0.02 s step gives 5 steps.
             var missileIntegrationUpdateCount = Mathf.FloorToInt((float)(PhotonNetwork.Time - networkTime) / Time.fixedDeltaTime);
          
             for (int i = 0; i < missileIntegrationUpdateCount; i++)
@@ -94,20 +102,9 @@ public class KillerDrone : ReplayItem
                 Move();
             }
         }
-        Opponent tmp = OpponentManager.Instance.GetReplayOrRaceOpponentById(target);
-        if (tmp != null)
-        {
-            _target = tmp.bike;
-        }
-        // In replay, the fields stored in _record overwrite the live launcherSpeed and target.
-        // This happens after _speed and _target have already been set from the live values.
         if (PickupManager.Instance.CurrentState == PickupManager.State.Recording)
         {
             Record();
-        }
-        if (PickupManager.Instance.CurrentState == PickupManager.State.Replay)
-        {
-            (_record as KillerDroneReplayPickupItem).PrepareForReplay(this);
         }
 
         // Timeline frames are converted at 60 per second. For example, endIntroFrame 108 becomes
