@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using Meltetor;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using VRacerStart;
 using Xunit;
@@ -110,11 +111,32 @@ public class ReplayTests : GameTest
         Program.Run("seconds 1");
         Assert.True(Replays.Time > time);
 
-        // a film naming other types than the film's is not loaded: the director starts a new one
+        // keys either side of the half-track wrap: the free camera crosses it, not back along the ring
         Program.Run("click Director/Back");
         Program.Run("seconds 1");
         string path = Directory.GetFiles(Path.Combine(DataPath, "Replays")).Single();
         RaceReplayManager.ReplayData data = RaceReplayManager.ReplayData.Deserialize(File.ReadAllBytes(path));
+        JObject film = JObject.Parse(data.film);
+        foreach (JToken shot in film["shots"]["$values"])
+        {
+            int index = 0;
+            foreach (JToken key in shot["keyframes"]["$values"]) key["value"]["pz"] = index++ % 2 == 0 ? 465f : -465f;
+        }
+        data.film = film.ToString();
+        File.WriteAllBytes(path, data.Serialize());
+        Program.Run("click Replay(Clone)");
+        Program.Run("click Load");
+        for (int step = 0; step < 60; step++)
+        {
+            Program.Run("seconds 0.1");
+            BikeRigFreeCam camera = Object.FindObjectOfType<BikeRigFreeCam>();
+            Assert.True(camera == null || Mathf.Abs(((ViewInfo)camera.CurrentValue).pz) > 460, "step " + step);
+        }
+
+        // a film naming other types than the film's is not loaded: the director starts a new one
+        Program.Run("click Director/Back");
+        Program.Run("seconds 1");
+        data = RaceReplayManager.ReplayData.Deserialize(File.ReadAllBytes(path));
         data.film = data.film.Replace("Meltetor.VShot, Game", "System.IO.FileInfo, System.IO.FileSystem");
         File.WriteAllBytes(path, data.Serialize());
         Program.Run("click Replay(Clone)");

@@ -54,9 +54,9 @@ namespace Meltetor {
     private void Awake()
     {
       _filmController = JServices.Get<IFilmController>();
+      trackInfo = Track.currentTrack.TrackInfo;
       _filmController.RegisterKeyFramed(this);
       _controller = GetComponent<SticksController>();
-      trackInfo = Track.currentTrack.TrackInfo;
       body = new GameObject("_FreeCamBody").transform;
       bodyDirection = new GameObject("_FreeCamBodyDirection").transform;
       bodyDirection.parent = body;
@@ -171,7 +171,9 @@ namespace Meltetor {
     {
       var v1 = (ViewInfo)k1.value;
       var v2 = (ViewInfo)k2.value;
-      _viewInfo.Interpolate(shot, (ViewInfo) k1.value, (ViewInfo) k2.value, lerp);
+      // The second key is taken the short way round the wrap, so the lerp crosses it.
+      v2.pz = v1.pz + Modulo(v2.pz - v1.pz);
+      _viewInfo.Interpolate(shot, v1, v2, lerp);
       _currentNoise = noiseProfiles[shot.noise];
     }
 
