@@ -43,7 +43,7 @@ public class UnityAudioSoundManager : JMonoBehaviour, IService, ISoundManager
 
     private void OnDestroy()
     {
-        JServices.Register<ISoundManager>(this);
+        JServices.Unregister<ISoundManager>(this);
     }
 
     /// <summary>
