@@ -35,9 +35,6 @@ namespace Livery
                 if (_mask == null)
                 {
                     _mask = DecalRendering.GenerateMask(layers);
-                    // Source layers are released after generating, so a second generation is
-                    // impossible.
-                    layers = null;
                 }
 
                 return _mask;
