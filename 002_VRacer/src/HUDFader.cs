@@ -43,7 +43,7 @@ public class HUDFader : MonoBehaviour
 		// destroyed in OnDestroy.
 		_mat = UnityEngine.Object.Instantiate(fadeRenderer.sharedMaterial);
 		fadeRenderer.sharedMaterial = _mat;
-		OnFadeChanged(fade.Evaluate(Fades.CrossFadeOpacity.Value));
+		OnFadeChanged(Fades.CrossFadeOpacity.Value);
 	}
 
 	private void OnDestroy()
@@ -54,6 +54,7 @@ public class HUDFader : MonoBehaviour
 
 	private void OnFadeChanged(float x)
 	{
+		x = fade.Evaluate(x);
 		// Zero opacity deactivates the object, but the event subscription still reaches this
 		// handler.
 		base.gameObject.SetActive(x > 0f);
